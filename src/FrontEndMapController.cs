@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty singleton class.
+/// </summary>
+public class FrontEndMapController : Singleton<FrontEndMapController>
+{
+}

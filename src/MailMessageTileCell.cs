@@ -1,0 +1,6 @@
+/// <summary>
+/// Plain message row; adds nothing to the base cell.
+/// </summary>
+public class MailMessageTileCell : MailBaseCell {
+    
+}

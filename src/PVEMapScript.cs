@@ -1,0 +1,9 @@
+using UnityEngine;
+using Zenfone2Gesture;
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class PVEMapScript : MonoBehaviour
+{
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using Hydra.HydraCommon.DataObjects;
+using Hydra.HydraCommon.PropertyClasses;
+
+
+/// <summary>
+/// Row data for one entry in the leaderboard list.
+/// </summary>
+public class PVPLeaderboardTileCell : ScrollerDataBase
+{
+    public WPLeaderboardEntry Entry;
+}
+
+
+/// <summary>
+/// Row data for one entry in the reward list.
+/// </summary>
+public class PVPLeaderboardRewardTileCell : ScrollerDataBase
+{
+    public PVPLeaderboardEntry Entry;
+}

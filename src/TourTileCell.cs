@@ -1,0 +1,23 @@
+using System;
+using PowerTools;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Scroller row data for one tour tile in tour selection.
+/// </summary>
+public class TourTileCell : ScrollerDataBase
+{
+    public int Index;
+    public StarProgress Progress;
+    public LeagueData League;
+    public WrestlerData BossWrestler;
+    public int RecommendedTalentScore;
+    public string BGTheme;
+
+    public TourTileCell()
+    {
+        // No boss until one is assigned. The other fields keep their defaults.
+        BossWrestler = null;
+    }
+}
