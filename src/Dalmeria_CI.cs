@@ -736,12 +736,6 @@ public enum RBEPanelMode
     Leaderboard
 }
 
-public enum RBEPointMethodType
-{
-    Primary,
-    Bonus
-}
-
 /// <summary>
 /// This is a struct, so assignment copies it. A default instance has a null TokenID and an Amount
 /// of 0.

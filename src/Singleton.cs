@@ -1,59 +1,55 @@
-using System.Xml;
-using System.Reflection;
+using UnityEngine;
 
-public class Singleton<T> where T : DuckableData
+/// <summary>
+/// One MonoBehaviour of a kind: Instance finds the live one, or makes it on a new object when there
+/// is none; HasInstance tells whether one is there without making it.
+/// </summary>
+public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 {
-	static public T[] allDatas { get; set; }
-	
-	public static void Init()
-	{
-		var type = typeof(T);
-		var method = type.GetMethod( "TextAssetPath", BindingFlags.Static | BindingFlags.Public );
-		var filePath = method.Invoke( null, new object[]{} ) as string;
-		var content = Utility.LoadGZipResourceString( filePath );
-		InitFromString( content );
-	}
-	
-	public static void InitFromString( string content )
-	{
-		var xmlReader		= new XmlReader( content );
-		allDatas			= xmlReader.Parse( xmlReader.rootNode[0], processReaderNode );
-		UnloadXML();
+	private static T instance;
 
-		#if DEBUG
-		EmitLogs();
-		#endif
-	}
-	
-	public static void processXMLData(XmlReader reader)
+	public static T Instance
 	{
-		allDatas = reader.Parse(reader.rootNode[0], processReaderNode);
-		
-		#if DEBUG
-		EmitLogs();
-		#endif
-	}
-	
-	public static T processReaderNode(XmlReader reader)
-	{	
-		return default(T);
-	}
-	
-	public static void UnloadXML()
-	{
-		var type = typeof(T);
-		var method = type.GetMethod("TextAssetPath", BindingFlags.Static | BindingFlags.Public);
-		var filePath=method.Invoke(null, new object[]{}) as string;
-		Utility.UnloadResource(filePath);
-	}
-	
-	#region Emit Logs
-	protected static void EmitLogs()
-	{
-		foreach( var data in allDatas )
+		get
 		{
-			data.EmitKeyValueLogs( typeof( T ).ToString() );
+			if (!HasInstance)
+			{
+				instance = new GameObject(typeof(T).Name).AddComponent<T>();
+			}
+			return instance;
 		}
 	}
-	#endregion
+
+	public static bool HasInstance
+	{
+		get
+		{
+			if (instance == null)
+			{
+				instance = FindObjectOfType<T>();
+			}
+			return instance != null;
+		}
+	}
+
+	public static T GetInstance()
+	{
+		return Instance;
+	}
+
+	protected virtual void Awake()
+	{
+		if (instance == null)
+		{
+			instance = this as T;
+		}
+	}
+
+	protected virtual void OnDestroy()
+	{
+		if (instance == this)
+		{
+			instance = null;
+		}
+	}
 }

@@ -233,12 +233,6 @@ public partial class WPGame : Singleton<WPGame>
 
     #region PlayerControlType
 
-    public enum PlayerControlType
-    {
-        Human,
-        CPU
-    };
-
     public void SetPlayerControlType(int playerIndex, PlayerControlType t)
     {
         if (playerControlTypes != null && playerIndex >= 0 && playerIndex < playerControlTypes.Length)
@@ -320,6 +314,7 @@ public partial class WPGame : Singleton<WPGame>
         public Dictionary<GemType, int> destroyedGemCountPerGemType = new Dictionary<GemType, int>();
     }
 
+    [Serializable]
     public class AIvsAILogInfo
     {
         public AIvsAILogInfo() { }
@@ -335,6 +330,13 @@ public partial class WPGame : Singleton<WPGame>
         public float gameEndTime_realtime;
         public int currentMatchIndex;
         public int currentMatchCount;
+
+        // indexed by turn/unix timestamp (csv)
+        public Dictionary<string, AIvsAITurn> turns = new Dictionary<string, AIvsAITurn>();
+
+        // only 16 checkpoints right now.
+        public List<AIvsAIValueCheckpoint> progressCheckpoints = new List<AIvsAIValueCheckpoint>();
+        public List<AIvsAIValueCheckpoint> healthCheckpoints = new List<AIvsAIValueCheckpoint>();
     }
 
     #endregion

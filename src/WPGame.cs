@@ -196,17 +196,6 @@ public partial class WPGame : Singleton<WPGame>
     #region Match Log Data
 
     [Serializable]
-    public class AIvsAILogInfo
-    {
-        // indexed by turn/unix timestamp (csv)
-        public Dictionary<string, AIvsAITurn> turns = new Dictionary<string, AIvsAITurn>();
-
-        // only 16 checkpoints right now.
-        public List<AIvsAIValueCheckpoint> progressCheckpoints = new List<AIvsAIValueCheckpoint>();
-        public List<AIvsAIValueCheckpoint> healthCheckpoints = new List<AIvsAIValueCheckpoint>();
-    }
-
-    [Serializable]
     public class AIvsAITurn
     {
         public AIvsAITurn()

@@ -1,0 +1,169 @@
+// The host program's commands: what a person does with the game on a device, typed one a line.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Host
+    {
+        public const string Help =
+            "frames N | click PATH | drag FROM TO | type PATH TEXT | show | quit   (a path is Root/Child/..., quote it if it has spaces)";
+
+        /// <summary>Points the engine at the shipped assets and a data folder and loads the first scene.</summary>
+        public static void Start(string dataPath, string assetsPath = null)
+        {
+            Engine.Reset();
+            Engine.Configure(assetsPath ?? Path.Combine(AppContext.BaseDirectory, "Assets"), dataPath);
+            Engine.LoadFirstScene();
+        }
+
+        /// <summary>Runs one typed command; returns what it prints.</summary>
+        public static string Execute(string line)
+        {
+            List<string> args = Split(line);
+            if (args.Count == 0) return "";
+            switch (args[0])
+            {
+                case "frames":
+                    Engine.RunFrames(args.Count > 1 ? int.Parse(args[1]) : 1);
+                    return "";
+                case "click":
+                    return Click(Need(args, 1));
+                case "drag":
+                    return Drag(Need(args, 1), Need(args, 2));
+                case "type":
+                    return Type(Need(args, 1), string.Join(" ", args.Skip(2)));
+                case "show":
+                    return Show();
+                case "quit":
+                    Application.Quit();
+                    return "";
+                default:
+                    return "unknown command: " + args[0] + "\n" + Help;
+            }
+        }
+
+        static string Need(List<string> args, int i)
+        {
+            if (i >= args.Count) throw new ArgumentException(Help);
+            return args[i];
+        }
+
+        static List<string> Split(string line)
+        {
+            var args = new List<string>();
+            var current = new StringBuilder();
+            bool quoted = false, any = false;
+            foreach (char c in line.Trim())
+            {
+                if (c == '"') { quoted = !quoted; any = true; continue; }
+                if (char.IsWhiteSpace(c) && !quoted)
+                {
+                    if (any) args.Add(current.ToString());
+                    current.Clear(); any = false;
+                    continue;
+                }
+                current.Append(c); any = true;
+            }
+            if (any) args.Add(current.ToString());
+            return args;
+        }
+
+        public static GameObject Find(string path)
+        {
+            GameObject go = GameObject.Find(path.Contains("/") ? "/" + path.TrimStart('/') : path);
+            if (go == null) throw new ArgumentException("no active object at " + path);
+            return go;
+        }
+
+        static PointerEventData Pointer(GameObject press)
+        {
+            return new PointerEventData(EventSystem.current)
+            {
+                pointerPress = press,
+                pointerCurrentRaycast = new RaycastResult { gameObject = press },
+                pointerPressRaycast = new RaycastResult { gameObject = press },
+            };
+        }
+
+        /// <summary>Sends an event to the first object up from target that handles it, as Unity's event system does.</summary>
+        static bool Send<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
+        {
+            for (Transform t = target.transform; t != null; t = t.parent)
+            {
+                T[] handlers = t.gameObject.GetComponents<T>().Where(h => !(h is Behaviour) || ((Behaviour)(object)h).isActiveAndEnabled).ToArray();
+                if (handlers.Length == 0) continue;
+                foreach (T h in handlers) call(h);
+                return true;
+            }
+            return false;
+        }
+
+        static string Click(string path)
+        {
+            GameObject go = Find(path);
+            PointerEventData data = Pointer(go);
+            bool any = Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+            any |= Send<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+            any |= Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+            return any ? "" : "nothing at " + path + " takes a click";
+        }
+
+        static string Drag(string from, string to)
+        {
+            GameObject source = Find(from), target = Find(to);
+            PointerEventData data = Pointer(source);
+            data.pointerDrag = source;
+            data.pressPosition = data.position = source.transform.position;
+            Send<IPointerDownHandler>(source, h => h.OnPointerDown(data));
+            Send<IInitializePotentialDragHandler>(source, h => h.OnInitializePotentialDrag(data));
+            Send<IBeginDragHandler>(source, h => h.OnBeginDrag(data));
+            data.dragging = true;
+            Vector2 end = target.transform.position;
+            data.delta = end - data.position;
+            data.position = end;
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = target };
+            data.pointerEnter = target;
+            Send<IDragHandler>(source, h => h.OnDrag(data));
+            Send<IDropHandler>(target, h => h.OnDrop(data));
+            Send<IEndDragHandler>(source, h => h.OnEndDrag(data));
+            data.dragging = false;
+            Send<IPointerUpHandler>(source, h => h.OnPointerUp(data));
+            return "";
+        }
+
+        static string Type(string path, string text)
+        {
+            InputField field = Find(path).GetComponent<InputField>();
+            if (field == null) return "no input field at " + path;
+            field.text = text;
+            field.onEndEdit.Invoke(text);
+            return "";
+        }
+
+        /// <summary>The active objects, one a line, indented by depth, with the texts they show.</summary>
+        public static string Show()
+        {
+            var sb = new StringBuilder();
+            foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root.gameObject).Distinct())
+                Show(root.transform, 0, sb);
+            return sb.ToString();
+        }
+
+        static void Show(Transform t, int depth, StringBuilder sb)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            sb.Append(' ', depth * 2).Append(t.name);
+            foreach (Text text in t.GetComponents<Text>()) sb.Append("  \"").Append(text.text).Append('"');
+            foreach (InputField field in t.GetComponents<InputField>()) sb.Append("  [").Append(field.text).Append(']');
+            sb.AppendLine();
+            foreach (Transform child in t) Show(child, depth + 1, sb);
+        }
+    }
+}

@@ -1,0 +1,38 @@
+// The host program: loads the game's first scene and runs the player loop, taking typed commands.
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int frameLimit = 3600;
+            string dataPath = Path.Combine(AppContext.BaseDirectory, "persistent");
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--frames") frameLimit = int.Parse(args[i + 1]);
+                else if (args[i] == "--data") dataPath = args[i + 1];
+            }
+            Console.WriteLine(Host.Help);
+            Host.Start(dataPath);
+            string line;
+            while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                try
+                {
+                    string output = Host.Execute(line);
+                    if (output.Length > 0) Console.Write(output.EndsWith("\n") ? output : output + "\n");
+                }
+                catch (ArgumentException e)
+                {
+                    Console.WriteLine(e.Message);
+                }
+            }
+            for (int frame = 0; frame < frameLimit && !Engine.QuitRequested; frame++) Engine.Frame();
+            return 0;
+        }
+    }
+}

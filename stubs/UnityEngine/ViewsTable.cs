@@ -1,0 +1,278 @@
+// The views table (Assets/views.json): the plainest working form of the game's scenes, prefabs and
+// settings assets, which Unity would load from its own files. Each entry names the classes on an
+// object and only the serialized values the code needs; the serialized engine-object fields it
+// leaves empty get blank placeholder objects, and serialized strings, arrays, lists and serializable
+// classes start empty, as Unity's deserializer leaves them. See the README for the format.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static class ViewsTable
+    {
+        public const string FileName = "views.json";
+
+        static readonly List<string> sceneNames = new List<string>();
+        static readonly Dictionary<string, JsonElement> scenes = new Dictionary<string, JsonElement>();
+        static readonly Dictionary<string, JsonElement> prefabs = new Dictionary<string, JsonElement>();
+
+        sealed class PendingFields
+        {
+            internal object target;
+            internal JsonElement fields;
+            internal GameObject root;
+            internal GameObject owner;
+        }
+
+        public static void Load(string path)
+        {
+            sceneNames.Clear(); scenes.Clear(); prefabs.Clear();
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+            {
+                JsonElement root = doc.RootElement.Clone();
+                JsonElement list;
+                if (root.TryGetProperty("scenes", out list))
+                    foreach (JsonElement s in list.EnumerateArray())
+                    {
+                        string name = s.GetProperty("name").GetString();
+                        sceneNames.Add(name);
+                        scenes[name] = s;
+                    }
+                if (root.TryGetProperty("prefabs", out list))
+                    foreach (JsonProperty p in list.EnumerateObject()) prefabs[p.Name] = p.Value;
+            }
+        }
+
+        public static int SceneCount { get { return sceneNames.Count; } }
+        public static bool HasScene(string name) { return scenes.ContainsKey(name); }
+        public static int SceneIndex(string name) { return sceneNames.IndexOf(name); }
+        public static string SceneAt(int index) { return index >= 0 && index < sceneNames.Count ? sceneNames[index] : null; }
+        public static bool HasPrefab(string path) { return prefabs.ContainsKey(path); }
+
+        internal static List<GameObject> BuildScene(string name, Scene scene)
+        {
+            var built = new List<GameObject>();
+            JsonElement roots;
+            if (!scenes[name].TryGetProperty("roots", out roots)) return built;
+            foreach (JsonElement spec in roots.EnumerateArray())
+            {
+                var pending = new List<PendingFields>();
+                GameObject go = BuildObject(spec, null, null, pending);
+                go.sceneOf = scene;
+                Finish(pending);
+                built.Add(go);
+            }
+            return built;
+        }
+
+        /// <summary>Builds a prefab (an inactive template that nothing wakes) or a settings asset.</summary>
+        internal static Object BuildAsset(string path)
+        {
+            JsonElement spec = prefabs[path];
+            var pending = new List<PendingFields>();
+            JsonElement assetType;
+            if (spec.TryGetProperty("asset", out assetType))
+            {
+                Object asset = (Object)Activator.CreateInstance(RequireType(assetType.GetString()), true);
+                asset.name = Path.GetFileName(path);
+                JsonElement fields;
+                pending.Add(new PendingFields { target = asset, fields = spec.TryGetProperty("fields", out fields) ? fields : default(JsonElement) });
+                Finish(pending);
+                return asset;
+            }
+            GameObject go = BuildObject(spec, null, Path.GetFileName(path), pending);
+            go.isAsset = true;
+            Engine.UnregisterRoot(go);
+            Finish(pending);
+            return go;
+        }
+
+        static Type RequireType(string name)
+        {
+            Type t = Engine.FindType(name);
+            if (t == null) throw new InvalidOperationException("views table: no class " + name + " in the build");
+            return t;
+        }
+
+        static GameObject BuildObject(JsonElement spec, Transform parent, string defaultName, List<PendingFields> pending)
+        {
+            JsonElement v;
+            string name = spec.TryGetProperty("name", out v) ? v.GetString() : defaultName ?? "GameObject";
+            bool rect = spec.TryGetProperty("rect", out v) && v.GetBoolean();
+            var go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            if (spec.TryGetProperty("active", out v)) go.activeSelfFlag = v.GetBoolean();
+            if (spec.TryGetProperty("tag", out v)) go.tag = v.GetString();
+            if (spec.TryGetProperty("layer", out v)) go.layer = v.GetInt32();
+            GameObject root = parent == null ? go : parent.root.gameObject;
+            if (spec.TryGetProperty("components", out v))
+            {
+                foreach (JsonElement c in v.EnumerateArray())
+                {
+                    string typeName = c.ValueKind == JsonValueKind.String ? c.GetString() : c.GetProperty("type").GetString();
+                    Type type = Engine.FindType(typeName);
+                    if (type == null)
+                    {
+                        Debug.LogWarning("views table: class " + typeName + " on " + name + " is not in the build");
+                        continue;
+                    }
+                    Component comp = typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponentInternal(type);
+                    JsonElement fields;
+                    pending.Add(new PendingFields { target = comp, root = root, owner = go, fields = c.ValueKind == JsonValueKind.Object && c.TryGetProperty("fields", out fields) ? fields : default(JsonElement) });
+                }
+            }
+            if (spec.TryGetProperty("children", out v))
+                foreach (JsonElement child in v.EnumerateArray()) BuildObject(child, go.transform, null, pending);
+            return go;
+        }
+
+        static void Finish(List<PendingFields> pending)
+        {
+            for (int i = 0; i < pending.Count; i++)
+            {
+                PendingFields p = pending[i];
+                if (p.fields.ValueKind == JsonValueKind.Object)
+                    foreach (JsonProperty f in p.fields.EnumerateObject()) SetMember(p.target, f.Name, f.Value, p.root, p.owner, pending);
+            }
+            foreach (PendingFields p in pending) FillDefaults(p.target, p.owner, 0);
+        }
+
+        static void SetMember(object target, string member, JsonElement value, GameObject root, GameObject owner, List<PendingFields> pending)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                FieldInfo f = t.GetField(member, flags);
+                if (f != null) { f.SetValue(target, Convert(value, f.FieldType, member, root, owner, pending)); return; }
+                PropertyInfo p = t.GetProperty(member, flags);
+                if (p != null && p.CanWrite) { p.SetValue(target, Convert(value, p.PropertyType, member, root, owner, pending)); return; }
+            }
+            throw new InvalidOperationException("views table: " + target.GetType().Name + " has no member " + member);
+        }
+
+        static object Convert(JsonElement v, Type type, string name, GameObject root, GameObject owner, List<PendingFields> pending)
+        {
+            if (v.ValueKind == JsonValueKind.Null) return null;
+            if (type == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
+            if (type == typeof(bool)) return v.GetBoolean();
+            if (type.IsEnum) return v.ValueKind == JsonValueKind.Number ? Enum.ToObject(type, v.GetInt32()) : Enum.Parse(type, v.GetString());
+            if (type.IsPrimitive || type == typeof(decimal)) return System.Convert.ChangeType(v.GetDouble(), type, CultureInfo.InvariantCulture);
+            if (type == typeof(Vector2)) return new Vector2(Num(v, 0), Num(v, 1));
+            if (type == typeof(Vector3)) return new Vector3(Num(v, 0), Num(v, 1), Num(v, 2));
+            if (type == typeof(Color)) return new Color(Num(v, 0), Num(v, 1), Num(v, 2), v.GetArrayLength() > 3 ? Num(v, 3) : 1f);
+            Type element = ElementType(type);
+            if (element != null)
+            {
+                IList items;
+                if (v.ValueKind == JsonValueKind.Number)
+                {
+                    items = Enumerable.Range(0, v.GetInt32()).Select(i => DefaultFor(element, name + i, owner, 0)).ToList();
+                }
+                else
+                {
+                    int i = 0;
+                    items = v.EnumerateArray().Select(e => Convert(e, element, name + i++, root, owner, pending)).ToList();
+                }
+                return MakeCollection(type, element, items);
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                if (v.ValueKind == JsonValueKind.String)
+                {
+                    Transform found = v.GetString() == "" ? root.transform : root.transform.Find(v.GetString());
+                    if (found == null) throw new InvalidOperationException("views table: no object " + v.GetString() + " under " + root.name);
+                    return type == typeof(GameObject) ? (object)found.gameObject : found.GetComponent(type);
+                }
+                GameObject child = BuildObject(v, owner.transform, name, pending);
+                return type == typeof(GameObject) ? (object)child : child.GetComponent(type);
+            }
+            object instance = Activator.CreateInstance(type, true);
+            foreach (JsonProperty f in v.EnumerateObject()) SetMember(instance, f.Name, f.Value, root, owner, pending);
+            return instance;
+        }
+
+        static float Num(JsonElement v, int i) { return v[i].GetSingle(); }
+
+        internal static Type ElementType(Type type)
+        {
+            if (type.IsArray) return type.GetElementType();
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return type.GetGenericArguments()[0];
+            return null;
+        }
+
+        internal static object MakeCollection(Type type, Type element, IList items)
+        {
+            if (type.IsArray)
+            {
+                Array a = Array.CreateInstance(element, items.Count);
+                for (int i = 0; i < items.Count; i++) a.SetValue(items[i], i);
+                return a;
+            }
+            var list = (IList)Activator.CreateInstance(type);
+            foreach (object o in items) list.Add(o);
+            return list;
+        }
+
+        /// <summary>Gives each serialized field that is still empty what Unity's deserializer would.</summary>
+        static void FillDefaults(object target, GameObject owner, int depth)
+        {
+            if (depth > 4) return;
+            foreach (FieldInfo f in SerializedState.SerializedFields(target.GetType()))
+            {
+                object current = f.GetValue(target);
+                var asObject = current as Object;
+                if (current != null && (asObject == null || !ReferenceEquals(asObject, null))) 
+                {
+                    if (!(current is Object) && !(current is string) && !f.FieldType.IsValueType && ElementType(f.FieldType) == null)
+                        FillDefaults(current, owner, depth + 1);
+                    continue;
+                }
+                object value = DefaultFor(f.FieldType, f.Name, owner, depth);
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+
+        static object DefaultFor(Type type, string name, GameObject owner, int depth)
+        {
+            if (type == typeof(string)) return "";
+            Type element = ElementType(type);
+            if (element != null) return MakeCollection(type, element, new List<object>());
+            if (typeof(Object).IsAssignableFrom(type)) return SerializedState.IsEngineType(type) ? Placeholder(type, name, owner) : null;
+            if (type.IsValueType) return Activator.CreateInstance(type);
+            if (SerializedState.IsSerializableClass(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            {
+                object instance = Activator.CreateInstance(type, true);
+                FillDefaults(instance, owner, depth + 1);
+                return instance;
+            }
+            return null;
+        }
+
+        /// <summary>A blank engine object: a child object (with the component asked for) or a blank asset.</summary>
+        public static Object Placeholder(Type type, string name, GameObject parent)
+        {
+            if (type.IsAbstract) return null;
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                if (parent == null) return null;
+                bool rect = typeof(RectTransform).IsAssignableFrom(type) || (type.Namespace ?? "").StartsWith("UnityEngine.UI");
+                var go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+                go.transform.SetParent(parent.transform, false);
+                if (type == typeof(GameObject)) return go;
+                if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
+                return go.AddComponentInternal(type);
+            }
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+            var asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+    }
+}
