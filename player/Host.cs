@@ -142,8 +142,14 @@ namespace Player
         {
             InputField field = Find(path).GetComponent<InputField>();
             if (field == null) return "no input field at " + path;
-            field.text = text;
-            field.onEndEdit.Invoke(text);
+            string typed = "";
+            foreach (char c in text)
+            {
+                char added = field.onValidateInput == null ? c : field.onValidateInput(typed, typed.Length, c);
+                if (added != '\0') typed += added;
+            }
+            field.text = typed;
+            field.onEndEdit.Invoke(typed);
             return "";
         }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GalvavexAssets.LeanTween.Core;
 using System.Collections;
 using UnityEngine.UI;
 

@@ -1,8 +1,6 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
-using iCloudSDKPlus;
 using KFF;
-using Leanplum;
 using Multiplayer;
 using PerfectRandom;
 using ProtoBuf;
@@ -14,7 +12,6 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 using UnityEngine.Analytics;
-using komorikiri.SpriteAnimationListPlayer;
 
 
 

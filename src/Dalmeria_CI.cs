@@ -225,23 +225,6 @@ public enum ICMPMessageType
 }
 
 /// <summary>
-/// Every callback receives the controller, so one observer can tell apart several packs it is
-/// watching.
-/// </summary>
-public interface ICardPackageObserver
-{
-    void OnCardPackageIdle(CardPackController cardPack);
-    void DidLoadCardPackageData(CardPackController cardPack);
-    void DidChangeTheAmountOfActivedStars(CardPackController cardPack);
-    void DidChangeTheAmountOfTaps(CardPackController cardPack);
-    void WillRevealCardPackage(CardPackController cardPack);
-    void RevealCardPackage(CardPackController cardPack);
-    void DidRevealCardPackage(CardPackController cardPack);
-    void DidRevealExtraInformation(CardPackController cardPack, bool beginShowRecruitDisplay);
-    void DidRevealCardPackageImmediately(CardPackController cardPack);
-}
-
-/// <summary>
 /// Load and LoadLocalJson return IEnumerator, so nothing runs until the caller iterates them, for
 /// example as a Unity coroutine.
 /// </summary>

@@ -1,4 +1,3 @@
-using SmartLocalization;
 using System;
 using System.Collections.Generic;
 

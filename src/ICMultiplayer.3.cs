@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using JsonFx;
 using MiniJSON;
-using LeanplumSDK;
 using DG.Tweening;
 
 public partial class ICMultiplayer : Singleton<ICMultiplayer>

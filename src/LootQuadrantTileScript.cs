@@ -3,8 +3,6 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using FSM;
-using Spine;
-using Spine.Unity;
 using System.Linq;
 
 /// <summary>

@@ -1,8 +1,5 @@
 using Common;
 using EnhancedUI.EnhancedScroller;
-using HedgehogTeam.EasyTouch;
-using Leanplum;
-using Prime31;
 using System;
 using System.Collections;
 using System.Collections.Generic;

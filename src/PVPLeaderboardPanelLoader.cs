@@ -1,6 +1,4 @@
 using UnityEngine;
-using Hydra.HydraCommon.DataObjects;
-using Hydra.HydraCommon.PropertyClasses;
 
 
 /// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Hydra.HydraCommon.DataObjects;
-using Hydra.HydraCommon.Utils;
 
 
 public class PVPLeaderboardRewardPanelLoader: Singleton<PVPLeaderboardRewardPanelLoader>

@@ -45,6 +45,24 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// For one object that serves every scene: the first is kept across scene loads (when it is a
+	/// root), and a later copy, such as one from a reloaded scene, destroys itself and returns false.
+	/// </summary>
+	protected bool KeepOnlyFirst()
+	{
+		if (Instance != this)
+		{
+			Destroy(gameObject);
+			return false;
+		}
+		if (transform.parent == null)
+		{
+			DontDestroyOnLoad(gameObject);
+		}
+		return true;
+	}
+
 	protected virtual void OnDestroy()
 	{
 		if (instance == this)

@@ -1,5 +1,4 @@
 using System;
-using PowerTools;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -78,7 +78,7 @@ public class UserSuspensionManager : Singleton<UserSuspensionManager>
   {        
     if(Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.PlayerDataLoaded &&
        Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.UserBanned &&
-       (int)Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.UserBanStatus == (int)WPPlayerData.BanStatus.PermaBan)          
+       (int)Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.UserBanType == (int)WPPlayerData.BanStatus.PermaBan)          
     {
       if(TFUtils.ServerTimeUtc <= Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.UserBannedUntil)
       {

@@ -1,8 +1,6 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
-using Leanplum;
 using ScriptableData;
-using SimpleJSON;
 using System;
 using System.IO;
 using System.Linq;

@@ -3,7 +3,6 @@ using Facebook.Unity;
 using JsonFx.Json;
 using IXRIRIO;
 using IXRIRIO.App.Deeplink;
-using Leanplum;
 using Stores;
 using System;
 using System.Collections;

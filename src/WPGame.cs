@@ -6,7 +6,6 @@ using DbLoader;
 using DG.Tweening;
 using Ionic.Zlib;
 using LitJson;
-using RSG;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -456,7 +456,7 @@ public class WPPlayerData
         }
         else
         {
-            banParams.UserBannedUntil = TFUtils.ServerTimestamp(lDateTimestamp);
+            banParams.UserBannedUntil = TFUtils.ServerTimestamp(lDateTimestamp * 1000L);
             banParams.UserBanType = BanStatus.Suspension;
         }
         banParams.UserBanReason = sReason;

@@ -140,11 +140,13 @@ namespace UnityEngine
                 return ViewsTable.MakeCollection(type, element, items);
             }
             if (!SerializedState.IsSerializableClass(type)) return value;
-            object copy = RuntimeHelpers.GetUninitializedObject(type);
+            bool constructible = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            object copy = constructible ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
             map[value] = copy;
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    f.SetValue(copy, CopyValue(f.GetValue(value), map));
+                    if ((f.Attributes & FieldAttributes.NotSerialized) == 0)
+                        f.SetValue(copy, CopyValue(f.GetValue(value), map));
             return copy;
         }
     }

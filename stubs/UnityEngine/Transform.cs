@@ -150,5 +150,20 @@ namespace UnityEngine
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
         public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
+
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            int axis = edge == Edge.Left || edge == Edge.Right ? 0 : 1;
+            bool far = edge == Edge.Right || edge == Edge.Top;
+            Vector2 min = anchorMin, max = anchorMax, delta = sizeDelta;
+            min[axis] = max[axis] = far ? 1f : 0f;
+            delta[axis] = size;
+            anchorMin = min; anchorMax = max; sizeDelta = delta;
+            var p = parent as RectTransform;
+            Rect r = p == null ? new Rect(0f, 0f, 0f, 0f) : p.rect;
+            Vector3 at = localPosition;
+            at[axis] = far ? r.max[axis] - inset - size * (1f - pivot[axis]) : r.min[axis] + inset + size * pivot[axis];
+            localPosition = at;
+        }
     }
 }

@@ -55,6 +55,7 @@ namespace UnityEngine
         public static int SceneIndex(string name) { return sceneNames.IndexOf(name); }
         public static string SceneAt(int index) { return index >= 0 && index < sceneNames.Count ? sceneNames[index] : null; }
         public static bool HasPrefab(string path) { return prefabs.ContainsKey(path); }
+        internal static IEnumerable<string> PrefabNames { get { return prefabs.Keys.ToList(); } }
 
         internal static List<GameObject> BuildScene(string name, Scene scene)
         {

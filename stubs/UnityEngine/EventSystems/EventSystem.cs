@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.EventSystems: the handler interfaces and event data that the host's
-// click and drag reach (there is no touch hardware; the host sends the pointer events).
+// click and drag reach (there is no touch hardware; the host sends the pointer events), and the base of
+// the UI components with the messages they override.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -55,14 +56,24 @@ namespace UnityEngine.EventSystems
         public List<GameObject> hovered { get; } = new List<GameObject>();
     }
 
-    public class UIBehaviour : MonoBehaviour
+    public abstract class UIBehaviour : MonoBehaviour
     {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
     }
+
+    public abstract class BaseRaycaster : UIBehaviour { }
 
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
+
+        protected override void OnEnable() { current = this; }
+        protected override void OnDisable() { if (current == this) current = null; }
         public GameObject currentSelectedGameObject { get; private set; }
         public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
         public bool IsPointerOverGameObject() { return false; }

@@ -12,7 +12,7 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        internal readonly List<Delegate> listeners = new List<Delegate>();
+        [NonSerialized] internal readonly List<Delegate> listeners = new List<Delegate>();
 
         public void RemoveAllListeners() { listeners.Clear(); }
         public int GetPersistentEventCount() { return 0; }
