@@ -31,6 +31,14 @@ public static class UIPrefabs
 	}
 
 	/// <summary>
+	/// The prefab itself; null when there is none.
+	/// </summary>
+	public static GameObject GetPrefab(string shortName)
+	{
+		return GetPrefab<GameObject>(shortName);
+	}
+
+	/// <summary>
 	/// The component of type T on the prefab's root object; null when there is none.
 	/// </summary>
 	public static T GetPrefabComponent<T>(string shortName) where T : Component

@@ -1,0 +1,42 @@
+// Job DATA1: the data tables load from their files in Assets through LoadingManager, and the
+// managers' lookup rules give the right rows.
+using System.Collections.Generic;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DataTableTests
+    {
+        [Fact]
+        public void LoadingManagerLoadsTheTablesAndEachDifficultyKeepsItsRow()
+        {
+            using (var run = new GameRun())
+            {
+                LoadingManager loading = Singleton<LoadingManager>.Instance;
+                run.RunUntil(() => loading.totalLoadProgress > 0 && !loading.isBusy);
+                Assert.Equal(loading.totalLoadProgress, loading.currentLoadProgress);
+
+                Assert.Equal("10", GemModSpawnDataManager.Instance.GetDataWithDifficulty("Q_NXT_003", 0).InitialGemModPerc);
+                Assert.Equal("15", GemModSpawnDataManager.Instance.GetDataWithDifficulty("Q_NXT_003", 1).InitialGemModPerc);
+                Assert.Equal(3, GemModSpawnDataManager.Instance.GetDataWithDifficulty("Q_NXT_003", 2).GemModStrength);
+                Assert.Null(GemModSpawnDataManager.Instance.GetDataWithDifficulty("Q_NXT_003", 3));
+
+                loading.UnloadAll();
+                Assert.Null(GemModSpawnDataManager.Instance.GetDataWithDifficulty("Q_NXT_003", 0));
+            }
+        }
+
+        [Fact]
+        public void AMissingStrengthReadsAsMinusOneAndOtherMissingColumnsAsNull()
+        {
+            var row = new GemModSpawnData();
+            row.Populate(new Dictionary<string, object> { { "QuestID", "Q1" }, { "b1", "5" } });
+            Assert.Equal("Q1", row.ID);
+            Assert.Equal(-1, row.GemModStrength);
+            Assert.Null(row.ColorToMod);
+
+            row.Populate(new Dictionary<string, object> { { "QuestID", "Q1" }, { "d3", 0L } });
+            Assert.Equal(0, row.GemModStrength);
+        }
+    }
+}
