@@ -4,23 +4,43 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using GameServer;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace Player
+namespace GameHost
 {
     public static class Host
     {
         public const string Help =
             "frames N | click PATH | drag FROM TO | type PATH TEXT | show | quit   (a path is Root/Child/..., quote it if it has spaces)";
 
-        /// <summary>Points the engine at the shipped assets and a data folder and loads the first scene.</summary>
-        public static void Start(string dataPath, string assetsPath = null)
+        /// <summary>The game server's stand-in that this run's client talks to.</summary>
+        public static LocalGameServer Server { get; private set; }
+
+        /// <summary>
+        /// Starts the game server's stand-in on the port given (0: a free one) and points the client at
+        /// it, points the engine at the shipped assets and a data folder, and loads the first scene.
+        /// </summary>
+        public static void Start(string dataPath, string assetsPath = null, int serverPort = 0)
         {
+            Stop();
+            assetsPath = assetsPath ?? Path.Combine(AppContext.BaseDirectory, "Assets");
+            Directory.CreateDirectory(dataPath);
+            Server = new LocalGameServer(assetsPath, Path.Combine(dataPath, "server-players.json"));
+            Server.Start(serverPort);
+            Environment.SetEnvironmentVariable(SQSettings.SERVER_URL_VARIABLE, Server.BaseUrl);
             Engine.Reset();
-            Engine.Configure(assetsPath ?? Path.Combine(AppContext.BaseDirectory, "Assets"), dataPath);
+            Engine.Configure(assetsPath, dataPath);
             Engine.LoadFirstScene();
+        }
+
+        /// <summary>Stops the game server's stand-in.</summary>
+        public static void Stop()
+        {
+            if (Server != null) Server.Dispose();
+            Server = null;
         }
 
         /// <summary>Runs one typed command; returns what it prints.</summary>

@@ -1,9 +1,10 @@
 // The host program: loads the game's first scene and runs the player loop, taking typed commands.
 using System;
 using System.IO;
+using System.Text.Json;
 using UnityEngine;
 
-namespace Player
+namespace GameHost
 {
     public static class Program
     {
@@ -17,7 +18,7 @@ namespace Player
                 else if (args[i] == "--data") dataPath = args[i + 1];
             }
             Console.WriteLine(Host.Help);
-            Host.Start(dataPath);
+            Host.Start(dataPath, null, SettingsPort());
             string line;
             while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
             {
@@ -32,7 +33,16 @@ namespace Player
                 }
             }
             for (int frame = 0; frame < frameLimit && !Engine.QuitRequested; frame++) Engine.Frame();
+            Host.Stop();
             return 0;
+        }
+
+        /// <summary>The port of the server address in the shipped settings (StreamingAssets/server_settings.json).</summary>
+        static int SettingsPort()
+        {
+            string settings = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "StreamingAssets", "server_settings.json"));
+            using (JsonDocument doc = JsonDocument.Parse(settings))
+                return new Uri(doc.RootElement.GetProperty("server_url").GetString()).Port;
         }
     }
 }

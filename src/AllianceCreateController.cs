@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using JsonFx.Json;
-using Multiplayer = TeamFortress.Multiplayer;
 
 /// <summary>
 /// Form for creating an alliance. Checks run on the client before the create request is sent, and

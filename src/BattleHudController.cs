@@ -3102,7 +3102,7 @@ public class BattleHudController : Singleton<BattleHudController>
 							if (!wonLastQuest)
 							{
 								TFServerOp getPVEProgressOp = Multiplayer.Multiplayer.GetPVEProgress(Singleton<SessionManager>.Instance.theSession);
-								Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GET_PVE_PROGRESS, null, op);
+								Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GET_PVE_PROGRESS, null, getPVEProgressOp);
 								getPVEProgressOp.Execute();
 							}
 						}

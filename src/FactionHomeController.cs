@@ -261,7 +261,7 @@ public class FactionHomeController : UIScreen
             newHeadline = " ";
         }
 
-        TFServerOp op = Multiplayer.SetAllianceHeadline(SessionManager.Instance.theSession, AllianceManager.Instance.PlayerAlliance.ID, newHeadline);
+        TFServerOp op = Multiplayer.Multiplayer.SetAllianceHeadline(SessionManager.Instance.theSession, AllianceManager.Instance.PlayerAlliance.ID, newHeadline);
         // The block is set up before the operation executes. The UI then waits for the alliance
         // data update carrying the new headline.
         ICMultiplayer.Instance.BlockTillMessage(ICMPMessageType.UPDATE_ALLIANCE_DATA, null, op);

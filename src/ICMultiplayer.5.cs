@@ -771,10 +771,14 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
  
 	/// <summary>
-	/// These events are declared here for other parts of ICMultiplayer to raise, and none of the
-	/// handlers in this file raises them.
+	/// These events are declared here for other parts of ICMultiplayer to raise (the alliance
+	/// handlers raise onProcessPlayerAlliance through bca); none of the handlers in this file raises them.
 	/// </summary>
-	public event Action<ICMultiplayer.AllianceProcessResult> onProcessPlayerAlliance;
+	public event Action<ICMultiplayer.AllianceProcessResult> onProcessPlayerAlliance
+	{
+		add { bca += value; }
+		remove { bca -= value; }
+	}
 	public event Action onProcessUpdateAllianceData;
 	public event Action<AllianceUserData, int> onProcessSetMemberRank;
 }

@@ -14,10 +14,10 @@ namespace Game.Tests
 
         public GameRun(string assetsPath = null)
         {
-            Player.Host.Start(DataPath, assetsPath);
+            GameHost.Host.Start(DataPath, assetsPath);
         }
 
-        public string Do(string command) { return Player.Host.Execute(command); }
+        public string Do(string command) { return GameHost.Host.Execute(command); }
 
         /// <summary>Runs frames until the condition holds, failing after the limit.</summary>
         public void RunUntil(Func<bool> condition, int limit = 600)
@@ -28,6 +28,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            GameHost.Host.Stop();
             Engine.Reset();
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }

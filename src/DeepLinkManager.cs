@@ -1,0 +1,221 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Takes the player to a place in the front end: the place a battle returns to (a PvE league's
+/// map, the PvP hub), a menu asked for from outside the front end, or the target of a deep link
+/// ("whiplash://" and an action, such as "dat.Action.alliance" or "loot/event"). The jump runs once
+/// the front end's menus are up, over a dark panel if asked, and JumpActive is set while it runs.
+/// A link that comes from outside the game while the front end is not up is kept
+/// (CachedTargetURI) and followed when it is.
+/// </summary>
+public class DeepLinkManager : Singleton<DeepLinkManager>
+{
+	private enum Target
+	{
+		None,
+		PvELeague,
+		Menu
+	}
+
+	/// <summary>
+	/// How long a jump waits for the front end's menus before it gives up, in seconds.
+	/// </summary>
+	private const float MENU_WAIT_SECONDS = 30f;
+
+	private const string ACTION_PREFIX = "dat.action.";
+
+	/// <summary>
+	/// A deep link waiting for the front end; null when none is.
+	/// </summary>
+	public static Uri CachedTargetURI { get; private set; }
+
+	/// <summary>
+	/// Set while a jump is running.
+	/// </summary>
+	public bool JumpActive { get; private set; }
+
+	/// <summary>
+	/// Set by a jump into the faction home that should not start the heal request tutorial; the
+	/// faction home clears it.
+	/// </summary>
+	public bool mShouldSkipFactionHealTutorial;
+
+	private Target m_Target = Target.None;
+	private MenuType m_TargetMenu = MenuType.None;
+	private LeagueData m_TargetLeague;
+
+	protected override void Awake()
+	{
+		base.Awake();
+		KeepOnlyFirst();
+	}
+
+	private void Update()
+	{
+		// A kept link is followed once the front end's menus are up and no jump is running.
+		if (CachedTargetURI != null && !JumpActive && IsFrontEndUp())
+		{
+			Uri uri = CachedTargetURI;
+			CachedTargetURI = null;
+			HandleOnDeepLinkRequested(uri);
+		}
+	}
+
+	/// <summary>
+	/// The next jump goes to the map of this PvE league (the map shows the quest the player last
+	/// played, questID after a battle).
+	/// </summary>
+	public void JumpToPvELeague(LeagueData league, string questID)
+	{
+		m_Target = Target.PvELeague;
+		m_TargetLeague = league;
+	}
+
+	/// <summary>
+	/// The next jump goes to the PvP hub.
+	/// </summary>
+	public void JumpToPvPTournament()
+	{
+		SetMenuTarget(MenuType.PVPHub);
+	}
+
+	/// <summary>
+	/// Starts the jump to the place set last (the home screen when none is), over a dark panel
+	/// unless useDarkPanel is false. The dark panel is taken down when the jump ends.
+	/// </summary>
+	public void StartDeepLinkJump(bool useDarkPanel = true)
+	{
+		JumpActive = true;
+		if (useDarkPanel)
+		{
+			Singleton<ICWaitIndicator>.Instance.ShowDarkPanelWithoutInputlock();
+		}
+		StartCoroutine(JumpRoutine());
+	}
+
+	/// <summary>
+	/// Goes to a menu from where the bottom menu is not up: with loadFrontEnd the front end is
+	/// loaded first when it is not the scene.
+	/// </summary>
+	public void StartMenuTransition(MenuType menu, bool loadFrontEnd)
+	{
+		SetMenuTarget(menu);
+		SceneFlowManager sceneFlow = LORNETIASingleton<SceneFlowManager>.Instance;
+		if (loadFrontEnd && !sceneFlow.InFrontEnd())
+		{
+			sceneFlow.LoadFrontEndScene();
+		}
+		StartDeepLinkJump();
+	}
+
+	/// <summary>
+	/// Follows a deep link. Its action (the host, after "dat.Action.") is "alliance", "loot" or
+	/// "grabbag" (the loot menu), or the name of a menu (MenuType). While the front end is not up,
+	/// a link from outside the game is kept for later and one from the game's own screens
+	/// (fromGame) is dropped.
+	/// </summary>
+	public void HandleOnDeepLinkRequested(Uri uri, bool fromGame = false)
+	{
+		if (uri == null)
+		{
+			return;
+		}
+
+		MenuType menu = GetLinkMenu(uri);
+		if (menu == MenuType.None)
+		{
+			Debug.LogWarning("DeepLinkManager: no place for link " + uri);
+			return;
+		}
+
+		if (JumpActive || !IsFrontEndUp())
+		{
+			if (!fromGame)
+			{
+				CachedTargetURI = uri;
+			}
+			return;
+		}
+
+		SetMenuTarget(menu);
+		StartDeepLinkJump(false);
+	}
+
+	private void SetMenuTarget(MenuType menu)
+	{
+		m_Target = Target.Menu;
+		m_TargetMenu = menu;
+		m_TargetLeague = null;
+	}
+
+	private static bool IsFrontEndUp()
+	{
+		return LORNETIASingleton<SceneFlowManager>.Instance.InFrontEnd() && Singleton<BottomMenuController>.HasInstance;
+	}
+
+	private static MenuType GetLinkMenu(Uri uri)
+	{
+		string action = uri.Host.ToLowerInvariant();
+		if (action.StartsWith(ACTION_PREFIX))
+		{
+			action = action.Substring(ACTION_PREFIX.Length);
+		}
+
+		switch (action)
+		{
+			case "alliance":
+				return MenuType.Alliance;
+			case "loot":
+			case "grabbag":
+				return MenuType.Gacha;
+		}
+
+		MenuType menu;
+		if (Enum.TryParse<MenuType>(action, true, out menu))
+		{
+			return menu;
+		}
+		return MenuType.None;
+	}
+
+	private IEnumerator JumpRoutine()
+	{
+		float waited = 0f;
+		while (!IsFrontEndUp() && waited < MENU_WAIT_SECONDS)
+		{
+			waited += Time.deltaTime;
+			yield return null;
+		}
+
+		if (IsFrontEndUp())
+		{
+			BottomMenuController bottomMenu = Singleton<BottomMenuController>.Instance;
+			switch (m_Target)
+			{
+				case Target.PvELeague:
+					if (m_TargetLeague != null)
+					{
+						UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
+						info.Add("League", m_TargetLeague);
+						bottomMenu.OnClickButtonScreenInfo(MenuType.PVECylinderMap, info, null);
+					}
+					break;
+				case Target.Menu:
+					bottomMenu.OnClickButton(m_TargetMenu);
+					break;
+			}
+		}
+		else
+		{
+			Debug.LogWarning("DeepLinkManager: the front end's menus did not come up; the jump is dropped");
+		}
+
+		m_Target = Target.None;
+		m_TargetMenu = MenuType.None;
+		m_TargetLeague = null;
+		Singleton<ICWaitIndicator>.Instance.HideDarkPanelWithoutInputlock(true);
+		JumpActive = false;
+	}
+}

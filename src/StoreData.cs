@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// One store package: what the player gives (CurrencyCountFrom of CurrencyConvertFrom, or real
+/// money through ProductID) and what they get for it (CurrencyCountTo of CurrencyConvertTo).
+/// </summary>
+public class StoreData : ILoadableData
+{
+	public string ID { get; private set; }
+
+	/// <summary>
+	/// Localization key of the package name.
+	/// </summary>
+	public string Name { get; private set; }
+
+	/// <summary>
+	/// Localization key of the package description.
+	/// </summary>
+	public string Description { get; private set; }
+
+	/// <summary>
+	/// Localization key of the line that urges the player to buy.
+	/// </summary>
+	public string UpsellText { get; private set; }
+
+	/// <summary>
+	/// The platform store's product ID for a real-money package; empty for a currency exchange.
+	/// </summary>
+	public string ProductID { get; private set; }
+
+	public string PackageImage { get; private set; }
+
+	/// <summary>
+	/// Price in US cents of a real-money package.
+	/// </summary>
+	public int PriceInUSD { get; private set; }
+
+	/// <summary>
+	/// The currency ID paid.
+	/// </summary>
+	public string CurrencyConvertFrom { get; private set; }
+
+	/// <summary>
+	/// The currency ID received.
+	/// </summary>
+	public string CurrencyConvertTo { get; private set; }
+
+	public int CurrencyCountFrom { get; private set; }
+
+	public int CurrencyCountTo { get; private set; }
+
+	/// <summary>
+	/// How much of CurrencyConvertFrom the package costs.
+	/// </summary>
+	public int GetCostCurrencyQuantity()
+	{
+		return CurrencyCountFrom;
+	}
+
+	/// <summary>
+	/// How much of CurrencyConvertTo the package gives.
+	/// </summary>
+	public int GetBenefitCurrencyQuantity()
+	{
+		return CurrencyCountTo;
+	}
+
+	public void Populate(Dictionary<string, object> dict)
+	{
+		ID = TFUtils.LoadString(dict, "ID", string.Empty);
+		Name = TFUtils.LoadString(dict, "Name", string.Empty);
+		Description = TFUtils.LoadString(dict, "Description", string.Empty);
+		UpsellText = TFUtils.LoadString(dict, "UpsellText", string.Empty);
+		ProductID = TFUtils.LoadString(dict, "ProductID", string.Empty);
+		PackageImage = TFUtils.LoadString(dict, "PackageImage", string.Empty);
+		PriceInUSD = TFUtils.LoadInt(dict, "PriceInUSD", 0);
+		CurrencyConvertFrom = TFUtils.LoadString(dict, "CurrencyConvertFrom", string.Empty);
+		CurrencyConvertTo = TFUtils.LoadString(dict, "CurrencyConvertTo", string.Empty);
+		CurrencyCountFrom = TFUtils.LoadInt(dict, "CurrencyCountFrom", 0);
+		CurrencyCountTo = TFUtils.LoadInt(dict, "CurrencyCountTo", 0);
+	}
+}

@@ -1,0 +1,227 @@
+// Part of the plain stand-in for the game's server (not the real server): the game's operations,
+// one handler per route of the client's route table (src/Multiplayer/ICUrls.cs).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using MessageType = ICMPMessageType;
+
+namespace GameServer
+{
+    /// <summary>
+    /// Each operation is a POST whose JSON body carries its parameters. Its reply is
+    /// {"success": true, "data": [message...]} where a message is [type, errorCode, payload...]
+    /// (MessageType); an error code below 0 is a refusal. Routes the stand-in does not model yet
+    /// answer their message type with NOT_SERVED.
+    /// </summary>
+    public sealed partial class LocalGameServer
+    {
+        private const int NOT_ENOUGH_RESOURCES = -11;
+
+        private void AddOpRoutes()
+        {
+            // The save
+            Route("ic_multiplayer/set_client_data/", r =>
+            {
+                string save = r.Param("client_data");
+                if (string.IsNullOrEmpty(save))
+                    return ServerReply.Error(400, "no client_data");
+                r.Player.TakeSave(save);
+                return Reply();
+            });
+
+            // The login's fetch chain, and the merged request that answers it at once
+            Route("wp_userdata/get_all_user_currency/", r => Reply(Msg(MessageType.GET_ALL_CURRENCY, 0, Json.Counts(r.Player.Currencies).ToJsonString())));
+            Route("wp_userdata/get_user_xp/", r => Reply(Msg(MessageType.GET_XP, 0, r.Player.XP)));
+            Route("wp_userdata/get_all_user_posters/", r => Reply(Msg(MessageType.GET_ALL_POSTERS, 0, Json.Counts(r.Player.Posters).ToJsonString())));
+            Route("wp_userdata/get_all_user_tokens/", r => Reply(Msg(MessageType.GET_ALL_TOKENS, 0, Json.Counts(r.Player.Tokens).ToJsonString())));
+            Route("pve/progress/", r => Reply(Msg(MessageType.GET_PVE_PROGRESS, 0, r.Player.PveProgress.DeepClone())));
+            Route("ic_multiplayer/superstars/get/", r => Reply(Msg(MessageType.GET_ALL_WRESTLERS, 0, WrestlerData(r.Player))));
+            Route("wp_userdata/get_all_user_color_tp/", r => Reply(Msg(MessageType.GET_ALL_COLOR_TP, 0, Json.Counts(r.Player.ColorTP, "TP_Color_"))));
+            Route("offers/get_offers/", r => Reply(Msg(MessageType.GET_OFFERS, 0, r.Player.Offers.DeepClone())));
+            Route("ic_multiplayer/get_player_profile/", r => Reply(Msg(MessageType.GET_PLAYER_PROFILE, 0, Profile(r.Player))));
+            Route("wp_userdata/get_user_data/", r => Reply(Msg(MessageType.GET_USER_DATA, 0,
+                Json.Counts(r.Player.Currencies).ToJsonString(), r.Player.XP, Json.Counts(r.Player.Posters).ToJsonString(),
+                Json.Counts(r.Player.Tokens).ToJsonString(), r.Player.PveProgress.DeepClone(), WrestlerData(r.Player),
+                Json.Counts(r.Player.ColorTP, "TP_Color_"), r.Player.Offers.DeepClone())));
+            Route("wp_userdata/reset_user_from_tutorial/", r => { r.Player.ResetFromTutorial(); return Reply(Msg(MessageType.RESET_USER, 0)); });
+            Route("ic_syndicate/migrate_syndicate_to_r12/", r => Reply(Msg(MessageType.MIGRATE_ALLIANCE_DATA, 0)));
+
+            // Currencies
+            Route("wp_userdata/get_user_currency/", r => Reply(Msg(MessageType.GET_CURRENCY, 0, Pairs(r.Player.Currencies, Json.Strings(r.BodyJson, "currency_names")))));
+            Route("wp_userdata/set_user_currency/", r => ChangeCurrency(r, MessageType.SET_CURRENCY, false));
+            Route("wp_userdata/add_user_currency/", r => ChangeCurrency(r, MessageType.ADD_CURRENCY, true));
+            Route("wp_inventory/get_all_currency_regen_timers/", r => Reply(Msg(MessageType.GET_ALL_CURRENCY_REGEN_TIMERS, 0, new JsonObject())));
+            Route("wp_inventory/get_currency_regen_timers/", r => Reply(Msg(MessageType.GET_CURRENCY_REGEN_TIMERS, 0, new JsonArray())));
+
+            // Wrestlers
+            Route("wp_superstars/superstar/recruit/", Recruit);
+
+            // Daily things, notices, events, contracts
+            Route("wp_userdata/get_daily_rewards/", r => Reply(Msg(MessageType.GET_DAILY_REWARDS, 0, new JsonArray(Now()))));
+            Route("wp_userdata/get_daily_gacha_token/", r => Reply(Msg(MessageType.GET_DAILY_GACHA_TOKEN, 0, new JsonArray(DailyToken(ref r.Player.LastDailyGachaToken)))));
+            Route("wp_userdata/r21/get_daily_bag_token/", r => Reply(Msg(MessageType.GET_DAILY_BAG_TOKEN, 0, new JsonArray(DailyToken(ref r.Player.LastDailyBagToken)))));
+            Route("wp_tournament/r6/notify/get/", r => Reply(Msg(MessageType.GET_NOTIFICATIONS, 0, new JsonObject
+            {
+                ["ts"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                ["user_notifies"] = new JsonArray(),
+                ["broadcasts"] = new JsonArray(),
+            })));
+            Route("wp_tournament/r6/notify/ack/", r => Reply(Msg(MessageType.ACKNOWLEDGE_NOTIFICATION, 0)));
+            Route("wp_cashcontract/get_player_contract_info/", r => Reply(Msg(MessageType.GET_PLAYER_CASH_CONTRACT_INFO, 0, new JsonObject())));
+            Route("wp_rules_events/get_active_events/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS, 0, new JsonArray())));
+            Route("wp_rules_events/get_progress/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, new JsonObject())));
+
+            // PVP data and leaderboards: an unranked player on empty boards
+            Route("wp_tournament/r6/get_pvp/", r => Reply(Msg(MessageType.GET_PVP, 0, new JsonObject
+            {
+                ["player_name"] = r.Player.PlayerName, ["league_id"] = "", ["battles"] = 0, ["atk_wins"] = 0, ["def_wins"] = 0,
+                ["win_streak"] = 0, ["fame"] = 0, ["last_milestone_fame"] = 0, ["elo"] = 0, ["win_streak_reset_time"] = 0,
+            })));
+            Route("wp_tournament/r6/global_lb/", r => Reply(Msg(MessageType.GLOBAL_LEADERBOARD, 0, EmptyBoard())));
+            Route("wp_tournament/r6/user_lb/", r => Reply(Msg(MessageType.USER_LEADERBOARD, 0, EmptyBoard())));
+            Route("wp_tournament/r6/syndicate_lb/", r => Reply(Msg(MessageType.FACTION_LEADERBOARD, 0, EmptyBoard())));
+
+            // Routes the client calls whose game rules the stand-in does not model yet
+            NotServed(MessageType.CONVERT_CURRENCY, "wp_userdata/convert_user_currency/");
+            NotServed(MessageType.EVO_WRESTLER, "wp_superstars/superstar/evo/");
+            NotServed(MessageType.LEVEL_UP_WRESTLER, "wp_superstars/superstar/level_up/");
+            NotServed(MessageType.HEAL_WRESTLER, "wp_superstars/r9/superstar/heal/", "wp_superstars/r9/superstar/heal_max/");
+            NotServed(MessageType.HEAL_REQUEST_SENT, "wp_healtask/request_heal/");
+            NotServed(MessageType.USE_CONSUMABLE, "wp_consumables/use_consumable/");
+            NotServed(MessageType.END_MATCH, "wp_match/r21/match/end_match/");
+            NotServed(MessageType.RESURRECT, "wp_match/r21/match/resurrect/");
+            NotServed(MessageType.EXIT_FIGHT_CARD, "pve/exit_fight_card/");
+            NotServed(MessageType.REQUEST_OPPONENTS, "wp_tournament/r6/request_opponents/");
+            NotServed(MessageType.MATCH_START, "wp_tournament/r6/match_start/");
+            NotServed(MessageType.MATCH_RESULT, "wp_tournament/r6/match_result/");
+            NotServed(MessageType.MATCH_REVENGE, "wp_tournament/r6/match_revenge/");
+            NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");
+            NotServed(MessageType.CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD, "wp_rules_events/claim_milestone_reward/");
+            NotServed(MessageType.VERIFY_AND_AWARD_PURCHASE, "ic_billing/r21/verify_and_award_purchase/");
+            NotServed(MessageType.ALLIANCE_CREATED, "ic_syndicate/create_syndicate/");
+            NotServed(MessageType.GET_PLAYER_ALLIANCE, "ic_syndicate/get_player_syndicate/");
+            NotServed(MessageType.GET_OPEN_ALLIANCES, "ic_syndicate/get_open_syndicates/");
+            NotServed(MessageType.GET_OPEN_ALLIANCES_BY_NAME, "ic_syndicate/get_open_syndicates_by_name/");
+            NotServed(MessageType.GET_OTHER_ALLIANCES, "ic_syndicate/get_other_syndicates/");
+            NotServed(MessageType.JOIN_ALLIANCE, "ic_syndicate/join_syndicate/");
+            NotServed(MessageType.LEAVE_ALLIANCE, "ic_syndicate/leave_syndicate/");
+            NotServed(MessageType.APPLY_TO_ALLIANCE_SENT, "ic_syndicate/apply_to_syndicate/");
+            NotServed(MessageType.REVOKE_APPLICATION_TO_ALLIANCE_SENT, "ic_syndicate/revoke_application/");
+            NotServed(MessageType.SET_MEMBER_RANK, "ic_syndicate/promote_syndicate_member/", "ic_syndicate/demote_syndicate_member/",
+                "ic_syndicate/r12/promote_syndicate_member/", "ic_syndicate/r12/demote_syndicate_member/");
+            NotServed(MessageType.KICK_ALLIANCE_MEMBER, "ic_syndicate/kick_member/");
+            NotServed(MessageType.TRANSFER_LEADERSHIP, "ic_syndicate/transfer_leadership/");
+            NotServed(MessageType.UPDATE_ALLIANCE_DATA, "ic_syndicate/set_syndicate_description/", "ic_syndicate/set_syndicate_headline/",
+                "ic_syndicate/set_syndicate_symbol/", "ic_syndicate/set_syndicate_recruitment_status/");
+            NotServed(MessageType.SYNDICATE_SEND_MESSAGE, "ic_syndicate/send_mail/");
+        }
+
+        private void NotServed(MessageType type, params string[] paths)
+        {
+            if (paths == null)
+                return;
+            foreach (string path in paths)
+                Route(path, r => Reply(Msg(type, NOT_SERVED)));
+        }
+
+        /// <summary>One reply message: [type, errorCode, payload...].</summary>
+        public static JsonArray Msg(MessageType type, int errorCode, params JsonNode[] payload)
+        {
+            var message = new JsonArray((int)type, errorCode);
+            foreach (JsonNode node in payload)
+                message.Add(node);
+            return message;
+        }
+
+        private static ServerReply Reply(params JsonArray[] messages)
+        {
+            return ServerReply.JsonReply(200, new JsonObject { ["success"] = true, ["data"] = new JsonArray(messages.Cast<JsonNode>().ToArray()) });
+        }
+
+        private static JsonObject WrestlerData(PlayerRecord p)
+        {
+            var list = new JsonArray(p.Wrestlers.Select(w => (JsonNode)w.DeepClone()).ToArray());
+            return new JsonObject { ["wrestler_data"] = list.ToJsonString() };
+        }
+
+        private static JsonObject Profile(PlayerRecord p)
+        {
+            return new JsonObject { ["user_id"] = p.PlayerId, ["player_name"] = p.PlayerName, ["xp"] = p.XP };
+        }
+
+        private static JsonObject EmptyBoard()
+        {
+            return new JsonObject { ["lb"] = new JsonArray(), ["my_rank"] = 0 };
+        }
+
+        /// <summary>[name, amount, name, amount...] for the names asked (all when none are).</summary>
+        private static JsonArray Pairs(Dictionary<string, int> counts, List<string> names)
+        {
+            var list = new JsonArray();
+            foreach (string name in names.Count > 0 ? names : counts.Keys.ToList())
+            {
+                int amount;
+                counts.TryGetValue(name, out amount);
+                list.Add(name);
+                list.Add(amount);
+            }
+            return list;
+        }
+
+        /// <summary>Body {"currency", "amount"}: sets or adds; the reply is [name, new amount].</summary>
+        private static ServerReply ChangeCurrency(ServerRequest r, MessageType type, bool add)
+        {
+            string name = r.Param("currency");
+            if (string.IsNullOrEmpty(name))
+                return Reply(Msg(type, -34));
+            int amount = (int)Json.Long(r.BodyJson, "amount");
+            int have;
+            r.Player.Currencies.TryGetValue(name, out have);
+            int now = Math.Max(0, add ? have + amount : amount);
+            r.Player.Currencies[name] = now;
+            return Reply(Msg(type, 0, new JsonArray(name, now)));
+        }
+
+        /// <summary>
+        /// Body {"poster_id"}: spends one of the player's posters on the wrestler it shows
+        /// ("Poster_X" recruits "SS_X", unless RecruitMap says otherwise). The reply is the new
+        /// wrestler, then the poster's new count; no such poster is NOT_ENOUGH_RESOURCES.
+        /// </summary>
+        private ServerReply Recruit(ServerRequest r)
+        {
+            string posterId = r.Param("poster_id") ?? "";
+            int count;
+            if (!r.Player.Posters.TryGetValue(posterId, out count) || count <= 0)
+                return Reply(Msg(MessageType.RECRUIT_WRESTLER, NOT_ENOUGH_RESOURCES));
+            string wrestlerId;
+            if (!RecruitMap.TryGetValue(posterId, out wrestlerId))
+                wrestlerId = posterId.StartsWith("Poster_", StringComparison.Ordinal) ? "SS_" + posterId.Substring("Poster_".Length) : posterId;
+
+            r.Player.Posters[posterId] = count - 1;
+            JsonObject wrestler = r.Player.Wrestlers.FirstOrDefault(w => Json.Str(w, "ID") == wrestlerId);
+            if (wrestler == null)
+            {
+                wrestler = new JsonObject { ["ID"] = wrestlerId, ["xp"] = 0 };
+                r.Player.Wrestlers.Add(wrestler);
+            }
+            return Reply(Msg(MessageType.RECRUIT_WRESTLER, 0, wrestler.DeepClone()),
+                Msg(MessageType.GET_POSTERS, 0, new JsonArray(posterId, count - 1)));
+        }
+
+        private static long Now()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        /// <summary>A daily token: now when a day has passed since the last (and it is granted), else 0.</summary>
+        private static long DailyToken(ref long last)
+        {
+            long now = Now();
+            if (now - last < 24 * 3600)
+                return 0;
+            last = now;
+            return now;
+        }
+    }
+}
