@@ -44,6 +44,16 @@ public class AllianceData
 	public List<string> MemberIds { get; set; } = new List<string>();
 
 	/// <summary>
+	/// User IDs of players who applied to join and wait for an officer's answer.
+	/// </summary>
+	public List<string> PendingJoinUserIds { get; set; } = new List<string>();
+
+	/// <summary>
+	/// User IDs of players this alliance has invited and who have not answered yet.
+	/// </summary>
+	public List<string> InvitedUserIds { get; set; } = new List<string>();
+
+	/// <summary>
 	/// The summed power of the members.
 	/// </summary>
 	public float Power { get; set; }

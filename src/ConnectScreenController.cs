@@ -5,7 +5,6 @@ using UnityEngine.Audio;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using ICMP;
 using Facebook.Unity;
 
 public class ConnectScreenController : MonoBehaviour

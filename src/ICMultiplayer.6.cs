@@ -83,6 +83,10 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 	private Action bbw;
 	private Action<bool> bbx;
 	private Action<ICMultiplayer.AllianceProcessResult> bca;
+	private Action<AllianceUserData, string> bcd;
+	private Action<AllianceUserData> bci;
+	private Action<List<AllianceData>> bcl;
+	private Action<List<AllianceData>> bcm;
 	private Action<string> bce;
 	private Action<string, string> bcf;
 	private Action<string> bcg;

@@ -1,17 +1,11 @@
 using System;
-using System.Collections.Generic;
 
 /// <summary>
-/// The handlers' event backing fields whose types belong to the leaderboard and faction data, and
-/// the leaderboard event the leaderboard screen listens to.
+/// The leaderboard event's backing field and the event the leaderboard screen listens to.
 /// </summary>
 public partial class ICMultiplayer : Singleton<ICMultiplayer>
 {
 	private Action<ICMultiplayer.LeaderboardType, WPLeaderboard> bbo;
-	private Action<AllianceUserData, string> bcd;
-	private Action<AllianceUserData> bci;
-	private Action<List<AllianceData>> bcl;
-	private Action<List<AllianceData>> bcm;
 
 	/// <summary>
 	/// Raised with each leaderboard the server sends, after the rank changes are worked into it.

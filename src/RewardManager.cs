@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SK.Utility;
 using UnityEngine;
 
 public class RewardEntry

@@ -12,6 +12,13 @@ public enum StackCountType
   IAP_Most_Recent       = 1 << 5,
   IAP_Discount          = 1 << 6,
   IAP_Reward            = 1 << 7,
+  Stack_Roster          = 1 << 8,
+  Stack_AllianceChat    = 1 << 9,
+  Stack_AllianceHelp    = 1 << 10,
+  Stack_DailyBag        = 1 << 11,
+  Stack_DailyGacha      = 1 << 12,
+  stack_GlobalChat      = 1 << 13,
+  stack_FactionFeudChat = 1 << 14,
 }
 
 public class StackCountManager : Singleton< StackCountManager >

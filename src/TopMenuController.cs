@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using ValterenUtils;
 
 /// <summary>
 /// Controller of the top menu in the home menu.

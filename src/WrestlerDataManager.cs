@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using LORNETIA;
 using UnityEngine;
 
 public class WrestlerDataManager : DataManager<WrestlerData> {

@@ -118,6 +118,20 @@ public class WrestlerItem
 	}
 
 	/// <summary>
+	/// Where the current XP stands on the row's XP table; level 1 with nothing to gain when the
+	/// row or its table is missing.
+	/// </summary>
+	public XPLevelData GetLevelData()
+	{
+		WrestlerData form = Form;
+		if (form == null || form.XpTable == null)
+		{
+			return new XPLevelData(1, 0, 0);
+		}
+		return form.XpTable.GetLevelData(mXp);
+	}
+
+	/// <summary>
 	/// Training points gathered for this wrestler.
 	/// </summary>
 	public int SS_TP_Pool { get; set; }

@@ -1,4 +1,3 @@
-using LORNETIA;
 using System;
 using System.Collections.Generic;
 using System.IO;

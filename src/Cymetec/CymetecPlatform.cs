@@ -52,6 +52,16 @@ namespace Cymetec
 			get { return AnalyticsService.Instance != null ? AnalyticsService.Instance.DeviceToken : null; }
 		}
 
+		/// <summary>
+		/// The worker for slow platform jobs and the queue of their main-thread follow-ups.
+		/// </summary>
+		public BackgroundWork BackgroundWork { get; private set; } = new BackgroundWork();
+
+		private void Update()
+		{
+			BackgroundWork.RunMainThreadActions();
+		}
+
 		private void Awake()
 		{
 			if (instance == null)

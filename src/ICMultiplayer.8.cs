@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The alliance events the alliance handlers raise, the faction error mapping, the match-start
+/// error popup and the reader for an opponent's item lists.
+/// </summary>
+public partial class ICMultiplayer : Singleton<ICMultiplayer>
+{
+	/// <summary>
+	/// Raised with the alliance id and the applicant's user id when an officer approves an
+	/// application.
+	/// </summary>
+	public event Action<string, string> AllianceApplicationApproved;
+
+	/// <summary>
+	/// Raised after an alliance data update message has been worked in.
+	/// </summary>
+	public event Action AllianceDataUpdated;
+
+	/// <summary>
+	/// Raised with the inviter's user id and the alliance id when the player's join is accepted.
+	/// </summary>
+	public event Action<string, string> AllianceJoinAccepted;
+
+	/// <summary>
+	/// Raised with the applicant's user id when the player's alliance rejects an application.
+	/// </summary>
+	public event Action<string> AllianceJoinRejected;
+
+	/// <summary>
+	/// Raised with the new member's data when someone joins the player's alliance.
+	/// </summary>
+	public event Action<AllianceUserData> OnAllianceMemberJoined;
+
+	/// <summary>
+	/// Raised with the alliance id, the removed user's id and whether they were kicked.
+	/// </summary>
+	public event Action<string, string, bool> OnAllianceMemberRemoved;
+
+	/// <summary>
+	/// Raised with the previous owner's and the new owner's user ids.
+	/// </summary>
+	public event Action<string, string> OnLeadershipChanged;
+
+	/// <summary>
+	/// Raised with the result when the server refuses a rank change.
+	/// </summary>
+	public event Action<AllianceProcessResult> OnRankChangeAttemptFinished;
+
+	/// <summary>
+	/// Raised with the member and their previous rank after a rank change.
+	/// </summary>
+	public event Action<AllianceUserData, int> OnUserRankChanged;
+
+	/// <summary>
+	/// Raised with the member and their previous role after a role change.
+	/// </summary>
+	public event Action<AllianceUserData, string> OnUserRoleChange;
+
+	/// <summary>
+	/// Turns a faction error code into a result listeners can show. Only the "already exists"
+	/// codes (-16 Alliance already exists, -43 Alliance Name already in use) have a result of
+	/// their own; every other code reports plain Error.
+	/// </summary>
+	private AllianceProcessResult GetfactionErrorCode(int errorCode)
+	{
+		if (errorCode == -16 || errorCode == -43)
+		{
+			return AllianceProcessResult.ErrorCreateAlreadyExists;
+		}
+		return AllianceProcessResult.Error;
+	}
+
+	/// <summary>
+	/// Shows the server error popup for a match that could not start (or a team join or leave
+	/// that failed), with the translated error text. The callback runs when it is closed.
+	/// </summary>
+	private void ProcessPVPMatchStartError(int errorCode, SimplePopupController.PopupButtonCallback callback)
+	{
+		string errorMsg = string.Format(LORNETIALocalization.Get("!!SERVER_RESPONSE"), TranslateErrorCode(errorCode));
+		Singleton<SimplePopupController>.Instance.ShowServerErrorMessage(LORNETIALocalization.Get("!!WARNING_CONNECTIONERROR"), errorMsg, errorCode.ToString(), callback, null);
+	}
+
+	/// <summary>
+	/// Reads an opponent's card, badge or trainer list: each entry is an object with "ID" and
+	/// "level". A null list gives an empty array.
+	/// </summary>
+	private WPOpponentItemInfo[] ReadOpponentItemsList(List<object> items)
+	{
+		if (items == null)
+		{
+			return new WPOpponentItemInfo[0];
+		}
+		WPOpponentItemInfo[] result = new WPOpponentItemInfo[items.Count];
+		for (int i = 0; i < items.Count; i++)
+		{
+			Dictionary<string, object> item = (Dictionary<string, object>)items[i];
+			WPOpponentItemInfo info = new WPOpponentItemInfo();
+			info.ID = Convert.ToString(item["ID"]);
+			info.level = Convert.ToInt32(item["level"]);
+			result[i] = info;
+		}
+		return result;
+	}
+}

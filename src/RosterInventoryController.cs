@@ -1,0 +1,77 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// The roster screen (frontEnd_roster_default): the player's wrestlers, either browsed or picked
+/// from for a slot. The "Mode" screen info value, a MenuMode name, tells which.
+/// </summary>
+public class RosterInventoryController : UIScreen
+{
+	/// <summary>
+	/// What the roster is opened for.
+	/// </summary>
+	public enum MenuMode
+	{
+		/// <summary>
+		/// Plain browsing, when no mode is given.
+		/// </summary>
+		Roster,
+		WrestlerSelect,
+		PVP_Offensive,
+		PVP_Defensive,
+		PVP_DefenseSelect
+	}
+
+	/// <summary>
+	/// Roster orders the player's choice is saved as.
+	/// </summary>
+	public enum SortType
+	{
+		Stardom
+	}
+
+	private MenuMode mMode = MenuMode.Roster;
+
+	/// <summary>
+	/// How many wrestlers the player's collection holds.
+	/// </summary>
+	public int COLLECTION_COUNT
+	{
+		get
+		{
+			PlayerInfoScript info = Singleton<PlayerInfoScript>.Instance;
+			if (info == null || info.SaveData == null || info.SaveData.ResourcesData == null)
+			{
+				return 0;
+			}
+			return info.SaveData.ResourcesData.Wrestlers.Count;
+		}
+	}
+
+	public MenuMode GetCurrentInventoryMode()
+	{
+		return mMode;
+	}
+
+	/// <summary>
+	/// Reads the mode from the "Mode" value; a missing or unknown name opens the plain roster.
+	/// </summary>
+	public override IEnumerator PushRoutine(ScreenInfo info)
+	{
+		mMode = MenuMode.Roster;
+		string mode = info != null ? info.TryGet<string>("Mode") : null;
+		if (!string.IsNullOrEmpty(mode))
+		{
+			try
+			{
+				mMode = (MenuMode)Enum.Parse(typeof(MenuMode), mode);
+			}
+			catch (ArgumentException)
+			{
+				Debug.LogWarning("RosterInventoryController: unknown mode " + mode);
+			}
+		}
+		return base.PushRoutine(info);
+	}
+}
