@@ -1,3 +1,168 @@
+using System.Collections.Generic;
+using System.Reflection;
+
+/// <summary>
+/// One move of a side in a running match: the move card (Item), whose side owns it, and how much
+/// of its meter is charged. A move is used once its meter reaches its cost.
+/// </summary>
 public class AbilityState
 {
+	private int m_Cooldown;
+
+	public AbilityItem Item { get; private set; }
+
+	public PlayerType Owner { get; private set; }
+
+	/// <summary>
+	/// The charge in the meter, from 0 to GetMaxFillAmount().
+	/// </summary>
+	public float CostFilled { get; set; }
+
+	/// <summary>
+	/// True for a consumable's move, made for one use in this match.
+	/// </summary>
+	public bool IsForced { get; private set; }
+
+	/// <summary>
+	/// A move of owner built from its card. isForced marks a move forced on the side (a consumable);
+	/// a PlayerState given as player is the side the move belongs to.
+	/// </summary>
+	public static AbilityState Create(PlayerType owner, AbilityItem item, bool isForced, PlayerState player)
+	{
+		AbilityState state = new AbilityState();
+		state.Owner = owner;
+		state.Item = item;
+		state.IsForced = isForced;
+		state.CostFilled = 0f;
+		return state;
+	}
+
+	/// <summary>
+	/// The charge needed to use the move: the card's cost after the owner's cost reductions
+	/// (boosts and links), never below 1.
+	/// </summary>
+	public int GetLinkBasedCost()
+	{
+		if (Item == null)
+		{
+			return 0;
+		}
+		int cost = Singleton<BoostController>.Instance.ApplyAbilityCostReduce(Owner, Item.Cost1);
+		return cost < 1 ? 1 : cost;
+	}
+
+	/// <summary>
+	/// The most the meter holds; the same as the cost.
+	/// </summary>
+	public int GetMaxFillAmount()
+	{
+		return GetLinkBasedCost();
+	}
+
+	/// <summary>
+	/// Adds amount (negative drains) and keeps the charge within the meter.
+	/// </summary>
+	public void FillAbilityMeter(int amount)
+	{
+		CostFilled = ClampCostFilled((int)CostFilled + amount);
+	}
+
+	public int ClampCostFilled(int amount)
+	{
+		int max = GetMaxFillAmount();
+		if (amount > max)
+		{
+			amount = max;
+		}
+		if (amount < 0)
+		{
+			amount = 0;
+		}
+		return amount;
+	}
+
+	/// <summary>
+	/// Charged to its cost and not cooling down.
+	/// </summary>
+	public bool CanBeUsed()
+	{
+		return Item != null && m_Cooldown <= 0 && (int)CostFilled >= GetLinkBasedCost();
+	}
+
+	/// <summary>
+	/// Spends the charge.
+	/// </summary>
+	public void Use()
+	{
+		CostFilled = 0f;
+	}
+
+	public void DecrementCooldown()
+	{
+		if (m_Cooldown > 0)
+		{
+			m_Cooldown--;
+		}
+	}
+
+	public bool IsFinisher()
+	{
+		return HasType(AbilityType.Finisher);
+	}
+
+	public bool IsSubmission()
+	{
+		return HasType(AbilityType.Submission);
+	}
+
+	public bool IsDefensive()
+	{
+		return HasType(AbilityType.Defensive);
+	}
+
+	private bool HasType(AbilityType type)
+	{
+		return Item != null && Item.Form != null && (Item.Form.abilityType & type) == type;
+	}
+
+	/// <summary>
+	/// Runs the move's script for a trigger with the given parameters.
+	/// </summary>
+	public object CallScriptFunction(ScriptTriggerType trigger, Dictionary<string, object> fnParams)
+	{
+		return CallScriptFunction(trigger, null, fnParams);
+	}
+
+	/// <summary>
+	/// Runs a trigger script (a public static method of AbilityTriggerScript named by the move's
+	/// TriggerScript, taking the values dictionary) with this move as the current ability. The
+	/// script row, when given, is passed as "TriggerScriptData".
+	/// </summary>
+	public object CallScriptFunction(ScriptTriggerType trigger, object scriptData, Dictionary<string, object> fnParams)
+	{
+		if (Item == null || Item.Form == null)
+		{
+			return null;
+		}
+		string scriptName = Item.Form.TriggerScript;
+		MethodInfo method = string.IsNullOrEmpty(scriptName) ? null : typeof(AbilityTriggerScript).GetMethod(scriptName);
+		if ((object)method == null)
+		{
+			return null;
+		}
+
+		Dictionary<string, object> values = new Dictionary<string, object>();
+		values[AbilityScriptArgsKey.TriggerType.ToString()] = trigger;
+		values["TriggerScriptData"] = scriptData;
+		if (fnParams != null)
+		{
+			foreach (KeyValuePair<string, object> pair in fnParams)
+			{
+				values[pair.Key] = pair.Value;
+			}
+		}
+
+		WPGame.Instance.currentAbilityState = this;
+		return method.Invoke(null, new object[] { values });
+	}
 }

@@ -415,8 +415,8 @@ public class WrestlerFightCamera : Singleton<WrestlerFightCamera> {
         public void UpdatePinState() {
                 CamAttributes cam_attr = GetCamAttributes();
 
-                Player p1 = Singleton<WPGame>.Instance.Players[0];
-                Player p2 = Singleton<WPGame>.Instance.Players[1];
+                PlayerState p1 = Singleton<WPGame>.Instance.Players[0];
+                PlayerState p2 = Singleton<WPGame>.Instance.Players[1];
 
                 cam_attr.CamAlignNodeAnim.SetBool("P1_PinState", (bool)p1.pinned);
                 cam_attr.CamAlignNodeAnim.SetBool("P2_PinState", (bool)p2.pinned);
