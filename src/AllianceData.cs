@@ -59,6 +59,51 @@ public class AllianceData
 	public float Power { get; set; }
 
 	/// <summary>
+	/// The user ID of the alliance's owner (its leader).
+	/// </summary>
+	public string Owner { get; set; }
+
+	/// <summary>
+	/// The language the alliance chats in, as chosen by its officers.
+	/// </summary>
+	public string Language { get; set; }
+
+	/// <summary>
+	/// The colour of the alliance's logo.
+	/// </summary>
+	public string Color { get; set; }
+
+	/// <summary>
+	/// XP earned towards the next level.
+	/// </summary>
+	public int XP { get; set; }
+
+	/// <summary>
+	/// XP still needed for the next level; 0 at the top level.
+	/// </summary>
+	public int XPtoNext { get; set; }
+
+	/// <summary>
+	/// The alliance's funds.
+	/// </summary>
+	public float Funds { get; set; }
+
+	/// <summary>
+	/// The influence the members have earned in total.
+	/// </summary>
+	public long TotalInfluence { get; set; }
+
+	/// <summary>
+	/// The ID of the feud trophy the alliance holds (a FactionFeudTrophyData ID); empty without one.
+	/// </summary>
+	public string FactionFeudTrophy { get; set; }
+
+	/// <summary>
+	/// User IDs this alliance has blocked from applying.
+	/// </summary>
+	public List<string> BlockedUserIds { get; set; } = new List<string>();
+
+	/// <summary>
 	/// False for the blank placeholder that stands for "no alliance".
 	/// </summary>
 	public bool hasRealAllianceName()
@@ -75,8 +120,23 @@ public class AllianceData
 	}
 
 	/// <summary>
+	/// A copy whose lists are its own, so later changes to this alliance leave the copy as it was.
+	/// </summary>
+	public AllianceData Clone()
+	{
+		AllianceData copy = (AllianceData)MemberwiseClone();
+		copy.MemberIds = new List<string>(MemberIds);
+		copy.PendingJoinUserIds = new List<string>(PendingJoinUserIds);
+		copy.InvitedUserIds = new List<string>(InvitedUserIds);
+		copy.BlockedUserIds = new List<string>(BlockedUserIds);
+		return copy;
+	}
+
+	/// <summary>
 	/// Takes the fields present in the server's alliance object (id, name, level, description,
-	/// headline, symbol, recruitment_status, member_count, max_member_count, members, power);
+	/// headline, symbol, recruitment_status, member_count, max_member_count, members, power, owner,
+	/// language, color, xp, xp_to_next, funds, total_influence, faction_feud_trophy,
+	/// blocked_user_ids);
 	/// missing ones keep their values.
 	/// </summary>
 	public void LoadFromDict(Dictionary<string, object> dict)
@@ -95,6 +155,27 @@ public class AllianceData
 		MemberCount = TFUtils.LoadInt(dict, "member_count", MemberCount);
 		MaxMemberCount = TFUtils.LoadInt(dict, "max_member_count", MaxMemberCount);
 		Power = TFUtils.LoadFloat(dict, "power", Power);
+		Owner = TFUtils.LoadString(dict, "owner", Owner);
+		Language = TFUtils.LoadString(dict, "language", Language);
+		Color = TFUtils.LoadString(dict, "color", Color);
+		XP = TFUtils.LoadInt(dict, "xp", XP);
+		XPtoNext = TFUtils.LoadInt(dict, "xp_to_next", XPtoNext);
+		Funds = TFUtils.LoadFloat(dict, "funds", Funds);
+		TotalInfluence = TFUtils.LoadLong(dict, "total_influence", TotalInfluence);
+		FactionFeudTrophy = TFUtils.LoadString(dict, "faction_feud_trophy", FactionFeudTrophy);
+
+		List<object> blocked = TFUtils.LoadList<object>(dict, "blocked_user_ids");
+		if (blocked != null)
+		{
+			BlockedUserIds = new List<string>();
+			foreach (object id in blocked)
+			{
+				if (id != null)
+				{
+					BlockedUserIds.Add(id.ToString());
+				}
+			}
+		}
 
 		List<object> members = TFUtils.LoadList<object>(dict, "members");
 		if (members != null)

@@ -10,6 +10,11 @@ public class AllianceManager : Singleton<AllianceManager>
 	private Dictionary<string, AllianceUserData> m_UserData = new Dictionary<string, AllianceUserData>();
 
 	/// <summary>
+	/// IDs of the alliances the player has applied to and that have not answered yet.
+	/// </summary>
+	private List<string> m_PendingApplications = new List<string>();
+
+	/// <summary>
 	/// Another name of Instance.
 	/// </summary>
 	public static AllianceManager INSTANCE
@@ -18,6 +23,47 @@ public class AllianceManager : Singleton<AllianceManager>
 	}
 
 	public AllianceData PlayerAlliance { get; set; } = new AllianceData(string.Empty, " ");
+
+	/// <summary>
+	/// True once the server has told the client which alliance the player is in (if any).
+	/// </summary>
+	public bool PlayerAllianceLoaded { get; set; }
+
+	/// <summary>
+	/// A copy of the player's alliance as it was before the latest update, for analytics events
+	/// that describe the change (a transfer of ownership, a kick).
+	/// </summary>
+	public AllianceData PreUpdateAllianceDataForAnalytics { get; set; }
+
+	/// <summary>
+	/// IDs of the alliances that have invited the player and that the player has not answered.
+	/// </summary>
+	public List<string> PendingInviteAllianceIds { get; set; } = new List<string>();
+
+	/// <summary>
+	/// IDs of the alliances the player has blocked.
+	/// </summary>
+	public List<string> BlockedAllianceIds { get; set; } = new List<string>();
+
+	/// <summary>
+	/// Players found by the latest search for someone to invite.
+	/// </summary>
+	public List<AllianceUserData> InviteeUserData { get; set; } = new List<AllianceUserData>();
+
+	/// <summary>
+	/// Other alliances the client has looked up (by ID).
+	/// </summary>
+	public List<AllianceData> OtherAlliances { get; private set; } = new List<AllianceData>();
+
+	/// <summary>
+	/// The alliances open for joining, as the server listed them last.
+	/// </summary>
+	public List<AllianceData> OpenAlliances { get; private set; } = new List<AllianceData>();
+
+	/// <summary>
+	/// The alliances the latest search by name found.
+	/// </summary>
+	public List<AllianceData> LastSearchResult { get; private set; } = new List<AllianceData>();
 
 	/// <summary>
 	/// The player's rank in the alliance; 1 (the lowest) while the player's member data is not
@@ -66,6 +112,159 @@ public class AllianceManager : Singleton<AllianceManager>
 		{
 			m_UserData[data.Id] = data;
 		}
+	}
+
+	/// <summary>
+	/// Stores the member data unless data for that user is already known.
+	/// </summary>
+	public void AddAllianceUserDataIfNotExist(AllianceUserData data)
+	{
+		if (data != null && data.Id != null && !m_UserData.ContainsKey(data.Id))
+		{
+			m_UserData[data.Id] = data;
+		}
+	}
+
+	/// <summary>
+	/// Forgets the member data of this user.
+	/// </summary>
+	public void RemoveAllianceUserData(string userId)
+	{
+		if (userId != null)
+		{
+			m_UserData.Remove(userId);
+		}
+	}
+
+	/// <summary>
+	/// The IDs of the alliances the player has applied to.
+	/// </summary>
+	public IEnumerator<string> GetPendingApplicationEnumerator()
+	{
+		// A copy, so an answer that arrives while the caller walks the list cannot break the walk.
+		return new List<string>(m_PendingApplications).GetEnumerator();
+	}
+
+	/// <summary>
+	/// Replaces the list of alliances the player has applied to.
+	/// </summary>
+	public void SetPendingApplications(List<string> allianceIds)
+	{
+		m_PendingApplications = allianceIds != null ? new List<string>(allianceIds) : new List<string>();
+	}
+
+	/// <summary>
+	/// Notes an application to this alliance (once).
+	/// </summary>
+	public void AddPendingApplication(string allianceId)
+	{
+		if (allianceId != null && !m_PendingApplications.Contains(allianceId))
+		{
+			m_PendingApplications.Add(allianceId);
+		}
+	}
+
+	/// <summary>
+	/// Drops the application to this alliance.
+	/// </summary>
+	public void RemovePendingApplication(string allianceId)
+	{
+		m_PendingApplications.Remove(allianceId);
+	}
+
+	/// <summary>
+	/// Takes the player's own alliance standing from the server: "role" (or the old "rank"),
+	/// "blocked_syndicate_ids", "pending_apply_syndicate_ids" and "pending_invite_syndicate_ids"
+	/// (lists of IDs). Missing keys leave what is known.
+	/// </summary>
+	public void LoadPlayerDataFromDict(Dictionary<string, object> dict)
+	{
+		if (dict == null)
+		{
+			return;
+		}
+		if (dict.ContainsKey("role") || dict.ContainsKey("rank"))
+		{
+			string playerId = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.ID;
+			AllianceUserData player = GetAllianceUserData(playerId);
+			if (player == null)
+			{
+				player = new AllianceUserData(Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Name, playerId, 1, 0, 0, 0, 0);
+				AddAllianceUserData(player);
+			}
+			if (dict.ContainsKey("role"))
+			{
+				player.Role = TFUtils.LoadString(dict, "role", player.Role);
+				player.Rank = AllianceUserData.RoleToRank(player.Role);
+			}
+			else
+			{
+				player.Rank = TFUtils.LoadInt(dict, "rank", player.Rank);
+				player.Role = AllianceUserData.RankToRole(player.Rank);
+			}
+		}
+		List<string> ids = LoadIdList(dict, "blocked_syndicate_ids");
+		if (ids != null)
+		{
+			BlockedAllianceIds = ids;
+		}
+		ids = LoadIdList(dict, "pending_apply_syndicate_ids");
+		if (ids != null)
+		{
+			SetPendingApplications(ids);
+		}
+		ids = LoadIdList(dict, "pending_invite_syndicate_ids");
+		if (ids != null)
+		{
+			PendingInviteAllianceIds = ids;
+		}
+	}
+
+	/// <summary>
+	/// Forgets everything about the alliance the player has left: its members, the lists of
+	/// applications, invites and searches. PlayerAlliance itself is left for the caller, which
+	/// still needs its ID.
+	/// </summary>
+	public void Reset()
+	{
+		m_UserData.Clear();
+		m_PendingApplications.Clear();
+		PendingInviteAllianceIds.Clear();
+		InviteeUserData.Clear();
+		OtherAlliances.Clear();
+		OpenAlliances.Clear();
+		LastSearchResult.Clear();
+	}
+
+	/// <summary>
+	/// A list of IDs stored under key (as a list of strings or of any values), or null.
+	/// </summary>
+	private static List<string> LoadIdList(Dictionary<string, object> dict, string key)
+	{
+		object value;
+		if (!dict.TryGetValue(key, out value) || value == null)
+		{
+			return null;
+		}
+		List<string> strings = value as List<string>;
+		if (strings != null)
+		{
+			return new List<string>(strings);
+		}
+		List<object> objects = value as List<object>;
+		if (objects == null)
+		{
+			return null;
+		}
+		List<string> ids = new List<string>();
+		foreach (object id in objects)
+		{
+			if (id != null)
+			{
+				ids.Add(id.ToString());
+			}
+		}
+		return ids;
 	}
 
 	private AllianceUserData GetPlayerUserData()

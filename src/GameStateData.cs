@@ -27,6 +27,12 @@ public class GameStateData
 	public bool IsFightCard;
 
 	/// <summary>
+	/// The PvP opponent picked for the next match (a revenge match sets the one from the battle
+	/// log).
+	/// </summary>
+	public WPOpponentData PVPOpponent;
+
+	/// <summary>
 	/// The player's line-up for the next match; an empty slot means the selected wrestler.
 	/// </summary>
 	public WrestlerItem[] PlayerWrestlers = new WrestlerItem[MAX_WRESTLERS_PER_SIDE];

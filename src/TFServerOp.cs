@@ -15,7 +15,7 @@ using UnityEngine.Networking;
 /// error (ShouldAutoRetry) or offers a retry; its callback runs once it succeeds. Any other op
 /// calls back with false when it fails.
 /// </summary>
-public class TFServerOp
+public class TFServerOp : IResult
 {
 	/// <summary>
 	/// Network failures in a row after which a blocking op stops retrying by itself.

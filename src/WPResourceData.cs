@@ -108,6 +108,57 @@ public class WPResourceData
 	}
 
 	/// <summary>
+	/// Generic fight card tickets held.
+	/// </summary>
+	public int FightCardGenericCurrency
+	{
+		get { return GetCurrencyAmount("FightCardGenericTicket"); }
+	}
+
+	/// <summary>
+	/// All posters held, counting each copy.
+	/// </summary>
+	public int GetTotalPosterCount()
+	{
+		int total = 0;
+		foreach (int count in Posters.Values)
+		{
+			total += count;
+		}
+		return total;
+	}
+
+	/// <summary>
+	/// All tokens held, counting each copy.
+	/// </summary>
+	public int GetAllTokenCount()
+	{
+		int total = 0;
+		foreach (int count in Tokens.Values)
+		{
+			total += count;
+		}
+		return total;
+	}
+
+	/// <summary>
+	/// The owned wrestler with the highest talent score (the first on a tie), or null when there
+	/// is none.
+	/// </summary>
+	public WrestlerItem GetHighestTalentSS()
+	{
+		WrestlerItem best = null;
+		foreach (WrestlerItem wrestler in Wrestlers)
+		{
+			if (wrestler != null && (best == null || wrestler.Talent > best.Talent))
+			{
+				best = wrestler;
+			}
+		}
+		return best;
+	}
+
+	/// <summary>
 	/// Tokens are read straight from Tokens, so there is no derived view to refresh; the token
 	/// handlers call this after each change.
 	/// </summary>

@@ -264,6 +264,68 @@ public class WrestlerItem
 	}
 
 	/// <summary>
+	/// The equipped abilities, one slot per ability the row allows; empty slots are null.
+	/// </summary>
+	public AbilityItem[] AbilitySet { get; private set; } = new AbilityItem[WrestlerData.ABILITIES_PER_WRESTLER];
+
+	/// <summary>
+	/// The worn badges, one slot per badge slot; empty slots are null.
+	/// </summary>
+	public BadgeItem[] BadgeSet { get; private set; } = new BadgeItem[WrestlerData.BADGES_PER_WRESTLER];
+
+	/// <summary>
+	/// The wrestler's stat for a gem colour (Black ATK, Red PWR, Blue AGI, Green TEC, Yellow RES,
+	/// Purple CHT); 0 for other colours.
+	/// </summary>
+	public int GetStatForGemType(GemType type)
+	{
+		switch (type)
+		{
+			case GemType.Black:		return ATK;
+			case GemType.Red:		return PWR;
+			case GemType.Blue:		return AGI;
+			case GemType.Green:		return TEC;
+			case GemType.Yellow:	return RES;
+			case GemType.Purple:	return CHT;
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// The wrestler's class colour (that of its first innate move); None when the row is missing.
+	/// </summary>
+	public GemType GetMainGemType()
+	{
+		return Form != null ? Form.GetWrestlerClass() : GemType.None;
+	}
+
+	/// <summary>
+	/// The talent score: the row's stats score, grown evenly from MinTalentScoreStats at level 1 to
+	/// MaxTalentScoreStats at max level, plus the talent score of every worn badge.
+	/// </summary>
+	public int Talent
+	{
+		get
+		{
+			if (Form == null)
+			{
+				return 0;
+			}
+			int maxLevel = MaxLevel;
+			float share = maxLevel > 1 ? (float)(Level - 1) / (maxLevel - 1) : 1f;
+			int talent = Form.MinTalentScoreStats + (int)((Form.MaxTalentScoreStats - Form.MinTalentScoreStats) * share);
+			foreach (BadgeItem badge in BadgeSet)
+			{
+				if (badge != null && badge.Form != null)
+				{
+					talent += badge.TalentScoreBadge;
+				}
+			}
+			return talent;
+		}
+	}
+
+	/// <summary>
 	/// A stat between its level-1 and top-level values. The share of the way is
 	/// ((level - 1) / (MaxLevel - 1)) raised to the row's growth factor, so a factor of 1 grows
 	/// evenly: min 100, max 200, level 6 of 11 gives 150.

@@ -185,5 +185,13 @@ namespace Multiplayer
 		public static TFServerOp SyndicateSendMessage(Session session, string subject, string message, MessageCallback callback = null) { return Op(session, ICUrls.SYNDICATE_SEND_MAIL, callback, "subject", subject, "message", message); }
 
 		#endregion
+
+		#region Faction feud
+
+		public static TFServerOp GetFeudState(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_FEUD_STATE, callback); }
+		public static TFServerOp GetFeudPendingTeamData(Session session, MessageCallback callback = null) { return Op(session, ICUrls.FF_GET_PENDING_TEAM_DATA, callback); }
+		public static TFServerOp GetFeudUserLeaderboard(Session session, string feudId, MessageCallback callback = null) { return Op(session, ICUrls.FF_GET_USER_LEADERBOARD, callback, "feud_id", feudId); }
+
+		#endregion
 	}
 }
