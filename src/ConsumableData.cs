@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ConsumableData  : DuckableData
+public partial class ConsumableData  : DuckableData
 {
 	static protected ConsumableData[] _allDatas = new ConsumableData[0];
 

@@ -33,6 +33,11 @@ public class GameStateData
 	public WPOpponentData PVPOpponent;
 
 	/// <summary>
+	/// The battle log entry being avenged when the next PvP match is a revenge match, else null.
+	/// </summary>
+	public WPBattleLogEntry RevengeEntry;
+
+	/// <summary>
 	/// The player's line-up for the next match; an empty slot means the selected wrestler.
 	/// </summary>
 	public WrestlerItem[] PlayerWrestlers = new WrestlerItem[MAX_WRESTLERS_PER_SIDE];

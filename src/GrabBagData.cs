@@ -10,7 +10,7 @@ public struct GrabBagPoolWeight
 	public int weight;
 }
 
-public class GrabBagData : DuckableData
+public partial class GrabBagData : DuckableData
 {
 	/// <summary>
 	/// This stays null until it is filled, and DisposeAllData sets it back to null.

@@ -22,7 +22,7 @@ public partial class WPGame : Singleton<WPGame>
 {
     #region Types
     [Serializable]
-    public class TeamInfo
+    public partial class TeamInfo
     {
         /// <summary>
         /// The array reference is stored as given, not copied, and every team starts with zero

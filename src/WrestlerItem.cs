@@ -274,6 +274,66 @@ public class WrestlerItem
 	public BadgeItem[] BadgeSet { get; private set; } = new BadgeItem[WrestlerData.BADGES_PER_WRESTLER];
 
 	/// <summary>
+	/// The skin visual the wrestler wears; null until one is equipped.
+	/// </summary>
+	public SkinVisualData EquipedSkinVisual { get; set; }
+
+	/// <summary>
+	/// The IDs of the skins the player owns for this wrestler, not counting the group's own look.
+	/// </summary>
+	public string[] acquiredSkinIDs { get; set; } = new string[0];
+
+	/// <summary>
+	/// Equips a skin by its ID; an empty ID equips the group's own (default) look. Skins other
+	/// than the default are looked up in the skin table, which is not loaded here yet, so the
+	/// equipped visual is kept as it is for them.
+	/// </summary>
+	public void EquipSkin(string skinID)
+	{
+		if (!string.IsNullOrEmpty(skinID))
+		{
+			Debug.LogWarning("WrestlerItem.EquipSkin: skin '" + skinID + "' cannot be looked up yet; visual kept");
+			return;
+		}
+		SSGroupData group = Form != null ? Form.SSGroup : null;
+		EquipedSkinVisual = new SkinVisualData(group, string.Empty, string.Empty,
+			group != null ? group.Name : string.Empty, group != null ? group.PortraitTexture : string.Empty);
+	}
+
+	/// <summary>
+	/// Whether the wrestler wears the group's own look (none equipped counts as the default).
+	/// </summary>
+	public bool IsEquipedSkinVisualDefault()
+	{
+		return EquipedSkinVisual == null || string.IsNullOrEmpty(EquipedSkinVisual.ID);
+	}
+
+	/// <summary>
+	/// The trainers assigned to this wrestler, one per trainer slot; empty slots are null. Null
+	/// when none were given.
+	/// </summary>
+	public Trainer[] Trainers { get; set; }
+
+	/// <summary>
+	/// The number of filled trainer slots.
+	/// </summary>
+	public int GetTrainerCount()
+	{
+		int count = 0;
+		if (Trainers != null)
+		{
+			foreach (Trainer trainer in Trainers)
+			{
+				if (trainer != null)
+				{
+					count++;
+				}
+			}
+		}
+		return count;
+	}
+
+	/// <summary>
 	/// The wrestler's stat for a gem colour (Black ATK, Red PWR, Blue AGI, Green TEC, Yellow RES,
 	/// Purple CHT); 0 for other colours.
 	/// </summary>
