@@ -208,20 +208,7 @@ public class PlayerState
 	/// </summary>
 	public float GetBaseStatForGemType(GemType type)
 	{
-		if (Wrestler == null)
-		{
-			return 0f;
-		}
-		switch (type)
-		{
-			case GemType.Black: return Wrestler.ATK;
-			case GemType.Red: return Wrestler.PWR;
-			case GemType.Blue: return Wrestler.AGI;
-			case GemType.Green: return Wrestler.TEC;
-			case GemType.Yellow: return Wrestler.RES;
-			case GemType.Purple: return Wrestler.CHT;
-		}
-		return 0f;
+		return Wrestler != null ? Wrestler.GetStatForGemType(type) : 0f;
 	}
 
 	/// <summary>
