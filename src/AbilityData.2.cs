@@ -36,6 +36,19 @@ public partial class AbilityData : ILoadableData
 	public string TriggerScript;
 
 	/// <summary>
+	/// The highest level the move card can reach (the MaxLevel column; 1 when absent).
+	/// </summary>
+	public int MaxLevel;
+
+	/// <summary>
+	/// The row of the move's trigger script, or null when it has none.
+	/// </summary>
+	public TriggerScriptData triggerScriptData
+	{
+		get { return string.IsNullOrEmpty(TriggerScript) ? null : TriggerScriptDataManager.Instance.GetData(TriggerScript, true); }
+	}
+
+	/// <summary>
 	/// True when using the move ends the user's turn.
 	/// </summary>
 	public bool EndTurn;
@@ -85,6 +98,7 @@ public partial class AbilityData : ILoadableData
 		AnimTrigger = TFUtils.LoadString(dict, "AnimTrigger", string.Empty);
 		PlayAnimAfterScript = TFUtils.LoadBool(dict, "PlayAnimAfterScript", false);
 		TriggerScript = TFUtils.LoadString(dict, "TriggerScript", string.Empty);
+		MaxLevel = TFUtils.LoadInt(dict, "MaxLevel", 1);
 		EndTurn = TFUtils.LoadBool(dict, "EndTurn", false);
 		GenerateMP = TFUtils.LoadBool(dict, "GenerateMP", true);
 		WTCall = (WhenToCall)Enum.Parse(typeof(WhenToCall), TFUtils.LoadString(dict, "WhenToCall", WhenToCall.None.ToString()));

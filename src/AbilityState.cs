@@ -128,7 +128,7 @@ public class AbilityState
 	/// <summary>
 	/// Runs the move's script for a trigger with the given parameters.
 	/// </summary>
-	public object CallScriptFunction(ScriptTriggerType trigger, Dictionary<string, object> fnParams)
+	public object CallScriptFunction(ScriptTriggerType trigger, Dictionary<string, object> fnParams = null)
 	{
 		return CallScriptFunction(trigger, null, fnParams);
 	}

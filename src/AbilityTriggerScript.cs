@@ -1985,9 +1985,9 @@ public class AbilityTriggerScript
             yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
                 BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                     selectedGridCells,
-                    allHaveSound: false,
-                    areMatches: false,
-                    areSpecialPlay: false
+                    forceDestroy: false,
+                    forceDisable: false,
+                    isShuffle: false
                 )
             );
         }
@@ -2051,9 +2051,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -2105,9 +2105,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -2327,9 +2327,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -2400,9 +2400,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -2511,9 +2511,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -2587,9 +2587,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -2833,9 +2833,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -2960,9 +2960,9 @@ public class AbilityTriggerScript
             yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
                 BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                     selectedGridCells,
-                    allHaveSound: false,
-                    areMatches: false,
-                    areSpecialPlay: false
+                    forceDestroy: false,
+                    forceDisable: false,
+                    isShuffle: false
                 )
             );
         }
@@ -3019,9 +3019,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -3075,9 +3075,9 @@ public class AbilityTriggerScript
             yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
                 BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                     selectedGridCells,
-                    allHaveSound: false,
-                    areMatches: false,
-                    areSpecialPlay: false
+                    forceDestroy: false,
+                    forceDisable: false,
+                    isShuffle: false
                 )
             );
         }
@@ -3134,9 +3134,9 @@ public class AbilityTriggerScript
             yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
                 BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                     selectedGridCells,
-                    allHaveSound: false,
-                    areMatches: false,
-                    areSpecialPlay: false
+                    forceDestroy: false,
+                    forceDisable: false,
+                    isShuffle: false
                 )
             );
         }
@@ -3183,9 +3183,9 @@ public class AbilityTriggerScript
             yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
                 BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                     selectedGridCells,
-                    allHaveSound: false,
-                    areMatches: false,
-                    areSpecialPlay: false
+                    forceDestroy: false,
+                    forceDisable: false,
+                    isShuffle: false
                 )
             );
         }
@@ -3238,9 +3238,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -3324,9 +3324,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -3395,9 +3395,9 @@ public class AbilityTriggerScript
             yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
                 BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                     selectedGridCells,
-                    allHaveSound: false,
-                    areMatches: false,
-                    areSpecialPlay: false
+                    forceDestroy: false,
+                    forceDisable: false,
+                    isShuffle: false
                 )
             );
         }
@@ -3442,9 +3442,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -3491,9 +3491,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -3535,9 +3535,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -3601,9 +3601,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 
@@ -3668,9 +3668,9 @@ public class AbilityTriggerScript
             yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
                 BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                     selectedGridCells,
-                    allHaveSound: false,
-                    areMatches: false,
-                    areSpecialPlay: false
+                    forceDestroy: false,
+                    forceDisable: false,
+                    isShuffle: false
                 )
             );
         }
@@ -3722,9 +3722,9 @@ public class AbilityTriggerScript
         yield return BattleHudAbilityEffectsController.Instance.StartCoroutine(
             BattleHudAbilityEffectsController.Instance.StampEffectSequenceCo(
                 selectedGridCells,
-                allHaveSound: false,
-                areMatches: false,
-                areSpecialPlay: false
+                forceDestroy: false,
+                forceDisable: false,
+                isShuffle: false
             )
         );
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 /// <summary>
@@ -13,6 +14,32 @@ public class AllianceManager : Singleton<AllianceManager>
 	/// IDs of the alliances the player has applied to and that have not answered yet.
 	/// </summary>
 	private List<string> m_PendingApplications = new List<string>();
+
+	/// <summary>
+	/// Set by ForceNextUpdate until the update it asks for is sent.
+	/// </summary>
+	private bool m_ForcedUpdatePending;
+
+	/// <summary>
+	/// While set, the roster screens list placeholder members instead of the known member data.
+	/// </summary>
+	public bool debug_mode;
+
+	/// <summary>
+	/// Raised when something changed in the alliance that the open alliance screens should redraw
+	/// for (see ForceNextUpdate).
+	/// </summary>
+	public event Action onAllianceForceUpdate;
+
+	/// <summary>
+	/// Raised whenever the list of alliances the player has applied to changes.
+	/// </summary>
+	public event Action OnPendingApplicationAllianceIdsChanged;
+
+	/// <summary>
+	/// The last PVE quest the player reached, kept for the faction screens.
+	/// </summary>
+	public QuestData LastPVEQuest { get; set; }
 
 	/// <summary>
 	/// Another name of Instance.
@@ -151,6 +178,7 @@ public class AllianceManager : Singleton<AllianceManager>
 	public void SetPendingApplications(List<string> allianceIds)
 	{
 		m_PendingApplications = allianceIds != null ? new List<string>(allianceIds) : new List<string>();
+		RaisePendingApplicationsChanged();
 	}
 
 	/// <summary>
@@ -161,6 +189,7 @@ public class AllianceManager : Singleton<AllianceManager>
 		if (allianceId != null && !m_PendingApplications.Contains(allianceId))
 		{
 			m_PendingApplications.Add(allianceId);
+			RaisePendingApplicationsChanged();
 		}
 	}
 
@@ -169,7 +198,130 @@ public class AllianceManager : Singleton<AllianceManager>
 	/// </summary>
 	public void RemovePendingApplication(string allianceId)
 	{
-		m_PendingApplications.Remove(allianceId);
+		if (m_PendingApplications.Remove(allianceId))
+		{
+			RaisePendingApplicationsChanged();
+		}
+	}
+
+	/// <summary>
+	/// Whether the player has applied to this alliance and it has not answered.
+	/// </summary>
+	public bool IsPendingApplication(string allianceId)
+	{
+		return allianceId != null && m_PendingApplications.Contains(allianceId);
+	}
+
+	/// <summary>
+	/// The permissions of this member's role in the player's alliance, or null when the member or
+	/// the role is not known.
+	/// </summary>
+	public FactionPermissionData GetPermissionData(string userId)
+	{
+		return FactionPermissionsDataManager.GetMemberPermissions(GetAllianceUserData(userId));
+	}
+
+	/// <summary>
+	/// How long the player's alliance data is taken as fresh, in seconds
+	/// (MiscParams.DurationAsOnline minutes); the alliance screens ask for it again on this cycle.
+	/// </summary>
+	public float PlayerFactionUpdateCycle()
+	{
+		return MiscParams.DurationAsOnline * 60f;
+	}
+
+	/// <summary>
+	/// How long ago the player's alliance data last arrived.
+	/// </summary>
+	public TimeSpan GetPlayerFactionDataUpdateDelta()
+	{
+		return TFUtils.ServerTimeUtc - Singleton<ICMultiplayer>.Instance.PlayerFactionLastUpdatedTime;
+	}
+
+	/// <summary>
+	/// Whether the player's alliance data must be asked for again: it never arrived, was marked
+	/// stale, or is older than one update cycle.
+	/// </summary>
+	public bool IsPlayerFactionDataUpdateRequired()
+	{
+		if (Singleton<ICMultiplayer>.Instance.PlayerFactionLastUpdatedTime == default(DateTime))
+		{
+			return true;
+		}
+		return GetPlayerFactionDataUpdateDelta().TotalSeconds >= PlayerFactionUpdateCycle();
+	}
+
+	/// <summary>
+	/// Marks the player's alliance data stale: on a coming frame (once, however often this is
+	/// called meanwhile) the server is asked for it, and when its answer has been taken the open
+	/// alliance screens are told to redraw (onAllianceForceUpdate).
+	/// </summary>
+	public void ForceNextUpdate()
+	{
+		Singleton<ICMultiplayer>.Instance.PlayerFactionLastUpdatedTime = default(DateTime);
+		m_ForcedUpdatePending = true;
+	}
+
+	/// <summary>
+	/// Sends the update ForceNextUpdate asked for, once the player is in an alliance, the session is
+	/// ready and no blocking exchange is running.
+	/// </summary>
+	private void Update()
+	{
+		if (!m_ForcedUpdatePending)
+		{
+			return;
+		}
+		if (!PlayerAlliance.hasRealAllianceName())
+		{
+			m_ForcedUpdatePending = false;
+			return;
+		}
+		if (!Singleton<SessionManager>.Instance.IsReady() || Singleton<ICMultiplayer>.Instance.IsBlocked())
+		{
+			return;
+		}
+		m_ForcedUpdatePending = false;
+		Multiplayer.Multiplayer.GetPlayerAlliance(Singleton<SessionManager>.Instance.theSession, OnForcedUpdateDone).Execute();
+	}
+
+	private void OnForcedUpdateDone(bool success, Dictionary<string, object> dict)
+	{
+		if (onAllianceForceUpdate != null)
+		{
+			onAllianceForceUpdate();
+		}
+	}
+
+	/// <summary>
+	/// Rebuilds the player's list of wrestlers waiting for the faction's help to heal
+	/// (PlayerData.HealRequestedSS) from the player's help requests in the faction chat that are
+	/// still open, then calls back with success and {"heal_requested_ss": the list}. Without an
+	/// alliance the list is emptied.
+	/// </summary>
+	public void UpdateHealRequestData(MessageCallback callback)
+	{
+		List<string> requested = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.HealRequestedSS;
+		requested.Clear();
+		if (PlayerAlliance.hasRealAllianceName())
+		{
+			string playerId = Singleton<SessionManager>.Instance.PlayerID;
+			ChatChannel channel = Singleton<ChatChannelManager>.Instance.GetChannel(ChatChannelType.FACTION);
+			foreach (ChatEntryInfo entry in channel.chatEntries)
+			{
+				AllianceHelpChat help = entry as AllianceHelpChat;
+				if (help != null && help.UDID == playerId && help.IsActive && !requested.Contains(help.WrestlerId))
+				{
+					requested.Add(help.WrestlerId);
+				}
+			}
+		}
+		if (callback != null)
+		{
+			Dictionary<string, object> reply = new Dictionary<string, object>();
+			reply["heal_requested_ss"] = new List<string>(requested);
+			callback(true, reply);
+		}
 	}
 
 	/// <summary>
@@ -229,6 +381,7 @@ public class AllianceManager : Singleton<AllianceManager>
 	{
 		m_UserData.Clear();
 		m_PendingApplications.Clear();
+		RaisePendingApplicationsChanged();
 		PendingInviteAllianceIds.Clear();
 		InviteeUserData.Clear();
 		OtherAlliances.Clear();
@@ -265,6 +418,14 @@ public class AllianceManager : Singleton<AllianceManager>
 			}
 		}
 		return ids;
+	}
+
+	private void RaisePendingApplicationsChanged()
+	{
+		if (OnPendingApplicationAllianceIdsChanged != null)
+		{
+			OnPendingApplicationAllianceIdsChanged();
+		}
 	}
 
 	private AllianceUserData GetPlayerUserData()

@@ -113,6 +113,50 @@ public class AllianceUserData
 	}
 
 	/// <summary>
+	/// The role's name in the player's language: the role table's name for the role, else the role
+	/// ID itself; empty for no role.
+	/// </summary>
+	public static string LoadLocalizedRole(string role)
+	{
+		if (string.IsNullOrEmpty(role))
+		{
+			return string.Empty;
+		}
+		FactionPermissionData data = FactionPermissionsDataManager.Instance.IsLoaded ? FactionPermissionsDataManager.Instance.GetData(role, true) : null;
+		if (data != null && !string.IsNullOrEmpty(data.Name))
+		{
+			return LORNETIALocalization.Get(data.Name);
+		}
+		return role;
+	}
+
+	/// <summary>
+	/// The member's role name in the player's language.
+	/// </summary>
+	public string GetRoleName()
+	{
+		return LoadLocalizedRole(Role);
+	}
+
+	/// <summary>
+	/// "Online" for the player and for a member online now (LastOnline 0), "Offline" when unknown
+	/// (negative), else "Last Online: " and how long ago.
+	/// </summary>
+	public string GetLastOnlineText()
+	{
+		if (LastOnline == 0 || Id == Singleton<SessionManager>.Instance.PlayerID)
+		{
+			return LORNETIALocalization.Get("!!ONLINE");
+		}
+		if (LastOnline < 0)
+		{
+			return LORNETIALocalization.Get("!!OFFLINE");
+		}
+		System.DateTime lastOnline = TFUtils.ServerTimestamp(LastOnline);
+		return LORNETIALocalization.Get("!!LAST_ONLINE") + ": " + AllianceRosterController.GetTimeAgo(lastOnline);
+	}
+
+	/// <summary>
 	/// Takes the fields present in the server's member object (id, name, rank, role, power, level,
 	/// last_online, rank_in_faction);
 	/// missing ones keep their values.

@@ -16,7 +16,9 @@ public enum AssetBundleType
 {
 	None,
 	OnDemandLoose,
-	OnDemandBundle
+	OnDemandBundle,
+	STREAMING_ASSETS,
+	DEVICE_DIRECTORY,
 }
 
 public partial class AssetBundleData : DuckableData 

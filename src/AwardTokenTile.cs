@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GalvavexAssets.ClassManager;
 
 /// <summary>
 /// One reward tile: the icon, an optional training-point value, the amount, and the collected

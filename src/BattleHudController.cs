@@ -1,8 +1,6 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
-using KFF;
 using Multiplayer;
-using PerfectRandom;
 using ProtoBuf;
 using System;
 using System.Collections;
@@ -1854,7 +1852,7 @@ public class BattleHudController : Singleton<BattleHudController>
 		return abilityFillTileScript;
 	}
 
-	public int FillAbilityMeter(AbilityState ability, float fillAmount, bool effectsOnly, GemType gemType, bool calculationOnly=false)
+	public int FillAbilityMeter(AbilityState ability, float fillAmount, bool effectsOnly = false, GemType gemType = GemType.None, bool calculationOnly=false)
 	{
 		if (ability == null)
 		{
@@ -2198,7 +2196,7 @@ public class BattleHudController : Singleton<BattleHudController>
 		AbilityState selectedAbility = (!isConsumable) ? Singleton<WPGame>.Instance.GetAbilityState(mSelectedSlot) : Singleton<WPGame>.Instance.Teams[0].GetConsumableInfo(mSelectedConsumableSlot).abilityState;
 		if (selectedAbility != null)
 		{
-			ScriptTriggerType triggerType = (!isConsumable) ? ScriptTriggerType.OnUseAbility : ScriptTriggerType.OnUseConsumable;
+			ScriptTriggerType triggerType = (!isConsumable) ? ScriptTriggerType.Ability : ScriptTriggerType.Consumable;
 			selectedAbility.CallScriptFunction(triggerType);
 		}
 

@@ -9,6 +9,11 @@ using UnityEngine;
 /// </summary>
 public class BoostController : Singleton<BoostController> {
 
+	public static BoostController INST
+	{
+		get { return Instance; }
+	}
+
 	/// <summary>
 	/// Boosts for the player's fighter in the current battle. UpdateFightBoosts rebuilds this list
 	/// and the opponent's each time it runs.
@@ -1894,8 +1899,8 @@ public class BoostController : Singleton<BoostController> {
 			totalBonus = 0;
 		}
 		
-		var value = Mathf.CeilToInt(hpValue * (1 + totalBonus*0.01f));
-		return value;
+		var boostedValue = Mathf.CeilToInt(hpValue * (1 + totalBonus*0.01f));
+		return boostedValue;
 	}
 
 	/// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GalvavexAssets.ClassManager;
 
 /// <summary>
 /// Boost slot button with an icon and a selection highlight.

@@ -16,4 +16,4 @@ public enum GemType { None = 0, Black = 1, Red = 2, Blue = 4,
     Green = 8, Yellow = 16, Purple = 32, Loot = 64, 
     Rainbow = Black | Red | Blue | Green | Yellow | Purple | Loot }
 
-public enum GemSelectionType { Manual, Random }
+public enum GemSelectionType { Manual, Random, Choose, HigherPriority }

@@ -30,6 +30,24 @@ public class ConsumableDataManager
 	}
 
 	/// <summary>
+	/// The consumable whose currency (the count the player holds of it) has this ID, or null.
+	/// </summary>
+	public ConsumableData GetFromCurrencyId(string currencyID)
+	{
+		if (currencyID != null)
+		{
+			foreach (ConsumableData data in ConsumableData.allDatas)
+			{
+				if (data != null && data.ConsumableCurrency != null && data.ConsumableCurrency.ID == currencyID)
+				{
+					return data;
+				}
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
 	/// The first consumable row with this ID, or null; a miss is logged unless silent.
 	/// </summary>
 	public ConsumableData GetData(string id, bool silent = false)

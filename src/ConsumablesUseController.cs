@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using WPJW;
 
 /// <summary>
 /// Screen where the player picks one of three equipped consumable slots, reads its details and uses

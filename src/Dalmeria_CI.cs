@@ -532,7 +532,8 @@ public enum MoveCardType
     DisplayOnly,
     BattleCard,
     Manage,
-    PrepDisplay
+    PrepDisplay,
+    Upgrade,
 }
 
 /// <summary>
@@ -569,7 +570,8 @@ public enum OpenGachaMode
 {
     X1,
     X2_TO_X9,
-    X10_AND_MORE
+    X10_AND_MORE,
+    STEP_UP_GACHA,
 }
 
 public interface OpenSingleGachaControllerDelegate
@@ -738,7 +740,8 @@ public enum RewardTileMode
     PrepDisplay,
     LootGemCounter,
     PostMatchRankPoint,
-    PostMatchFamePoint
+    PostMatchFamePoint,
+    BattleComplete,
 }
 
 /// <summary>

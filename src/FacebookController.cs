@@ -1,3 +1,4 @@
+using Facebook.Unity;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;

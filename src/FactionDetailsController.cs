@@ -132,7 +132,7 @@ public class FactionDetailsController : UIScreen
 			if (this.FreudTrophyImage != null
 				&& !string.IsNullOrEmpty(factionTrophyArtFile))
 			{
-				LORNETIA.LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(
+				LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(
 					factionTrophyArtFile, this.FreudTrophyImage);
 				FreudTrophyObject.SetActive(true);
 				TrophySpacerClosed.SetActive(true);

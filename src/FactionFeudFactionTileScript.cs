@@ -53,7 +53,7 @@ public class FactionFeudFactionTileScript : MonoBehaviour
 	/// Fills the tile from loose values; every Text may be unassigned, so writes go through
 	/// SetText.
 	/// </summary>
-	public void PopulateValues(string name,string logo,int level,int memberCount,int warscore,int rank)
+	public void PopulateValues(string name,string logo,int level,int memberCount,int warscore,int rank = 0)
 	{
 		SetText(val_FactionName,name);
 

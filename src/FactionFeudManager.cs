@@ -1,15 +1,37 @@
+using System;
 using System.Collections.Generic;
 using Multiplayer;
 using UnityEngine;
 
 /// <summary>
-/// The client's view of the faction feud (the war between factions): the current feud, the
-/// player's team and the team it is matched against, the leaderboards, and which feud
+/// The client's view of the faction feud (the war between factions): the current feud (and the
+/// one before it) and where it stands, the player's team and the team it is matched against (and
+/// both sides of the last brawl), the player's feud roster, the leaderboards, and which feud
 /// animations the player has already seen. The server's feud messages (ICMultiplayer) feed it;
 /// UnifiedUpdate asks the server for the whole feud state at once.
 /// </summary>
 public class FactionFeudManager : Singleton<FactionFeudManager>
 {
+	/// <summary>
+	/// Where the feud stands for the player: no feud known, announced but not started, running,
+	/// running with the player's team matched against an opponent, or over with its results
+	/// available.
+	/// </summary>
+	public enum State
+	{
+		None,
+		Upcoming,
+		Active,
+		Brawling,
+		Available
+	}
+
+	/// <summary>
+	/// The tutorial blocks played on the faction home screen before and once the feud starts.
+	/// </summary>
+	public const string FEUD_PREP_TUTORIAL_BLOCK = "FactionFeudPrep";
+	public const string FEUD_OPEN_TUTORIAL_BLOCK = "FactionFeudOpen";
+
 	/// <summary>
 	/// What to do once a unified update has arrived.
 	/// </summary>
@@ -32,7 +54,31 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	private bool m_UnjoinAttemptPending;
 	private bool m_Searching;
 
+	/// <summary>
+	/// Another name of Instance.
+	/// </summary>
+	public static FactionFeudManager INST
+	{
+		get { return Instance; }
+	}
+
 	public FactionFeudData curFactionFeud;
+
+	/// <summary>
+	/// The feud before the current one (or the one just ended), for its results; null without one.
+	/// </summary>
+	public FactionFeudData prevFactionFeud;
+
+	/// <summary>
+	/// Both sides of the player's last brawl, kept once it has ended.
+	/// </summary>
+	public FactionFeudMatchup prevAllianceMatchup;
+	public FactionFeudMatchup prevOpponentMatchup;
+
+	/// <summary>
+	/// The war score the player's faction has earned in the current feud.
+	/// </summary>
+	public int warScoreFaction;
 
 	/// <summary>
 	/// The player's team in the current brawl; null without one.
@@ -55,15 +101,17 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	public FactionFeudMatchup curPendingMatchup;
 
 	/// <summary>
-	/// The player's own feud roster (the wrestlers they fight with), as the server sent it.
+	/// The player's own feud roster: the player as a feud member, with the wrestlers they fight
+	/// with slot by slot (the player's own WrestlerItems).
 	/// </summary>
-	public Dictionary<string, object> curPlayerRoster;
+	public FactionFeudMember curPlayerRoster;
 
 	/// <summary>
-	/// The factions' standings in the current feud and the members' standings, as sent.
+	/// The factions' standings in the current feud, best first, and the standings of the player's
+	/// faction's members; null until the server has sent them.
 	/// </summary>
-	public List<object> curFactionFeudLeaderBoard = new List<object>();
-	public List<object> curFactionFeudMemberLeaderBoard = new List<object>();
+	public List<FactionFeudLeaderboardEntryData> curFactionFeudLeaderBoard;
+	public List<FactionFeudLeaderboardMemberEntryData> curFactionFeudMemberLeaderBoard;
 
 	/// <summary>
 	/// The ID of the team the player has just asked to search with; a searching team with this
@@ -80,6 +128,149 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	/// What the next arrival of feud data should do to the screens.
 	/// </summary>
 	public UnifiedUpdateCallbackFlag menuRoutingToPerform = UnifiedUpdateCallbackFlag.None;
+
+	/// <summary>
+	/// Where the feud stands now (see State): Upcoming before the current feud's start, Available
+	/// from its end (or when only a previous feud is known), Brawling while the player's team has
+	/// an opponent, else Active.
+	/// </summary>
+	public State curState
+	{
+		get
+		{
+			if (curFactionFeud == null)
+			{
+				return prevFactionFeud != null ? State.Available : State.None;
+			}
+			DateTime now = TFUtils.ServerTimeUtc;
+			if (now < curFactionFeud.startTime)
+			{
+				return State.Upcoming;
+			}
+			if (now >= curFactionFeud.endTime)
+			{
+				return State.Available;
+			}
+			if (curAllianceMatchup != null && curOpponentMatchup != null)
+			{
+				return State.Brawling;
+			}
+			return State.Active;
+		}
+	}
+
+	/// <summary>
+	/// Seconds left to fight in the current feud (until its end); 0 without a feud or once it ended.
+	/// </summary>
+	public double warTimeLeftInFeud
+	{
+		get
+		{
+			if (curFactionFeud == null)
+			{
+				return 0.0;
+			}
+			return Math.Max(0.0, (curFactionFeud.endTime - TFUtils.ServerTimeUtc).TotalSeconds);
+		}
+	}
+
+	/// <summary>
+	/// warTimeLeftInFeud as the countdown text the feud screens show.
+	/// </summary>
+	public string warTimeLeftInFeudInString
+	{
+		get { return PlayerInfoScript.BuildSeasonDaysString((int)warTimeLeftInFeud); }
+	}
+
+	/// <summary>
+	/// The leaderboard entry of the player's faction, or null when it is not on the board.
+	/// </summary>
+	public FactionFeudLeaderboardEntryData curFactionFeudLeaderboardUserEntry
+	{
+		get
+		{
+			int index = FindMyFactionEntryIndex();
+			return index >= 0 ? curFactionFeudLeaderBoard[index] : null;
+		}
+	}
+
+	/// <summary>
+	/// The player's faction's place on the feud leaderboard (1 is first): the entry's rank, or its
+	/// place in the list when the entry has none; -1 when the faction is not on the board.
+	/// </summary>
+	public int GetMyFactionRank()
+	{
+		int index = FindMyFactionEntryIndex();
+		if (index < 0)
+		{
+			return -1;
+		}
+		int rank = curFactionFeudLeaderBoard[index].rank;
+		return rank > 0 ? rank : index + 1;
+	}
+
+	private int FindMyFactionEntryIndex()
+	{
+		AllianceData alliance = Singleton<AllianceManager>.Instance.PlayerAlliance;
+		if (curFactionFeudLeaderBoard == null || alliance == null || !alliance.hasRealAllianceName())
+		{
+			return -1;
+		}
+		for (int i = 0; i < curFactionFeudLeaderBoard.Count; i++)
+		{
+			FactionFeudLeaderboardEntryData entry = curFactionFeudLeaderBoard[i];
+			if (entry != null && entry.name == alliance.Name)
+			{
+				return i;
+			}
+		}
+		return -1;
+	}
+
+	/// <summary>
+	/// The routing a feud button names ("Routing_FeudHub", "RefreshUI" or "None", in any case); an
+	/// empty or unknown name goes to the feud hub.
+	/// </summary>
+	public UnifiedUpdateCallbackFlag ConvertRoutingStringToFlag(string routing)
+	{
+		if (!string.IsNullOrEmpty(routing))
+		{
+			foreach (UnifiedUpdateCallbackFlag flag in Enum.GetValues(typeof(UnifiedUpdateCallbackFlag)))
+			{
+				if (string.Equals(flag.ToString(), routing.Trim(), StringComparison.OrdinalIgnoreCase))
+				{
+					return flag;
+				}
+			}
+		}
+		return UnifiedUpdateCallbackFlag.Routing_FeudHub;
+	}
+
+	/// <summary>
+	/// Plays the feud preparation tutorial (before the feud starts) unless it is done or another
+	/// tutorial is playing.
+	/// </summary>
+	public void StartFactionFeudPrepTutorial()
+	{
+		StartTutorialBlock(FEUD_PREP_TUTORIAL_BLOCK);
+	}
+
+	/// <summary>
+	/// Plays the tutorial for a running feud unless it is done or another tutorial is playing.
+	/// </summary>
+	public void StartFactionFeudOpenTutorial()
+	{
+		StartTutorialBlock(FEUD_OPEN_TUTORIAL_BLOCK);
+	}
+
+	private static void StartTutorialBlock(string blockId)
+	{
+		TutorialController tutorial = Singleton<TutorialController>.Instance;
+		if (!tutorial.IsBlockComplete(blockId) && !tutorial.IsAnyTutorialActive())
+		{
+			tutorial.StartTutorialBlock(blockId);
+		}
+	}
 
 	#region Server requests
 
@@ -125,8 +316,11 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	#region Server data
 
 	/// <summary>
-	/// Takes the feud state (FF_GET_FEUD_STATE): "feud" (the feud object), "team" (the player's
-	/// team) and "opponent_team" (the team it fights). A missing team clears that side.
+	/// Takes the feud state (FF_GET_FEUD_STATE): "feud" (the feud object), "prev_feud" (the one
+	/// before), "team" (the player's team), "opponent_team" (the team it fights), "prev_team" and
+	/// "prev_opponent_team" (the sides of the player's last brawl), "faction_war_score" (the
+	/// faction's score in the feud) and "leaderboard" (the factions' standings). A missing team
+	/// clears that side; a feud or a matched brawl that has gone is kept as the previous one.
 	/// </summary>
 	public void ParseUnifiedUpdate(Dictionary<string, object> feudState)
 	{
@@ -145,8 +339,22 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 		}
 		else
 		{
+			if (curFactionFeud != null)
+			{
+				prevFactionFeud = curFactionFeud;
+			}
 			curFactionFeud = null;
 		}
+
+		Dictionary<string, object> prevFeud = TFUtils.TryLoadDict(feudState, "prev_feud");
+		if (prevFeud != null)
+		{
+			prevFactionFeud = new FactionFeudData();
+			prevFactionFeud.LoadFromDict(prevFeud);
+		}
+
+		FactionFeudMatchup oldAlliance = curAllianceMatchup;
+		FactionFeudMatchup oldOpponent = curOpponentMatchup;
 
 		Dictionary<string, object> team = TFUtils.TryLoadDict(feudState, "team");
 		if (team != null && team.Count > 0)
@@ -160,6 +368,33 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 
 		Dictionary<string, object> opponent = TFUtils.TryLoadDict(feudState, "opponent_team");
 		curOpponentMatchup = (opponent != null && opponent.Count > 0) ? FactionFeudMatchup.FromDict(opponent) : null;
+
+		// A brawl the player's team fought that is no longer the current one has ended.
+		if (oldAlliance != null && oldOpponent != null &&
+			(curAllianceMatchup == null || curAllianceMatchup.brawlID != oldAlliance.brawlID))
+		{
+			prevAllianceMatchup = oldAlliance;
+			prevOpponentMatchup = oldOpponent;
+		}
+
+		Dictionary<string, object> prevTeam = TFUtils.TryLoadDict(feudState, "prev_team");
+		if (prevTeam != null && prevTeam.Count > 0)
+		{
+			prevAllianceMatchup = FactionFeudMatchup.FromDict(prevTeam);
+		}
+		Dictionary<string, object> prevOpponent = TFUtils.TryLoadDict(feudState, "prev_opponent_team");
+		if (prevOpponent != null && prevOpponent.Count > 0)
+		{
+			prevOpponentMatchup = FactionFeudMatchup.FromDict(prevOpponent);
+		}
+
+		warScoreFaction = TFUtils.LoadInt(feudState, "faction_war_score", warScoreFaction);
+
+		List<object> leaderboard = TFUtils.LoadList<object>(feudState, "leaderboard");
+		if (leaderboard != null)
+		{
+			UpdateLeaderboard(leaderboard);
+		}
 	}
 
 	/// <summary>
@@ -204,6 +439,7 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 		FactionFeudMatchup matchup = FactionFeudMatchup.FromDict(teamData);
 		previousMatchups.RemoveAll(m => m.teamID == matchup.teamID);
 		previousMatchups.Add(matchup);
+		prevAllianceMatchup = matchup;
 	}
 
 	/// <summary>
@@ -233,11 +469,21 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	}
 
 	/// <summary>
-	/// Takes the player's own feud roster (FF_GET_INDIVIDUAL_ROSTER).
+	/// Takes the player's own feud roster (FF_GET_INDIVIDUAL_ROSTER): a member object for the
+	/// player, whose wrestlers are the player's own.
 	/// </summary>
 	public void UpdatePlayerRoster(Dictionary<string, object> rosterData)
 	{
-		curPlayerRoster = rosterData;
+		Dictionary<string, object> roster = new Dictionary<string, object>(rosterData);
+		if (!roster.ContainsKey("user_id"))
+		{
+			roster["user_id"] = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.ID;
+		}
+		if (!roster.ContainsKey("name"))
+		{
+			roster["name"] = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Name;
+		}
+		curPlayerRoster = FactionFeudMember.FromDict(roster);
 	}
 
 	/// <summary>
@@ -245,23 +491,52 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	/// </summary>
 	public void CreateEmptyRoster()
 	{
-		curPlayerRoster = new Dictionary<string, object>();
+		Dictionary<string, object> roster = new Dictionary<string, object>();
+		roster["user_id"] = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.ID;
+		roster["name"] = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Name;
+		curPlayerRoster = FactionFeudMember.FromDict(roster);
 	}
 
 	/// <summary>
-	/// Takes the factions' standings in the current feud (GET_FEUD_LEADERBOARD).
+	/// Takes the factions' standings in the current feud (GET_FEUD_LEADERBOARD): one object per
+	/// faction, best first.
 	/// </summary>
 	public void UpdateLeaderboard(List<object> leaderboard)
 	{
-		curFactionFeudLeaderBoard = leaderboard ?? new List<object>();
+		curFactionFeudLeaderBoard = new List<FactionFeudLeaderboardEntryData>();
+		if (leaderboard == null)
+		{
+			return;
+		}
+		foreach (object entry in leaderboard)
+		{
+			Dictionary<string, object> entryDict = entry as Dictionary<string, object>;
+			if (entryDict != null)
+			{
+				curFactionFeudLeaderBoard.Add(new FactionFeudLeaderboardEntryData(entryDict));
+			}
+		}
 	}
 
 	/// <summary>
-	/// Takes the members' standings in the current feud (FF_GET_USER_LEADERBOARD).
+	/// Takes the standings of the player's faction's members in the current feud
+	/// (FF_GET_USER_LEADERBOARD): one object per member.
 	/// </summary>
 	public void UpdateUserLeaderboard(List<object> leaderboard)
 	{
-		curFactionFeudMemberLeaderBoard = leaderboard ?? new List<object>();
+		curFactionFeudMemberLeaderBoard = new List<FactionFeudLeaderboardMemberEntryData>();
+		if (leaderboard == null)
+		{
+			return;
+		}
+		foreach (object entry in leaderboard)
+		{
+			Dictionary<string, object> entryDict = entry as Dictionary<string, object>;
+			if (entryDict != null)
+			{
+				curFactionFeudMemberLeaderBoard.Add(new FactionFeudLeaderboardMemberEntryData(entryDict));
+			}
+		}
 	}
 
 	/// <summary>
@@ -300,15 +575,39 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	#region Screens
 
 	/// <summary>
-	/// Applies the routing the feud data was fetched for (RefreshUI or Routing_FeudHub redraw the
-	/// feud screens with the new data) and clears it.
+	/// Applies the routing the feud data was fetched for and clears it: Routing_FeudHub opens the
+	/// feud hub (or redraws it when it is open), RefreshUI redraws the open feud screens.
 	/// </summary>
 	public void DisplayFactionFeudScreen(UnifiedUpdateCallbackFlag flag)
 	{
 		menuRoutingToPerform = UnifiedUpdateCallbackFlag.None;
-		if (flag != UnifiedUpdateCallbackFlag.None)
+		if (flag == UnifiedUpdateCallbackFlag.None)
 		{
-			DebugRedrawFactionFeudData();
+			return;
+		}
+		DebugRedrawFactionFeudData();
+
+		UIManager ui = Singleton<UIManager>.Instance;
+		FactionFeudController hub = ui.TryGetScreen<FactionFeudController>();
+		if (flag == UnifiedUpdateCallbackFlag.Routing_FeudHub && hub == null)
+		{
+			ui.QueuePush(FactionFeudController.prefabName);
+		}
+		else if (hub != null)
+		{
+			hub.RedrawFactionFeudData();
+		}
+
+		FactionFeudLeaderboardController leaderboard = ui.TryGetScreen<FactionFeudLeaderboardController>();
+		if (leaderboard != null)
+		{
+			leaderboard.RedrawFactionFeudData();
+		}
+
+		FactionHomeController home = ui.TryGetScreen<FactionHomeController>();
+		if (home != null && home.FactionFeudTray != null && home.FactionFeudTray.gameObject.activeInHierarchy)
+		{
+			home.FactionFeudTray.Populate(false, false);
 		}
 	}
 
@@ -347,6 +646,51 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	public void LoadFeudStartNotification(string feudId, bool seen)
 	{
 		m_FeudStartNotifications[feudId] = seen;
+	}
+
+	/// <summary>
+	/// Notes that the "opponent found" animation of this brawl has been shown.
+	/// </summary>
+	public void ShowBrawlMatchMakeAnim(string brawlId)
+	{
+		m_BrawlMatchMakeAnims[brawlId] = true;
+	}
+
+	/// <summary>
+	/// Notes that the end animation of this brawl has been shown.
+	/// </summary>
+	public void ShowEndBrawlAnim(string brawlId)
+	{
+		m_BrawlEndAnims[brawlId] = true;
+	}
+
+	/// <summary>
+	/// Notes that the end animation of this feud has been shown.
+	/// </summary>
+	public void ShowFeudEndAnim(string feudId)
+	{
+		m_FeudEndAnims[feudId] = true;
+	}
+
+	public bool HasSeenBrawlMatchMakeAnim(string brawlId)
+	{
+		return HasSeen(m_BrawlMatchMakeAnims, brawlId);
+	}
+
+	public bool HasSeenEndBrawlAnim(string brawlId)
+	{
+		return HasSeen(m_BrawlEndAnims, brawlId);
+	}
+
+	public bool HasSeenFeudEndAnim(string feudId)
+	{
+		return HasSeen(m_FeudEndAnims, feudId);
+	}
+
+	private static bool HasSeen(Dictionary<string, bool> seen, string id)
+	{
+		bool value;
+		return !string.IsNullOrEmpty(id) && seen.TryGetValue(id, out value) && value;
 	}
 
 	#endregion

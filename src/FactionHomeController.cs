@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EnhancedUI.EnhancedScroller;
 using UnityEngine;
 using UnityEngine.UI;
-using Wm.Services.Proxies;
 using UnityEngine.Purchasing;
 
 public class FactionHomeController : UIScreen
@@ -746,7 +745,7 @@ public class FactionHomeController : UIScreen
     {
         if (!ChatChannelManager.Instance.IsSubscribedToFaction())
         {
-            ChatChannelManager.Instance.SubscribeToFactionChannels(AllianceManager.Instance.PlayerAlliance.Name);
+            ChatChannelManager.Instance.SubscribeToFactionChannels(AllianceManager.Instance.PlayerAlliance.ID);
         }
     }
 

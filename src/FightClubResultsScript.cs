@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using MultiplayerService;
 using Multiplayer;
 
 public class FightClubResultsScript : UIScreen
@@ -460,7 +459,7 @@ public class FightClubResultsScript : UIScreen
                     tile.Populate(questIndex, data.Items[questIndex], currentFightCard.Data.PrimaryColor_1, currentFightCard.Data.PrimaryColor_2, currentFightCard.Data.SecondaryColor_2, (questIndex == questCount - 1), opponentSprites, victorySprites, opponents, null, true);
                     // A tile that already has a state from an earlier populate keeps it; only
                     // fresh tiles are classified here.
-                    if (tile.state == FightClubRewardsTileScript.State.NONE)
+                    if (tile.state == FightClubRewardsTileScript.State.Unset)
                     {
                         if (mRewardCurrentUnlockedIndex != -1)
                         {

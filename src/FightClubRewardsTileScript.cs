@@ -2,10 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using LORNETIALogging;
 using UnityEngine.UI;
 using DG.Tweening;
-using Wrestling; 
  
 /// <summary>
 /// Drives one tile of the reward ladder: fills it with prize, stars and portraits, applies the

@@ -3,7 +3,6 @@ using DG.Tweening.Plugins.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;
 using UnityEngine.UI;
-using LORNETIALogging;
 using DG.Tweening.Core;
 
 public class FightClubRulesScript : UIScreen

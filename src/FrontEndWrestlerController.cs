@@ -268,6 +268,28 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
     	return mLoadedWrestlers[_index];
     }
 
+    /// <summary>
+    /// The poster tile shown beside the model while a poster is picked for recruiting.
+    /// </summary>
+    public PosterTileScript RecruitPosterTile;
+
+    public void PopulateRecruitPosterTile(PosterData poster)
+    {
+        if (RecruitPosterTile != null)
+        {
+            RecruitPosterTile.gameObject.SetActive(true);
+            RecruitPosterTile.Populate(poster);
+        }
+    }
+
+    public void HideRecruitPosterTile()
+    {
+        if (RecruitPosterTile != null)
+        {
+            RecruitPosterTile.gameObject.SetActive(false);
+        }
+    }
+
     public bool ModelLoadingDone
     {
 
@@ -682,7 +704,7 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
 
 	}
 
-	public void HideUnhideProp(bool hide, int n){
+	public void HideUnhideProp(bool hide, int n = 0){
 		GameObject wrestlerModel = mLoadedWrestlerModels [n];
 		Animator wrestlerAnim = mLoadedWrestlerAnim[n];
 		Transform[] transforms = wrestlerModel.GetComponentsInChildren<Transform>(true);

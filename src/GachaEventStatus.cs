@@ -9,4 +9,17 @@ public class GachaEventStatus
 	public bool Active;
 
 	public bool LimitedTimeGacha;
+
+	private GachaEventData mMachine;
+
+	/// <summary>
+	/// The row of the machine the event runs on, whose unlock chapter orders the gacha list. A
+	/// limited-time event may run on a permanent machine's row; when none was set it is the
+	/// event's own row.
+	/// </summary>
+	public GachaEventData Machine
+	{
+		get { return mMachine ?? Event; }
+		set { mMachine = value; }
+	}
 }

@@ -63,6 +63,12 @@ public enum GameState
 	UpdateStatusDisplay,
 	P1ForceTag,
 	P2ForceTag,
+	UserSelectGridCell,
+	OpponentSelectGridCell,
+	P1PartnerSave,
+	P2PartnerSave,
+	P1SubmissionSuccess,
+	P1SubmissionFailure,
 }
 
 public enum CameraPlayerLayerIndex
@@ -78,4 +84,6 @@ public enum EvoSequenceMode
 	Fuse,
 	LevelUp,
 	None,
+	Evolution,
+	Awakening,
 }

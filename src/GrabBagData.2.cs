@@ -1,5 +1,7 @@
+using System.Collections.Generic;
+
 /// <summary>
-/// The grab bag row's art and shown name.
+/// The grab bag row's art, shown texts, pull counts, pools and price.
 /// </summary>
 public partial class GrabBagData
 {
@@ -20,4 +22,39 @@ public partial class GrabBagData
 	{
 		get { return Name; }
 	}
+
+	/// <summary>
+	/// Loose texture path of the opened bag.
+	/// </summary>
+	public string BagTextureOpen;
+
+	/// <summary>
+	/// The localization key of the bag's description (the description column).
+	/// </summary>
+	public string Description
+	{
+		get { return description; }
+	}
+
+	/// <summary>
+	/// The fewest and most items one opening gives.
+	/// </summary>
+	public int PullCountMin;
+	public int PullCountMax;
+
+	/// <summary>
+	/// The ids of the pools the bag draws from.
+	/// </summary>
+	public List<string> BagPoolIDs;
+
+	/// <summary>
+	/// The currency the bag is bought with, and its price in it.
+	/// </summary>
+	public CurrencyData Curency;
+	public int Cost;
+
+	/// <summary>
+	/// How many of the bag are on sale.
+	/// </summary>
+	public int Stock;
 }

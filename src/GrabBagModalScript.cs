@@ -1410,7 +1410,7 @@ public class GrabBagModalScript : UIScreen
 		String[] segments = itemId.Split(new Char[] { ':' });
 		itemId = (segments.Length > 0) ? segments[0] : itemId;
 
-		RewardEntry entry = new RewardEntry(itemId, grabBagOpen.amount, posterUsage: grabBagOpen.posterUsage, balance : grabBagOpen.balance);
+		RewardEntry entry = new RewardEntry(itemId, grabBagOpen.amount, _poster_usage: grabBagOpen.posterUsage, balance : grabBagOpen.balance);
 
 		// Also check for converted rewards for posters
 		if (!String.IsNullOrEmpty(grabBagOpen.convertedToItemID))

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using WPDI;
 
 /// <summary>
 /// Loot icon on a health bar notch; tracks running show tweens so callers can wait for them.

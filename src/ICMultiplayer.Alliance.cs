@@ -22,7 +22,12 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
         SuccessMessageFactionWar,
         SuccessJoinAlliance,
         ErrorCreateAlreadyExists,
-        SuccessForfeitMatchup
+        SuccessForfeitMatchup,
+        ErrorRequestJoin,
+        ErrorFactionIsRequestOnly,
+        ErrorFactionIsFull,
+        ErrorPermissionDenyed,
+        ErrorFactionRankFull
     }
 
     public event Action<AllianceUserData, string> onProcessSetMemberRankV2

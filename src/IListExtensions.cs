@@ -7,6 +7,14 @@ public static class IListExtensions
 	#region Methods
 
 	/// <summary>
+	/// The index of the first element equal to item, or -1.
+	/// </summary>
+	public static int IndexOf<T>(this T[] me, T item)
+	{
+		return Array.IndexOf(me, item);
+	}
+
+	/// <summary>
 	/// Splits into consecutive chunks of size items, with only the last chunk shorter; 120 items at
 	/// size 50 give 50, 50 and 20. An empty list gives no chunks. size must be positive.
 	/// </summary>

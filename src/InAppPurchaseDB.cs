@@ -2,7 +2,7 @@ using UnityEngine;
 using System.IO;
 using UI;
 
-public class InAppPurchaseDB:Singleton<InAppPurchaseData>
+public class InAppPurchaseDB:XmlSingleton<InAppPurchaseData>
 {
 
 	new public static void Init()

@@ -1,8 +1,10 @@
 using System;
+using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// One kind of item a reward or inventory entry holds, pointing at its data row: a poster, a
-/// token, a badge or a currency. ItemType tells which of the rows is set.
+/// token, a badge, a currency or a skin. ItemType tells which of the rows is set.
 /// </summary>
 public class InventoryItem
 {
@@ -13,6 +15,14 @@ public class InventoryItem
 	public TokenData Token { get; private set; }
 
 	public CurrencyData Currency { get; private set; }
+
+	public SkinData Skin { get; private set; }
+
+	/// <summary>
+	/// For a poster won from the gacha, how the gacha shows it (sticker and display tier); null
+	/// otherwise.
+	/// </summary>
+	public GachaWrestlerPoster WrestlerPoster { get; set; }
 
 	/// <summary>
 	/// For a badge reward, the badge itself at the level it dropped at.
@@ -84,6 +94,51 @@ public class InventoryItem
 		Currency = currency;
 	}
 
+	public InventoryItem(SkinData skin)
+	{
+		ItemType = InventoryItemType.Skin;
+		Skin = skin;
+	}
+
+	/// <summary>
+	/// A currency item of this category.
+	/// </summary>
+	public bool IsCurrencyCategory(CurrencyCategoryEnum category)
+	{
+		return ItemType == InventoryItemType.Currency && Currency != null && Currency.CurrencyCategory == category;
+	}
+
+	/// <summary>
+	/// Shows the item's picture in the image: the poster, token, currency or skin icon texture, or
+	/// the badge's texture, loaded by name. The callback gets (name, texture, param) when the
+	/// texture is in, or (null, null, param) for an item without a picture.
+	/// </summary>
+	public void LoadItemTextureToImage(Image image, Action<string, Texture, object> loadTextureCallback = null, object loadTextureCallbackParam = null)
+	{
+		if (image == null)
+		{
+			return;
+		}
+		string textureName = null;
+		switch (ItemType)
+		{
+			case InventoryItemType.Poster:		textureName = Poster != null ? Poster.PosterTexture : null; break;
+			case InventoryItemType.Token:		textureName = Token != null ? Token.TokenTexture : null; break;
+			case InventoryItemType.Currency:	textureName = Currency != null ? Currency.IconTexture : null; break;
+			case InventoryItemType.Badge:		textureName = Badge != null && Badge.Form != null ? Badge.Form.BadgeTexture : null; break;
+			case InventoryItemType.Skin:		textureName = Skin != null ? Skin.SkinIcon : null; break;
+		}
+		if (string.IsNullOrEmpty(textureName))
+		{
+			if (loadTextureCallback != null)
+			{
+				loadTextureCallback(null, null, loadTextureCallbackParam);
+			}
+			return;
+		}
+		LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(textureName, image, null, loadTextureCallback, false, true, loadTextureCallbackParam, false);
+	}
+
 	/// <summary>
 	/// The ID of the row, or empty for an item with none.
 	/// </summary>
@@ -95,6 +150,7 @@ public class InventoryItem
 			case InventoryItemType.Token:		return Token.ID;
 			case InventoryItemType.Badge:		return Badge.Form != null ? Badge.Form.ID : string.Empty;
 			case InventoryItemType.Currency:	return Currency.ID;
+			case InventoryItemType.Skin:		return Skin.ID;
 		}
 		return string.Empty;
 	}
@@ -110,6 +166,7 @@ public class InventoryItem
 			case InventoryItemType.Token:		return Token.Name;
 			case InventoryItemType.Badge:		return Badge.Form != null ? Badge.Form.Name : string.Empty;
 			case InventoryItemType.Currency:	return Currency.Name;
+			case InventoryItemType.Skin:		return Skin.SkinName;
 		}
 		return string.Empty;
 	}

@@ -170,7 +170,7 @@ public class InventoryTileScript : MonoBehaviour
 	/// </summary>
 	/// <param name="poster">InventoryPosterData that we will populate this tile with.</param>
 	/// <param name="click">Callback for when our tile is clicked</param>
-	public void Populate(InventoryPosterData poster, System.Action<InventoryTileScript> click)
+	public void Populate(InventoryPosterData poster, System.Action<InventoryTileScript> click = null)
 	{
 		PopulateBase(poster.tp, click);
 		data = poster;

@@ -200,7 +200,7 @@ public class LORNETIAFacebookManager : LORNETIASingleton<LORNETIAFacebookManager
         return null;
     }
 
-    public void Login(int loginorigin, string[] permissions, LoginCallback callback, bool altLogin)
+    public void Login(int loginorigin, string[] permissions, LoginCallback callback, bool altLogin = false)
     {
         StartCoroutine(LoginCoroutine(loginorigin, permissions, callback, altLogin));
     }

@@ -108,7 +108,7 @@ public class LORNETIAGameCenterManager : LORNETIASingleton<LORNETIAGameCenterMan
     /// <summary>
     /// checkJailBreak is ignored.
     /// </summary>
-    public bool IsSignedIn(bool checkJailBreak)
+    public bool IsSignedIn(bool checkJailBreak = false)
     {
         return PlayGamesPlatform.Instance.IsAuthenticated();
     }

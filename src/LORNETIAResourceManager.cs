@@ -152,6 +152,11 @@ public class LORNETIAResourceManager : LORNETIASingleton<LORNETIAResourceManager
 		return _LoadResource(path, t);
 	}
     
+	public UnityEngine.Object LoadResource(string path, System.Type t, AssetBundle assetBundle, System.Action<object> loadAssetBundleCallback = null)
+	{
+		return _LoadResource(path, t, assetBundle, loadAssetBundleCallback);
+	}
+    
 	public UnityEngine.Object LoadResource(AssetBundle assetBundle, string path)
 	{
 		return _LoadResource(path, null, assetBundle);
@@ -348,6 +353,14 @@ public class LORNETIAResourceManager : LORNETIASingleton<LORNETIAResourceManager
 		}
 
 		autoDestroy.StoreSP(sp);
+	}
+	
+	/// <summary>
+	/// Loads a loose texture that ships with the streaming assets into the image.
+	/// </summary>
+	public int LoadStreamingTextureResourceToImage(string path, Image _image)
+	{
+		return LoadOnDemandLooseTextureToImage(path, _image);
 	}
 	
 	public int LoadOnDemandLooseTextureToImage(string path, Image _image, Action<object> loadAssetBundleCallback = null, Action<string, Texture, object> loadTextureCallback = null, bool retryOnError = false, bool disableProgressBar = true, object loadTextureCallbackParam = null, bool disableFadeIn = false)

@@ -37,6 +37,15 @@ public class LeanplumVars
 	}
 
 	/// <summary>
+	/// Whether the remote variables let ads show at this placement. With no remote variables no
+	/// placement is switched off, so the game's own ad switches decide.
+	/// </summary>
+	public static bool IsAdvertPlacementActive(WPAdsPlacementType placement)
+	{
+		return true;
+	}
+
+	/// <summary>
 	/// The offer variables' names, comma-separated.
 	/// </summary>
 	public string GetOfferVariablesList()

@@ -1,3 +1,5 @@
+using MapNodeTypes = MapNodeClass.MapNodeType;
+using MapNodePathTypes = MapNodeClass.MapPathType;
 using System;
 using System.Collections;
 using System.Collections.Generic;

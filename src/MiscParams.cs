@@ -86,6 +86,20 @@ public class MiscParams : DataManager<DummyData>
     private float _DamageMultiplierMedHealth;
     private float _DamageMultiplierHighHealth;
     private int _PinBarMovementMultiplierNoHealth;
+    private int _PinBlocks;
+
+    /// <summary>
+    /// Every Parameter/Value row of the table, for values read by name.
+    /// </summary>
+    private Dictionary<string, object> _Params = new Dictionary<string, object>();
+
+    /// <summary>
+    /// The named row's value as a whole number, or defaultValue when the table has no such row.
+    /// </summary>
+    public static int GetInt(string name, int defaultValue)
+    {
+        return TFUtils.LoadInt(Instance._Params, name, defaultValue);
+    }
 
     // GemStore Related
     private int _WrestlerRarityMax;
@@ -667,6 +681,10 @@ public class MiscParams : DataManager<DummyData>
     {
         get { return Instance._DamageMultiplierHighHealth; }
     }
+    public static int PinBlocks
+    {
+        get { return Instance._PinBlocks; }
+    }
     public static int PinBarMovementMultiplierNoHealth
     {
         get { return Instance._PinBarMovementMultiplierNoHealth; }
@@ -981,6 +999,7 @@ public class MiscParams : DataManager<DummyData>
         }
 
         Dictionary<string, object> fileJSON = new Dictionary<string, object>();
+        _Params = fileJSON;
 
         foreach (object jrow in jlist)
         {
@@ -1071,6 +1090,7 @@ public class MiscParams : DataManager<DummyData>
         _DamageMultiplierMedHealth = TFUtils.LoadFloat(fileJSON, "DamageMultiplierMedHealth", 0f);
         _DamageMultiplierHighHealth = TFUtils.LoadFloat(fileJSON, "DamageMultiplierHighHealth", 0f);
         _PinBarMovementMultiplierNoHealth = TFUtils.LoadInt(fileJSON, "PinBarMovementMultiplierNoHealth", 0);
+        _PinBlocks = TFUtils.LoadInt(fileJSON, "PinBlocks", 0);
         OneLootDropReq = TFUtils.LoadInt(fileJSON, "OneLootDropReq", 0);
         TwoLootDropReq = TFUtils.LoadInt(fileJSON, "TwoLootDropReq", 0);
         ThreeLootDropReq = TFUtils.LoadInt(fileJSON, "ThreeLootDropReq", 0);

@@ -1,4 +1,3 @@
-using Common;
 using EnhancedUI.EnhancedScroller;
 using System;
 using System.Collections;

@@ -52,4 +52,33 @@ public class OffersDataManager : DataManager<OffersData>
 			}
 		}
 	}
+
+	/// <summary>
+	/// A purchase of this offer was confirmed: one fewer is left (never below 0) and the purchase
+	/// time is noted. An unknown ID does nothing.
+	/// </summary>
+	public void DecrementStock(string offerId)
+	{
+		OffersData offer = GetData(offerId, true);
+		if (offer == null)
+		{
+			return;
+		}
+		if (offer.Stock > 0)
+		{
+			offer.Stock--;
+		}
+		offer.OfferLastPurchaseDate = TFUtils.ServerTimeUtc;
+	}
+
+	/// <summary>
+	/// The player opened this offer: the time is noted.
+	/// </summary>
+	public void OfferInteracted(OffersData offer)
+	{
+		if (offer != null)
+		{
+			offer.OfferInteractedDate = TFUtils.ServerTimeUtc;
+		}
+	}
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LORNETIATools.Utility;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -86,7 +86,7 @@ public class PVESidebarController : UIScreen
 					{
 						newSidebarLinkButton.Populate(sidebarLinks[i], SidebarLinkLocation.Superstar);
 						
-						if(sidebarLinks[i].Type == Coffee.AssetBundles.Offers.OfferTypes.OfferTypeEnum.StoreBundle && !string.IsNullOrEmpty(sidebarLinks[i].OfferId))
+						if(sidebarLinks[i].Type == SidebarLinkType.Offer && !string.IsNullOrEmpty(sidebarLinks[i].OfferId))
 						{
 							// For offers, instead of opening the Uri, we need to possibly get a new uri from the
 							// backend when requested, so let's hook that up

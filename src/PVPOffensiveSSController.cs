@@ -81,7 +81,7 @@ public class PVPOffensiveSSController : UIScreen {
     private WPOpponentData opp;
     private WPBattleLogEntry revengeEntry;
     private Coroutine mOpponentRequest;
-    private BoostsController mBoostController;
+    private BoostController mBoostController;
 
     ///////////////////////////////////
     // PUBLIC

@@ -8,7 +8,7 @@ using UnityEngine;
 /// whole run. The save travels as one JSON text, the "client_data" of the server's game reply:
 /// Load reads it at login (a new player gets a fresh save), and SaveWP writes it back to the
 /// server. Its parts are "PlayerData" (the keys WPPlayerData.LoadFromDict reads),
-/// "ResourcesData" and "PVEProgressionData".
+/// "ResourcesData", "PVEProgressionData" and "MultiplayerData" (the PVP line-ups).
 /// </summary>
 public class PlayerInfoScript : Singleton<PlayerInfoScript>
 {
@@ -21,6 +21,8 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 	private const string PLAYER_DATA_KEY = "PlayerData";
 	private const string RESOURCES_DATA_KEY = "ResourcesData";
 	private const string PVE_PROGRESSION_KEY = "PVEProgressionData";
+	private const string MULTIPLAYER_DATA_KEY = "MultiplayerData";
+	private const string ANALYTICS_REPOPULATE_KEY = "AnalyticsRepopulate";
 
 	public PlayerSaveData SaveData { get; private set; } = new PlayerSaveData();
 
@@ -101,6 +103,7 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 		dict[PLAYER_DATA_KEY] = PlayerDataToDict(save.PlayerData);
 		dict[RESOURCES_DATA_KEY] = save.ResourcesData.ToSaveDict();
 		dict[PVE_PROGRESSION_KEY] = save.PVEProgressionData.ToSaveDict();
+		dict[MULTIPLAYER_DATA_KEY] = save.MultiplayerData.ToSaveDict();
 		return Json.Serialize(dict);
 	}
 
@@ -171,6 +174,108 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 	}
 
 	/// <summary>
+	/// Makes sure the game is logged in to the server. A session still logging in goes on
+	/// (SessionManager drives the login); with reload, a logged-in session reloads the game, so it
+	/// logs in again (as the social account just linked).
+	/// </summary>
+	public void DoLogin(bool reload = false)
+	{
+		Session session = SessionManager.HasInstance ? SessionManager.Instance.theSession : null;
+		if (reload && session != null && session.PlayerIsLoggedIn())
+		{
+			session.ReloadGame();
+		}
+	}
+
+	/// <summary>
+	/// The player logged in with the social account: the save remembers it and is sent.
+	/// </summary>
+	public void OnFacebookLogin()
+	{
+		SaveData.PlayerData.UsingFacebook = true;
+		SaveWP();
+	}
+
+	/// <summary>
+	/// Brings the PVP line-ups up to date with the roster (see WPMultiplayerData.RefreshWrestlers).
+	/// </summary>
+	public void UpdateMultiplayerData()
+	{
+		SaveData.MultiplayerData.RefreshWrestlers();
+	}
+
+	/// <summary>
+	/// The gacha's reveal items, one per reward: the reward with what it was converted to as the
+	/// extra entry. A poster is a duplicate when it gave training points or a fusion (or, with no
+	/// usage reported, when the player had its wrestler already); a new wrestler shows the recruit
+	/// animation once per group. A skin is a duplicate when it was converted.
+	/// </summary>
+	public List<RewardItem> GetRewardItemsFromRewardEntries(List<RewardEntry> entries)
+	{
+		List<RewardItem> items = new List<RewardItem>();
+		if (entries == null)
+		{
+			return items;
+		}
+		HashSet<string> recruitedGroups = new HashSet<string>();
+		foreach (RewardEntry entry in entries)
+		{
+			if (entry == null)
+			{
+				continue;
+			}
+			bool duplicated = false;
+			bool canShowRecruit = false;
+			InventoryItem item = entry.ItemRewarded;
+			if (item != null && item.ItemType == InventoryItemType.Poster && item.Poster != null && item.Poster.WrestlerToRecruit != null)
+			{
+				string groupID = item.Poster.WrestlerToRecruit.GroupID;
+				if (item.PosterUsage == PosterUsageType.None)
+				{
+					duplicated = SaveData.ResourcesData.GetWrestlerBySSGroupID(groupID) != null || recruitedGroups.Contains(groupID);
+				}
+				else
+				{
+					duplicated = item.PosterUsage != PosterUsageType.New;
+				}
+				canShowRecruit = !duplicated && recruitedGroups.Add(groupID);
+			}
+			else if (item != null && item.ItemType == InventoryItemType.Skin)
+			{
+				duplicated = entry.ConvertedToItem != null;
+			}
+			items.Add(new RewardItem(entry, duplicated, canShowRecruit, entry.ConvertedToItem, false));
+		}
+		return items;
+	}
+
+	/// <summary>
+	/// Sends the save after the player's name changed.
+	/// </summary>
+	public static void SavePlayerName()
+	{
+		Instance.SaveWP();
+	}
+
+	/// <summary>
+	/// Gives the player a new generated name, "Player" and eight digits.
+	/// </summary>
+	public static void GenerateNewPlayerName()
+	{
+		Instance.SaveData.PlayerData.PlayerName = "Player" + UnityEngine.Random.Range(10000000, 100000000).ToString();
+	}
+
+	/// <summary>
+	/// Keeps on the device whether the analytics device properties must be filled again at the next
+	/// start (after the player switched accounts).
+	/// </summary>
+	public static void SaveAnalyticsRepopulate(bool repopulate)
+	{
+		PlayerPrefs.SetInt(ANALYTICS_REPOPULATE_KEY, repopulate ? 1 : 0);
+		PlayerPrefs.Save();
+	}
+
+	/// <summary>
 	/// A countdown for a season or timer label: "2d 5h" from a day up, "05:04:03" from an hour up,
 	/// "04:03" below. Negative times count as 0.
 	/// </summary>
@@ -226,6 +331,12 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 		}
 
 		save.PVEProgressionData.DeserializePVEProgress(TFUtils.TryLoadDict(saveDict, PVE_PROGRESSION_KEY));
+
+		Dictionary<string, object> multiplayer = TFUtils.TryLoadDict(saveDict, MULTIPLAYER_DATA_KEY);
+		if (multiplayer != null)
+		{
+			save.MultiplayerData.LoadSaveDict(multiplayer);
+		}
 	}
 
 	/// <summary>

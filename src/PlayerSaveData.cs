@@ -1,6 +1,7 @@
 /// <summary>
-/// One player's save: the player data, what the player owns, and the story progress. A new one
-/// holds a player with nothing yet; PlayerInfoScript writes it to JSON and reads it back.
+/// One player's save: the player data, what the player owns, the story progress and the PVP
+/// line-ups. A new one holds a player with nothing yet; PlayerInfoScript writes it to JSON and
+/// reads it back.
 /// </summary>
 public class PlayerSaveData
 {
@@ -10,10 +11,13 @@ public class PlayerSaveData
 
 	public WPPVEProgressionData PVEProgressionData { get; private set; }
 
+	public WPMultiplayerData MultiplayerData { get; private set; }
+
 	public PlayerSaveData()
 	{
 		PlayerData = new WPPlayerData();
 		ResourcesData = new WPResourceData(PlayerData);
 		PVEProgressionData = new WPPVEProgressionData();
+		MultiplayerData = new WPMultiplayerData(ResourcesData);
 	}
 }

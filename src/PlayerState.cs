@@ -335,6 +335,14 @@ public class PlayerState
 		return m_DamageBonusWhilePinned;
 	}
 
+	/// <summary>
+	/// Raises the percent more damage this side deals while its opponent is pinned.
+	/// </summary>
+	public void IncreaseDamageWhilePinned(float percent)
+	{
+		m_DamageBonusWhilePinned += percent;
+	}
+
 	public void ClearIncreasedDamageWhilePinned()
 	{
 		m_DamageBonusWhilePinned = 0f;

@@ -26,7 +26,7 @@ public struct PlayerType
 		get { return mValue; }
 	}
 
-	public static explicit operator int(PlayerType type)
+	public static implicit operator int(PlayerType type)
 	{
 		return type.mValue;
 	}

@@ -330,7 +330,7 @@ public class PostMatchController : MonoBehaviour
 	//Functions From Battle UI Controller for to work with anchor, PVE and PVP screens
 	public bool PostMatchOpen { get { return postMatchRunning; } }
 	
-	public virtual void TriggerVictoryBanner(bool win, EventDelegate.Callback callback)
+	public virtual void TriggerVictoryBanner(bool win, EventDelegate.Callback callback = null)
 	{
 		if (callback != null)
             mCallback = callback;

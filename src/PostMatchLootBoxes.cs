@@ -73,14 +73,14 @@ public class PostMatchLootBoxes : PostMatchReveal {
 				() => { return index < RewardManager.GetLootCount(); },
 				new SerialCommand(
 					new UITweenCommand(lootBox.openTween),
-					new WaitCommand(pauseBetweenLootBoxOpen))),
+					new WaitCommand(pauseBetweenLootBoxOpen)),
 			
 			// Stuck
 			new ConditionalCommand(
 				() => { return index == RewardManager.GetLootCount(); },
 				new UITweenCommand(lootBox.stuckTween),
 				// Not looted
-				new WaitCommand(0f)), true);
+				new WaitCommand(0f))), true);
 			
 		}
 

@@ -9,7 +9,9 @@ public class PostMatchRewardScrollerTile : MonoBehaviour
 		None,
 		White,
 		Silver,
-		Gold
+		Gold,
+		Blue,
+		Pink,
 	}
 	#endregion
 

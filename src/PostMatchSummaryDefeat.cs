@@ -1,10 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using WP.Match;
-using LORNETIAMiniJSON;
-using WPProgressionSystem.Actions;
-using WP.App.MatchRestFul;
-using WP;
 
 /// <summary>
 /// Holds the per-mode defeat summary widgets. Every reference defaults to null, so an unassigned

@@ -1,10 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using WP.Match;
-using LORNETIAMiniJSON;
-using WPProgressionSystem.Actions;
-using WP.App.MatchRestFul;
-using WP;
 
 /// <summary>
 /// Holds the per-mode victory summary widgets. Warning 0649 is disabled because these fields are

@@ -2,10 +2,6 @@ using System.Collections;
 using Commands;
 using UnityEngine;
 using UnityEngine.UI;
-using WP.App.UI;
-using WP.Post;
-using WPProgressionSystem.Actions;
-using LORNETIAMiniJSON;
 
 /// <summary>
 /// Animates the rank XP bar from its value before the match to the current value, and plays a

@@ -1,4 +1,3 @@
-using LORNETIATools.Input;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

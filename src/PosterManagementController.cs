@@ -10,6 +10,18 @@ using System.Text.RegularExpressions;
 
 public class PosterManagementController : UIScreen
 {
+    /// <summary>
+    /// The screen on the UI stack, else any live one; null when there is none.
+    /// </summary>
+    public static PosterManagementController Instance
+    {
+        get
+        {
+            PosterManagementController screen = Singleton<UIManager>.HasInstance ? Singleton<UIManager>.Instance.TryGetScreen<PosterManagementController>() : null;
+            return screen != null ? screen : FindObjectOfType<PosterManagementController>();
+        }
+    }
+
     public enum Tab
     {
         Moves = 0,
@@ -91,6 +103,25 @@ public class PosterManagementController : UIScreen
 	private PosterTileScript mPosterTile;
 
     private PosterData currPoster;
+
+    /// <summary>
+    /// Makes this poster the one the screen shows.
+    /// </summary>
+    public void RefreshSelection(PosterData poster)
+    {
+        currPoster = poster;
+    }
+
+    /// <summary>
+    /// Buys one more block of wrestler slots at the current price, and saves.
+    /// </summary>
+    public void ExpandWrestlerInventory()
+    {
+        WPResourceData resources = PlayerInfoScript.Instance.SaveData.ResourcesData;
+        resources.ConsumeHardCurrency(resources.GetWrestlerInventoryPurchaseCost());
+        resources.AddWrestlerInventorySlots(MiscParams.InventorySpacePerPurchase);
+        PlayerInfoScript.Instance.SaveWP();
+    }
     private WrestlerItem currWrestler;
 
     [Header("Skins")]

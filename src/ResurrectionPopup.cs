@@ -2,9 +2,6 @@ using System.Collections;
 using Multiplayer;
 using UnityEngine;
 using UnityEngine.UI;
-using WP.App.UI.Store;
-using WP.Store;
-using WP.Store.UI;
 
 
 

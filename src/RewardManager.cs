@@ -40,7 +40,7 @@ public class RewardEntry
     /// <summary>
     /// Used for finding the existing wrestler poster when the id overlaps between normal and big-head wrestlers.
     /// </summary>
-    public RewardEntry(string itemId, int amount, int weight = 0, int dropLevel = -1, GachaWrestlerPoster wrestlerPoster = null)
+    public RewardEntry(string itemId, int amount, int weight, int dropLevel, GachaWrestlerPoster wrestlerPoster)
     {
         Weight = weight;
         this.wrestlerPoster = wrestlerPoster;
@@ -291,7 +291,7 @@ public class RewardManager {
     public static int GetDestroyedLootGemCount()
     {
         List<int> numberOfGemsNeeded = GetListOfRequiredGemCount();
-        WPTeam ourTeam = Singleton<WPGame>.Instance.Teams[0];
+        WPGame.TeamInfo ourTeam = Singleton<WPGame>.Instance.Teams[0];
         return ourTeam.lootGemCount;
     }
 

@@ -57,6 +57,14 @@ public class RewardTileScript : MonoBehaviour
 		}
 	}
 
+	public void SetRewardNameText(string _text)
+	{
+		if (Name != null)
+		{
+			Name.text = _text;
+		}
+	}
+
 	public void SetButtonInteractive(bool _tf)
 	{
 		SelectButton.interactable = _tf;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using PRITAVIK.AssetDownload;
 
 
 [Serializable]
@@ -62,7 +61,7 @@ public class RosterMainController : Singleton<RosterMainController>
     IEnumerator WrestlerToLoadWait(WrestlerItem _witem, int _slot)
     {
         mWrestlerToLoading = _witem;
-        while (!FrontEndWrestlerController.Instance.IsModelLoadingDone)
+        while (!FrontEndWrestlerController.Instance.ModelLoadingDone)
         {
             yield return new WaitForSeconds(0.05f);
         }
@@ -85,7 +84,7 @@ public class RosterMainController : Singleton<RosterMainController>
 
         // If the loader is idle, spawn straight away into slot 0. Otherwise defer to the polling
         // coroutine, which checks every 0.05 s.
-        if (FrontEndWrestlerController.Instance.IsModelLoadingDone)
+        if (FrontEndWrestlerController.Instance.ModelLoadingDone)
         {
             PlayerInfoScript.Instance.StateData.PlayerWrestlers[0] = item;
             StartCoroutine(FrontEndWrestlerController.Instance.SpawnWrestlerModel(item, 0, false, false));

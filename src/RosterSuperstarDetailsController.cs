@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using LORNETIA;
-using LORNETIA.UI;
-using LORNETIA.UI.Popup;
 
 public class RosterSuperstarDetailsController : UITabScreen
 {

@@ -15,7 +15,7 @@ using UnityEngine;
 /// "character_&lt;visual&gt;" for a skin visual), "roster_&lt;prefab&gt;" and
 /// "sstexture_&lt;prefab or visual&gt;", in lower case.
 /// </remarks>
-public class SSGroupData : ILoadableData
+public class SSGroupData : WrestlerSSGroupInfo, ILoadableData
 {
 	private string _ID;
 	private string _Name;
@@ -25,6 +25,7 @@ public class SSGroupData : ILoadableData
 	private string _DialogueVictory;
 	private string _PortraitTexture;
 	private string _PortraitTextureBig;
+	private string _LogoTexture;
 	private string _WrestlerGroup;
 	private string _Prefab;
 	private string _EntrancePrefab;
@@ -64,6 +65,11 @@ public class SSGroupData : ILoadableData
 	public string PortraitTexture { get { return _PortraitTexture; } }
 
 	public string PortraitTextureBig { get { return _PortraitTextureBig; } }
+
+	/// <summary>
+	/// Resources path of the group's logo sprite.
+	/// </summary>
+	public string LogoTexture { get { return _LogoTexture; } }
 
 	/// <summary>
 	/// The folder of the group's prefabs under Characters.
@@ -110,6 +116,31 @@ public class SSGroupData : ILoadableData
 	/// </summary>
 	public AssetBundle rosterAssetBundle { get { return _rosterAssetBundle; } }
 
+	/// <summary>
+	/// The looks of the group the player can show: the group's own look first, then the look of
+	/// each skin of the group the player owns. A new list on each read, so callers may sort it.
+	/// </summary>
+	public List<SkinVisualData> SkinVisuals
+	{
+		get
+		{
+			List<SkinVisualData> visuals = new List<SkinVisualData>();
+			visuals.Add(new SkinVisualData(this, string.Empty, string.Empty, Name, _PortraitTexture));
+			PlayerInfoScript player = Singleton<PlayerInfoScript>.HasInstance ? Singleton<PlayerInfoScript>.Instance : null;
+			if (player != null && player.SaveData != null && player.SaveData.ResourcesData != null && player.SaveData.ResourcesData.Skins != null)
+			{
+				foreach (SkinData skin in player.SaveData.ResourcesData.Skins)
+				{
+					if (skin != null && skin.SSGroupID == _ID && skin.SkinVisual != null && !visuals.Contains(skin.SkinVisual))
+					{
+						visuals.Add(skin.SkinVisual);
+					}
+				}
+			}
+			return visuals;
+		}
+	}
+
 	public void Populate(Dictionary<string, object> dict)
 	{
 		_ID = TFUtils.TryLoadString(dict, "ID");
@@ -120,6 +151,7 @@ public class SSGroupData : ILoadableData
 		_DialogueVictory = TFUtils.TryLoadString(dict, "DialogueVictory");
 		_PortraitTexture = TFUtils.TryLoadString(dict, "PortraitTexture");
 		_PortraitTextureBig = TFUtils.TryLoadString(dict, "PortraitTextureBig");
+		_LogoTexture = TFUtils.TryLoadString(dict, "LogoTexture");
 		_WrestlerGroup = TFUtils.TryLoadString(dict, "WrestlerGroup");
 		_Prefab = TFUtils.TryLoadString(dict, "Prefab");
 		_EntrancePrefab = TFUtils.TryLoadString(dict, "EntrancePrefab");
@@ -131,6 +163,7 @@ public class SSGroupData : ILoadableData
 		_IntroWrestlerAnimator = TFUtils.TryLoadString(dict, "IntroWrestlerAnimator");
 		_SuperstarStyle = TFUtils.TryLoadString(dict, "SuperstarStyle");
 		_SkinBoostGroupID = TFUtils.TryLoadString(dict, "SkinBoostGroupID");
+		RosterBG = TFUtils.TryLoadString(dict, "RosterBG");
 
 		string body = TFUtils.TryLoadString(dict, "BodyGroup");
 		if (!string.IsNullOrEmpty(body))

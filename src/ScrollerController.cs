@@ -1,6 +1,5 @@
 using UnityEngine;
 using EnhancedUI.EnhancedScroller;
-using LORNETIASerialization;
 
 //---------------------------------------
 // Title : Base Script To Handle EnhancedScroller

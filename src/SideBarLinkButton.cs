@@ -120,7 +120,7 @@ public class SidebarLinkButton : SidebarButton
 
             data = newData;
             
-            if (newData.Type == SidebarLinkType.BuyOffer && newData.HasOfferId())
+            if (newData.Type == SidebarLinkType.Offer && newData.HasOfferId())
             {
                 SendOfferTracking(locPopulating, WPAnalyticsManager.ProposalActionType.load);
             }

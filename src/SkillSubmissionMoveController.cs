@@ -30,4 +30,5 @@ public enum BadgeTileMode
 {
     Equip = 0,
     DisplayOnly = 1,
+    PowerUp = 2,
 }

@@ -344,7 +344,7 @@ public class StoreConfirmModals : Singleton<StoreConfirmModals>
                 int itemIndex = currentStoreTile != null ? currentStoreTile.itemIndex : -1;
                 int timeDuringTime, timeRemainingTime;
                 GetOfferTimes(out timeDuringTime, out timeRemainingTime);
-                Singleton<WPAnalyticsManager>.Instance.TrackProposal_Offer(offersData, this.analyticsProposalContext, WPAnalyticsManager.ProposalActionType.accept, itemIndex, timeDuring:timeDuringTime, timeRemaining:timeRemainingTime);
+                Singleton<WPAnalyticsManager>.Instance.TrackProposal_Offer(offersData, this.analyticsProposalContext, WPAnalyticsManager.ProposalActionType.accept, itemIndex, timeInitial:timeDuringTime, timeRemaining:timeRemainingTime);
             }
         }
     }
@@ -362,7 +362,7 @@ public class StoreConfirmModals : Singleton<StoreConfirmModals>
         int timeDuringTime, timeRemainingTime;
         GetOfferTimes(out timeDuringTime, out timeRemainingTime);
         // Unlike the other handlers this logs even when offersData is null.
-        Singleton<WPAnalyticsManager>.Instance.TrackProposal_Offer(offersData, this.analyticsProposalContext, WPAnalyticsManager.ProposalActionType.decline, itemIndex, timeDuring:timeDuringTime, timeRemaining:timeRemainingTime);
+        Singleton<WPAnalyticsManager>.Instance.TrackProposal_Offer(offersData, this.analyticsProposalContext, WPAnalyticsManager.ProposalActionType.decline, itemIndex, timeInitial:timeDuringTime, timeRemaining:timeRemainingTime);
     }
 
     public void OnClickCashBuy()
@@ -671,7 +671,7 @@ public class StoreConfirmModals : Singleton<StoreConfirmModals>
                 int timeDuringTime, timeRemainingTime;
                 GetOfferTimes(out timeDuringTime, out timeRemainingTime);
                 int itemIndex = offerTile != null ? offerTile.itemIndex : -1;
-                Singleton<WPAnalyticsManager>.Instance.TrackProposal_Offer(offersData, this.analyticsProposalContext, WPAnalyticsManager.ProposalActionType.open, itemIndex, timeDuring:timeDuringTime, timeRemaining:timeRemainingTime);
+                Singleton<WPAnalyticsManager>.Instance.TrackProposal_Offer(offersData, this.analyticsProposalContext, WPAnalyticsManager.ProposalActionType.open, itemIndex, timeInitial:timeDuringTime, timeRemaining:timeRemainingTime);
             }
 
             if (OffersScrollRect != null)

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 /// </summary>
 public class StoreData : ILoadableData
 {
+	private string m_ConfirmButtonKey;
+
 	public string ID { get; private set; }
 
 	/// <summary>
@@ -27,6 +29,20 @@ public class StoreData : ILoadableData
 	/// The platform store's product ID for a real-money package; empty for a currency exchange.
 	/// </summary>
 	public string ProductID { get; private set; }
+
+	/// <summary>
+	/// Localization key of the short line shown under the package name.
+	/// </summary>
+	public string Tagline { get; private set; }
+
+	/// <summary>
+	/// Text of the confirm button of the package's buy prompt, localized; the generic buy text
+	/// when the row names none.
+	/// </summary>
+	public string ConfirmButtonText
+	{
+		get { return LORNETIALocalization.Get(string.IsNullOrEmpty(m_ConfirmButtonKey) ? "!!BUTTON_BUY" : m_ConfirmButtonKey); }
+	}
 
 	public string PackageImage { get; private set; }
 
@@ -65,12 +81,23 @@ public class StoreData : ILoadableData
 		return CurrencyCountTo;
 	}
 
+	/// <summary>
+	/// The name of the currency the package gives; empty when that currency is not known.
+	/// </summary>
+	public string GetBenefitCurrencyName()
+	{
+		CurrencyData currency = CurrencyDataManager.Instance.GetData(CurrencyConvertTo, true);
+		return currency != null ? currency.CurrencyName : string.Empty;
+	}
+
 	public void Populate(Dictionary<string, object> dict)
 	{
 		ID = TFUtils.LoadString(dict, "ID", string.Empty);
 		Name = TFUtils.LoadString(dict, "Name", string.Empty);
 		Description = TFUtils.LoadString(dict, "Description", string.Empty);
 		UpsellText = TFUtils.LoadString(dict, "UpsellText", string.Empty);
+		Tagline = TFUtils.LoadString(dict, "Tagline", string.Empty);
+		m_ConfirmButtonKey = TFUtils.LoadString(dict, "ConfirmButtonText", string.Empty);
 		ProductID = TFUtils.LoadString(dict, "ProductID", string.Empty);
 		PackageImage = TFUtils.LoadString(dict, "PackageImage", string.Empty);
 		PriceInUSD = TFUtils.LoadInt(dict, "PriceInUSD", 0);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using LORNETIA.UI;
 
 public class StoreGoldTile : StoreTile
 {

@@ -24,6 +24,11 @@ public class TokenData : ILoadableData
 
 	public int Rarity { get; private set; }
 
+	/// <summary>
+	/// The colour group the token belongs to; a grab bag's pool shows one tile per colour.
+	/// </summary>
+	public string TokenColor { get; private set; }
+
 	public void Populate(Dictionary<string, object> dict)
 	{
 		ID = TFUtils.LoadString(dict, "ID", string.Empty);
@@ -31,5 +36,6 @@ public class TokenData : ILoadableData
 		Desc = TFUtils.LoadString(dict, "Desc", string.Empty);
 		TokenTexture = TFUtils.LoadString(dict, "TokenTexture", string.Empty);
 		Rarity = TFUtils.LoadInt(dict, "Rarity", 0);
+		TokenColor = TFUtils.LoadString(dict, "TokenColor", string.Empty);
 	}
 }

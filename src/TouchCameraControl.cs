@@ -1,9 +1,12 @@
 using UnityEngine;
-using Zenfone2Gesture;
 
 /// <summary>
 /// Empty singleton class.
 /// </summary>
 public class TouchCameraControl : Singleton<TouchCameraControl>
 {
+	/// <summary>
+	/// Whether touches move the map camera; on while a league's map is open.
+	/// </summary>
+	public bool UseTouchControl;
 }

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 
 /// <summary>
-/// The trainer table, Blueprints/db_Trainer.json, and the buffs a wrestler gives as a trainer.
+/// The trainer table, Blueprints/db_Trainer.json, and the buffs a wrestler gives as a trainer or
+/// gets from its trainers.
 /// </summary>
 public class TrainerDataManager : DataManager<TrainerData>
 {
@@ -35,7 +36,44 @@ public class TrainerDataManager : DataManager<TrainerData>
 		{
 			return new List<BuffData>();
 		}
-		return GetActiveBuffsAsTrainer(trainer.Form.GroupID, trainer.Talent, highestOnly);
+		List<BuffData> buffs = new List<BuffData>();
+		foreach (TrainerData row in GetActiveRows(trainer.Form.GroupID, trainer.Talent, highestOnly))
+		{
+			buffs.Add(new BuffData(row, trainer.Form));
+		}
+		return buffs;
+	}
+
+	/// <summary>
+	/// The buffs the wrestler gets from the trainers assigned to it: each trainer's buffs at the
+	/// talent of its level (see GetActiveBuffAsTrainer), in trainer slot order. Empty when it has
+	/// no trainers.
+	/// </summary>
+	public List<BuffData> GetActiveBuff(WrestlerItem wrestler, bool highestOnly)
+	{
+		List<BuffData> buffs = new List<BuffData>();
+		if (wrestler == null || wrestler.Trainers == null)
+		{
+			return buffs;
+		}
+		foreach (Trainer trainer in wrestler.Trainers)
+		{
+			if (trainer == null || string.IsNullOrEmpty(trainer.wrestlerID))
+			{
+				continue;
+			}
+			WrestlerItem trainerItem = new WrestlerItem(trainer.wrestlerID);
+			if (trainerItem.Form == null)
+			{
+				continue;
+			}
+			if (trainerItem.Form.XpTable != null && trainer.level > 1)
+			{
+				trainerItem.Xp = trainerItem.Form.XpTable.GetXpToReachLevel(trainer.level);
+			}
+			buffs.AddRange(GetActiveBuffAsTrainer(trainerItem, highestOnly));
+		}
+		return buffs;
 	}
 
 	/// <summary>
@@ -45,6 +83,19 @@ public class TrainerDataManager : DataManager<TrainerData>
 	/// strength the talent has unlocked.
 	/// </summary>
 	public List<BuffData> GetActiveBuffsAsTrainer(string groupID, int talent, bool highestOnly)
+	{
+		List<BuffData> buffs = new List<BuffData>();
+		foreach (TrainerData row in GetActiveRows(groupID, talent, highestOnly))
+		{
+			buffs.Add(new BuffData(row));
+		}
+		return buffs;
+	}
+
+	/// <summary>
+	/// The rows behind GetActiveBuffsAsTrainer.
+	/// </summary>
+	private List<TrainerData> GetActiveRows(string groupID, int talent, bool highestOnly)
 	{
 		List<TrainerData> reached = new List<TrainerData>();
 		foreach (TrainerData row in GetDatabase())
@@ -67,20 +118,62 @@ public class TrainerDataManager : DataManager<TrainerData>
 			}
 			reached.Add(row);
 		}
+		return reached;
+	}
 
-		List<BuffData> buffs = new List<BuffData>();
-		foreach (TrainerData row in reached)
+	/// <summary>
+	/// The buffs the wrestler's group gives as a trainer, grouped by the talent that unlocks them:
+	/// one entry per MinTalent of the group's rows of this trainer type, lowest first, each with
+	/// the buffs of the rows unlocked at exactly that talent.
+	/// </summary>
+	public List<TrainerBuffs> GetTrainerBuffList(WrestlerItem wrestler, TrainerData.TrainerType type)
+	{
+		List<TrainerBuffs> list = new List<TrainerBuffs>();
+		if (wrestler == null || wrestler.Form == null)
 		{
-			buffs.Add(new BuffData(row));
+			return list;
 		}
-		return buffs;
+		foreach (TrainerData row in GetDatabase())
+		{
+			if (row.GroupID != wrestler.Form.GroupID || row.Trainer != type)
+			{
+				continue;
+			}
+			TrainerBuffs tier = list.Find(t => t.Talent == row.MinTalent);
+			if (tier == null)
+			{
+				tier = new TrainerBuffs(row.MinTalent);
+				list.Add(tier);
+			}
+			tier.Buffs.Add(new BuffData(row, wrestler.Form));
+		}
+		list.Sort((a, b) => a.Talent.CompareTo(b.Talent));
+		return list;
+	}
+
+	/// <summary>
+	/// The number of trainers a match requirement asks for, or -1 when the requirement is of
+	/// another kind. Trainer requirements are written "Trainer_N" (N trainers, e.g. "Trainer_2").
+	/// </summary>
+	public static int GetRequiredTrainerCountForMatch(string requirementID)
+	{
+		if (string.IsNullOrEmpty(requirementID) || !requirementID.StartsWith("Trainer_"))
+		{
+			return -1;
+		}
+		int count;
+		if (!int.TryParse(requirementID.Substring("Trainer_".Length), out count))
+		{
+			return -1;
+		}
+		return count;
 	}
 
 	/// <summary>
 	/// The buffs whose table row applies to this kind of trainer; buffs of IDs not in the table
 	/// are left out.
 	/// </summary>
-	public List<BuffData> GetFilteredBuff(List<BuffData> buffs, TrainerData.TrainerType type)
+	public List<BuffData> GetFilteredBuff(IEnumerable<BuffData> buffs, TrainerData.TrainerType type)
 	{
 		List<BuffData> filtered = new List<BuffData>();
 		if (buffs == null)

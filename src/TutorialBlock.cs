@@ -24,6 +24,12 @@ public class TutorialBlock : ILoadableData
 	public string After { get; private set; }
 
 	/// <summary>
+	/// Resources paths of the wrestler models the block's fight shows, loaded before the fight
+	/// starts (the Actors column, comma separated; empty for most blocks).
+	/// </summary>
+	public string[] Actors { get; private set; }
+
+	/// <summary>
 	/// The steps in the order they are played; a block may have none yet.
 	/// </summary>
 	public List<TutorialState> States
@@ -65,6 +71,7 @@ public class TutorialBlock : ILoadableData
 	{
 		ID = TFUtils.LoadString(dict, "ID", string.Empty);
 		After = TFUtils.LoadString(dict, "After", string.Empty);
+		Actors = TFUtils.LoadString(dict, "Actors", string.Empty).Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
 
 		m_States.Clear();
 		object states;

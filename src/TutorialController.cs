@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -13,6 +15,37 @@ public class TutorialController : Singleton<TutorialController>
 	/// The last block of the first-time tutorial.
 	/// </summary>
 	public const string FTUE_LAST_BLOCK = "Backstage4";
+
+	/// <summary>
+	/// The wrestler models loaded ahead of a tutorial fight, kept until the next clear.
+	/// </summary>
+	private List<Object> mPreloadWrestlerModels = new List<Object>();
+
+	public void ClearPreloadWrestlerModelList()
+	{
+		mPreloadWrestlerModels.Clear();
+	}
+
+	/// <summary>
+	/// Loads the models of the block's actors, one a frame, so its fight starts without a wait.
+	/// </summary>
+	public IEnumerator PreloadTutorialActorsForBlockCoroutine(string blockID)
+	{
+		TutorialBlock block = TutorialDataManager.Instance.GetBlock(blockID);
+		if (block == null)
+		{
+			yield break;
+		}
+		foreach (string actor in block.Actors)
+		{
+			Object model = LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadResource(actor.Trim());
+			if (model != null)
+			{
+				mPreloadWrestlerModels.Add(model);
+			}
+			yield return null;
+		}
+	}
 
 	protected override void Awake()
 	{

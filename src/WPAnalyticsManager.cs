@@ -1133,7 +1133,7 @@ public class WPAnalyticsManager : Singleton<WPAnalyticsManager>
     /// Unknown event IDs leave gacha_type unset. A limited-time gacha overrides the ID mapping.
     /// DailyGacha is labelled "Alliance" here, while the transaction builder labels it "Daily".
     /// </summary>
-    public void TrackGacha(GachaEventStatus _gacha, RewardEntry _reward, int _pack_count, bool _useToken, String _transactionId)
+    public void TrackGacha(GachaEventStatus _gacha, RewardEntry _reward, int _pack_count, bool _useToken, String _transactionId = null)
 	{
         Dictionary<string, object> extraInfo = new Dictionary<string, object>();
 
@@ -1444,15 +1444,26 @@ public class WPAnalyticsManager : Singleton<WPAnalyticsManager>
 	}
 
 	/// <summary>
-	/// A null transaction gets a default one. A transaction flagged ignoreGameTransactions sends
+	/// The transaction that item changes report when their caller passes none: the one named by the
+	/// last SetGameTransactionParameters.
+	/// </summary>
+	private WPAnalyticsTransaction mGameTransaction;
+
+	public void SetGameTransactionParameters(string _type, string _description, Dictionary<string, object> _extra = null)
+	{
+		mGameTransaction = new WPAnalyticsTransaction(_type, _description, _extra);
+	}
+
+	/// <summary>
+	/// A null transaction gets the one last set, or a default one. A transaction flagged ignoreGameTransactions sends
 	/// nothing. "time" is the seconds elapsed since the transaction started. The flattened
 	/// parameters are concatenated in this order: base fields, then the transaction's extras, then
 	/// the caller's extras. A key present in more than one part appears more than once in the array
 	/// sent.
 	/// </summary>
-	public void TrackGameTransaction(string _item_id, string _item_name, double _quantity, double _balance, Dictionary<string, object> _extra, WPAnalyticsTransaction transaction)
+	public void TrackGameTransaction(string _item_id, string _item_name, double _quantity, double _balance, Dictionary<string, object> _extra = null, WPAnalyticsTransaction transaction = null)
 	{
-		if(transaction == null) transaction = new WPAnalyticsTransaction();
+		if(transaction == null) transaction = mGameTransaction ?? new WPAnalyticsTransaction();
 		if(transaction == null || transaction.ignoreGameTransactions) return;
 
 		transaction.ValidateTypeAndDescription(true);
@@ -2122,7 +2133,7 @@ public class WPAnalyticsManager : Singleton<WPAnalyticsManager>
 	/// Sent only when the offer's hard currency package exists in store data. Cost is negated, and
 	/// the transaction ID is sent only on complete.
 	/// </summary>
-	public void TrackProposal_Offer(OffersData offersData, ProposalContext context, ProposalActionType action, int order, string taglineText, string bodyText, int timeInitial, int timeRemaining, string analyticsTransactionId = null)
+	public void TrackProposal_Offer(OffersData offersData, ProposalContext context, ProposalActionType action, int order, string taglineText = null, string bodyText = null, int timeInitial = -1, int timeRemaining = -1, string analyticsTransactionId = null)
 	{
 		if (offersData != null) {
 			StoreData storeData = null;
@@ -2142,7 +2153,7 @@ public class WPAnalyticsManager : Singleton<WPAnalyticsManager>
 		}
 	}
 	
-	public void TrackProposal_Cash(StoreData storeData, ProposalContext context, ProposalActionType action, int order, string taglineText, string bodyText, string featuredItem, string analyticsTransactionId = null)
+	public void TrackProposal_Cash(StoreData storeData, ProposalContext context, ProposalActionType action, int order, string taglineText = null, string bodyText = null, string featuredItem = null, string analyticsTransactionId = null)
 	{
 		if (storeData != null)
 		{
@@ -2159,7 +2170,7 @@ public class WPAnalyticsManager : Singleton<WPAnalyticsManager>
 	/// <summary>
 	/// The proposal type comes from the benefit currency's category, with gold as the default.
 	/// </summary>
-	public void TrackProposal_Gold(StoreData storeData, ProposalContext context, ProposalActionType action, int order, string taglineText, string bodyText, string featuredItem, string analyticsTransactionId = null)
+	public void TrackProposal_Gold(StoreData storeData, ProposalContext context, ProposalActionType action, int order, string taglineText = null, string bodyText = null, string featuredItem = null, string analyticsTransactionId = null)
 	{
 		if (storeData != null)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Net;
+using System.IO;
 using Facebook.Unity;
 
 public class WPFacebookManager : LORNETIAFacebookManager
@@ -229,5 +230,101 @@ public class WPFacebookManager : LORNETIAFacebookManager
             if(Singleton<SessionManager>.Instance.theSession.authMethod != "fb")
                 Logout();
         }
+    }
+
+    /// <summary>
+    /// Where a login was started from; passed to the social SDK login as its origin number.
+    /// </summary>
+    public enum LoginOrigin
+    {
+        None,
+        FacebookController,
+    }
+
+    /// <summary>
+    /// The file, in the per-device data folder, that records how this device last signed in.
+    /// </summary>
+    private const string ACCOUNT_TYPE_FILE = "account_type.txt";
+
+    private const string ACCOUNT_TYPE_GUEST = "guest";
+
+    private const string ACCOUNT_TYPE_FACEBOOK = "fb";
+
+    /// <summary>
+    /// Records on the device how it signs in: "guest" (a device account) or "fb" (a social
+    /// account). The record decides, at the next start, whether the sign-in screen logs in at once.
+    /// </summary>
+    public void Guest_SaveToLocalFile(string accountType)
+    {
+        try
+        {
+            File.WriteAllText(GetAccountTypePath(), accountType ?? string.Empty);
+        }
+        catch (IOException e)
+        {
+            UnityEngine.Debug.LogWarning("WPFacebookManager: could not save the account type: " + e.Message);
+        }
+    }
+
+    /// <summary>
+    /// This device signs in with a device account.
+    /// </summary>
+    public bool IsGuestAccount()
+    {
+        return LoadAccountType() == ACCOUNT_TYPE_GUEST;
+    }
+
+    /// <summary>
+    /// This device signs in with a social account (whether or not it is logged in now).
+    /// </summary>
+    public bool IsFacebookAccount()
+    {
+        return LoadAccountType() == ACCOUNT_TYPE_FACEBOOK;
+    }
+
+    /// <summary>
+    /// This device signs in with a social account that has no session now (the player logged out of
+    /// it), so the player must choose how to sign in.
+    /// </summary>
+    public bool IsFacebookAccountLoggedOut()
+    {
+        return IsFacebookAccount() && !IsLoggedIn();
+    }
+
+    /// <summary>
+    /// Starts the social login (the SDK shows its own login popup) with the game's permissions. The
+    /// callback gets 1 when the player is logged in, 0 when the login failed or was cancelled, and
+    /// the error text.
+    /// </summary>
+    public void ShowLoginPopup(LoginOrigin origin, Action<int, string> callback, bool altLogin)
+    {
+        Login((int)origin, PERMISSIONS, delegate(bool success, string err)
+        {
+            if (callback != null)
+            {
+                callback(success ? 1 : 0, err);
+            }
+        }, altLogin);
+    }
+
+    /// <summary>
+    /// The recorded account type; empty when the device has none (a first start).
+    /// </summary>
+    private string LoadAccountType()
+    {
+        string path = GetAccountTypePath();
+        try
+        {
+            return File.Exists(path) ? File.ReadAllText(path).Trim() : string.Empty;
+        }
+        catch (IOException)
+        {
+            return string.Empty;
+        }
+    }
+
+    private static string GetAccountTypePath()
+    {
+        return Path.Combine(UnityEngine.Application.persistentDataPath, ACCOUNT_TYPE_FILE);
     }
 }

@@ -1,6 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
-using ScriptableData;
 using System;
 using System.IO;
 using System.Linq;
@@ -508,11 +507,11 @@ public partial class WPGame : Singleton<WPGame>
             case SpecialMatchType.SixMenTagMatch:
                 switch (playerIndex)
                 {
-                    case (int)PlayerType.User:
+                    case 0: // PlayerType.User
                         if (playerTagOverchargeTurnsLeft > 0)
                             playerTagOverchargeTurnsLeft--;
                         break;
-                    case (int)PlayerType.Opponent:
+                    case 1: // PlayerType.Opponent
                         if (opponentTagOverchargeTurnsLeft > 0)
                             opponentTagOverchargeTurnsLeft--;
                         break;
@@ -569,7 +568,7 @@ public partial class WPGame : Singleton<WPGame>
     {
         switch (teamIndex)
         {
-            case (int)PlayerType.User:
+            case 0: // PlayerType.User
                 playerSwitchCounter--;
                 if (playerSwitchCounter < 0)
                 {
@@ -578,7 +577,7 @@ public partial class WPGame : Singleton<WPGame>
                 }
                 BattleHudController.Instance.UpdatePlayerSwitchCounter();
                 break;
-            case (int)PlayerType.Opponent:
+            case 1: // PlayerType.Opponent
                 opponentSwitchCounter--;
                 if (opponentSwitchCounter < 0)
                 {
@@ -903,11 +902,11 @@ public partial class WPGame : Singleton<WPGame>
                 // fraction. With 4 banked turns and a cap of 50, the result is 0.20.
                 switch (playerIndex)
                 {
-                    case (int)PlayerType.User:
+                    case 0: // PlayerType.User
                         if (playerTagOverchargeTurnsLeft > 0 && playerTagOverchargeActive > 0)
                             return (Mathf.Min(playerTagOverchargeActive * 5, TagOverchargeMax) * 0.01f);
                         break;
-                    case (int)PlayerType.Opponent:
+                    case 1: // PlayerType.Opponent
                         if (opponentTagOverchargeTurnsLeft > 0 && opponentTagOverchargeActive > 0)
                             return (Mathf.Min(opponentTagOverchargeActive * 5, TagOverchargeMax) * 0.01f);
                         break;
@@ -947,7 +946,7 @@ public partial class WPGame : Singleton<WPGame>
             BattleHudController.Instance.PartnerSavePin(true, FinishPartnerSave_Player);
         }
 
-        BattleHudController.Instance.UpdatePinnedIcon(Player.None);
+        BattleHudController.Instance.UpdatePinnedIcon();
         BattleHudController.Instance.EndHidePinnedIconTween();
         BattleHudController.Instance.UpdatePlayerSwitchCounter();
     }
@@ -977,7 +976,7 @@ public partial class WPGame : Singleton<WPGame>
             BattleHudController.Instance.PartnerSavePin(false, FinishPartnerSave_Opponent);
         }
 
-        BattleHudController.Instance.UpdatePinnedIcon(Player.None);
+        BattleHudController.Instance.UpdatePinnedIcon();
         BattleHudController.Instance.EndHidePinnedIconTween();
         BattleHudController.Instance.UpdateOpponentSwitchCounter();
     }
@@ -1003,7 +1002,7 @@ public partial class WPGame : Singleton<WPGame>
 
             player.pinnedGemCount = 0;
             player.pinned = false;
-            BattleHudController.Instance.UpdatePinnedIcon(Player.None);
+            BattleHudController.Instance.UpdatePinnedIcon();
             PinMeter.Instance.Center();
         }
         // Runs in both branches, so the board's forced pin break resets either way.

@@ -280,7 +280,7 @@ public partial class WPGame : Singleton<WPGame>
 
     public class AIvsAIAbilityStats
     {
-        public int ID;
+        public string ID;
         public int useCount;
         public int fullChargeTurnCount;
         public int gemMatchCount;
@@ -288,7 +288,7 @@ public partial class WPGame : Singleton<WPGame>
 
     public class AIvsAIWrestlerStats
     {
-        public int ID;
+        public string ID;
         public bool win;
         public int destroyedGemCount;
         public int totalDamageDealt;
@@ -308,7 +308,7 @@ public partial class WPGame : Singleton<WPGame>
         public int cascadeCount;
         public int fourMatchCount;
         public int level;
-        public List<int> badgeIDs = new List<int>();
+        public List<string> badgeIDs = new List<string>();
         Dictionary<GemType, int> gemTypeBreakdown = new Dictionary<GemType, int>();
         public List<AIvsAIAbilityStats> abilityStats = new List<AIvsAIAbilityStats>();
         public Dictionary<GemType, int> destroyedGemCountPerGemType = new Dictionary<GemType, int>();

@@ -1,9 +1,6 @@
 using Facebook.MiniJSON;
 using Facebook.Unity;
 using JsonFx.Json;
-using IXRIRIO;
-using IXRIRIO.App.Deeplink;
-using Stores;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -236,7 +233,7 @@ public partial class WPGame : Singleton<WPGame>
     /// The callback and its parameter are kept for the P1CountdownGems state to call once the
     /// countdown gems are done.
     /// </summary>
-    private void SetP1CountdownGems(System.Action<System.Action> callback, object callbackParam)
+    private void SetP1CountdownGems(System.Action<System.Action> callback, object callbackParam = null)
     {
         ApplyCalculatedDamage();
         countdownGemsDoneCallback = callback;
@@ -292,7 +289,7 @@ public partial class WPGame : Singleton<WPGame>
         SetGameState(GameState.P1Turn);
     }
 
-    private void SetP2CountdownGems(System.Action<System.Action> callback, object callbackParam)
+    private void SetP2CountdownGems(System.Action<System.Action> callback, object callbackParam = null)
     {
         ApplyCalculatedDamage();
         countdownGemsDoneCallback = callback;

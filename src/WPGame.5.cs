@@ -7,11 +7,8 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 using Facebook.Unity;
 using JsonFx.Json;
-using LORNETIASerializer;
 
-using Stores;
 using UnityEngine.Purchasing;
-using Assets.Scripts.Libraries;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -817,7 +817,7 @@ public partial class WPGame : Singleton<WPGame>
 	
 	#region Calcuate Damage
 
-	private void CalculateDamage(PlayerState player, bool endOfTurn)
+	private void CalculateDamage(PlayerState player, bool endOfTurn = false)
 	{
         CalculateDamage_player = player;
         CalculateDamage_endOfTurn = endOfTurn;

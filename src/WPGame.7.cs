@@ -91,7 +91,7 @@ public partial class WPGame : Singleton<WPGame> {
 		return ApplyDamage(player, damage, _secondly, silent, apply_link_damage, heal_self, gem_type, move_type);
 	}
 
-	public int ApplyDamage(PlayerState player, int damage, bool _secondly, bool silent = false, bool apply_link_damage = false, bool heal_self = false, GemType gem_type = GemType.None, AbilityType move_type = AbilityType.None) {
+	public int ApplyDamage(PlayerState player, int damage, bool _secondly = false, bool silent = false, bool apply_link_damage = false, bool heal_self = false, GemType gem_type = GemType.None, AbilityType move_type = AbilityType.None) {
 
 		PlayerState attacker = (player == Players[0]) ? Players[1] : Players[0];
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
-using DbLoader;
 using DG.Tweening;
 using Ionic.Zlib;
 using LitJson;

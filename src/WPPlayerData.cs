@@ -756,6 +756,15 @@ public class WPPlayerData
 		Singleton<PlayerInfoScript>.Instance.SaveWP();
 	}
 
+	/// <summary>
+	/// Clears the roster's new-poster counter (saved as PosterStackCount) once the roster is seen.
+	/// </summary>
+	public void ResetPosterStackCounter()
+	{
+		Singleton<StackCountManager>.Instance.Set(StackCountType.Stack_Roster, 0);
+		Singleton<PlayerInfoScript>.Instance.SaveWP();
+	}
+
 	public void ResetFactionFeudChatStackCounter()
 	{
 		Singleton<StackCountManager>.Instance.Set(StackCountType.stack_FactionFeudChat, 0);
@@ -894,7 +903,7 @@ public class WPPlayerData
 		Singleton<WPAnalyticsManager>.Instance.TrackCurrencyTransaction("PlayerRankXP", difference, RankXP, _transaction);
 	}
 
-	public void AddPlayerRankXP( int _xp, WPAnalyticsTransaction _transaction )
+	public void AddPlayerRankXP( int _xp, WPAnalyticsTransaction _transaction = null )
 	{
 		if ( _xp == 0 )
 		{
@@ -905,7 +914,15 @@ public class WPPlayerData
 		Singleton<WPAnalyticsManager>.Instance.TrackCurrencyTransaction("PlayerRankXP", _xp, RankXP, _transaction);
 	}
 
-	public bool CheckForLevelUpFromXp( int _xp_added, bool _immediate_presentation )
+	/// <summary>
+	/// Grants the rank XP a one-time experience gives: the MiscParams row named the key + "XP".
+	/// </summary>
+	public void AddPlayerRankXP( string _experience_key, WPAnalyticsTransaction _transaction = null )
+	{
+		AddPlayerRankXP( MiscParams.GetInt( _experience_key + "XP", 0 ), _transaction );
+	}
+
+	public bool CheckForLevelUpFromXp( int _xp_added, bool _immediate_presentation = false )
 	{
 		if ( _xp_added <= 0 )
 		{
@@ -920,7 +937,7 @@ public class WPPlayerData
 		return CheckForLevelUp( prev_level, curr_level, _immediate_presentation );
 	}
 
-	public bool CheckForLevelUp( int pre_level, int curr_level, bool _immediate_presentation )
+	public bool CheckForLevelUp( int pre_level, int curr_level, bool _immediate_presentation = false )
 	{
 		if ( curr_level <= pre_level )
 		{

@@ -91,6 +91,13 @@ public class WrestlerData : ILoadableData
 
 	public  string					PortraitTexture				{ get { return _SSGroup.PortraitTexture; } }
 	public  string					PortraitTextureBig			{ get { return _SSGroup.PortraitTextureBig; } }
+	public  string					LogoTexture					{ get { return _SSGroup.LogoTexture; } }
+
+	/// <summary>
+	/// The shape of each of the five badge slots (1-based), -1 where the wrestler has no slot; read
+	/// from the row's BadgeSlotShapes cell, e.g. "1,2,3,-1,-1".
+	/// </summary>
+	public  int[]					BadgeSlotShapes				= new int[] { -1, -1, -1, -1, -1 };
 
 	private XPTableData				_XpTable;
 	public  XPTableData XpTable
@@ -202,6 +209,21 @@ public class WrestlerData : ILoadableData
 
 	public AssetBundle				rosterAssetBundle		{ get { return _SSGroup.rosterAssetBundle; } }
 
+	/// <summary>
+	/// Builds a wrestler from an XML table row: its attributes are the row's cells.
+	/// </summary>
+	public static WrestlerData FromXml(XmlReader reader)
+	{
+		Dictionary<string, object> dict = new Dictionary<string, object>();
+		foreach (System.Xml.XmlAttribute attribute in reader.reader.Attributes)
+		{
+			dict[attribute.Name] = attribute.Value;
+		}
+		WrestlerData data = new WrestlerData();
+		data.Populate(dict);
+		return data;
+	}
+
 	public void Populate(Dictionary<string, object> dict)
 	{
 		// Unlock levels are reset to 1 before the keys are read, so any "d" or "e1" key absent
@@ -304,6 +326,10 @@ public class WrestlerData : ILoadableData
 				case "d9":				_InnateCardUnlockLevels[9]	= GetIntValue((string)pair.Value); break;
 
 				
+				case "BadgeSlotShapes":	string[] shapes			= ((string)pair.Value).Split(',');
+										for (int i = 0; i < BadgeSlotShapes.Length; i++) BadgeSlotShapes[i] = i < shapes.Length ? GetIntValue(shapes[i].Trim()) : -1;
+										break;
+
 				default:            break;
 			}
 		}

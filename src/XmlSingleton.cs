@@ -1,7 +1,7 @@
 using System.Xml;
 using System.Reflection;
 
-public class Singleton<T> where T : DuckableData
+public class XmlSingleton<T> where T : DuckableData
 {
 	static public T[] allDatas { get; set; }
 	

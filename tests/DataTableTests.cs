@@ -26,6 +26,20 @@ namespace Game.Tests
             }
         }
 
+        // Job DATA2: an XML table loads through its holder, one row per element of the XmlAsset.
+        [Fact]
+        public void TheInAppPurchaseXmlTableLoadsItsRows()
+        {
+            using (new GameRun())
+            {
+                InAppPurchaseDB.Init();
+                Assert.Equal(2, InAppPurchaseDB.allDatas.Length);
+                Assert.Equal("iap_gold_large", InAppPurchaseDB.allDatas[1].id);
+                Assert.Equal("gold_pack_large", InAppPurchaseDB.allDatas[1].iapPackageName);
+                Assert.Equal("2", InAppPurchaseDB.allDatas[1].sortOrder);
+            }
+        }
+
         [Fact]
         public void AMissingStrengthReadsAsMinusOneAndOtherMissingColumnsAsNull()
         {

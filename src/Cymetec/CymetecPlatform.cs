@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using TelriLia;
 using UnityEngine;
 
 namespace Cymetec
@@ -6,9 +8,10 @@ namespace Cymetec
 	/// <summary>
 	/// The platform SDK's front: custom events, payments, level-ups and first-time-experience
 	/// steps go to the analytics service (AnalyticsService), profile attributes and marketing
-	/// events to the experiments service. It lives on its own object, "CymetecPlatform", kept
-	/// across scene loads. The analytics service is started only when its ApiKey has been set
-	/// before the platform is first used; without it events are dropped.
+	/// events to the experiments service. It also holds the ads plugin, the SDK's settings, the
+	/// support (help) session and local notifications. It lives on its own object,
+	/// "CymetecPlatform", kept across scene loads. The analytics service is started only when its
+	/// ApiKey has been set before the platform is first used; without it events are dropped.
 	/// </summary>
 	public class CymetecPlatform : MonoBehaviour
 	{
@@ -56,6 +59,115 @@ namespace Cymetec
 		/// The worker for slow platform jobs and the queue of their main-thread follow-ups.
 		/// </summary>
 		public BackgroundWork BackgroundWork { get; private set; } = new BackgroundWork();
+
+		private const string AirshipChannelProperty = "airship_channel_id";
+
+		private IAdsManager mAdsManager;
+		private CymetecPlatformConfig mSDKConfig;
+		private readonly Dictionary<string, string> mHelpMetadata = new Dictionary<string, string>();
+		private int mHelpNotificationCount;
+
+		/// <summary>
+		/// Raised with the number of unread support replies when it is known.
+		/// </summary>
+		public event Action<int> OnHelpNotificationCountReceived;
+
+		/// <summary>
+		/// The ads plugin of this platform (the do-nothing one where there is no native plugin),
+		/// made on first use.
+		/// </summary>
+		public IAdsManager AdsManager
+		{
+			get
+			{
+				if (mAdsManager == null)
+				{
+#if UNITY_ANDROID
+					mAdsManager = new AdsManagerAndroid(gameObject);
+#elif UNITY_IOS
+					mAdsManager = new AdsManageriOS(gameObject);
+#else
+					mAdsManager = new AdsManagerStub();
+#endif
+				}
+				return mAdsManager;
+			}
+		}
+
+		/// <summary>
+		/// The device's advertising ID; "none" where the platform gives none.
+		/// </summary>
+		public string GooglePlayAdId { get; private set; } = "none";
+
+		/// <summary>
+		/// The SDK's settings: the CymetecPlatformConfig asset, or a new default one (production
+		/// mode, no keys) when the game ships none.
+		/// </summary>
+		public CymetecPlatformConfig SDKConfig
+		{
+			get
+			{
+				if (mSDKConfig == null)
+				{
+					mSDKConfig = CymetecPlatformConfig.LoadFromResources() ?? ScriptableObject.CreateInstance<CymetecPlatformConfig>();
+				}
+				return mSDKConfig;
+			}
+		}
+
+		/// <summary>
+		/// A value the next support session shows the support team (player ID, currencies...).
+		/// </summary>
+		public void AddCustomHelpMetadata(string key, string value)
+		{
+			if (!string.IsNullOrEmpty(key))
+			{
+				mHelpMetadata[key] = value ?? string.Empty;
+			}
+		}
+
+		/// <summary>
+		/// Opens the support session with the metadata given. This build has no support service, so
+		/// the session is written to the log; the unread replies count as read.
+		/// </summary>
+		public void ShowHelp()
+		{
+			List<string> lines = new List<string>();
+			foreach (KeyValuePair<string, string> pair in mHelpMetadata)
+			{
+				lines.Add(pair.Key + "=" + pair.Value);
+			}
+			Debug.Log("CymetecPlatform: help requested (" + string.Join(", ", lines.ToArray()) + ")");
+			mHelpNotificationCount = 0;
+			UpdateHelpNotificationCount();
+		}
+
+		/// <summary>
+		/// Asks for the number of unread support replies; OnHelpNotificationCountReceived gets it.
+		/// </summary>
+		public void UpdateHelpNotificationCount()
+		{
+			if (OnHelpNotificationCountReceived != null)
+			{
+				OnHelpNotificationCountReceived(mHelpNotificationCount);
+			}
+		}
+
+		/// <summary>
+		/// Shows msg as a local notification secondsUntilShown seconds from now.
+		/// </summary>
+		public void ScheduleLocalPushNotification(string msg, int secondsUntilShown)
+		{
+			NativeServices.Instance.ScheduleLocalPushNotification(msg, secondsUntilShown);
+		}
+
+		/// <summary>
+		/// Records the push channel the device registered as a device property.
+		/// </summary>
+		public void TrackAirshipChannel(string channelId)
+		{
+			SetProfileProperty(AirshipChannelProperty, channelId, false);
+		}
 
 		private void Update()
 		{

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Cymetec;
@@ -10,6 +11,22 @@ namespace TelriLia
 	/// </summary>
 	public class AdsManagerAndroid : IAdsManager
 	{
+		public event Action<string> OnIncentivizedLoaded;
+		public event Action<string> OnIncentivizedLoadFailed;
+		public event Action OnIncentivizedShown;
+		public event Action<string> OnIncentivizedShowFailed;
+		public event Action OnIncentivizedFinished;
+		public event Action OnOfferWallLoaded;
+		public event Action<string> OnOfferWallLoadFailed;
+		public event Action OnOfferWallShown;
+		public event Action<string> OnOfferWallShowFailed;
+		public event Action OnOfferWallFinished;
+		public event Action OnInterstitialLoaded;
+		public event Action<string> OnInterstitialLoadFailed;
+		public event Action OnInterstitialShown;
+		public event Action<string> OnInterstitialShowFailed;
+		public event Action OnInterstitialFinished;
+
 		private const int ANDROID_BANNER_WIDTH_DP = 320;
 		private const int ANDROID_BANNER_HEIGHT_DP = 50;
 		

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,6 +10,22 @@ namespace TelriLia
     /// </summary>
     public class AdsManagerStub : IAdsManager
     {
+        public event Action<string> OnIncentivizedLoaded;
+        public event Action<string> OnIncentivizedLoadFailed;
+        public event Action OnIncentivizedShown;
+        public event Action<string> OnIncentivizedShowFailed;
+        public event Action OnIncentivizedFinished;
+        public event Action OnOfferWallLoaded;
+        public event Action<string> OnOfferWallLoadFailed;
+        public event Action OnOfferWallShown;
+        public event Action<string> OnOfferWallShowFailed;
+        public event Action OnOfferWallFinished;
+        public event Action OnInterstitialLoaded;
+        public event Action<string> OnInterstitialLoadFailed;
+        public event Action OnInterstitialShown;
+        public event Action<string> OnInterstitialShowFailed;
+        public event Action OnInterstitialFinished;
+
         public AdsManagerStub()
         {
         }

@@ -60,6 +60,12 @@ namespace Facebook.Unity
             get { return AccessToken.CurrentAccessToken != null; }
         }
 
+        /// <summary>The signed-in user's token, or null when no one is signed in.</summary>
+        public static string FbIdToken
+        {
+            get { return IsLoggedIn ? AccessToken.CurrentAccessToken.TokenString : null; }
+        }
+
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
             IsInitialized = true;

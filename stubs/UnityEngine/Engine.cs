@@ -84,6 +84,8 @@ namespace UnityEngine
         {
             Time.Advance(FrameStep);
             RunStarts();
+            while (Time.NextFixedStep())
+                foreach (MonoBehaviour b in ActiveBehaviours()) if (Runs(b)) Messages.Send(b, "FixedUpdate", null);
             foreach (MonoBehaviour b in ActiveBehaviours()) if (Runs(b)) Messages.Send(b, "Update", null);
             RunInvocations();
             RunCoroutines(Coroutine.Phase.Update);

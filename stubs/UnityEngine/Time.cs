@@ -4,7 +4,9 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float deltaTime { get; private set; }
+        public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDeltaTime; } }
+        static float frameDeltaTime;
+        static bool inFixedStep;
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
         public static float time { get; private set; }
@@ -14,7 +16,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return time; } }
+        public static float fixedTime { get; private set; }
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int captureFramerate { get; set; }
 
@@ -25,15 +27,27 @@ namespace UnityEngine
             frameCount++;
             unscaledDeltaTime = step;
             unscaledTime += step;
-            deltaTime = step * timeScale;
-            time += deltaTime;
+            frameDeltaTime = step * timeScale;
+            time += frameDeltaTime;
+        }
+
+        /// <summary>
+        /// Takes the next physics step if the clock has passed it; while one is taken, deltaTime is
+        /// fixedDeltaTime, as in FixedUpdate.
+        /// </summary>
+        internal static bool NextFixedStep()
+        {
+            inFixedStep = fixedTime + fixedDeltaTime <= time;
+            if (inFixedStep) fixedTime += fixedDeltaTime;
+            return inFixedStep;
         }
 
         internal static void LevelLoaded() { levelLoadTime = time; }
 
         internal static void ResetClock()
         {
-            deltaTime = unscaledDeltaTime = time = unscaledTime = levelLoadTime = 0f;
+            frameDeltaTime = unscaledDeltaTime = time = unscaledTime = levelLoadTime = fixedTime = 0f;
+            inFixedStep = false;
             frameCount = 0;
             timeScale = 1f;
         }

@@ -1,0 +1,87 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+/// <summary>
+/// The PvP hub screen (frontEnd_pvp_hub): the player's PvP standing (league, rank points, rank,
+/// battles and wins, win streak) and defensive lineup. On push it fetches the standing (GET_PVP)
+/// and shows it when the reply comes; the lineup screens refresh it when they close.
+/// </summary>
+public class PVPHubPanel : UIScreen
+{
+	public Text PlayerName;
+
+	public Text LeagueName;
+
+	public Text RankPoints;
+
+	public Text CurrentRank;
+
+	public Text Battles;
+
+	public Text AttackWins;
+
+	public Text DefenseWins;
+
+	public Text WinStreak;
+
+	/// <summary>
+	/// The slots showing the defensive lineup, in lineup order.
+	/// </summary>
+	public PVEPrepScreenWrestlerSlot[] DefensiveSlots;
+
+	public override IEnumerator PushRoutine(ScreenInfo info)
+	{
+		PopulateHubPanel();
+		if (Singleton<SessionManager>.Instance.theSession != null)
+		{
+			Multiplayer.Multiplayer.ExecuteBlockingGetPVPData(Singleton<SessionManager>.Instance.theSession, OnGetPVPData);
+		}
+		yield return base.PushRoutine(info);
+	}
+
+	/// <summary>
+	/// Shows the standing of the last GET_PVP reply (blank when there is none) and the defensive
+	/// lineup.
+	/// </summary>
+	public void PopulateHubPanel()
+	{
+		WPTournamentPlayerData data = ICMultiplayer.lastTournamentPlayerData;
+		SetText(PlayerName, data != null ? data.playerName : string.Empty);
+		SetText(LeagueName, data != null ? LORNETIALocalization.Get(data.leagueID) : string.Empty);
+		SetText(RankPoints, data != null ? data.rankpoint.ToString() : string.Empty);
+		SetText(CurrentRank, data != null ? data.currentRank.ToString() : string.Empty);
+		SetText(Battles, data != null ? data.battles.ToString() : string.Empty);
+		SetText(AttackWins, data != null ? data.attackWins.ToString() : string.Empty);
+		SetText(DefenseWins, data != null ? data.defenseWins.ToString() : string.Empty);
+		SetText(WinStreak, data != null ? data.winStreak.ToString() : string.Empty);
+
+		if (DefensiveSlots != null)
+		{
+			List<WrestlerItem> defense = Singleton<PlayerInfoScript>.Instance.SaveData.MultiplayerData.DefensiveSS;
+			for (int i = 0; i < DefensiveSlots.Length; i++)
+			{
+				if (DefensiveSlots[i] != null)
+				{
+					DefensiveSlots[i].Populate(defense != null && i < defense.Count ? defense[i] : null, false);
+				}
+			}
+		}
+	}
+
+	private void OnGetPVPData(bool success, Dictionary<string, object> dict)
+	{
+		if (this != null)
+		{
+			PopulateHubPanel();
+		}
+	}
+
+	private static void SetText(Text label, string text)
+	{
+		if (label != null)
+		{
+			label.text = text;
+		}
+	}
+}
