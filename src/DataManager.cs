@@ -198,6 +198,20 @@ public class DataManager<T> : IDataManager where T : class, ILoadableData
 	}
 
 	/// <summary>
+	/// Loads this table after the tables a reward can name, since rewards look their item up in
+	/// each of them as the rows load.
+	/// </summary>
+	protected void AddRewardTableDependencies()
+	{
+		AddDependency(BadgeDataManager.Instance);
+		AddDependency(PosterDataManager.Instance);
+		AddDependency(TokenDataManager.Instance);
+		AddDependency(CurrencyDataManager.Instance);
+		AddDependency(GachaPoolDataManager.Instance);
+		AddDependency(SkinDataManager.Instance);
+	}
+
+	/// <summary>
 	/// Registers a table that must be loaded before this one.
 	/// </summary>
 	protected void AddDependency(IDataManager manager)

@@ -14,12 +14,7 @@ public class RBEEventDataManager : DataManager<RBEEventData>
 	public RBEEventDataManager(string path)
 	{
 		FilePath = path;
-		AddDependency(BadgeDataManager.Instance);
-		AddDependency(PosterDataManager.Instance);
-		AddDependency(TokenDataManager.Instance);
-		AddDependency(CurrencyDataManager.Instance);
-		AddDependency(GachaPoolDataManager.Instance);
-		AddDependency(SkinDataManager.Instance);
+		AddRewardTableDependencies();
 	}
 
 	public static RBEEventDataManager Instance

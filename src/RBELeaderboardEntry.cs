@@ -21,21 +21,6 @@ public class RBELeaderboardEntry
 	{
 		MinimumRank = TFUtils.LoadInt(dict, "MinimumRank", 0);
 
-		RewardEntries = new List<RewardEntry>();
-		for (int i = 1; ; i++)
-		{
-			string reward = TFUtils.LoadString(dict, "Reward" + i, string.Empty).Trim();
-			if (reward.Length == 0)
-			{
-				break;
-			}
-			string[] parts = reward.Split(':');
-			int amount = 1;
-			if (parts.Length > 1)
-			{
-				int.TryParse(parts[1], out amount);
-			}
-			RewardEntries.Add(new RewardEntry(parts[0], amount, 0, -1, null));
-		}
+		RewardEntries = RBEMilestoneEntry.LoadRewards(dict);
 	}
 }

@@ -14,12 +14,7 @@ public class RBEMilestoneDataManager : DataManager<RBEMilestoneData>
 	public RBEMilestoneDataManager(string path)
 	{
 		FilePath = path;
-		AddDependency(BadgeDataManager.Instance);
-		AddDependency(PosterDataManager.Instance);
-		AddDependency(TokenDataManager.Instance);
-		AddDependency(CurrencyDataManager.Instance);
-		AddDependency(GachaPoolDataManager.Instance);
-		AddDependency(SkinDataManager.Instance);
+		AddRewardTableDependencies();
 	}
 
 	public static RBEMilestoneDataManager Instance

@@ -32,21 +32,24 @@ public class RBEMilestoneEntry
 		MilestoneIndex = TFUtils.LoadInt(dict, "MilestoneIndex", 0);
 		MilestonePoint = TFUtils.LoadInt(dict, "MilestonePoint", 0);
 
-		RewardEntries = new List<RewardEntry>();
+		RewardEntries = RBEMilestoneEntry.LoadRewards(dict);
+	}
+
+	/// <summary>
+	/// The rewards of a row's Reward1, Reward2, ... columns ("id" or "id:amount"), up to the first
+	/// empty one.
+	/// </summary>
+	public static List<RewardEntry> LoadRewards(Dictionary<string, object> dict)
+	{
+		List<RewardEntry> rewards = new List<RewardEntry>();
 		for (int i = 1; ; i++)
 		{
 			string reward = TFUtils.LoadString(dict, "Reward" + i, string.Empty).Trim();
 			if (reward.Length == 0)
 			{
-				break;
+				return rewards;
 			}
-			string[] parts = reward.Split(':');
-			int amount = 1;
-			if (parts.Length > 1)
-			{
-				int.TryParse(parts[1], out amount);
-			}
-			RewardEntries.Add(new RewardEntry(parts[0], amount, 0, -1, null));
+			rewards.Add(new RewardEntry(reward));
 		}
 	}
 }

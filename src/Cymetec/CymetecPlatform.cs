@@ -179,10 +179,18 @@ namespace Cymetec
 			if (instance == null)
 			{
 				instance = this;
+				DontDestroyOnLoad(gameObject);
 			}
-			if (instance == this && AnalyticsService.Instance == null && !string.IsNullOrEmpty(AnalyticsService.ApiKey))
+			if (instance == this && AnalyticsService.Instance == null)
 			{
+				// The analytics key comes from the SDK settings; with none, events are kept on the
+				// device and nothing is sent.
+				if (string.IsNullOrEmpty(AnalyticsService.ApiKey))
+				{
+					AnalyticsService.ApiKey = SDKConfig.TitanKey;
+				}
 				AnalyticsService.Instantiate(gameObject);
+				AnalyticsService.Instance.ForceOffline = string.IsNullOrEmpty(AnalyticsService.ApiKey);
 			}
 		}
 

@@ -74,6 +74,7 @@ namespace UnityEngine
         {
             if (type == typeof(Transform)) return transform;
             Component c = AddComponentInternal(type);
+            ViewsTable.FillAddedComponent(c);
             Engine.ComponentAdded(c);
             return c;
         }

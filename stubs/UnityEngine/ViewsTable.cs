@@ -221,6 +221,15 @@ namespace UnityEngine
             return list;
         }
 
+        /// <summary>
+        /// What Unity's serializer gives a component added at run time: empty strings, arrays and lists,
+        /// and serializable classes; object references stay null.
+        /// </summary>
+        internal static void FillAddedComponent(Component component)
+        {
+            FillDefaults(component, null, 0);
+        }
+
         /// <summary>Gives each serialized field that is still empty what Unity's deserializer would.</summary>
         static void FillDefaults(object target, GameObject owner, int depth)
         {
@@ -245,7 +254,7 @@ namespace UnityEngine
             if (type == typeof(string)) return "";
             Type element = ElementType(type);
             if (element != null) return MakeCollection(type, element, new List<object>());
-            if (typeof(Object).IsAssignableFrom(type)) return SerializedState.IsEngineType(type) ? Placeholder(type, name, owner) : null;
+            if (typeof(Object).IsAssignableFrom(type)) return owner != null && SerializedState.IsEngineType(type) ? Placeholder(type, name, owner) : null;
             if (type.IsValueType) return Activator.CreateInstance(type);
             if (SerializedState.IsSerializableClass(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
