@@ -7,7 +7,7 @@ using UnityEngine;
 /// Holds the player's save (SaveData) and the state of the current session (StateData) for the
 /// whole run. The save travels as one JSON text, the "client_data" of the server's game reply:
 /// Load reads it at login (a new player gets a fresh save), and SaveWP writes it back to the
-/// server. Its parts are "PlayerData" (the keys WPPlayerData.LoadFromDict reads),
+/// server. Its parts are "PlayerData" (the keys WPPlayerData.LoadFromDict and LoadFromDict_New read),
 /// "ResourcesData", "PVEProgressionData" and "MultiplayerData" (the PVP line-ups).
 /// </summary>
 public class PlayerInfoScript : Singleton<PlayerInfoScript>
@@ -137,6 +137,11 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 	}
 
 	/// <summary>
+	/// The XP table of the player's rank (a row of db_XPTable.json).
+	/// </summary>
+	public const string PLAYER_RANK_XP_TABLE = "XP_PlayerRank";
+
+	/// <summary>
 	/// Makes the save in the server's game reply the player's save. A reply whose save is missing,
 	/// "new" or unreadable gives a fresh save for the logged-in player.
 	/// </summary>
@@ -147,6 +152,7 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 
 		PlayerInfoScript info = Instance;
 		PlayerSaveData save = new PlayerSaveData();
+		save.PlayerData.RankXPTable = XPTableDataManager.Instance.GetData(PLAYER_RANK_XP_TABLE, false);
 		// Installed before it is filled: the player data's loader reaches back through this
 		// singleton to the save it is loading.
 		info.SaveData = save;
@@ -322,7 +328,9 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 	private static void LoadSave(PlayerSaveData save, Dictionary<string, object> saveDict)
 	{
 		Dictionary<string, object> playerDict = TFUtils.TryLoadDict(saveDict, PLAYER_DATA_KEY) ?? new Dictionary<string, object>();
-		save.PlayerData.LoadFromDict(WithArrays(playerDict));
+		Dictionary<string, object> playerData = WithArrays(playerDict);
+		save.PlayerData.LoadFromDict(playerData);
+		save.PlayerData.LoadFromDict_New(playerData);
 
 		Dictionary<string, object> resources = TFUtils.TryLoadDict(saveDict, RESOURCES_DATA_KEY);
 		if (resources != null)

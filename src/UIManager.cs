@@ -358,6 +358,7 @@ public class UIManager : Singleton<UIManager>
 		}
 
 		UIScreen previous = TopScreen();
+		HideTitle(false, op.ShortName);
 		if (previous != null)
 		{
 			Call(previous.OnLostFocus);
@@ -381,6 +382,7 @@ public class UIManager : Singleton<UIManager>
 		if (screen != null)
 		{
 			Call(screen.PostPush);
+			ShowTitle(op.ShortName);
 		}
 	}
 
@@ -429,6 +431,7 @@ public class UIManager : Singleton<UIManager>
 			yield break;
 		}
 		UIScreen next = count > 0 ? mStack[count - 1] : null;
+		HideTitle(true, next != null ? next.m_PrefabShortName : string.Empty);
 		bool first = true;
 		while (mStack.Count > count)
 		{
@@ -440,6 +443,30 @@ public class UIManager : Singleton<UIManager>
 		if (next != null && TopScreen() == next)
 		{
 			Call(next.OnFocus);
+			ShowTitle(next.m_PrefabShortName);
+		}
+	}
+
+	/// <summary>
+	/// Tells the front end's title bar, when there is one, that the top screen is about to change
+	/// to the screen of this name.
+	/// </summary>
+	private static void HideTitle(bool goBackward, string nextShortName)
+	{
+		if (Singleton<TopMenuTitleBarController>.HasInstance)
+		{
+			Call(() => Singleton<TopMenuTitleBarController>.Instance.HideTitleBar(goBackward, nextShortName));
+		}
+	}
+
+	/// <summary>
+	/// Has the front end's title bar, when there is one, show the title of the new top screen.
+	/// </summary>
+	private static void ShowTitle(string shortName)
+	{
+		if (Singleton<TopMenuTitleBarController>.HasInstance)
+		{
+			Call(() => Singleton<TopMenuTitleBarController>.Instance.ShowTitleBar(shortName));
 		}
 	}
 

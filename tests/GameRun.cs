@@ -12,9 +12,53 @@ namespace Game.Tests
     {
         public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
+        readonly string assetsPath;
+
         public GameRun(string assetsPath = null)
         {
+            this.assetsPath = assetsPath;
             GameHost.Host.Start(DataPath, assetsPath);
+        }
+
+        /// <summary>Starts the program again on the same device and data (the server keeps its players).</summary>
+        public void Restart()
+        {
+            GameHost.Host.Start(DataPath, assetsPath);
+        }
+
+        /// <summary>The active scene's name.</summary>
+        public static string Scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
+
+        /// <summary>The short name of the UI stack's top screen, or null.</summary>
+        public static string TopScreen
+        {
+            get
+            {
+                UIScreen top = Singleton<UIManager>.HasInstance ? Singleton<UIManager>.Instance.TopScreen() : null;
+                return top != null ? top.m_PrefabShortName : null;
+            }
+        }
+
+        /// <summary>Whether this device's save on the server holds the text.</summary>
+        public static bool SavedOnServer(string text)
+        {
+            GameServer.PlayerRecord player = GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier);
+            return player != null && player.Save != null && player.Save.Contains(text);
+        }
+
+        /// <summary>
+        /// Plays a new player's start up to the first tutorial fight, marks the first-time tutorial done
+        /// in the save as the game does, and starts again: a returning player.
+        /// </summary>
+        public void StartAsReturningPlayer()
+        {
+            RunUntil(() => Scene == "Battle", 3000);
+            WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
+            player.SetExperience(TutorialBlock.SAVE_KEY_PREFIX + TutorialController.FTUE_LAST_BLOCK);
+            player.SetExperience("TutorialEndMessage");
+            Singleton<PlayerInfoScript>.Instance.SaveWP();
+            RunUntil(() => SavedOnServer("TutorialEndMessage"));
+            Restart();
         }
 
         public string Do(string command) { return GameHost.Host.Execute(command); }

@@ -254,7 +254,7 @@ namespace UnityEngine
             if (type == typeof(string)) return "";
             Type element = ElementType(type);
             if (element != null) return MakeCollection(type, element, new List<object>());
-            if (typeof(Object).IsAssignableFrom(type)) return owner != null && SerializedState.IsEngineType(type) ? Placeholder(type, name, owner) : null;
+            if (typeof(Object).IsAssignableFrom(type)) return owner != null && (SerializedState.IsEngineType(type) || typeof(UI.Graphic).IsAssignableFrom(type)) ? Placeholder(type, name, owner, depth) : null;
             if (type.IsValueType) return Activator.CreateInstance(type);
             if (SerializedState.IsSerializableClass(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
@@ -265,19 +265,24 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>A blank engine object: a child object (with the component asked for) or a blank asset.</summary>
-        public static Object Placeholder(Type type, string name, GameObject parent)
+        /// <summary>
+        /// A blank engine object: a child object (with the component asked for, its own serialized fields
+        /// filled the same way) or a blank asset.
+        /// </summary>
+        public static Object Placeholder(Type type, string name, GameObject parent, int depth = 0)
         {
             if (type.IsAbstract) return null;
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 if (parent == null) return null;
-                bool rect = typeof(RectTransform).IsAssignableFrom(type) || (type.Namespace ?? "").StartsWith("UnityEngine.UI");
+                bool rect = typeof(RectTransform).IsAssignableFrom(type) || (type.Namespace ?? "").StartsWith("UnityEngine.UI") || typeof(UI.Graphic).IsAssignableFrom(type);
                 var go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
                 go.transform.SetParent(parent.transform, false);
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
-                return go.AddComponentInternal(type);
+                Component placeholder = go.AddComponentInternal(type);
+                FillDefaults(placeholder, go, depth + 1);
+                return placeholder;
             }
             if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
             var asset = (Object)Activator.CreateInstance(type, true);

@@ -1,0 +1,110 @@
+// The start from the connect screen to the front end (jobs ST2-ST7, TUT1, DATA6): the login
+// against the game server's stand-in, the player's save, the tutorial's resume point, a refused
+// login and its retry, and a ban.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SessionTests
+    {
+        static string PopupText()
+        {
+            SimplePopupController popup = Singleton<SimplePopupController>.HasInstance ? Singleton<SimplePopupController>.Instance : null;
+            return popup != null && popup.gameObject.activeInHierarchy && popup.Title != null ? popup.Title.text : null;
+        }
+
+        // ST2, ST3, ST4, TUT1: a new device logs in, gets a session token and a new save, and the
+        // connect screen starts the first tutorial fight.
+        [Fact]
+        public void ANewPlayerLogsInAndStartsTheFirstTutorialFight()
+        {
+            using (var run = new GameRun())
+            {
+                run.RunUntil(() => GameRun.Scene == "Connect");
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                Assert.NotEmpty(ICMultiplayer.sessionToken);
+                Assert.Equal("Fight1_StartTurn", TutorialController.GetActiveState().ID);
+                Assert.Equal("SS_TheRock_Tattoo_1Star_Bronze", Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrentWrestler().Form.ID);
+                Assert.Equal("Q_FTUE_000", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID);
+                Assert.Single(GameHost.Host.Server.Players);
+            }
+        }
+
+        // DATA6, ST2: a returning player's save comes back from the server; with the first-time
+        // tutorial done, the start goes to the front end's home screen.
+        [Fact]
+        public void AReturningPlayerWithTheTutorialDoneGoesToTheFrontEnd()
+        {
+            using (var run = new GameRun())
+            {
+                run.StartAsReturningPlayer();
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
+                Assert.True(TutorialController.Instance.IsFTUEComplete());
+                Assert.Single(GameHost.Host.Server.Players);
+            }
+        }
+
+        // TUT1: the last completed tutorial block picks where the start resumes: the front end
+        // after the first fight, the fourth fight after the third.
+        [Theory]
+        [InlineData("Fight1", "FrontEnd", null)]
+        [InlineData("Fight3", "Battle", "Q_FTUE_003")]
+        public void ThePlayerResumesAfterTheLastCompletedTutorialBlock(string completed, string scene, string quest)
+        {
+            using (var run = new GameRun())
+            {
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
+                foreach (TutorialBlock block in TutorialDataManager.Instance.GetDatabase())
+                {
+                    player.ClearExperience(TutorialBlock.SAVE_KEY_PREFIX + block.ID);
+                }
+                player.SetExperience(TutorialBlock.SAVE_KEY_PREFIX + completed);
+                Singleton<PlayerInfoScript>.Instance.SaveWP();
+                run.RunUntil(() => GameRun.SavedOnServer(TutorialBlock.SAVE_KEY_PREFIX + completed));
+
+                run.Restart();
+                run.RunUntil(() => GameRun.Scene == scene, 3000);
+                QuestData active = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
+                Assert.Equal(quest, quest == null ? null : active.ID);
+            }
+        }
+
+        // ST2, ST7: a refused login shows the connection error; its retry reloads the game, which
+        // logs in once the server answers again.
+        [Fact]
+        public void ARefusedLoginShowsTheConnectionErrorAndItsRetryLogsIn()
+        {
+            using (var run = new GameRun())
+            {
+                GameHost.Host.Server.RefuseLogins = true;
+                run.RunUntil(() => PopupText() == "Connection Error", 3000);
+                Assert.Empty(GameHost.Host.Server.Players);
+
+                GameHost.Host.Server.RefuseLogins = false;
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                Assert.Single(GameHost.Host.Server.Players);
+            }
+        }
+
+        // ST6: a player the server has banned sees the ban and goes no further.
+        [Fact]
+        public void ABannedPlayerSeesTheBanAndGoesNoFurther()
+        {
+            using (var run = new GameRun())
+            {
+                run.StartAsReturningPlayer();
+                run.RunUntil(() => GameRun.Scene == "Connect");
+                GameHost.Host.Server.Ban(GameHost.Host.Server.Players.Single().PlayerId, "cheating");
+                run.Restart();
+                run.RunUntil(() => PopupText() == Singleton<UserSuspensionManager>.Instance.BanTitle, 3000);
+                Engine.RunFrames(300);
+                Assert.Equal("Connect", GameRun.Scene);
+                Assert.Equal(Singleton<UserSuspensionManager>.Instance.BanTitle, PopupText());
+            }
+        }
+    }
+}
