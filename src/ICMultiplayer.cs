@@ -111,6 +111,8 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 	}
 
 	private void Awake(){
+		// The server's client lives through scene loads, with its pending replies and blocks.
+		DontDestroyOnLoad(gameObject);
 		BuildMessageProcessingMap();
 		InitSslPinning();
 	}
