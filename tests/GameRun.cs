@@ -17,6 +17,8 @@ namespace Game.Tests
         public GameRun(string assetsPath = null)
         {
             this.assetsPath = assetsPath;
+            // A new start is a new process: no input lock is left from an earlier test's game.
+            InputLock.ForceUnlock();
             GameHost.Host.Start(DataPath, assetsPath);
         }
 

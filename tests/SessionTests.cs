@@ -106,5 +106,44 @@ namespace Game.Tests
                 Assert.Equal(Singleton<UserSuspensionManager>.Instance.BanTitle, PopupText());
             }
         }
+
+        // ST8: after a match, the game goes back to the front end and on to the place the match
+        // came from (here the PvP hub).
+        [Fact]
+        public void AfterAMatchTheFrontEndOpensWhereTheMatchCameFrom()
+        {
+            using (var run = new GameRun())
+            {
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                GotoFrontEnd.To(SceneFlowManager.ReturnLocation.Pvp);
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == "frontEnd_pvp_hub", 3000);
+                run.RunUntil(() => GameObject.Find("_GotoFrontEnd") == null && !InputLock.IsLocked(false));
+            }
+        }
+
+        // ST2: with the server out of reach, the login fails as a network error and the connection
+        // error shows.
+        [Fact]
+        public void AServerOutOfReachShowsTheConnectionError()
+        {
+            using (var run = new GameRun())
+            {
+                GameHost.Host.Server.Stop();
+                run.RunUntil(() => PopupText() == "Connection Error", 3000);
+                Assert.Equal("Connect", GameRun.Scene);
+            }
+        }
+
+        // ST5: the login's user data (GET_USER_DATA) fills the player's currencies from the server.
+        [Fact]
+        public void TheLoginFillsThePlayersCurrenciesFromTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                GameHost.Host.Server.NewPlayerSetup = player => player.Currencies["HardCurrency"] = 77;
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                Assert.Equal(77, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.HardCurrency);
+            }
+        }
     }
 }
