@@ -52,5 +52,13 @@ namespace Game.Tests
             row.Populate(new Dictionary<string, object> { { "QuestID", "Q1" }, { "d3", 0L } });
             Assert.Equal(0, row.GemModStrength);
         }
+
+        // A wrestler row whose tier names no WrestlerTier aborts that row's load, as the loader says.
+        [Fact]
+        public void AWrestlerRowWithAnUnknownTierFailsToLoad()
+        {
+            var row = new WrestlerData();
+            Assert.Throws<System.ArgumentException>(() => row.Populate(new Dictionary<string, object> { { "ID", "WR_X" }, { "e9", "Platinum" } }));
+        }
     }
 }
