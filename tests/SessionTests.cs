@@ -145,5 +145,20 @@ namespace Game.Tests
                 Assert.Equal(77, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.HardCurrency);
             }
         }
+
+        // ST4: a message the server pushes on the player's channel reaches its handler (here the
+        // currencies' update).
+        [Fact]
+        public void AMessagePushedOnThePlayersChannelReachesItsHandler()
+        {
+            using (var run = new GameRun())
+            {
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                run.RunUntil(() => Singleton<ICMultiplayer>.Instance.subscribedPlayerChannel);
+                string update = "[[" + (int)ICMPMessageType.GET_ALL_CURRENCY + ", 0, \"{\\\"HardCurrency\\\": 55}\"]]";
+                GameHost.Host.Server.Push(GameHost.Host.Server.Players.Single().PlayerId, update);
+                run.RunUntil(() => Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.HardCurrency == 55);
+            }
+        }
     }
 }

@@ -33,6 +33,9 @@ namespace GameServer
         private readonly HashSet<string> openRoutes = new HashSet<string>();
         private readonly List<PlayerRecord> players = new List<PlayerRecord>();
         private readonly Dictionary<string, List<JsonObject>> channels = new Dictionary<string, List<JsonObject>>();
+        /// <summary>The clients that polled each channel, with when they last did (Unix seconds).</summary>
+        private readonly Dictionary<string, Dictionary<string, long>> presence = new Dictionary<string, Dictionary<string, long>>();
+        private const int PresenceSeconds = 30;
         private readonly ConcurrentQueue<string> requestLog = new ConcurrentQueue<string>();
         private HttpListener listener;
         private Task loop;
@@ -322,6 +325,7 @@ namespace GameServer
             Route("chat/updateChat", r => Ok(), true);
             Route("chat/publish", r => { Publish(r.Param("channel"), r.Param("message")); return Ok(); }, true);
             Route("chat/history", History, true);
+            Route("chat/hereNow", HereNow, true);
         }
 
         /// <summary>
@@ -438,6 +442,14 @@ namespace GameServer
         private ServerReply History(ServerRequest r)
         {
             string channel = r.Param("channel") ?? "";
+            string uuid = r.Param("uuid");
+            if (!string.IsNullOrEmpty(uuid))
+            {
+                Dictionary<string, long> seen;
+                if (!presence.TryGetValue(channel, out seen))
+                    presence[channel] = seen = new Dictionary<string, long>();
+                seen[uuid] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            }
             long since = Json.Long(r.BodyJson, "since");
             List<JsonObject> list;
             channels.TryGetValue(channel, out list);
@@ -448,6 +460,19 @@ namespace GameServer
                 ["messages"] = new JsonArray(found.Select(m => (JsonNode)m.DeepClone()).ToArray()),
                 ["timetoken"] = found.Count > 0 ? Json.Long(found[found.Count - 1], "timetoken") : since,
             });
+        }
+
+        /// <summary>
+        /// Who is on a channel: the clients that polled it in the last PresenceSeconds. Body
+        /// {"channel"} gives {"uuids": [...], "occupancy": n}.
+        /// </summary>
+        private ServerReply HereNow(ServerRequest r)
+        {
+            Dictionary<string, long> seen;
+            presence.TryGetValue(r.Param("channel") ?? "", out seen);
+            long since = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - PresenceSeconds;
+            var here = (seen ?? new Dictionary<string, long>()).Where(p => p.Value >= since).Select(p => (JsonNode)p.Key).ToArray();
+            return ServerReply.JsonReply(200, new JsonObject { ["success"] = true, ["uuids"] = new JsonArray(here), ["occupancy"] = here.Length });
         }
 
         private ServerReply ServeFile(string relative)
