@@ -101,7 +101,8 @@ namespace Game.Tests
         }
 
         // The stack: a push asked for while another is running waits in the queue, pushes keep
-        // their order, and a pop gives the screen under it the top again.
+        // their order, a covered screen that asks to be hidden loses focus and hides, and a pop
+        // gives it the top and its focus back.
         [Fact]
         public void QueuedPushesWaitForTheBusyStackAndKeepTheirOrder()
         {
@@ -116,10 +117,13 @@ namespace Game.Tests
 
                 run.RunUntil(() => ui.QueueCount == 0 && !ui.isScreenBusy);
                 Assert.Equal("frontEnd_more_menu", GameRun.TopScreen);
-                Assert.Equal("frontEnd_gacha_main", ui.UnderTopScreen().m_PrefabShortName);
+                UIScreen loot = ui.UnderTopScreen();
+                Assert.Equal("frontEnd_gacha_main", loot.m_PrefabShortName);
+                Assert.False(loot.hideFocusRoot.activeSelf);
 
                 ui.QueuePop();
                 run.RunUntil(() => GameRun.TopScreen == "frontEnd_gacha_main" && !ui.isScreenBusy);
+                Assert.True(loot.hideFocusRoot.activeSelf);
             }
         }
 
@@ -140,6 +144,29 @@ namespace Game.Tests
                 run.Do("click SimplePopupController/Button1");
                 run.RunUntil(() => popup.GetPopupPriority() == SimplePopupController.PopupPriority.NONE || popup.Title.text == "Hello");
                 Assert.Equal(1, clicks);
+            }
+        }
+
+        // FE8: toasts show one at a time for their few seconds, in order; the wait indicator covers
+        // the screen and holds input until it hides.
+        [Fact]
+        public void ToastsShowInTurnAndTheWaitIndicatorHoldsInputWhileShown()
+        {
+            using (var run = StartInFrontEnd())
+            {
+                ToastController.ShowSimpleText("First");
+                ToastController.ShowSimpleText("Second");
+                ToastController toasts = Singleton<ToastController>.Instance;
+                run.RunUntil(() => toasts.ToastText.gameObject.activeInHierarchy);
+                Assert.Equal("First", toasts.ToastText.text);
+                run.RunUntil(() => toasts.ToastText.text == "Second", 300);
+                run.RunUntil(() => !toasts.ToastText.gameObject.activeInHierarchy, 300);
+
+                ICWaitIndicator wait = Singleton<ICWaitIndicator>.Instance;
+                wait.Show();
+                Assert.True(wait.Shown && InputLock.IsLocked(false));
+                wait.Hide();
+                Assert.False(wait.Shown || InputLock.IsLocked(false));
             }
         }
     }

@@ -25,6 +25,7 @@ namespace Game.Tests
         /// <summary>Starts the program again on the same device and data (the server keeps its players).</summary>
         public void Restart()
         {
+            InputLock.ForceUnlock();
             GameHost.Host.Start(DataPath, assetsPath);
         }
 

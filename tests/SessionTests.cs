@@ -46,11 +46,16 @@ namespace Game.Tests
             }
         }
 
-        // TUT1: the last completed tutorial block picks where the start resumes: the front end
-        // after the first fight, the fourth fight after the third.
+        // TUT1: the last completed tutorial block picks where the start resumes: a backstage block in
+        // the front end, or the next fight with its quest.
         [Theory]
         [InlineData("Fight1", "FrontEnd", null)]
-        [InlineData("Fight3", "Battle", "Q_FTUE_003")]
+        [InlineData("Backstage1", "FrontEnd", null)]
+        [InlineData("Backstage1_2", "Battle", "Q_FTUE_001")]
+        [InlineData("Fight2", "FrontEnd", null)]
+        [InlineData("Backstage2", "Battle", "Q_FTUE_003")]
+        [InlineData("Fight4", "FrontEnd", null)]
+        [InlineData("Backstage3_r6", "FrontEnd", null)]
         public void ThePlayerResumesAfterTheLastCompletedTutorialBlock(string completed, string scene, string quest)
         {
             using (var run = new GameRun())
