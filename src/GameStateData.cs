@@ -11,6 +11,11 @@ public class GameStateData
 	/// </summary>
 	public const int MAX_WRESTLERS_PER_SIDE = 3;
 
+	/// <summary>
+	/// The opponent slots of a match.
+	/// </summary>
+	public const int MAX_OPPONENT_WRESTLERS = 5;
+
 	public QuestData CurrentActiveQuest { get; private set; }
 
 	public LeagueData CurrentActiveQuestLeague { get; private set; }
@@ -43,9 +48,10 @@ public class GameStateData
 	public WrestlerItem[] PlayerWrestlers = new WrestlerItem[MAX_WRESTLERS_PER_SIDE];
 
 	/// <summary>
-	/// The opponents for the next match; an empty first slot means the quest's own loadout.
+	/// The opponents for the next match (up to five: a PvP line-up fills five slots, a gauntlet
+	/// meets its opponents in turn); an empty first slot means the quest's own loadout.
 	/// </summary>
-	public WrestlerItem[] OpponentWrestlers = new WrestlerItem[MAX_WRESTLERS_PER_SIDE];
+	public WrestlerItem[] OpponentWrestlers = new WrestlerItem[MAX_OPPONENT_WRESTLERS];
 
 	/// <summary>
 	/// The main opponent, the first of OpponentWrestlers.
