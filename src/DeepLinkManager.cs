@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Takes the player to a place in the front end: the place a battle returns to (a PvE league's
 /// map, the PvP hub), a menu asked for from outside the front end, or the target of a deep link
-/// ("whiplash://" and an action, such as "dat.Action.alliance" or "loot/event"). The jump runs once
+/// (the game's URL scheme and an action, such as "dat.Action.alliance" or "loot/event"). The jump runs once
 /// the front end's menus are up, over a dark panel if asked, and JumpActive is set while it runs.
 /// A link that comes from outside the game while the front end is not up is kept
 /// (CachedTargetURI) and followed when it is.

@@ -32,7 +32,7 @@ public class LimitedTimeEventItem
 		public string[] TexturesForInbox = new string[0];
 
 		/// <summary>
-		/// The deep link ("whiplash://...") the tile opens; empty for none.
+		/// The deep link (a URL in the game's scheme) the tile opens; empty for none.
 		/// </summary>
 		public string Link = string.Empty;
 

@@ -36,7 +36,7 @@ public class ToastController : Singleton<ToastController>
 
 	/// <summary>
 	/// Shows the text (a strings table key or the text itself). Tapping it opens the link, if
-	/// given (a deep link such as "whiplash://dat.Action.alliance").
+	/// given (a deep link such as "dat.Action.alliance" in the game's URL scheme).
 	/// </summary>
 	public static void ShowSimpleText(string text, string link = null)
 	{
