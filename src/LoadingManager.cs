@@ -187,6 +187,11 @@ public class LoadingManager : Singleton<LoadingManager>
 
 			PropertyInfo filePath = type.GetProperty("FilePath", BindingFlags.Public | BindingFlags.Instance);
 			string path = filePath != null ? filePath.GetValue(manager, null) as string : null;
+			// A manager with no table file (its rows come from the server) is not a table to load.
+			if (filePath != null && string.IsNullOrEmpty(path))
+			{
+				continue;
+			}
 
 			Table table = new Table();
 			table.Manager = manager;
