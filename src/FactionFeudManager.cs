@@ -628,6 +628,19 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 
 	#region Seen animations (kept in the player's save)
 
+	/// <summary>
+	/// The seen flags by id, under the save keys WPPlayerData.LoadFromDict reads them from.
+	/// </summary>
+	public Dictionary<string, Dictionary<string, bool>> SeenFlagsBySaveKey()
+	{
+		Dictionary<string, Dictionary<string, bool>> flags = new Dictionary<string, Dictionary<string, bool>>();
+		flags["FactionFeudBrawlAnims"] = m_BrawlMatchMakeAnims;
+		flags["FactionFeudBrawlEndAnims"] = m_BrawlEndAnims;
+		flags["FactionFeudFeudEndAnims"] = m_FeudEndAnims;
+		flags["FactionFeudFeudStartNotification"] = m_FeudStartNotifications;
+		return flags;
+	}
+
 	public void LoadBrawlMatchMakeAnim(string brawlId, bool seen)
 	{
 		m_BrawlMatchMakeAnims[brawlId] = seen;

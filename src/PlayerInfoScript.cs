@@ -395,12 +395,24 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 	}
 
 	/// <summary>
-	/// The player data under the keys WPPlayerData.LoadFromDict reads. Faction feud animation
-	/// flags are not written.
+	/// The player data under the keys WPPlayerData.LoadFromDict reads, with the faction feud's
+	/// seen flags while that feature is on (the loader reads them only then).
 	/// </summary>
 	private static Dictionary<string, object> PlayerDataToDict(WPPlayerData player)
 	{
 		Dictionary<string, object> dict = new Dictionary<string, object>();
+		if (Singleton<UIManager>.HasInstance && Singleton<UIManager>.Instance.FactionWars_r14_Active && Singleton<FactionFeudManager>.HasInstance)
+		{
+			foreach (KeyValuePair<string, Dictionary<string, bool>> flags in Singleton<FactionFeudManager>.Instance.SeenFlagsBySaveKey())
+			{
+				Dictionary<string, object> seen = new Dictionary<string, object>();
+				foreach (KeyValuePair<string, bool> flag in flags.Value)
+				{
+					seen[flag.Key] = flag.Value;
+				}
+				dict[flags.Key] = seen;
+			}
+		}
 		dict["PlayerName"] = player.PlayerName ?? string.Empty;
 		dict["MultiplayerPlayerName"] = player.MultiplayerPlayerName ?? string.Empty;
 		dict["MultiplayerBroadcastTimeLast"] = player.MultiplayerBroadcastTimeLast;
