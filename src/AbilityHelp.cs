@@ -63,8 +63,8 @@ public class AbilityHelp : Singleton<AbilityHelp>
 		{
 			clearButton.onClick.AddListener(ClearSelectedGridCells);
 		}
-		SetActive(panelRoot, false);
-		SetActive(gemInfoRoot, false);
+		UnityUtils.SetActive(panelRoot, false);
+		UnityUtils.SetActive(gemInfoRoot, false);
 	}
 
 	/// <summary>
@@ -76,9 +76,9 @@ public class AbilityHelp : Singleton<AbilityHelp>
 		ClearSelectedGridCells();
 		m_SelectCount = selectCount;
 		m_ConfirmedCallback = confirmedCallback;
-		SetText(titleLabel, title);
-		SetText(messageLabel, message);
-		SetActive(panelRoot, true);
+		UnityUtils.SetText(titleLabel, title);
+		UnityUtils.SetText(messageLabel, message);
+		UnityUtils.SetActive(panelRoot, true);
 		ShowGemInfo(false);
 		ShowConfirmButton(true, false);
 		ShowClearButton(true);
@@ -95,7 +95,7 @@ public class AbilityHelp : Singleton<AbilityHelp>
 		m_ConfirmedCallback = null;
 		m_SelectCount = 0;
 		ShowGemInfo(false);
-		SetActive(panelRoot, false);
+		UnityUtils.SetActive(panelRoot, false);
 	}
 
 	/// <summary>
@@ -280,12 +280,12 @@ public class AbilityHelp : Singleton<AbilityHelp>
 
 	public void SetGemInfoTitle(string title)
 	{
-		SetText(gemInfoTitleLabel, title);
+		UnityUtils.SetText(gemInfoTitleLabel, title);
 	}
 
 	public void SetGemInfoDesc(string description)
 	{
-		SetText(gemInfoDescLabel, description);
+		UnityUtils.SetText(gemInfoDescLabel, description);
 	}
 
 	/// <summary>
@@ -294,14 +294,14 @@ public class AbilityHelp : Singleton<AbilityHelp>
 	public void ShowGemInfo(bool show)
 	{
 		m_GemInfoShown = show;
-		SetActive(gemInfoRoot, show);
+		UnityUtils.SetActive(gemInfoRoot, show);
 		if (show)
 		{
-			SetActive(panelRoot, true);
+			UnityUtils.SetActive(panelRoot, true);
 		}
 		else if (m_ConfirmedCallback == null)
 		{
-			SetActive(panelRoot, false);
+			UnityUtils.SetActive(panelRoot, false);
 		}
 	}
 
@@ -324,7 +324,7 @@ public class AbilityHelp : Singleton<AbilityHelp>
 
 	public void ShowTally(bool show)
 	{
-		SetActive(tallyLabel != null ? tallyLabel.gameObject : null, show);
+		UnityUtils.SetActive(tallyLabel != null ? tallyLabel.gameObject : null, show);
 	}
 
 	/// <summary>
@@ -371,22 +371,6 @@ public class AbilityHelp : Singleton<AbilityHelp>
 		if (confirmButton != null && m_ConfirmedCallback != null)
 		{
 			confirmButton.interactable = m_SelectedGridCells.Count > 0;
-		}
-	}
-
-	private static void SetText(Text label, string text)
-	{
-		if (label != null)
-		{
-			label.text = text;
-		}
-	}
-
-	private static void SetActive(GameObject go, bool active)
-	{
-		if (go != null)
-		{
-			go.SetActive(active);
 		}
 	}
 }

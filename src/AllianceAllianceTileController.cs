@@ -26,10 +26,10 @@ public class AllianceAllianceTileController : MonoBehaviour
 		{
 			logoImage.overrideSprite = AllianceLogoDataManager.Instance.GetSprite(alliance.Symbol);
 		}
-		SetText(nameText, alliance.Name);
-		SetText(levelText, alliance.Level.ToString());
-		SetText(memberCountText, alliance.MemberCount + "/" + alliance.MaxMemberCount);
-		SetText(recruitmentText, RecruitmentText(alliance.RecruitmentStatus));
+		UnityUtils.SetText(nameText, alliance.Name);
+		UnityUtils.SetText(levelText, alliance.Level.ToString());
+		UnityUtils.SetText(memberCountText, alliance.MemberCount + "/" + alliance.MaxMemberCount);
+		UnityUtils.SetText(recruitmentText, RecruitmentText(alliance.RecruitmentStatus));
 	}
 
 	/// <summary>
@@ -58,13 +58,5 @@ public class AllianceAllianceTileController : MonoBehaviour
 				return LORNETIALocalization.Get("!!FACTION_RECRUITMENT_REQUEST_ONLY");
 		}
 		return string.Empty;
-	}
-
-	private static void SetText(Text text, string value)
-	{
-		if (text != null)
-		{
-			text.text = value ?? string.Empty;
-		}
 	}
 }

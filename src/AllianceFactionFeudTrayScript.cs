@@ -93,34 +93,26 @@ public class AllianceFactionFeudTrayScript : MonoBehaviour
 	{
 		FactionFeudManager manager = Singleton<FactionFeudManager>.Instance;
 		FactionFeudData feud = manager.curFactionFeud ?? manager.prevFactionFeud;
-		SetText(val_FeudTitle, feud != null ? LORNETIALocalization.Get(feud.Name) : string.Empty);
+		UnityUtils.SetText(val_FeudTitle, feud != null ? LORNETIALocalization.Get(feud.Name) : string.Empty);
 
 		switch (manager.curState)
 		{
 			case FactionFeudManager.State.Upcoming:
-				SetText(val_StateInfo, LORNETIALocalization.Get("!!STARTS_IN"));
-				SetText(val_Timer, PlayerInfoScript.BuildSeasonDaysString((int)(feud.startTime - TFUtils.ServerTimeUtc).TotalSeconds));
+				UnityUtils.SetText(val_StateInfo, LORNETIALocalization.Get("!!STARTS_IN"));
+				UnityUtils.SetText(val_Timer, PlayerInfoScript.BuildSeasonDaysString((int)(feud.startTime - TFUtils.ServerTimeUtc).TotalSeconds));
 				break;
 			case FactionFeudManager.State.Active:
-				SetText(val_StateInfo, LORNETIALocalization.Get("!!ENDS"));
-				SetText(val_Timer, manager.warTimeLeftInFeudInString);
+				UnityUtils.SetText(val_StateInfo, LORNETIALocalization.Get("!!ENDS"));
+				UnityUtils.SetText(val_Timer, manager.warTimeLeftInFeudInString);
 				break;
 			case FactionFeudManager.State.Brawling:
-				SetText(val_StateInfo, LORNETIALocalization.Get("!!FF_BRAWL2"));
-				SetText(val_Timer, manager.warTimeLeftInFeudInString);
+				UnityUtils.SetText(val_StateInfo, LORNETIALocalization.Get("!!FF_BRAWL2"));
+				UnityUtils.SetText(val_Timer, manager.warTimeLeftInFeudInString);
 				break;
 			default:
-				SetText(val_StateInfo, string.Empty);
-				SetText(val_Timer, LORNETIALocalization.Get("!!ENDED"));
+				UnityUtils.SetText(val_StateInfo, string.Empty);
+				UnityUtils.SetText(val_Timer, LORNETIALocalization.Get("!!ENDED"));
 				break;
-		}
-	}
-
-	private static void SetText(Text text, string value)
-	{
-		if (text != null)
-		{
-			text.text = value ?? string.Empty;
 		}
 	}
 }

@@ -62,16 +62,16 @@ public class AllianceMemberTileController : MonoBehaviour
 		mMemberName = memberName;
 		mRoster = roster;
 
-		SetText(nameText, memberName);
-		SetText(rankText, AllianceUserData.LoadLocalizedRole(AllianceUserData.RankToRole(rank)));
-		SetText(lastOnlineText, lastOnline);
+		UnityUtils.SetText(nameText, memberName);
+		UnityUtils.SetText(rankText, AllianceUserData.LoadLocalizedRole(AllianceUserData.RankToRole(rank)));
+		UnityUtils.SetText(lastOnlineText, lastOnline);
 
 		AllianceUserData player = Singleton<AllianceManager>.Instance.GetAllianceUserData(Singleton<SessionManager>.Instance.PlayerID);
 		bool canManage = !isPlayer && player != null && player.Rank > rank;
-		SetActive(adminButton != null ? adminButton.gameObject : null, canManage);
-		SetActive(adminPanel, false);
-		SetActive(requestRoot, false);
-		SetActive(myEntryRoot, isPlayer);
+		UnityUtils.SetActive(adminButton != null ? adminButton.gameObject : null, canManage);
+		UnityUtils.SetActive(adminPanel, false);
+		UnityUtils.SetActive(requestRoot, false);
+		UnityUtils.SetActive(myEntryRoot, isPlayer);
 	}
 
 	/// <summary>
@@ -83,13 +83,13 @@ public class AllianceMemberTileController : MonoBehaviour
 		mMemberName = memberName;
 		mRoster = roster;
 
-		SetText(nameText, memberName);
-		SetText(rankText, string.Empty);
-		SetText(lastOnlineText, LORNETIALocalization.Get("!!ALLIANCE_REQUESTED_LABEL"));
-		SetActive(adminButton != null ? adminButton.gameObject : null, false);
-		SetActive(adminPanel, false);
-		SetActive(requestRoot, true);
-		SetActive(myEntryRoot, false);
+		UnityUtils.SetText(nameText, memberName);
+		UnityUtils.SetText(rankText, string.Empty);
+		UnityUtils.SetText(lastOnlineText, LORNETIALocalization.Get("!!ALLIANCE_REQUESTED_LABEL"));
+		UnityUtils.SetActive(adminButton != null ? adminButton.gameObject : null, false);
+		UnityUtils.SetActive(adminPanel, false);
+		UnityUtils.SetActive(requestRoot, true);
+		UnityUtils.SetActive(myEntryRoot, false);
 	}
 
 	public void OnClickAdmin()
@@ -102,7 +102,7 @@ public class AllianceMemberTileController : MonoBehaviour
 
 	public void OnClickPromote()
 	{
-		SetActive(adminPanel, false);
+		UnityUtils.SetActive(adminPanel, false);
 		if (mRoster != null)
 		{
 			mRoster.PromoteUser(mMemberId, mMemberName);
@@ -111,7 +111,7 @@ public class AllianceMemberTileController : MonoBehaviour
 
 	public void OnClickDemote()
 	{
-		SetActive(adminPanel, false);
+		UnityUtils.SetActive(adminPanel, false);
 		if (mRoster != null)
 		{
 			mRoster.DemoteUser(mMemberId);
@@ -120,26 +120,10 @@ public class AllianceMemberTileController : MonoBehaviour
 
 	public void OnClickKick()
 	{
-		SetActive(adminPanel, false);
+		UnityUtils.SetActive(adminPanel, false);
 		if (mRoster != null)
 		{
 			mRoster.KickUser(mMemberId);
-		}
-	}
-
-	private static void SetText(Text text, string value)
-	{
-		if (text != null)
-		{
-			text.text = value ?? string.Empty;
-		}
-	}
-
-	private static void SetActive(GameObject go, bool active)
-	{
-		if (go != null)
-		{
-			go.SetActive(active);
 		}
 	}
 }

@@ -99,9 +99,9 @@ public class FactionFeudController : UIScreen
 		FactionFeudMatchup ally = manager.curAllianceMatchup;
 		FactionFeudMatchup opponent = manager.curOpponentMatchup;
 		bool searching = manager.curPendingMatchup != null || (ally != null && opponent == null);
-		SetActive(NoTeamRoot, ally == null && manager.curPendingMatchup == null && mPreviousTeamsComplete);
-		SetActive(SearchingRoot, searching);
-		SetActive(OpponentRoot, ally != null && opponent != null);
+		UnityUtils.SetActive(NoTeamRoot, ally == null && manager.curPendingMatchup == null && mPreviousTeamsComplete);
+		UnityUtils.SetActive(SearchingRoot, searching);
+		UnityUtils.SetActive(OpponentRoot, ally != null && opponent != null);
 
 		if (opponent != null && OpponentFactionTile != null)
 		{
@@ -125,24 +125,24 @@ public class FactionFeudController : UIScreen
 		switch (mLastState)
 		{
 			case FactionFeudManager.State.Upcoming:
-				SetText(val_FeudTitle, LORNETIALocalization.Get(feud.Name));
-				SetText(val_StateInfo, LORNETIALocalization.Get("!!STARTS_IN"));
-				SetText(val_Timer, PlayerInfoScript.BuildSeasonDaysString((int)(feud.startTime - TFUtils.ServerTimeUtc).TotalSeconds));
+				UnityUtils.SetText(val_FeudTitle, LORNETIALocalization.Get(feud.Name));
+				UnityUtils.SetText(val_StateInfo, LORNETIALocalization.Get("!!STARTS_IN"));
+				UnityUtils.SetText(val_Timer, PlayerInfoScript.BuildSeasonDaysString((int)(feud.startTime - TFUtils.ServerTimeUtc).TotalSeconds));
 				break;
 			case FactionFeudManager.State.Active:
-				SetText(val_FeudTitle, LORNETIALocalization.Get(feud.Name));
-				SetText(val_StateInfo, LORNETIALocalization.Get("!!ENDS"));
-				SetText(val_Timer, manager.warTimeLeftInFeudInString);
+				UnityUtils.SetText(val_FeudTitle, LORNETIALocalization.Get(feud.Name));
+				UnityUtils.SetText(val_StateInfo, LORNETIALocalization.Get("!!ENDS"));
+				UnityUtils.SetText(val_Timer, manager.warTimeLeftInFeudInString);
 				break;
 			case FactionFeudManager.State.Brawling:
-				SetText(val_FeudTitle, LORNETIALocalization.Get("!!FF_BRAWL2"));
-				SetText(val_StateInfo, LORNETIALocalization.Get("!!FF_ATTACK_TIMER"));
-				SetText(val_Timer, manager.warTimeLeftInFeudInString);
+				UnityUtils.SetText(val_FeudTitle, LORNETIALocalization.Get("!!FF_BRAWL2"));
+				UnityUtils.SetText(val_StateInfo, LORNETIALocalization.Get("!!FF_ATTACK_TIMER"));
+				UnityUtils.SetText(val_Timer, manager.warTimeLeftInFeudInString);
 				break;
 			default:
-				SetText(val_FeudTitle, feud != null ? LORNETIALocalization.Get(feud.Name) : string.Empty);
-				SetText(val_StateInfo, string.Empty);
-				SetText(val_Timer, LORNETIALocalization.Get("!!ENDED"));
+				UnityUtils.SetText(val_FeudTitle, feud != null ? LORNETIALocalization.Get(feud.Name) : string.Empty);
+				UnityUtils.SetText(val_StateInfo, string.Empty);
+				UnityUtils.SetText(val_Timer, LORNETIALocalization.Get("!!ENDED"));
 				break;
 		}
 	}
@@ -274,22 +274,6 @@ public class FactionFeudController : UIScreen
 			{
 				DrawHeader(manager);
 			}
-		}
-	}
-
-	private static void SetText(Text text, string value)
-	{
-		if (text != null)
-		{
-			text.text = value ?? string.Empty;
-		}
-	}
-
-	private static void SetActive(GameObject go, bool active)
-	{
-		if (go != null)
-		{
-			go.SetActive(active);
 		}
 	}
 }

@@ -84,10 +84,10 @@ public class FactionFeudData
 		headerOTAArt = TFUtils.LoadString(dict, "header_art", headerOTAArt);
 		backgroundOTAArt = TFUtils.LoadString(dict, "background_art", backgroundOTAArt);
 		battleHubOTAArt = TFUtils.LoadString(dict, "battle_hub_art", battleHubOTAArt);
-		primaryColor1 = LoadColor(dict, "primary_color_1", primaryColor1);
-		primaryColor2 = LoadColor(dict, "primary_color_2", primaryColor2);
-		secondaryColor1 = LoadColor(dict, "secondary_color_1", secondaryColor1);
-		secondaryColor2 = LoadColor(dict, "secondary_color_2", secondaryColor2);
+		primaryColor1 = UnityUtils.LoadHtmlColor(dict, "primary_color_1", primaryColor1);
+		primaryColor2 = UnityUtils.LoadHtmlColor(dict, "primary_color_2", primaryColor2);
+		secondaryColor1 = UnityUtils.LoadHtmlColor(dict, "secondary_color_1", secondaryColor1);
+		secondaryColor2 = UnityUtils.LoadHtmlColor(dict, "secondary_color_2", secondaryColor2);
 
 		List<object> slotList = TFUtils.LoadList<object>(dict, "slots");
 		if (slotList != null)
@@ -112,20 +112,5 @@ public class FactionFeudData
 			return defaultValue;
 		}
 		return TFUtils.ServerTimestamp(TFUtils.LoadLong(dict, key) * 1000L);
-	}
-
-	private static Color LoadColor(Dictionary<string, object> dict, string key, Color defaultValue)
-	{
-		string text = TFUtils.TryLoadString(dict, key);
-		if (string.IsNullOrEmpty(text))
-		{
-			return defaultValue;
-		}
-		Color color;
-		if (!text.StartsWith("#"))
-		{
-			text = "#" + text;
-		}
-		return ColorUtility.TryParseHtmlString(text, out color) ? color : defaultValue;
 	}
 }

@@ -56,9 +56,9 @@ public class FactionFeudMemberLineupTileScript : MonoBehaviour
 		mIsAlly = isAlly;
 		bool isEmpty = member == null || string.IsNullOrEmpty(member.ID);
 
-		SetActive(EmptyRoot, isEmpty);
-		SetActive(AllyRoot, !isEmpty && isAlly);
-		SetActive(OpponentRoot, !isEmpty && !isAlly);
+		UnityUtils.SetActive(EmptyRoot, isEmpty);
+		UnityUtils.SetActive(AllyRoot, !isEmpty && isAlly);
+		UnityUtils.SetActive(OpponentRoot, !isEmpty && !isAlly);
 		if (TileButton != null)
 		{
 			TileButton.interactable = clickable && !isEmpty;
@@ -66,20 +66,20 @@ public class FactionFeudMemberLineupTileScript : MonoBehaviour
 
 		mShowTalent = showTalent && !isEmpty;
 		mShowWarScore = showWarScore && !isEmpty;
-		SetActive(NameRoot, showName && !isEmpty);
-		SetActive(TalentRoot, mShowTalent);
-		SetActive(WarScoreRoot, mShowWarScore && !mShowTalent);
-		SetActive(ClaimedRoot, showClaim && !isEmpty && !string.IsNullOrEmpty(member.claimedByID));
-		SetActive(InjuredRoot, showInjured && !isEmpty && member.GetTotalWrestlerCount() > 0 && member.GetUninjuredWrestlerCount() == 0);
+		UnityUtils.SetActive(NameRoot, showName && !isEmpty);
+		UnityUtils.SetActive(TalentRoot, mShowTalent);
+		UnityUtils.SetActive(WarScoreRoot, mShowWarScore && !mShowTalent);
+		UnityUtils.SetActive(ClaimedRoot, showClaim && !isEmpty && !string.IsNullOrEmpty(member.claimedByID));
+		UnityUtils.SetActive(InjuredRoot, showInjured && !isEmpty && member.GetTotalWrestlerCount() > 0 && member.GetUninjuredWrestlerCount() == 0);
 		if (isEmpty)
 		{
 			return;
 		}
 
-		SetText(Val_MemberName, member.name);
-		SetText(Val_Level, member.GetLevel() > 0 ? member.GetLevel().ToString() : string.Empty);
-		SetText(Val_TalentScore, member.totalTalent.ToString());
-		SetText(Val_WarScore, (warScoreOverride != -1 ? warScoreOverride : member.warScore).ToString());
+		UnityUtils.SetText(Val_MemberName, member.name);
+		UnityUtils.SetText(Val_Level, member.GetLevel() > 0 ? member.GetLevel().ToString() : string.Empty);
+		UnityUtils.SetText(Val_TalentScore, member.totalTalent.ToString());
+		UnityUtils.SetText(Val_WarScore, (warScoreOverride != -1 ? warScoreOverride : member.warScore).ToString());
 	}
 
 	/// <summary>
@@ -121,8 +121,8 @@ public class FactionFeudMemberLineupTileScript : MonoBehaviour
 		bool showingTalent = true;
 		while (true)
 		{
-			SetActive(TalentRoot, showingTalent);
-			SetActive(WarScoreRoot, !showingTalent);
+			UnityUtils.SetActive(TalentRoot, showingTalent);
+			UnityUtils.SetActive(WarScoreRoot, !showingTalent);
 			yield return new WaitForSeconds(CONTENT_SWAP_SECONDS);
 			showingTalent = !showingTalent;
 		}
@@ -140,21 +140,5 @@ public class FactionFeudMemberLineupTileScript : MonoBehaviour
 	private void OnDisable()
 	{
 		mSwapCoroutine = null;
-	}
-
-	private static void SetText(Text text, string value)
-	{
-		if (text != null)
-		{
-			text.text = value ?? string.Empty;
-		}
-	}
-
-	private static void SetActive(GameObject go, bool active)
-	{
-		if (go != null)
-		{
-			go.SetActive(active);
-		}
 	}
 }

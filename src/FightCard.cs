@@ -120,10 +120,10 @@ public class FightCard
 		}
 
 		Data.ID = TFUtils.LoadString(dict, "id", string.Empty);
-		Data.PrimaryColor_1 = LoadColor(dict, "primary_color_1", Data.PrimaryColor_1);
-		Data.PrimaryColor_2 = LoadColor(dict, "primary_color_2", Data.PrimaryColor_2);
-		Data.SecondaryColor_1 = LoadColor(dict, "secondary_color_1", Data.SecondaryColor_1);
-		Data.SecondaryColor_2 = LoadColor(dict, "secondary_color_2", Data.SecondaryColor_2);
+		Data.PrimaryColor_1 = UnityUtils.LoadHtmlColor(dict, "primary_color_1", Data.PrimaryColor_1);
+		Data.PrimaryColor_2 = UnityUtils.LoadHtmlColor(dict, "primary_color_2", Data.PrimaryColor_2);
+		Data.SecondaryColor_1 = UnityUtils.LoadHtmlColor(dict, "secondary_color_1", Data.SecondaryColor_1);
+		Data.SecondaryColor_2 = UnityUtils.LoadHtmlColor(dict, "secondary_color_2", Data.SecondaryColor_2);
 		Data.CardHubImageOTA = TFUtils.LoadString(dict, "card_hub_art", string.Empty);
 		Data.BattleHubImageOTA = TFUtils.LoadString(dict, "battle_hub_art", string.Empty);
 		Data.BattleHubTileArt = TFUtils.LoadString(dict, "battle_hub_tile_art", string.Empty);
@@ -431,20 +431,5 @@ public class FightCard
 				yield return itemDict;
 			}
 		}
-	}
-
-	private static Color LoadColor(Dictionary<string, object> dict, string key, Color defaultValue)
-	{
-		string text = TFUtils.TryLoadString(dict, key);
-		if (string.IsNullOrEmpty(text))
-		{
-			return defaultValue;
-		}
-		if (!text.StartsWith("#"))
-		{
-			text = "#" + text;
-		}
-		Color color;
-		return ColorUtility.TryParseHtmlString(text, out color) ? color : defaultValue;
 	}
 }

@@ -150,7 +150,7 @@ public class LeagueData : ILoadableData
 		Name = TFUtils.LoadString(dict, "Name", string.Empty);
 		BookID = TFUtils.LoadString(dict, "BookID", string.Empty);
 		BookName = TFUtils.LoadString(dict, "BookName", string.Empty);
-		BookTitleColor = LoadColor(dict, "BookTitleColor", Color.white);
+		BookTitleColor = UnityUtils.LoadHtmlColor(dict, "BookTitleColor", Color.white);
 		LimitedTimeLeague = TFUtils.LoadBool(dict, "LimitedTimeLeague", false);
 		DailyLeague = TFUtils.LoadBool(dict, "DailyLeague", false);
 		IsFightCard = TFUtils.LoadBool(dict, "IsFightCard", false);
@@ -338,20 +338,5 @@ public class LeagueData : ILoadableData
 			}
 		}
 		return items.ToArray();
-	}
-
-	private static Color LoadColor(Dictionary<string, object> dict, string key, Color defaultValue)
-	{
-		string text = TFUtils.LoadString(dict, key, string.Empty);
-		if (text.Length == 0)
-		{
-			return defaultValue;
-		}
-		if (!text.StartsWith("#"))
-		{
-			text = "#" + text;
-		}
-		Color color;
-		return ColorUtility.TryParseHtmlString(text, out color) ? color : defaultValue;
 	}
 }

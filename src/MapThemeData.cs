@@ -26,7 +26,7 @@ public class MapThemeData : ILoadableData
 	public void Populate(Dictionary<string, object> dict)
 	{
 		ID = TFUtils.LoadString(dict, "ID", string.Empty);
-		mTourTileColor = ParseColor(TFUtils.LoadString(dict, "TourTileColor", string.Empty), Color.white);
+		mTourTileColor = UnityUtils.ParseHtmlColor(TFUtils.LoadString(dict, "TourTileColor", string.Empty), Color.white);
 
 		mPathColors.Clear();
 		List<object> pathColors = TFUtils.LoadList<object>(dict, "PathColors");
@@ -34,7 +34,7 @@ public class MapThemeData : ILoadableData
 		{
 			foreach (object color in pathColors)
 			{
-				mPathColors.Add(ParseColor(color as string, DEFAULT_PATH_COLOR));
+				mPathColors.Add(UnityUtils.ParseHtmlColor(color as string, DEFAULT_PATH_COLOR));
 			}
 		}
 
@@ -50,7 +50,7 @@ public class MapThemeData : ILoadableData
 				{
 					foreach (object color in list)
 					{
-						colors.Add(ParseColor(color as string, DEFAULT_PATH_COLOR));
+						colors.Add(UnityUtils.ParseHtmlColor(color as string, DEFAULT_PATH_COLOR));
 					}
 				}
 				mVFXColors.Add(colors.ToArray());
@@ -84,19 +84,5 @@ public class MapThemeData : ILoadableData
 	public Color GetTourTileColor()
 	{
 		return mTourTileColor;
-	}
-
-	private static Color ParseColor(string text, Color defaultValue)
-	{
-		if (string.IsNullOrEmpty(text))
-		{
-			return defaultValue;
-		}
-		if (!text.StartsWith("#"))
-		{
-			text = "#" + text;
-		}
-		Color color;
-		return ColorUtility.TryParseHtmlString(text, out color) ? color : defaultValue;
 	}
 }

@@ -47,14 +47,14 @@ public class PVPHubPanel : UIScreen
 	public void PopulateHubPanel()
 	{
 		WPTournamentPlayerData data = ICMultiplayer.lastTournamentPlayerData;
-		SetText(PlayerName, data != null ? data.playerName : string.Empty);
-		SetText(LeagueName, data != null ? LORNETIALocalization.Get(data.leagueID) : string.Empty);
-		SetText(RankPoints, data != null ? data.rankpoint.ToString() : string.Empty);
-		SetText(CurrentRank, data != null ? data.currentRank.ToString() : string.Empty);
-		SetText(Battles, data != null ? data.battles.ToString() : string.Empty);
-		SetText(AttackWins, data != null ? data.attackWins.ToString() : string.Empty);
-		SetText(DefenseWins, data != null ? data.defenseWins.ToString() : string.Empty);
-		SetText(WinStreak, data != null ? data.winStreak.ToString() : string.Empty);
+		UnityUtils.SetText(PlayerName, data != null ? data.playerName : string.Empty);
+		UnityUtils.SetText(LeagueName, data != null ? LORNETIALocalization.Get(data.leagueID) : string.Empty);
+		UnityUtils.SetText(RankPoints, data != null ? data.rankpoint.ToString() : string.Empty);
+		UnityUtils.SetText(CurrentRank, data != null ? data.currentRank.ToString() : string.Empty);
+		UnityUtils.SetText(Battles, data != null ? data.battles.ToString() : string.Empty);
+		UnityUtils.SetText(AttackWins, data != null ? data.attackWins.ToString() : string.Empty);
+		UnityUtils.SetText(DefenseWins, data != null ? data.defenseWins.ToString() : string.Empty);
+		UnityUtils.SetText(WinStreak, data != null ? data.winStreak.ToString() : string.Empty);
 
 		if (DefensiveSlots != null)
 		{
@@ -74,14 +74,6 @@ public class PVPHubPanel : UIScreen
 		if (this != null)
 		{
 			PopulateHubPanel();
-		}
-	}
-
-	private static void SetText(Text label, string text)
-	{
-		if (label != null)
-		{
-			label.text = text;
 		}
 	}
 }

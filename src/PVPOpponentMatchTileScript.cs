@@ -76,11 +76,11 @@ public class PVPOpponentMatchTileScript : MonoBehaviour
 			}
 		}
 
-		SetText(PlayerNameLabel, opponent != null ? opponent.playerName : string.Empty);
-		SetText(TalentLabel, opponent != null ? opponent.talent.ToString() : string.Empty);
-		SetText(LeagueNameLabel, opponent != null ? LORNETIALocalization.Get(string.IsNullOrEmpty(opponent.currentLeagueName) ? "Unranked" : opponent.currentLeagueName) : string.Empty);
-		SetText(RankPointWinLabel, opponent != null ? "+" + opponent.rankpointWinDelta : string.Empty);
-		SetText(RankPointLoseLabel, opponent != null ? opponent.rankpointLoseDelta.ToString() : string.Empty);
+		UnityUtils.SetText(PlayerNameLabel, opponent != null ? opponent.playerName : string.Empty);
+		UnityUtils.SetText(TalentLabel, opponent != null ? opponent.talent.ToString() : string.Empty);
+		UnityUtils.SetText(LeagueNameLabel, opponent != null ? LORNETIALocalization.Get(string.IsNullOrEmpty(opponent.currentLeagueName) ? "Unranked" : opponent.currentLeagueName) : string.Empty);
+		UnityUtils.SetText(RankPointWinLabel, opponent != null ? "+" + opponent.rankpointWinDelta : string.Empty);
+		UnityUtils.SetText(RankPointLoseLabel, opponent != null ? opponent.rankpointLoseDelta.ToString() : string.Empty);
 
 		PVEPrepScreenWrestlerSlot[] slots = slotScripts;
 		for (int i = 0; i < slots.Length; i++)
@@ -166,13 +166,5 @@ public class PVPOpponentMatchTileScript : MonoBehaviour
 			}
 		}
 		LinkBadge.SetActive(hasLink);
-	}
-
-	private static void SetText(Text label, string text)
-	{
-		if (label != null)
-		{
-			label.text = text;
-		}
 	}
 }

@@ -1,7 +1,9 @@
 using System.Globalization;
+using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
-/// Formatting helpers for on-screen numbers.
+/// Helpers for what the screens show: formatted numbers, and texts and objects that may be unset.
 /// </summary>
 public static class UnityUtils
 {
@@ -51,5 +53,53 @@ public static class UnityUtils
 			return whole.ToString(CultureInfo.InvariantCulture) + suffix;
 		}
 		return whole.ToString(CultureInfo.InvariantCulture) + "." + tenth.ToString(CultureInfo.InvariantCulture) + suffix;
+	}
+
+	/// <summary>
+	/// Shows the text on the label, when the label is there; null shows as empty.
+	/// </summary>
+	public static void SetText(Text label, string text)
+	{
+		if (label != null)
+		{
+			label.text = text ?? string.Empty;
+		}
+	}
+
+	/// <summary>
+	/// Shows or hides the object, when it is there.
+	/// </summary>
+	public static void SetActive(GameObject go, bool active)
+	{
+		if (go != null)
+		{
+			go.SetActive(active);
+		}
+	}
+
+	/// <summary>
+	/// The colour an HTML colour text gives ("#RRGGBB" or "#RRGGBBAA"; the "#" may be
+	/// left out), or defaultValue when the text is empty or no colour.
+	/// </summary>
+	public static Color ParseHtmlColor(string text, Color defaultValue)
+	{
+		if (string.IsNullOrEmpty(text))
+		{
+			return defaultValue;
+		}
+		if (!text.StartsWith("#"))
+		{
+			text = "#" + text;
+		}
+		Color color;
+		return ColorUtility.TryParseHtmlString(text, out color) ? color : defaultValue;
+	}
+
+	/// <summary>
+	/// The colour in the dictionary's key as an HTML colour text, or defaultValue.
+	/// </summary>
+	public static Color LoadHtmlColor(System.Collections.Generic.Dictionary<string, object> dict, string key, Color defaultValue)
+	{
+		return ParseHtmlColor(TFUtils.TryLoadString(dict, key), defaultValue);
 	}
 }

@@ -71,11 +71,11 @@ public class WrestlerTileScript : MonoBehaviour
 		}
 
 		bool showWrestler = mWrestlerStatus == WrestlerDisplayStatus.Wrestler;
-		SetActive(EmptyGroup, mWrestlerStatus == WrestlerDisplayStatus.Empty);
-		SetActive(AddInventoryGroup, mWrestlerStatus == WrestlerDisplayStatus.AddInventory);
-		SetActive(HiddenGroup, mWrestlerStatus == WrestlerDisplayStatus.Hidden);
-		SetActive(RarityGroup, showWrestler);
-		SetActive(LevelGroup, showWrestler);
+		UnityUtils.SetActive(EmptyGroup, mWrestlerStatus == WrestlerDisplayStatus.Empty);
+		UnityUtils.SetActive(AddInventoryGroup, mWrestlerStatus == WrestlerDisplayStatus.AddInventory);
+		UnityUtils.SetActive(HiddenGroup, mWrestlerStatus == WrestlerDisplayStatus.Hidden);
+		UnityUtils.SetActive(RarityGroup, showWrestler);
+		UnityUtils.SetActive(LevelGroup, showWrestler);
 		if (WrestlerPortrait != null)
 		{
 			WrestlerPortrait.gameObject.SetActive(showWrestler);
@@ -153,7 +153,7 @@ public class WrestlerTileScript : MonoBehaviour
 	public void SetLockStatus(bool locked)
 	{
 		mLocked = locked;
-		SetActive(LockedGroup, locked);
+		UnityUtils.SetActive(LockedGroup, locked);
 	}
 
 	/// <summary>
@@ -161,7 +161,7 @@ public class WrestlerTileScript : MonoBehaviour
 	/// </summary>
 	public void SetLevelGroup(bool show)
 	{
-		SetActive(LevelGroup, show && mWrestlerStatus == WrestlerDisplayStatus.Wrestler);
+		UnityUtils.SetActive(LevelGroup, show && mWrestlerStatus == WrestlerDisplayStatus.Wrestler);
 	}
 
 	/// <summary>
@@ -175,7 +175,7 @@ public class WrestlerTileScript : MonoBehaviour
 			WrestlerItem current = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrentWrestler();
 			selected = current != null && current.Form != null && current.Form.ID == Wrestler.Form.ID;
 		}
-		SetActive(SelectedOverlay, selected);
+		UnityUtils.SetActive(SelectedOverlay, selected);
 	}
 
 	/// <summary>
@@ -268,14 +268,6 @@ public class WrestlerTileScript : MonoBehaviour
 		if (mBanner != null)
 		{
 			mBanner.Close();
-		}
-	}
-
-	private static void SetActive(GameObject go, bool active)
-	{
-		if (go != null)
-		{
-			go.SetActive(active);
 		}
 	}
 }
