@@ -59,6 +59,25 @@ public class MoveTileScript : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 	}
 
 	/// <summary>
+	/// Shows a move card's frame (its gem colour), icon and name on the parts given, where present.
+	/// </summary>
+	public static void ShowMoveCard(Image moveImage, Image abilityIcon, Text nameText, AbilityData move)
+	{
+		if (moveImage != null)
+		{
+			moveImage.sprite = Singleton<SharedSpritesHolder>.Instance.GetMoveCardFameSprite(move.CType);
+		}
+		if (abilityIcon != null && !string.IsNullOrEmpty(move.MoveCardIconTexture))
+		{
+			abilityIcon.sprite = LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadResource(move.MoveCardIconTexture, typeof(Sprite)) as Sprite;
+		}
+		if (nameText != null)
+		{
+			nameText.text = move.Name;
+		}
+	}
+
+	/// <summary>
 	/// Shows the move (null for an empty slot) for the equip slot given (-1 for none).
 	/// </summary>
 	public void Populate(AbilityItem ability, int slot = -1)
@@ -76,18 +95,7 @@ public class MoveTileScript : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 		}
 		if (hasMove)
 		{
-			if (MoveImage != null)
-			{
-				MoveImage.sprite = Singleton<SharedSpritesHolder>.Instance.GetMoveCardFameSprite(ability.Form.CType);
-			}
-			if (AbilityIcon != null && !string.IsNullOrEmpty(ability.Form.MoveCardIconTexture))
-			{
-				AbilityIcon.sprite = LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadResource(ability.Form.MoveCardIconTexture, typeof(Sprite)) as Sprite;
-			}
-			if (NameText != null)
-			{
-				NameText.text = ability.Form.Name;
-			}
+			ShowMoveCard(MoveImage, AbilityIcon, NameText, ability.Form);
 			ShowLevel(true, ability.AbilityLevel);
 		}
 		else

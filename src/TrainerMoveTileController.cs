@@ -25,17 +25,9 @@ public class TrainerMoveTileController : MonoBehaviour
 		{
 			return;
 		}
-		if (MoveImage != null)
-		{
-			MoveImage.sprite = Singleton<SharedSpritesHolder>.Instance.GetMoveCardFameSprite(ability.Form.CType);
-		}
-		if (AbilityIcon != null && !string.IsNullOrEmpty(ability.Form.MoveCardIconTexture))
-		{
-			AbilityIcon.sprite = LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadResource(ability.Form.MoveCardIconTexture, typeof(Sprite)) as Sprite;
-		}
+		MoveTileScript.ShowMoveCard(MoveImage, AbilityIcon, NameText, ability.Form);
 		if (NameText != null)
 		{
-			NameText.text = ability.Form.Name;
 			NameText.color = ability.Form.GetGemColorForText();
 		}
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Cymetec;
@@ -9,24 +8,8 @@ namespace TelriLia
 	/// Android implementation that forwards each call as a static call on the plugin's Java class.
 	/// Every call other than Init depends on adsJavaClass, which only Init sets.
 	/// </summary>
-	public class AdsManagerAndroid : IAdsManager
+	public class AdsManagerAndroid : AdsManagerEvents, IAdsManager
 	{
-		public event Action<string> OnIncentivizedLoaded;
-		public event Action<string> OnIncentivizedLoadFailed;
-		public event Action OnIncentivizedShown;
-		public event Action<string> OnIncentivizedShowFailed;
-		public event Action OnIncentivizedFinished;
-		public event Action OnOfferWallLoaded;
-		public event Action<string> OnOfferWallLoadFailed;
-		public event Action OnOfferWallShown;
-		public event Action<string> OnOfferWallShowFailed;
-		public event Action OnOfferWallFinished;
-		public event Action OnInterstitialLoaded;
-		public event Action<string> OnInterstitialLoadFailed;
-		public event Action OnInterstitialShown;
-		public event Action<string> OnInterstitialShowFailed;
-		public event Action OnInterstitialFinished;
-
 		private const int ANDROID_BANNER_WIDTH_DP = 320;
 		private const int ANDROID_BANNER_HEIGHT_DP = 50;
 		

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,24 +7,8 @@ namespace TelriLia
     /// Do-nothing implementation for platforms without the native plugin. Commands are ignored and
     /// queries report nothing available.
     /// </summary>
-    public class AdsManagerStub : IAdsManager
+    public class AdsManagerStub : AdsManagerEvents, IAdsManager
     {
-        public event Action<string> OnIncentivizedLoaded;
-        public event Action<string> OnIncentivizedLoadFailed;
-        public event Action OnIncentivizedShown;
-        public event Action<string> OnIncentivizedShowFailed;
-        public event Action OnIncentivizedFinished;
-        public event Action OnOfferWallLoaded;
-        public event Action<string> OnOfferWallLoadFailed;
-        public event Action OnOfferWallShown;
-        public event Action<string> OnOfferWallShowFailed;
-        public event Action OnOfferWallFinished;
-        public event Action OnInterstitialLoaded;
-        public event Action<string> OnInterstitialLoadFailed;
-        public event Action OnInterstitialShown;
-        public event Action<string> OnInterstitialShowFailed;
-        public event Action OnInterstitialFinished;
-
         public AdsManagerStub()
         {
         }

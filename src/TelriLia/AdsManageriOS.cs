@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,24 +7,8 @@ namespace TelriLia
 	/// iOS implementation. Every command is a no-op and every query returns the same fixed values
 	/// as the stub.
 	/// </summary>
-	public class AdsManageriOS : IAdsManager
+	public class AdsManageriOS : AdsManagerEvents, IAdsManager
 	{
-		public event Action<string> OnIncentivizedLoaded;
-		public event Action<string> OnIncentivizedLoadFailed;
-		public event Action OnIncentivizedShown;
-		public event Action<string> OnIncentivizedShowFailed;
-		public event Action OnIncentivizedFinished;
-		public event Action OnOfferWallLoaded;
-		public event Action<string> OnOfferWallLoadFailed;
-		public event Action OnOfferWallShown;
-		public event Action<string> OnOfferWallShowFailed;
-		public event Action OnOfferWallFinished;
-		public event Action OnInterstitialLoaded;
-		public event Action<string> OnInterstitialLoadFailed;
-		public event Action OnInterstitialShown;
-		public event Action<string> OnInterstitialShowFailed;
-		public event Action OnInterstitialFinished;
-
 		// banner configuration rule: 320 X 50 for phone, 728 X 90 for tablet
 		private const int PHONE_BANNER_WIDTH_POINT = 320;
 		private const int TABLET_BANNER_WIDTH_POINT = 728;
