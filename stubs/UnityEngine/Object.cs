@@ -76,7 +76,14 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
-        public static Object[] FindObjectsOfType(Type type) { return Engine.FindObjects(type, false).ToArray(); }
+        /// <summary>As in Unity, the array's element type is the type asked for, so it casts to T[].</summary>
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            List<Object> found = Engine.FindObjects(type, false).ToList();
+            Array typed = Array.CreateInstance(type, found.Count);
+            for (int i = 0; i < found.Count; i++) typed.SetValue(found[i], i);
+            return (Object[])typed;
+        }
         public static Object[] FindSceneObjectsOfType(Type type) { return FindObjectsOfType(type); }
     }
 }
