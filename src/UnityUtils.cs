@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
@@ -98,7 +99,7 @@ public static class UnityUtils
 	/// <summary>
 	/// The colour in the dictionary's key as an HTML colour text, or defaultValue.
 	/// </summary>
-	public static Color LoadHtmlColor(System.Collections.Generic.Dictionary<string, object> dict, string key, Color defaultValue)
+	public static Color LoadHtmlColor(Dictionary<string, object> dict, string key, Color defaultValue)
 	{
 		return ParseHtmlColor(TFUtils.TryLoadString(dict, key), defaultValue);
 	}

@@ -17,14 +17,13 @@ namespace Game.Tests
         public GameRun(string assetsPath = null)
         {
             this.assetsPath = assetsPath;
-            // A new start is a new process: no input lock is left from an earlier test's game.
-            InputLock.ForceUnlock();
-            GameHost.Host.Start(DataPath, assetsPath);
+            Restart();
         }
 
         /// <summary>Starts the program again on the same device and data (the server keeps its players).</summary>
         public void Restart()
         {
+            // A new start is a new process: no input lock is left from an earlier game.
             InputLock.ForceUnlock();
             GameHost.Host.Start(DataPath, assetsPath);
         }
