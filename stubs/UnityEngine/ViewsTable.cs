@@ -168,6 +168,8 @@ namespace UnityEngine
             if (type == typeof(Vector2)) return new Vector2(Num(v, 0), Num(v, 1));
             if (type == typeof(Vector3)) return new Vector3(Num(v, 0), Num(v, 1), Num(v, 2));
             if (type == typeof(Color)) return new Color(Num(v, 0), Num(v, 1), Num(v, 2), v.GetArrayLength() > 3 ? Num(v, 3) : 1f);
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(type) && v.ValueKind == JsonValueKind.Array)
+                return PersistentCalls(v, type, root);
             Type element = ElementType(type);
             if (element != null)
             {
@@ -197,6 +199,33 @@ namespace UnityEngine
             object instance = Activator.CreateInstance(type, true);
             foreach (JsonProperty f in v.EnumerateObject()) SetMember(instance, f.Name, f.Value, root, owner, pending);
             return instance;
+        }
+
+        /// <summary>
+        /// An event with the calls a scene sets: [{"target": PATH, "method": NAME, "type": CLASS,
+        /// "arg": VALUE}, ...]; the target is an object under the root (PATH as for references, ""
+        /// the root), its component of the class named, or else the first that has the method (or the
+        /// object itself); without "arg" the method gets the event's own argument, if it takes one.
+        /// </summary>
+        static object PersistentCalls(JsonElement calls, Type type, GameObject root)
+        {
+            var ev = (Events.UnityEventBase)Activator.CreateInstance(type, true);
+            foreach (JsonElement call in calls.EnumerateArray())
+            {
+                JsonElement v;
+                string path = call.TryGetProperty("target", out v) ? v.GetString() : "";
+                string method = call.GetProperty("method").GetString();
+                Transform found = path == "" ? root.transform : root.transform.Find(path);
+                if (found == null) throw new InvalidOperationException("views table: no object " + path + " under " + root.name);
+                Object target;
+                if (call.TryGetProperty("type", out v)) target = found.GetComponent(RequireType(v.GetString()));
+                else target = found.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+                if (target == null && typeof(GameObject).GetMethod(method) != null) target = found.gameObject;
+                if (target == null) throw new InvalidOperationException("views table: nothing on " + root.name + "/" + path + " has a method " + method);
+                string arg = call.TryGetProperty("arg", out v) ? (v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText()) : null;
+                ev.AddPersistentCall(target, method, arg);
+            }
+            return ev;
         }
 
         static float Num(JsonElement v, int i) { return v[i].GetSingle(); }
