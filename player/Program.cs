@@ -37,12 +37,20 @@ namespace GameHost
             return 0;
         }
 
-        /// <summary>The port of the server address in the shipped settings (StreamingAssets/server_settings.json).</summary>
+        /// <summary>
+        /// The port of the server address the client reads: GAME_SERVER_URL when it is set, else the
+        /// shipped settings' (StreamingAssets/server_settings.json).
+        /// </summary>
         static int SettingsPort()
         {
-            string settings = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "StreamingAssets", "server_settings.json"));
-            using (JsonDocument doc = JsonDocument.Parse(settings))
-                return new Uri(doc.RootElement.GetProperty("server_url").GetString()).Port;
+            string url = Environment.GetEnvironmentVariable(SQSettings.SERVER_URL_VARIABLE);
+            if (string.IsNullOrEmpty(url))
+            {
+                string settings = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "StreamingAssets", "server_settings.json"));
+                using (JsonDocument doc = JsonDocument.Parse(settings))
+                    url = doc.RootElement.GetProperty("server_url").GetString();
+            }
+            return new Uri(url).Port;
         }
     }
 }
