@@ -187,6 +187,8 @@ namespace GameHost
             if (!t.gameObject.activeInHierarchy) return;
             sb.Append(' ', depth * 2).Append(t.name);
             foreach (Text text in t.GetComponents<Text>()) sb.Append("  \"").Append(text.text).Append('"');
+            foreach (Image image in t.GetComponents<Image>())
+                if (Engine.ArtName(image.sprite) != null) sb.Append("  <").Append(Engine.ArtName(image.sprite)).Append('>');
             foreach (InputField field in t.GetComponents<InputField>()) sb.Append("  [").Append(field.text).Append(']');
             sb.AppendLine();
             foreach (Transform child in t) Show(child, depth + 1, sb);

@@ -67,8 +67,10 @@ public enum GameState
 	OpponentSelectGridCell,
 	P1PartnerSave,
 	P2PartnerSave,
-	P1SubmissionSuccess,
-	P1SubmissionFailure,
+	// The end of a pin or ladder count, from player 1's side: the other side is defeated, or
+	// player 1 is.
+	P1SubmissionSuccess = P2Defeated,
+	P1SubmissionFailure = P1Defeated,
 }
 
 public enum CameraPlayerLayerIndex

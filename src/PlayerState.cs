@@ -5,7 +5,9 @@ using UnityEngine;
 /// <summary>
 /// The battle's state of one side's wrestler: health, moves and their meters, badges, pin and
 /// submission state, and the timed effects on it (damage boosts, bleeds, recurring effects).
+/// Serializable, as WPGame's public player arrays are: they start empty in the scene.
 /// </summary>
+[Serializable]
 public class PlayerState
 {
 	/// <summary>

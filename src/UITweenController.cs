@@ -215,7 +215,16 @@ public class UITweenController : MonoBehaviour
 				}
 			}
 		}
-		CheckFinished();
+		// A play finishes in a later update, as a running tween's does, so its caller's own state
+		// is set before the callbacks run; on an object that gets no updates it finishes now.
+		if (isActiveAndEnabled)
+		{
+			mFinishDeferred = true;
+		}
+		else
+		{
+			CheckFinished();
+		}
 	}
 
 	private static void EndTween(UITweener tween)

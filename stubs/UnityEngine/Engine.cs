@@ -269,6 +269,12 @@ namespace UnityEngine
         }
 
         /// <summary>Finds a class by its full name in the loaded assemblies (the game's first).</summary>
+        /// <summary>The name of the art an object shows (a sprite...), or null for a blank placeholder.</summary>
+        public static string ArtName(Object art)
+        {
+            return art == null || art.blank ? null : art.name;
+        }
+
         public static Type FindType(string name)
         {
             Type t;

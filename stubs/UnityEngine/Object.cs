@@ -14,6 +14,8 @@ namespace UnityEngine
         readonly int instanceId = nextId++;
         string objectName;
         internal bool destroyed;
+        /// <summary>A blank placeholder the views table or Resources made for art that is missing.</summary>
+        internal bool blank;
 
         public virtual string name
         {

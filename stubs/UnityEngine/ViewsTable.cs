@@ -29,6 +29,7 @@ namespace UnityEngine
             internal JsonElement fields;
             internal GameObject root;
             internal GameObject owner;
+            internal bool fill;
         }
 
         public static void Load(string path)
@@ -62,10 +63,13 @@ namespace UnityEngine
             var built = new List<GameObject>();
             JsonElement roots;
             if (!scenes[name].TryGetProperty("roots", out roots)) return built;
-            foreach (JsonElement spec in roots.EnumerateArray())
+            foreach (JsonElement root in roots.EnumerateArray())
             {
+                // A root {"prefab": PATH} is an instance of that prefab, placed in the scene.
+                JsonElement prefab;
+                JsonElement spec = root.TryGetProperty("prefab", out prefab) ? prefabs[prefab.GetString()] : root;
                 var pending = new List<PendingFields>();
-                GameObject go = BuildObject(spec, null, null, pending);
+                GameObject go = BuildObject(spec, null, prefab.ValueKind == JsonValueKind.String ? Path.GetFileName(prefab.GetString()) : null, pending);
                 go.sceneOf = scene;
                 Finish(pending);
                 built.Add(go);
@@ -125,8 +129,9 @@ namespace UnityEngine
                         continue;
                     }
                     Component comp = typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponentInternal(type);
-                    JsonElement fields;
-                    pending.Add(new PendingFields { target = comp, root = root, owner = go, fields = c.ValueKind == JsonValueKind.Object && c.TryGetProperty("fields", out fields) ? fields : default(JsonElement) });
+                    JsonElement fields, fill;
+                    pending.Add(new PendingFields { target = comp, root = root, owner = go, fields = c.ValueKind == JsonValueKind.Object && c.TryGetProperty("fields", out fields) ? fields : default(JsonElement),
+                        fill = c.ValueKind == JsonValueKind.Object && c.TryGetProperty("fill", out fill) && fill.GetBoolean() });
                 }
             }
             if (spec.TryGetProperty("children", out v))
@@ -140,25 +145,25 @@ namespace UnityEngine
             {
                 PendingFields p = pending[i];
                 if (p.fields.ValueKind == JsonValueKind.Object)
-                    foreach (JsonProperty f in p.fields.EnumerateObject()) SetMember(p.target, f.Name, f.Value, p.root, p.owner, pending);
+                    foreach (JsonProperty f in p.fields.EnumerateObject()) SetMember(p.target, f.Name, f.Value, p.root, p.owner, pending, p.fill);
             }
-            foreach (PendingFields p in pending) FillDefaults(p.target, p.owner, 0);
+            foreach (PendingFields p in pending) FillDefaults(p.target, p.owner, 0, p.fill);
         }
 
-        static void SetMember(object target, string member, JsonElement value, GameObject root, GameObject owner, List<PendingFields> pending)
+        static void SetMember(object target, string member, JsonElement value, GameObject root, GameObject owner, List<PendingFields> pending, bool fill = false)
         {
             for (Type t = target.GetType(); t != null; t = t.BaseType)
             {
                 const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
                 FieldInfo f = t.GetField(member, flags);
-                if (f != null) { f.SetValue(target, Convert(value, f.FieldType, member, root, owner, pending)); return; }
+                if (f != null) { f.SetValue(target, Convert(value, f.FieldType, member, root, owner, pending, fill)); return; }
                 PropertyInfo p = t.GetProperty(member, flags);
-                if (p != null && p.CanWrite) { p.SetValue(target, Convert(value, p.PropertyType, member, root, owner, pending)); return; }
+                if (p != null && p.CanWrite) { p.SetValue(target, Convert(value, p.PropertyType, member, root, owner, pending, fill)); return; }
             }
             throw new InvalidOperationException("views table: " + target.GetType().Name + " has no member " + member);
         }
 
-        static object Convert(JsonElement v, Type type, string name, GameObject root, GameObject owner, List<PendingFields> pending)
+        static object Convert(JsonElement v, Type type, string name, GameObject root, GameObject owner, List<PendingFields> pending, bool fill = false)
         {
             if (v.ValueKind == JsonValueKind.Null) return null;
             if (type == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
@@ -176,7 +181,7 @@ namespace UnityEngine
                 IList items;
                 if (v.ValueKind == JsonValueKind.Number)
                 {
-                    items = Enumerable.Range(0, v.GetInt32()).Select(i => DefaultFor(element, name + i, owner, 0)).ToList();
+                    items = Enumerable.Range(0, v.GetInt32()).Select(i => DefaultFor(element, name + i, owner, 0, fill)).ToList();
                 }
                 else
                 {
@@ -187,6 +192,13 @@ namespace UnityEngine
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
+                if (v.ValueKind == JsonValueKind.String && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+                {
+                    // An asset (a sprite, clip, material...) named by the scene: blank art of that name.
+                    Object named = Placeholder(type, v.GetString(), null);
+                    if (named != null) named.blank = false;
+                    return named;
+                }
                 if (v.ValueKind == JsonValueKind.String)
                 {
                     Transform found = v.GetString() == "" ? root.transform : root.transform.Find(v.GetString());
@@ -197,7 +209,7 @@ namespace UnityEngine
                 return type == typeof(GameObject) ? (object)child : child.GetComponent(type);
             }
             object instance = Activator.CreateInstance(type, true);
-            foreach (JsonProperty f in v.EnumerateObject()) SetMember(instance, f.Name, f.Value, root, owner, pending);
+            foreach (JsonProperty f in v.EnumerateObject()) SetMember(instance, f.Name, f.Value, root, owner, pending, fill);
             return instance;
         }
 
@@ -256,11 +268,15 @@ namespace UnityEngine
         /// </summary>
         internal static void FillAddedComponent(Component component)
         {
-            FillDefaults(component, null, 0);
+            FillDefaults(component, null, 0, false);
         }
 
-        /// <summary>Gives each serialized field that is still empty what Unity's deserializer would.</summary>
-        static void FillDefaults(object target, GameObject owner, int depth)
+        /// <summary>
+        /// Gives each serialized field that is still empty what Unity's deserializer would; with fill
+        /// (a component entry's "fill": true) its empty references to the game's own components get
+        /// blank objects too, filled the same way.
+        /// </summary>
+        static void FillDefaults(object target, GameObject owner, int depth, bool fill)
         {
             if (depth > 4) return;
             foreach (FieldInfo f in SerializedState.SerializedFields(target.GetType()))
@@ -270,25 +286,27 @@ namespace UnityEngine
                 if (current != null && (asObject == null || !ReferenceEquals(asObject, null))) 
                 {
                     if (!(current is Object) && !(current is string) && !f.FieldType.IsValueType && ElementType(f.FieldType) == null)
-                        FillDefaults(current, owner, depth + 1);
+                        FillDefaults(current, owner, depth + 1, fill);
                     continue;
                 }
-                object value = DefaultFor(f.FieldType, f.Name, owner, depth);
+                object value = DefaultFor(f.FieldType, f.Name, owner, depth, fill);
                 if (value != null) f.SetValue(target, value);
             }
         }
 
-        static object DefaultFor(Type type, string name, GameObject owner, int depth)
+        static object DefaultFor(Type type, string name, GameObject owner, int depth, bool fill)
         {
             if (type == typeof(string)) return "";
             Type element = ElementType(type);
             if (element != null) return MakeCollection(type, element, new List<object>());
-            if (typeof(Object).IsAssignableFrom(type)) return owner != null && (SerializedState.IsEngineType(type) || typeof(UI.Graphic).IsAssignableFrom(type)) ? Placeholder(type, name, owner, depth) : null;
+            if (typeof(Object).IsAssignableFrom(type))
+                return owner != null && (SerializedState.IsEngineType(type) || typeof(UI.Graphic).IsAssignableFrom(type) || (fill && typeof(Component).IsAssignableFrom(type)))
+                    ? Placeholder(type, name, owner, depth, fill) : null;
             if (type.IsValueType) return Activator.CreateInstance(type);
             if (SerializedState.IsSerializableClass(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
                 object instance = Activator.CreateInstance(type, true);
-                FillDefaults(instance, owner, depth + 1);
+                FillDefaults(instance, owner, depth + 1, fill);
                 return instance;
             }
             return null;
@@ -298,7 +316,7 @@ namespace UnityEngine
         /// A blank engine object: a child object (with the component asked for, its own serialized fields
         /// filled the same way) or a blank asset.
         /// </summary>
-        public static Object Placeholder(Type type, string name, GameObject parent, int depth = 0)
+        public static Object Placeholder(Type type, string name, GameObject parent, int depth = 0, bool fill = false)
         {
             if (type.IsAbstract) return null;
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
@@ -310,12 +328,13 @@ namespace UnityEngine
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
                 Component placeholder = go.AddComponentInternal(type);
-                FillDefaults(placeholder, go, depth + 1);
+                FillDefaults(placeholder, go, depth + 1, fill);
                 return placeholder;
             }
             if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
             var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = name;
+            asset.blank = true;
             return asset;
         }
     }
