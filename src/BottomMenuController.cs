@@ -125,15 +125,17 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	/// pushes of the same menu elsewhere (TopMenuController, MoreMenuController,
 	/// TourSelectController, FightCardSelectTile), the home screen's name in
 	/// TopMenuTitleBarController, the screens the title bar ties to each hub, and the screen named
-	/// after the menu (Roster_Move_Default, frontEnd_roster_move_default). Menus whose screen src
-	/// does not name (Store, Inventory, Mailbox, Missions, Poster, PVPLeaderboard, ...) are left
-	/// out and open their menu panel.
+	/// after the menu (Roster_Move_Default, frontEnd_roster_move_default), and the store named like
+	/// its pack popup (frontEnd_store_pack_popup), which TopMenuController.ShowStore opens with
+	/// screen values. Menus whose screen src does not name (Inventory, Mailbox, Missions, Poster,
+	/// PVPLeaderboard, ...) are left out and open their menu panel.
 	/// </summary>
 	private static readonly MenuScreen[] sMenuScreens =
 	{
 		new MenuScreen(MenuType.Main, HomeScreenName),
 		new MenuScreen(MenuType.Roster, "frontEnd_roster_default"),
 		new MenuScreen(MenuType.Gacha, "frontEnd_gacha_main"),
+		new MenuScreen(MenuType.Store, "frontEnd_store"),
 		new MenuScreen(MenuType.Alliance, "frontEnd_allianceMain"),
 		new MenuScreen(MenuType.More, "frontEnd_more_menu"),
 		new MenuScreen(MenuType.PVPHub, "frontEnd_pvp_hub"),

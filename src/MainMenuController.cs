@@ -244,7 +244,8 @@ public class MainMenuController : UIScreen
 	}
 
 	/// <summary>
-	/// A link starts hidden and opens its link when clicked.
+	/// A link starts hidden and opens its link when clicked; an offer's link opens the offer's
+	/// purchase modal instead, as the map's sidebar does (PVESidebarController).
 	/// </summary>
 	private static void SetupLink(SidebarLinkButton link)
 	{
@@ -254,7 +255,17 @@ public class MainMenuController : UIScreen
 		}
 		if (link.button != null)
 		{
-			link.button.onClick.AddListener(link.OpenUriLink);
+			link.button.onClick.AddListener(delegate
+			{
+				if (link.data != null && link.data.Type == SidebarLinkType.Offer && !string.IsNullOrEmpty(link.data.OfferId))
+				{
+					Singleton<StoreMain>.Instance.OpenOfferModal(link.GetOfferID());
+				}
+				else
+				{
+					link.OpenUriLink();
+				}
+			});
 		}
 		if (link.ButtonParent != null)
 		{

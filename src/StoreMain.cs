@@ -10,8 +10,10 @@ using UnityEngine.UI;
 /// packages paid in another currency). A clicked tile opens its confirm modal (StoreConfirmModals);
 /// a confirmed pack or offer is bought through WPIAPManager, whose purchase is granted by the
 /// server only once the platform store has been paid, and a confirmed exchange is asked of the
-/// server (CurrencyManager.ConvertCurrency). The screen info's "tab" (a TabType) picks the first
-/// tab.
+/// server (CurrencyManager.ConvertCurrency); an exchange the player cannot pay offers a cash pack
+/// instead (StorePackOfferPopup). The screen info's "tab" (a TabType) picks the first tab. The
+/// store is reached through Singleton&lt;StoreMain&gt;, which may hand out a store that is not the
+/// one pushed: every StoreMain answers IsShown and OnClickTab for the store on the stack.
 /// </summary>
 public class StoreMain : UIScreen
 {
@@ -38,6 +40,11 @@ public class StoreMain : UIScreen
 	public GameObject GoldTilePrefab;
 
 	/// <summary>
+	/// The offer wall's tile (StoreCompleteOfferTile), made after the offers.
+	/// </summary>
+	public GameObject CompleteOfferTilePrefab;
+
+	/// <summary>
 	/// Where the current tab's tiles are made.
 	/// </summary>
 	public Transform TileGrid;
@@ -46,6 +53,13 @@ public class StoreMain : UIScreen
 	/// The selected look of each tab's button, in TabType order from Offers.
 	/// </summary>
 	public GameObject[] TabSelectedObjects;
+
+	private const string HARD_CURRENCY_ID = "HardCurrency";
+
+	/// <summary>
+	/// The store on the UI stack, from its push until its pop.
+	/// </summary>
+	private static StoreMain sShownStore;
 
 	private TabType m_CurrentTab = TabType.None;
 
@@ -58,6 +72,7 @@ public class StoreMain : UIScreen
 	public override IEnumerator PushRoutine(ScreenInfo info)
 	{
 		m_Shown = true;
+		sShownStore = this;
 		WPIAPManager.Init();
 		WPIAPManager.Instance.onReceivedProductData += OnReceivedProductData;
 
@@ -74,6 +89,10 @@ public class StoreMain : UIScreen
 	public override IEnumerator PopRoutine()
 	{
 		m_Shown = false;
+		if (sShownStore == this)
+		{
+			sShownStore = null;
+		}
 		if (LORNETIASingleton<WPIAPManager>.HasInstance)
 		{
 			WPIAPManager.Instance.onReceivedProductData -= OnReceivedProductData;
@@ -86,7 +105,7 @@ public class StoreMain : UIScreen
 	/// </summary>
 	public bool IsShown()
 	{
-		return m_Shown;
+		return ShownStore() != null;
 	}
 
 	/// <summary>
@@ -94,7 +113,8 @@ public class StoreMain : UIScreen
 	/// </summary>
 	public bool IsStoreMenuActive()
 	{
-		return m_Shown && gameObject.activeInHierarchy;
+		StoreMain store = ShownStore();
+		return store != null && store.gameObject.activeInHierarchy;
 	}
 
 	/// <summary>
@@ -103,11 +123,21 @@ public class StoreMain : UIScreen
 	public void OnClickTab(string tabName)
 	{
 		TabType tab;
+		StoreMain store = ShownStore() ?? this;
 		if (string.IsNullOrEmpty(tabName) || !Enum.TryParse(tabName, true, out tab) || tab == TabType.None)
 		{
 			return;
 		}
-		ShowTab(tab);
+		store.ShowTab(tab);
+	}
+
+	private StoreMain ShownStore()
+	{
+		if (m_Shown)
+		{
+			return this;
+		}
+		return sShownStore != null && sShownStore.m_Shown ? sShownStore : null;
 	}
 
 	/// <summary>
@@ -261,11 +291,16 @@ public class StoreMain : UIScreen
 			{
 				continue;
 			}
-			StoreOfferTile tile = MakeTile<StoreOfferTile>(OfferTilePrefab);
+			StoreOfferTile tile = MakeTile<StoreOfferTile>(OfferTilePrefab, offer.ID);
 			if (tile != null)
 			{
 				tile.Setup(OnProcessTile, m_Tiles.Count - 1, offer);
 			}
+		}
+		StoreCompleteOfferTile offerWall = MakeTile<StoreCompleteOfferTile>(CompleteOfferTilePrefab, CompleteOfferTilePrefab != null ? CompleteOfferTilePrefab.name : null);
+		if (offerWall != null)
+		{
+			offerWall.Setup(OnProcessTile, m_Tiles.Count - 1);
 		}
 	}
 
@@ -282,7 +317,7 @@ public class StoreMain : UIScreen
 			{
 				continue;
 			}
-			StoreCashTile tile = MakeTile<StoreCashTile>(CashTilePrefab);
+			StoreCashTile tile = MakeTile<StoreCashTile>(CashTilePrefab, storeData.ID);
 			if (tile == null)
 			{
 				continue;
@@ -308,7 +343,7 @@ public class StoreMain : UIScreen
 			{
 				continue;
 			}
-			StoreGoldTile tile = MakeTile<StoreGoldTile>(GoldTilePrefab);
+			StoreGoldTile tile = MakeTile<StoreGoldTile>(GoldTilePrefab, storeData.ID);
 			if (tile != null)
 			{
 				tile.SetupForConversionItem(OnProcessTile, m_Tiles.Count - 1, storeData.ID, storeData.PackageImage, storeData.CurrencyCountTo,
@@ -317,7 +352,10 @@ public class StoreMain : UIScreen
 		}
 	}
 
-	private T MakeTile<T>(GameObject prefab) where T : StoreTile
+	/// <summary>
+	/// A copy of the tile prefab in the grid, named after what it sells.
+	/// </summary>
+	private T MakeTile<T>(GameObject prefab, string tileName) where T : StoreTile
 	{
 		if (prefab == null || TileGrid == null)
 		{
@@ -333,6 +371,7 @@ public class StoreMain : UIScreen
 			}
 			return null;
 		}
+		tileObject.name = tileName;
 		m_Tiles.Add(tileObject);
 		return tile;
 	}
@@ -363,7 +402,10 @@ public class StoreMain : UIScreen
 		StoreGoldTile goldTile = tile as StoreGoldTile;
 		if (goldTile != null)
 		{
-			modals.Show(TabType.Gold, OnConfirmGold, goldTile);
+			if (CanPay(goldTile))
+			{
+				modals.Show(TabType.Gold, OnConfirmGold, goldTile);
+			}
 			return;
 		}
 		StoreOfferTile offerTile = tile as StoreOfferTile;
@@ -386,6 +428,37 @@ public class StoreMain : UIScreen
 		{
 			Purchase(StoreDataManager.Instance.GetData(cashTile.packageID, true), string.Empty);
 		}
+	}
+
+	/// <summary>
+	/// True when the player holds what the exchange costs. Otherwise the player is told: a
+	/// shortfall of cash offers the cash pack that covers it (bought, the exchange is offered
+	/// again), any other currency is named in a message.
+	/// </summary>
+	private bool CanPay(StoreGoldTile goldTile)
+	{
+		StoreData storeData = StoreDataManager.Instance.GetData(goldTile.packageID, true);
+		if (storeData == null)
+		{
+			return false;
+		}
+		int held = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount(storeData.CurrencyConvertFrom);
+		if (held >= storeData.CurrencyCountFrom)
+		{
+			return true;
+		}
+		if (storeData.CurrencyConvertFrom == HARD_CURRENCY_ID)
+		{
+			StorePackOfferPopup.ShowCashPackOffer(storeData.CurrencyCountFrom - held, LORNETIALocalization.Get("!!CURRENCY_CASH_ACCESS_STORE"),
+				delegate { OnProcessTile(goldTile); }, new WPAnalyticsManager.ProposalContext(WPAnalyticsManager.ProposalLocationType.store, "store"), null);
+		}
+		else
+		{
+			CurrencyData currency = CurrencyDataManager.Instance.GetData(storeData.CurrencyConvertFrom, true);
+			Singleton<SimplePopupController>.Instance.ShowMessage(string.Empty, LORNETIALocalization.Get("!!NOT_ENOUGH_CURRENCY") + "\n" +
+				storeData.CurrencyCountFrom + " " + (currency != null ? currency.CurrencyName : storeData.CurrencyConvertFrom));
+		}
+		return false;
 	}
 
 	private void OnConfirmGold(bool confirmed, object param)

@@ -64,6 +64,16 @@ public class WPIAPManager : KFFIAPManager, IStoreListener
 	}
 
 	/// <summary>
+	/// The platform store is started with the store's products once the manager is there, so a
+	/// purchase offered anywhere can start and unfinished ones are sent to the server again.
+	/// </summary>
+	protected override void Start()
+	{
+		base.Start();
+		GetAllProductData();
+	}
+
+	/// <summary>
 	/// The product with this ID from the last product list, or null when it is not known (the
 	/// list was not fetched yet or the store does not sell it).
 	/// </summary>
@@ -177,13 +187,18 @@ public class WPIAPManager : KFFIAPManager, IStoreListener
 
 	/// <summary>
 	/// The store's answer to a purchase, after the server checked the receipt. Only a purchase the
-	/// server accepted refreshes the currencies and is reported as rewarded.
+	/// server accepted refreshes the currencies and is reported as rewarded; the player is told of
+	/// one that failed (declined, refused or not answered), not of one they cancelled.
 	/// </summary>
 	private void OnPurchaseProductResult(TransactionResultType resultType, string packageId, string offerId, string productId, string transactionId, string analyticsTransactionId, bool paymentAnalytics)
 	{
 		if (resultType != TransactionResultType.Succeeded)
 		{
 			TFUtils.DebugLog("WPIAPManager: purchase of " + productId + " (package " + packageId + ") ended: " + resultType);
+			if (resultType != TransactionResultType.Canceled)
+			{
+				Singleton<SimplePopupController>.Instance.ShowMessage(LORNETIALocalization.Get("!!PURCHASE_FAILED_TITLE"), LORNETIALocalization.Get("!!PURCHASE_FAILED_BODY"));
+			}
 			return;
 		}
 		Singleton<CurrencyManager>.Instance.RefreshCurrency(delegate(bool success, Dictionary<string, object> dict)

@@ -31,28 +31,19 @@ namespace GameServer
             });
 
             // The login's fetch chain, and the merged request that answers it at once
-            Route("wp_userdata/get_all_user_currency/", r => Reply(Msg(MessageType.GET_ALL_CURRENCY, 0, Json.Counts(r.Player.Currencies).ToJsonString())));
             Route("wp_userdata/get_user_xp/", r => Reply(Msg(MessageType.GET_XP, 0, r.Player.XP)));
             Route("wp_userdata/get_all_user_posters/", r => Reply(Msg(MessageType.GET_ALL_POSTERS, 0, Json.Counts(r.Player.Posters).ToJsonString())));
             Route("wp_userdata/get_all_user_tokens/", r => Reply(Msg(MessageType.GET_ALL_TOKENS, 0, Json.Counts(r.Player.Tokens).ToJsonString())));
             Route("pve/progress/", r => Reply(Msg(MessageType.GET_PVE_PROGRESS, 0, r.Player.PveProgress.DeepClone())));
             Route("ic_multiplayer/superstars/get/", r => Reply(Msg(MessageType.GET_ALL_WRESTLERS, 0, WrestlerData(r.Player))));
             Route("wp_userdata/get_all_user_color_tp/", r => Reply(Msg(MessageType.GET_ALL_COLOR_TP, 0, Json.Counts(r.Player.ColorTP, "TP_Color_"))));
-            Route("offers/get_offers/", r => Reply(Msg(MessageType.GET_OFFERS, 0, r.Player.Offers.DeepClone())));
             Route("ic_multiplayer/get_player_profile/", r => Reply(Msg(MessageType.GET_PLAYER_PROFILE, 0, Profile(r.Player))));
             Route("wp_userdata/get_user_data/", r => Reply(Msg(MessageType.GET_USER_DATA, 0,
-                Json.Counts(r.Player.Currencies).ToJsonString(), r.Player.XP, Json.Counts(r.Player.Posters).ToJsonString(),
+                Json.Counts(Regenerate(r.Player)).ToJsonString(), r.Player.XP, Json.Counts(r.Player.Posters).ToJsonString(),
                 Json.Counts(r.Player.Tokens).ToJsonString(), r.Player.PveProgress.DeepClone(), WrestlerData(r.Player),
-                Json.Counts(r.Player.ColorTP, "TP_Color_"), r.Player.Offers.DeepClone())));
+                Json.Counts(r.Player.ColorTP, "TP_Color_"), RunningOffers(r.Player))));
             Route("wp_userdata/reset_user_from_tutorial/", r => { r.Player.ResetFromTutorial(); return Reply(Msg(MessageType.RESET_USER, 0)); });
             Route("ic_syndicate/migrate_syndicate_to_r12/", r => Reply(Msg(MessageType.MIGRATE_ALLIANCE_DATA, 0)));
-
-            // Currencies
-            Route("wp_userdata/get_user_currency/", r => Reply(Msg(MessageType.GET_CURRENCY, 0, Pairs(r.Player.Currencies, Json.Strings(r.BodyJson, "currency_names")))));
-            Route("wp_userdata/set_user_currency/", r => ChangeCurrency(r, MessageType.SET_CURRENCY, false));
-            Route("wp_userdata/add_user_currency/", r => ChangeCurrency(r, MessageType.ADD_CURRENCY, true));
-            Route("wp_inventory/get_all_currency_regen_timers/", r => Reply(Msg(MessageType.GET_ALL_CURRENCY_REGEN_TIMERS, 0, new JsonObject())));
-            Route("wp_inventory/get_currency_regen_timers/", r => Reply(Msg(MessageType.GET_CURRENCY_REGEN_TIMERS, 0, new JsonArray())));
 
             // Wrestlers
             Route("wp_superstars/superstar/recruit/", Recruit);
@@ -83,7 +74,6 @@ namespace GameServer
             Route("wp_tournament/r6/syndicate_lb/", r => Reply(Msg(MessageType.FACTION_LEADERBOARD, 0, EmptyBoard())));
 
             // Routes the client calls whose game rules the stand-in does not model yet
-            NotServed(MessageType.CONVERT_CURRENCY, "wp_userdata/convert_user_currency/");
             NotServed(MessageType.EVO_WRESTLER, "wp_superstars/superstar/evo/");
             NotServed(MessageType.LEVEL_UP_WRESTLER, "wp_superstars/superstar/level_up/");
             NotServed(MessageType.HEAL_WRESTLER, "wp_superstars/r9/superstar/heal/", "wp_superstars/r9/superstar/heal_max/");
@@ -98,7 +88,6 @@ namespace GameServer
             NotServed(MessageType.MATCH_REVENGE, "wp_tournament/r6/match_revenge/");
             NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");
             NotServed(MessageType.CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD, "wp_rules_events/claim_milestone_reward/");
-            NotServed(MessageType.VERIFY_AND_AWARD_PURCHASE, "ic_billing/r21/verify_and_award_purchase/");
             NotServed(MessageType.ALLIANCE_CREATED, "ic_syndicate/create_syndicate/");
             NotServed(MessageType.GET_PLAYER_ALLIANCE, "ic_syndicate/get_player_syndicate/");
             NotServed(MessageType.GET_OPEN_ALLIANCES, "ic_syndicate/get_open_syndicates/");

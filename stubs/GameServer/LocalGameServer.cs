@@ -51,6 +51,7 @@ namespace GameServer
             LoadData();
             AddAccountRoutes();
             AddOpRoutes();
+            AddStoreRoutes();
         }
 
         public string FilesFolder { get; set; }

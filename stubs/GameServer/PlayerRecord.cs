@@ -41,6 +41,12 @@ namespace GameServer
         public string FeatureGates = "";
         public long LastDailyGachaToken;
         public long LastDailyBagToken;
+        /// <summary>When each regenerating currency's timer started (Unix seconds; 0 at its maximum).</summary>
+        public Dictionary<string, int> RegenStarted = new Dictionary<string, int>();
+        /// <summary>How many of each offer the player bought.</summary>
+        public Dictionary<string, int> OffersBought = new Dictionary<string, int>();
+        /// <summary>The platform store's transactions already granted.</summary>
+        public List<string> Transactions = new List<string>();
 
         public bool Banned;
         /// <summary>The client's BanType number: 0 whole app, 1 tournaments, 2 chat, 3 both.</summary>
@@ -135,6 +141,9 @@ namespace GameServer
                 ["feature_gates"] = FeatureGates,
                 ["last_daily_gacha_token"] = LastDailyGachaToken,
                 ["last_daily_bag_token"] = LastDailyBagToken,
+                ["regen_started"] = Json.Counts(RegenStarted),
+                ["offers_bought"] = Json.Counts(OffersBought),
+                ["transactions"] = new JsonArray(Transactions.Select(t => (JsonNode)t).ToArray()),
                 ["banned"] = Banned,
                 ["ban_type"] = BanType,
                 ["banned_until"] = BannedUntil,
@@ -170,6 +179,9 @@ namespace GameServer
             Json.ReadCounts(o["posters"] as JsonObject, p.Posters);
             Json.ReadCounts(o["tokens"] as JsonObject, p.Tokens);
             Json.ReadCounts(o["color_tp"] as JsonObject, p.ColorTP);
+            Json.ReadCounts(o["regen_started"] as JsonObject, p.RegenStarted);
+            Json.ReadCounts(o["offers_bought"] as JsonObject, p.OffersBought);
+            p.Transactions = Json.Strings(o, "transactions");
             JsonArray wrestlers = o["wrestlers"] as JsonArray;
             if (wrestlers != null)
                 p.Wrestlers = wrestlers.OfType<JsonObject>().Select(w => (JsonObject)w.DeepClone()).ToList();
