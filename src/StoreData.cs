@@ -8,22 +8,39 @@ public class StoreData : ILoadableData
 {
 	private string m_ConfirmButtonKey;
 
+	private string m_NameKey;
+
+	private string m_DescriptionKey;
+
+	private string m_UpsellTextKey;
+
+	private string m_TaglineKey;
+
 	public string ID { get; private set; }
 
 	/// <summary>
-	/// Localization key of the package name.
+	/// The package name, localized (the screens show it as it is).
 	/// </summary>
-	public string Name { get; private set; }
+	public string Name
+	{
+		get { return Localize(m_NameKey); }
+	}
 
 	/// <summary>
-	/// Localization key of the package description.
+	/// The package description, localized (the screens show it as it is).
 	/// </summary>
-	public string Description { get; private set; }
+	public string Description
+	{
+		get { return Localize(m_DescriptionKey); }
+	}
 
 	/// <summary>
-	/// Localization key of the line that urges the player to buy.
+	/// The line that urges the player to buy, localized (the screens show it as it is).
 	/// </summary>
-	public string UpsellText { get; private set; }
+	public string UpsellText
+	{
+		get { return Localize(m_UpsellTextKey); }
+	}
 
 	/// <summary>
 	/// The platform store's product ID for a real-money package; empty for a currency exchange.
@@ -31,9 +48,12 @@ public class StoreData : ILoadableData
 	public string ProductID { get; private set; }
 
 	/// <summary>
-	/// Localization key of the short line shown under the package name.
+	/// The short line shown under the package name, localized (the screens show it as it is).
 	/// </summary>
-	public string Tagline { get; private set; }
+	public string Tagline
+	{
+		get { return Localize(m_TaglineKey); }
+	}
 
 	/// <summary>
 	/// Text of the confirm button of the package's buy prompt, localized; the generic buy text
@@ -90,13 +110,18 @@ public class StoreData : ILoadableData
 		return currency != null ? currency.CurrencyName : string.Empty;
 	}
 
+	private static string Localize(string key)
+	{
+		return string.IsNullOrEmpty(key) ? string.Empty : LORNETIALocalization.Get(key);
+	}
+
 	public void Populate(Dictionary<string, object> dict)
 	{
 		ID = TFUtils.LoadString(dict, "ID", string.Empty);
-		Name = TFUtils.LoadString(dict, "Name", string.Empty);
-		Description = TFUtils.LoadString(dict, "Description", string.Empty);
-		UpsellText = TFUtils.LoadString(dict, "UpsellText", string.Empty);
-		Tagline = TFUtils.LoadString(dict, "Tagline", string.Empty);
+		m_NameKey = TFUtils.LoadString(dict, "Name", string.Empty);
+		m_DescriptionKey = TFUtils.LoadString(dict, "Description", string.Empty);
+		m_UpsellTextKey = TFUtils.LoadString(dict, "UpsellText", string.Empty);
+		m_TaglineKey = TFUtils.LoadString(dict, "Tagline", string.Empty);
 		m_ConfirmButtonKey = TFUtils.LoadString(dict, "ConfirmButtonText", string.Empty);
 		ProductID = TFUtils.LoadString(dict, "ProductID", string.Empty);
 		PackageImage = TFUtils.LoadString(dict, "PackageImage", string.Empty);

@@ -113,7 +113,7 @@ public class StorePackOfferPopup : Singleton<StorePackOfferPopup>
 	{
 		KFFIAPProduct product = WPIAPManager.Instance.getProduct(pack.ProductID);
 		string price = product != null ? product.priceFormatted : "$" + (pack.PriceInUSD / 100f).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
-		return LORNETIALocalization.Get(pack.Name) + "\n" + LORNETIALocalization.GetFormattedNumber(pack.CurrencyCountTo) + " " + pack.GetBenefitCurrencyName() + "\n" + price;
+		return pack.Name + "\n" + LORNETIALocalization.GetFormattedNumber(pack.CurrencyCountTo) + " " + pack.GetBenefitCurrencyName() + "\n" + price;
 	}
 
 	private void OnBuyClicked()
