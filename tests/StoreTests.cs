@@ -60,7 +60,7 @@ namespace Game.Tests
                 Assert.True(Shown(Store + "/Tiles/CompleteOfferTile"));
                 Assert.False(GameObject.Find(Store + "/Tiles/CompleteOfferTile").GetComponent<Button>().interactable);
 
-                Singleton<TopMenuController>.Instance.ShowStore("cash");
+                run.Do("click TopMenu/BuyCash");
                 Engine.RunFrames(2);
                 Assert.NotNull(Singleton<UIManager>.Instance.TryGetScreen<StoreMain>());
                 Assert.True(Shown(Store + "/Tiles/HC_Pack_1") && Shown(Store + "/Tiles/HC_Pack_3"));
@@ -69,7 +69,7 @@ namespace Game.Tests
 
                 Singleton<TopMenuController>.Instance.OnClickHome();
                 run.RunUntil(() => GameRun.TopScreen == BottomMenuController.HomeScreenName && !Singleton<UIManager>.Instance.isScreenBusy);
-                Singleton<TopMenuController>.Instance.ShowStore("Gold");
+                run.Do("click TopMenu/BuyCoins");
                 run.RunUntil(() => GameRun.TopScreen == "frontEnd_store" && !Singleton<UIManager>.Instance.isScreenBusy);
                 Assert.Equal("50", Text(Store + "/Tiles/Conversion_HC_to_SC_1/Cost"));
                 Assert.Equal("5,000", Text(Store + "/Tiles/Conversion_HC_to_SC_1/Reward"));
@@ -79,7 +79,7 @@ namespace Game.Tests
 
         // STO2, STO5, STO7: an exchange the player can pay asks through the confirmation modal, and
         // the server takes its cost and gives what it converts to; one the player cannot pay
-        // offers the cash pack that covers the shortfall and changes nothing.
+        // offers the cash pack that covers the shortfall, whose unpaid purchase changes nothing.
         [Fact]
         public void AnExchangeThePlayerCanPayIsMadeAndOneItCannotOffersCash()
         {
@@ -100,6 +100,9 @@ namespace Game.Tests
                 Assert.Equal(LORNETIALocalization.Get("!!CURRENCY_CASH_ACCESS_STORE"), Popup.Title.text);
                 Assert.Contains("Handful of Cash", Popup.Body.text);
                 Assert.False(Shown("StoreConfirmModals/Panel/Gold"));
+
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => Popup.Title.text == "Purchase Failed");
                 Assert.Equal(10, Player.Currencies["HardCurrency"]);
                 Assert.Equal(5000, Player.Currencies["SoftCurrency"]);
             }
