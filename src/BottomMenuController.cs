@@ -125,8 +125,9 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	/// pushes of the same menu elsewhere (TopMenuController, MoreMenuController,
 	/// TourSelectController, FightCardSelectTile), the home screen's name in
 	/// TopMenuTitleBarController, the screens the title bar ties to each hub, and the screen named
-	/// after the menu (Roster_Move_Default, frontEnd_roster_move_default). Menus whose screen src
-	/// does not name (Store, Inventory, Mailbox, Missions, Poster, PVPLeaderboard, ...) are left
+	/// after the menu (Roster_Move_Default, frontEnd_roster_move_default; Inventory,
+	/// frontEnd_inventory_menu, InventoryMenuScript's screen). Menus whose screen src
+	/// does not name (Store, Mailbox, Missions, Poster, PVPLeaderboard, ...) are left
 	/// out and open their menu panel.
 	/// </summary>
 	private static readonly MenuScreen[] sMenuScreens =
@@ -136,6 +137,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		new MenuScreen(MenuType.Gacha, "frontEnd_gacha_main"),
 		new MenuScreen(MenuType.Alliance, "frontEnd_allianceMain"),
 		new MenuScreen(MenuType.More, "frontEnd_more_menu"),
+		new MenuScreen(MenuType.Inventory, "frontEnd_inventory_menu"),
 		new MenuScreen(MenuType.PVPHub, "frontEnd_pvp_hub"),
 		new MenuScreen(MenuType.PVECircuitSelect, "frontEnd_circuit"),
 		new MenuScreen(MenuType.PVECircuitSelect_Missions, "frontEnd_circuit"),

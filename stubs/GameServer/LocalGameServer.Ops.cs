@@ -59,8 +59,6 @@ namespace GameServer
 
             // Daily things, notices, events, contracts
             Route("wp_userdata/get_daily_rewards/", r => Reply(Msg(MessageType.GET_DAILY_REWARDS, 0, new JsonArray(Now()))));
-            Route("wp_userdata/get_daily_gacha_token/", r => Reply(Msg(MessageType.GET_DAILY_GACHA_TOKEN, 0, new JsonArray(DailyToken(ref r.Player.LastDailyGachaToken)))));
-            Route("wp_userdata/r21/get_daily_bag_token/", r => Reply(Msg(MessageType.GET_DAILY_BAG_TOKEN, 0, new JsonArray(DailyToken(ref r.Player.LastDailyBagToken)))));
             Route("wp_tournament/r6/notify/get/", r => Reply(Msg(MessageType.GET_NOTIFICATIONS, 0, new JsonObject
             {
                 ["ts"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),

@@ -51,6 +51,7 @@ namespace GameServer
             LoadData();
             AddAccountRoutes();
             AddOpRoutes();
+            AddInventoryRoutes();
         }
 
         public string FilesFolder { get; set; }

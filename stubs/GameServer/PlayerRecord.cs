@@ -31,6 +31,8 @@ namespace GameServer
         public Dictionary<string, int> Currencies = new Dictionary<string, int>();
         public Dictionary<string, int> Posters = new Dictionary<string, int>();
         public Dictionary<string, int> Tokens = new Dictionary<string, int>();
+        /// <summary>Other items drawn from gachas (badges, skins...), by item id.</summary>
+        public Dictionary<string, int> Items = new Dictionary<string, int>();
         /// <summary>Colour pools by plain colour name ("Red"); replies name them "TP_Color_Red".</summary>
         public Dictionary<string, int> ColorTP = new Dictionary<string, int>();
         public int XP;
@@ -127,6 +129,7 @@ namespace GameServer
                 ["currencies"] = Json.Counts(Currencies),
                 ["posters"] = Json.Counts(Posters),
                 ["tokens"] = Json.Counts(Tokens),
+                ["items"] = Json.Counts(Items),
                 ["color_tp"] = Json.Counts(ColorTP),
                 ["xp"] = XP,
                 ["wrestlers"] = new JsonArray(Wrestlers.Select(w => (JsonNode)w.DeepClone()).ToArray()),
@@ -169,6 +172,7 @@ namespace GameServer
             Json.ReadCounts(o["currencies"] as JsonObject, p.Currencies);
             Json.ReadCounts(o["posters"] as JsonObject, p.Posters);
             Json.ReadCounts(o["tokens"] as JsonObject, p.Tokens);
+            Json.ReadCounts(o["items"] as JsonObject, p.Items);
             Json.ReadCounts(o["color_tp"] as JsonObject, p.ColorTP);
             JsonArray wrestlers = o["wrestlers"] as JsonArray;
             if (wrestlers != null)

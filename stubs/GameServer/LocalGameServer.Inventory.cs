@@ -1,0 +1,188 @@
+// Part of the plain stand-in for the game's server (not the real server): the inventory and gacha
+// routes (the gachas running, opening packs, the daily tokens), drawn from the game's own tables.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using MessageType = ICMPMessageType;
+
+namespace GameServer
+{
+    public sealed partial class LocalGameServer
+    {
+        private const int INVALID_INPUT = -34;
+
+        /// <summary>The draws' random numbers; a test may seed it.</summary>
+        public Random GachaRandom { get; set; } = new Random();
+
+        private readonly Dictionary<string, JsonArray> tables = new Dictionary<string, JsonArray>();
+
+        private void AddInventoryRoutes()
+        {
+            Route("wp_gacha/r7/get_gacha_details/", r => Reply(Msg(MessageType.GET_GACHA_DETAILS, 0,
+                new JsonArray(RunningGachas().Select(e => (JsonNode)new JsonObject { ["id"] = Json.Str(e, "ID") }).ToArray()))));
+            Route("wp_gacha/r7/open_gacha/", OpenGacha);
+            Route("wp_userdata/get_daily_gacha_token/", r => DailyToken(r, MessageType.GET_DAILY_GACHA_TOKEN, ref r.Player.LastDailyGachaToken, "DailyGachaToken"));
+            Route("wp_userdata/r21/get_daily_bag_token/", r => DailyToken(r, MessageType.GET_DAILY_BAG_TOKEN, ref r.Player.LastDailyBagToken, null));
+        }
+
+        /// <summary>
+        /// A daily token: once a day has passed since the last, the reply is now (and the token's
+        /// currency, when it has one, is granted and sent as an inventory update); else 0.
+        /// </summary>
+        private ServerReply DailyToken(ServerRequest r, MessageType type, ref long last, string currency)
+        {
+            long granted = DailyToken(ref last);
+            var messages = new List<JsonArray> { Msg(type, 0, new JsonArray(granted)) };
+            if (granted > 0 && currency != null)
+                messages.Add(Msg(MessageType.INVENTORY_UPDATE_PARTIAL, 0, new JsonObject { [currency] = Give(r.Player, currency, 1) }));
+            return Reply(messages.ToArray());
+        }
+
+        /// <summary>A table of Assets/StreamingAssets/Blueprints (db_NAME.json) as its rows; empty when missing.</summary>
+        private JsonArray Table(string name)
+        {
+            JsonArray rows;
+            if (tables.TryGetValue(name, out rows))
+                return rows;
+            string path = string.IsNullOrEmpty(FilesFolder) ? null : Path.Combine(FilesFolder, "StreamingAssets", "Blueprints", "db_" + name + ".json");
+            rows = path != null && File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)) as JsonArray : null;
+            tables[name] = rows = rows ?? new JsonArray();
+            return rows;
+        }
+
+        private JsonObject Row(string table, string id)
+        {
+            return Table(table).OfType<JsonObject>().FirstOrDefault(o => Json.Str(o, "ID") == id);
+        }
+
+        /// <summary>
+        /// The gacha events whose dates (when they have any) hold now, less those whose machine a
+        /// running event took over (its Machine column).
+        /// </summary>
+        private List<JsonObject> RunningGachas()
+        {
+            DateTime now = DateTime.UtcNow;
+            List<JsonObject> running = Table("GachaEvent").OfType<JsonObject>().Where(e => !Dated(e, "StartDate", d => now < d) && !Dated(e, "EndDate", d => now >= d)).ToList();
+            var taken = new HashSet<string>(running.Select(e => Json.Str(e, "Machine") ?? ""));
+            return running.Where(e => !taken.Contains(Json.Str(e, "ID"))).ToList();
+        }
+
+        private static bool Dated(JsonObject row, string column, Func<DateTime, bool> test)
+        {
+            DateTime date;
+            return DateTime.TryParse(Json.Str(row, column), null, System.Globalization.DateTimeStyles.AdjustToUniversal, out date) && test(date);
+        }
+
+        private static double Number(JsonObject o, string key)
+        {
+            double d;
+            return double.TryParse(Json.Str(o, key), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? d : 0;
+        }
+
+        /// <summary>
+        /// Body {"gacha_id", "use_token", "count", "free_count"}: a running gacha's count packs are
+        /// paid with its token (its Cost each) or with the token's alternate currency (the token's
+        /// AlternateCurrencyCost a token, less the discount of the pull option of that count), and
+        /// count + free_count items are drawn from its pool by weight and kept for the player.
+        /// The reply is one JSON text a drawn item ({"item_id", "amount", "drop_level", "balance",
+        /// "is_bonus_item", "converted_to", "converted_to_amount"}). An unknown gacha or count is
+        /// INVALID_INPUT; a price the player can't pay is NOT_ENOUGH_RESOURCES, and nothing changes.
+        /// </summary>
+        private ServerReply OpenGacha(ServerRequest r)
+        {
+            JsonObject gacha = RunningGachas().FirstOrDefault(e => Json.Str(e, "ID") == r.Param("gacha_id"));
+            int count = (int)Json.Long(r.BodyJson, "count");
+            int free = Math.Max(0, (int)Json.Long(r.BodyJson, "free_count"));
+            if (gacha == null || count <= 0)
+                return Reply(Msg(MessageType.OPEN_GACHA, INVALID_INPUT));
+
+            string token = Json.Str(gacha, "Currency");
+            int cost = (int)Number(gacha, "Cost") * count;
+            string pay = token;
+            if (!Json.Bool(r.BodyJson, "use_token"))
+            {
+                JsonObject tokenRow = Row("Currency", token);
+                pay = Json.Str(tokenRow, "AlternateCurrency");
+                int option = Enumerable.Range(1, 3).FirstOrDefault(i => (int)Number(gacha, "GachaPullOption" + i) == count);
+                if (string.IsNullOrEmpty(pay) || option == 0)
+                    return Reply(Msg(MessageType.OPEN_GACHA, INVALID_INPUT));
+                int price = (int)Number(tokenRow, "AlternateCurrencyCost") * cost;
+                cost = price - (int)(price * Number(gacha, "GachaPullOption" + option + "_Discount"));
+            }
+            int have;
+            r.Player.Currencies.TryGetValue(pay, out have);
+            if (have < cost)
+                return Reply(Msg(MessageType.OPEN_GACHA, NOT_ENOUGH_RESOURCES));
+
+            r.Player.Currencies[pay] = have - cost;
+            var results = new JsonArray();
+            for (int i = 0; i < count + free; i++)
+            {
+                JsonObject drawn = Draw(Json.Str(gacha, "WeightTable"));
+                if (drawn == null)
+                    continue;
+                string item = Json.Str(drawn, "Item");
+                int amount = Math.Max(1, (int)Number(drawn, "Amount"));
+                results.Add(new JsonObject
+                {
+                    ["item_id"] = item,
+                    ["amount"] = amount,
+                    ["drop_level"] = -1,
+                    ["balance"] = Give(r.Player, item, amount),
+                    ["is_bonus_item"] = false,
+                    ["converted_to"] = "",
+                    ["converted_to_amount"] = 0,
+                }.ToJsonString());
+            }
+            return Reply(Msg(MessageType.OPEN_GACHA, 0, results));
+        }
+
+        /// <summary>
+        /// One row of the pool (a pool's rows start at its ID and go on while the ID is "^"),
+        /// picked by weight; a row naming another pool draws from that one.
+        /// </summary>
+        private JsonObject Draw(string poolId, int depth = 0)
+        {
+            var rows = new List<JsonObject>();
+            string current = null;
+            foreach (JsonObject row in Table("GachaPool").OfType<JsonObject>())
+            {
+                string id = Json.Str(row, "ID");
+                if (id != "^")
+                    current = id;
+                if (current == poolId)
+                    rows.Add(row);
+            }
+            int total = rows.Sum(row => Math.Max(0, (int)Number(row, "Weight")));
+            if (total <= 0 || depth > 8)
+                return null;
+            int pick = GachaRandom.Next(total);
+            foreach (JsonObject row in rows)
+            {
+                pick -= Math.Max(0, (int)Number(row, "Weight"));
+                if (pick < 0)
+                {
+                    string item = Json.Str(row, "Item");
+                    bool isPool = Table("GachaPool").OfType<JsonObject>().Any(o => Json.Str(o, "ID") == item);
+                    return isPool ? Draw(item, depth + 1) : row;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Adds amount of an item to the player's currencies, posters, tokens or other items; returns the new count.</summary>
+        private int Give(PlayerRecord p, string item, int amount)
+        {
+            Dictionary<string, int> into = Row("Currency", item) != null ? p.Currencies
+                : Row("Poster", item) != null ? p.Posters
+                : Row("Token", item) != null ? p.Tokens
+                : p.Items;
+            int have;
+            into.TryGetValue(item, out have);
+            into[item] = have + amount;
+            return have + amount;
+        }
+    }
+}
