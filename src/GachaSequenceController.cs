@@ -55,6 +55,13 @@ public class GachaSequenceController : Singleton<GachaSequenceController>
 			ShowGachaResultScreen();
 			return;
 		}
+		// Bonus items and currencies are not revealed as packs: with nothing else, they go
+		// straight to the result screen.
+		if (mRewardEntries.TrueForAll(entry => entry.isBonusItem || entry.ItemRewarded.ItemType == InventoryItemType.Currency))
+		{
+			ShowGachaBonusItemsScreen(mRewardEntries);
+			return;
+		}
 
 		ActiveGachaPanels(true);
 		OpenGachaMode mode = count <= 1 ? OpenGachaMode.X1 : (count < 10 ? OpenGachaMode.X2_TO_X9 : OpenGachaMode.X10_AND_MORE);

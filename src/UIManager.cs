@@ -383,6 +383,8 @@ public class UIManager : Singleton<UIManager>
 		{
 			Call(screen.PostPush);
 			ShowTitle(op.ShortName);
+			// The screen's menu scripts hear that they are shown, as from a menu panel (MenuBaseScript).
+			screen.gameObject.SendMessage("MenuShowFunc", null, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 

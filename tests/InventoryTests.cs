@@ -14,8 +14,11 @@ namespace Game.Tests
     {
         const string Screens = "UIManager/m_ScreenRoot/";
 
-        /// <summary>A returning player on the home screen, who holds what the server gives it.</summary>
-        internal static GameRun StartInFrontEnd(Dictionary<string, int> currencies)
+        /// <summary>
+        /// A returning player on the home screen who holds these currencies and two bronze tokens,
+        /// with these tutorial blocks done besides the first-time tutorial's last.
+        /// </summary>
+        internal static GameRun StartInFrontEnd(Dictionary<string, int> currencies, params string[] tutorialBlocksDone)
         {
             var run = new GameRun();
             run.StartAsReturningPlayer();
@@ -29,6 +32,8 @@ namespace Game.Tests
             foreach (KeyValuePair<string, int> pair in currencies)
                 held[pair.Key] = pair.Value;
             save["ResourcesData"]["Currencies"] = held.DeepClone();
+            foreach (string block in tutorialBlocksDone)
+                ((JsonArray)save["PlayerData"]["FTETracker"]).Add(new JsonObject { ["KEY"] = TutorialBlock.SAVE_KEY_PREFIX + block, ["VALUE"] = 1 });
             player["save"] = save.ToJsonString();
             player["currencies"] = held;
             player["tokens"] = new JsonObject { ["TKN_SS_Bronze"] = 2 };
