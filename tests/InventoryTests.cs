@@ -132,5 +132,29 @@ namespace Game.Tests
                 Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/ButtonConfirm"));
             }
         }
+
+        // INV6, GAC5: the daily gacha token: the server grants it once a day and its inventory
+        // update sets the player's count; a second claim the same day gets nothing.
+        [Fact]
+        public void TheDailyGachaTokenComesOnceADayThroughTheInventoryUpdate()
+        {
+            using (var run = StartInFrontEnd(new Dictionary<string, int> { { "DailyGachaToken", 2 } }))
+            {
+                WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
+                WPResourceData resources = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData;
+                player.ClaimDailyGachaToken();
+                run.RunUntil(() => player.DailyGachaLastReceivedTime > 0 && resources.GetCurrencyAmount("DailyGachaToken") == 3);
+                run.RunUntil(() => GameRun.SavedOnServer("\"DailyGachaToken\":3"));
+                uint received = player.DailyGachaLastReceivedTime;
+
+                int asked = GameHost.Host.Server.Requests.Count(r => r.EndsWith("get_daily_gacha_token"));
+                player.ClaimDailyGachaToken();
+                run.RunUntil(() => GameHost.Host.Server.Requests.Count(r => r.EndsWith("get_daily_gacha_token")) > asked);
+                Engine.RunFrames(30);
+                Assert.Equal(3, resources.GetCurrencyAmount("DailyGachaToken"));
+                Assert.Equal(3, GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier).Currencies["DailyGachaToken"]);
+                Assert.Equal(received, player.DailyGachaLastReceivedTime);
+            }
+        }
     }
 }

@@ -34,9 +34,11 @@ namespace GameServer
         private ServerReply DailyToken(ServerRequest r, MessageType type, ref long last, string currency)
         {
             long granted = DailyToken(ref last);
-            var messages = new List<JsonArray> { Msg(type, 0, new JsonArray(granted)) };
+            var messages = new List<JsonArray>();
+            // The update comes first: the token's handler saves the player's data.
             if (granted > 0 && currency != null)
                 messages.Add(Msg(MessageType.INVENTORY_UPDATE_PARTIAL, 0, new JsonObject { [currency] = Give(r.Player, currency, 1) }));
+            messages.Add(Msg(type, 0, new JsonArray(granted)));
             return Reply(messages.ToArray());
         }
 
