@@ -17,6 +17,24 @@ namespace GameServer
     public sealed partial class LocalGameServer
     {
         private const int NOT_ENOUGH_RESOURCES = -11;
+        private const int INVALID_INPUT = -34;
+
+        private readonly Dictionary<string, List<JsonObject>> tables = new Dictionary<string, List<JsonObject>>();
+
+        /// <summary>
+        /// The rows of one of the game's data tables (StreamingAssets/Blueprints/db_NAME.json under
+        /// FilesFolder), read once; none when it is not there.
+        /// </summary>
+        private List<JsonObject> Table(string name)
+        {
+            List<JsonObject> rows;
+            if (tables.TryGetValue(name, out rows))
+                return rows;
+            string path = string.IsNullOrEmpty(FilesFolder) ? null : System.IO.Path.Combine(FilesFolder, "StreamingAssets", "Blueprints", "db_" + name + ".json");
+            JsonArray all = path != null && System.IO.File.Exists(path) ? JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonArray : null;
+            tables[name] = rows = all == null ? new List<JsonObject>() : all.OfType<JsonObject>().ToList();
+            return rows;
+        }
 
         private void AddOpRoutes()
         {
@@ -50,8 +68,6 @@ namespace GameServer
 
             // Daily things, notices, events, contracts
             Route("wp_userdata/get_daily_rewards/", r => Reply(Msg(MessageType.GET_DAILY_REWARDS, 0, new JsonArray(Now()))));
-            Route("wp_userdata/get_daily_gacha_token/", r => Reply(Msg(MessageType.GET_DAILY_GACHA_TOKEN, 0, new JsonArray(DailyToken(ref r.Player.LastDailyGachaToken)))));
-            Route("wp_userdata/r21/get_daily_bag_token/", r => Reply(Msg(MessageType.GET_DAILY_BAG_TOKEN, 0, new JsonArray(DailyToken(ref r.Player.LastDailyBagToken)))));
             Route("wp_tournament/r6/notify/get/", r => Reply(Msg(MessageType.GET_NOTIFICATIONS, 0, new JsonObject
             {
                 ["ts"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),

@@ -19,7 +19,6 @@ namespace GameServer
     public sealed partial class LocalGameServer
     {
         /// <summary>The client's error codes for an exchange (ICMultiplayer.ErrorCodes).</summary>
-        private const int INVALID_INPUT = -34;
         private const int INSUFFICIENT_FUNDS = -2090;
         private const int INVALID_CONVERSION = -2100;
 
@@ -32,8 +31,6 @@ namespace GameServer
               ""start_date"": 1704067200, ""end_date"": 1893456000 }
         ]");
 
-        private List<JsonObject> storeTable;
-        private List<JsonObject> currencyTable;
 
         #region Test hooks
 
@@ -251,22 +248,12 @@ namespace GameServer
 
         private List<JsonObject> StoreTable()
         {
-            return storeTable ?? (storeTable = Table("db_Store.json"));
+            return Table("Store");
         }
 
         private List<JsonObject> CurrencyTable()
         {
-            return currencyTable ?? (currencyTable = Table("db_Currency.json"));
-        }
-
-        /// <summary>The rows of one of the game's data tables; none when it is not there.</summary>
-        private List<JsonObject> Table(string fileName)
-        {
-            string path = string.IsNullOrEmpty(FilesFolder) ? null : Path.Combine(FilesFolder, "StreamingAssets", "Blueprints", fileName);
-            if (path == null || !File.Exists(path))
-                return new List<JsonObject>();
-            JsonArray rows = JsonNode.Parse(File.ReadAllText(path)) as JsonArray;
-            return rows == null ? new List<JsonObject>() : rows.OfType<JsonObject>().ToList();
+            return Table("Currency");
         }
     }
 }

@@ -52,6 +52,7 @@ namespace GameServer
             AddAccountRoutes();
             AddOpRoutes();
             AddStoreRoutes();
+            AddInventoryRoutes();
         }
 
         public string FilesFolder { get; set; }
