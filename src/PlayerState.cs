@@ -50,6 +50,8 @@ public class PlayerState
 	public WrestlerItem Wrestler;
 	public int HP;
 	public int MaxHP;
+
+	private List<float> m_StatsFactors;
 	public float MatchStartHP;
 	public int TurnCount;
 	public int totalDamageDealt;
@@ -147,10 +149,50 @@ public class PlayerState
 				}
 			}
 		}
+		m_StatsFactors = FindQuestStatsFactors(type, wrestler);
 		Reset();
 		UpdateStats();
 		HP = MaxHP;
 		MatchStartHP = HP;
+	}
+
+	/// <summary>
+	/// The active quest's AI stats factors for an opponent of a PVE match (the loadout of the
+	/// wrestler, or that holds its group; the last when several do), as the prep screen and the superstar info
+	/// show them: index 0 scales health, 1, 4, 5, 6, 7 and 8 the colours' stats. Null for the
+	/// player's side, PVP and faction feud opponents.
+	/// </summary>
+	private static List<float> FindQuestStatsFactors(PlayerType type, WrestlerItem wrestler)
+	{
+		GameStateData state = Singleton<PlayerInfoScript>.Instance.StateData;
+		QuestData quest = state.CurrentActiveQuest;
+		if (type == PlayerType.User || wrestler == null || wrestler.Form == null || quest == null || state.IsPVP || state.IsFactionFeud)
+		{
+			return null;
+		}
+		List<float> found = null;
+		foreach (QuestLoadoutData loadout in quest.SetLoadouts)
+		{
+			if ((loadout.WrestlerID == wrestler.Form.ID || loadout.WrestlerID.Contains(wrestler.Form.GroupID)) && loadout.AIStatsFactors.Count > 8)
+			{
+				found = loadout.AIStatsFactors;
+			}
+		}
+		return found;
+	}
+
+	private static int StatsFactorIndex(GemType type)
+	{
+		switch (type)
+		{
+			case GemType.Black: return 1;
+			case GemType.Red: return 4;
+			case GemType.Blue: return 5;
+			case GemType.Green: return 6;
+			case GemType.Yellow: return 7;
+			case GemType.Purple: return 8;
+		}
+		return -1;
 	}
 
 	/// <summary>
@@ -181,7 +223,8 @@ public class PlayerState
 		{
 			return;
 		}
-		MaxHP = Singleton<BoostController>.Instance.ApplyBoostHealth(Type, Wrestler.HP);
+		int hp = m_StatsFactors != null ? Mathf.CeilToInt(Wrestler.HP * m_StatsFactors[0]) : Wrestler.HP;
+		MaxHP = Singleton<BoostController>.Instance.ApplyBoostHealth(Type, hp);
 		if (HP > MaxHP)
 		{
 			HP = MaxHP;
@@ -206,11 +249,18 @@ public class PlayerState
 	}
 
 	/// <summary>
-	/// The wrestler's own stat for a gem colour, before badges; 0 for other colours.
+	/// The wrestler's own stat for a gem colour, before badges (scaled by the quest's factor for an
+	/// opponent); 0 for other colours.
 	/// </summary>
 	public float GetBaseStatForGemType(GemType type)
 	{
-		return Wrestler != null ? Wrestler.GetStatForGemType(type) : 0f;
+		if (Wrestler == null)
+		{
+			return 0f;
+		}
+		float stat = Wrestler.GetStatForGemType(type);
+		int factor = StatsFactorIndex(type);
+		return m_StatsFactors != null && factor >= 0 ? Mathf.Ceil(stat * m_StatsFactors[factor]) : stat;
 	}
 
 	/// <summary>

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Runs the tutorial: which step is being played (GameStateData.ActiveTutorialState, one at a
@@ -47,10 +48,46 @@ public class TutorialController : Singleton<TutorialController>
 		}
 	}
 
+	/// <summary>
+	/// The guide shown over any scene while a step is played: the step's text and a button that
+	/// passes it (OnClickGuideNext).
+	/// </summary>
+	public GameObject GuidePanel;
+	public Text GuideText;
+
 	protected override void Awake()
 	{
 		base.Awake();
 		KeepOnlyFirst();
+	}
+
+	/// <summary>
+	/// Shows the step being played in the guide (its text is the string "!!" and the step's ID in
+	/// capitals); a match holds while one is shown.
+	/// </summary>
+	private void Update()
+	{
+		TutorialState active = GetActiveState();
+		if (GuidePanel != null && GuidePanel.activeSelf != (active != null))
+		{
+			GuidePanel.SetActive(active != null);
+		}
+		if (active != null && GuideText != null)
+		{
+			GuideText.text = LORNETIALocalization.Get("!!" + active.ID.ToUpperInvariant());
+		}
+		if (Singleton<WPGame>.HasInstance)
+		{
+			Singleton<WPGame>.Instance.tutorialPause = active != null;
+		}
+	}
+
+	/// <summary>
+	/// The guide's button: the step being played is passed; the next one starts at its own moment.
+	/// </summary>
+	public void OnClickGuideNext()
+	{
+		AdvanceTutorialState(false);
 	}
 
 	/// <summary>

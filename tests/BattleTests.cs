@@ -1,0 +1,157 @@
+// The match (jobs BAT1-BAT4, BAT6, BAT8, BAT9): a new player's first tutorial fight, played at the
+// host by drags from the battle scene's load.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class BattleTests
+    {
+        // BAT1, BAT2, BAT8, BAT9: the first tutorial fight sets up the player's wrestler against the
+        // tutorial quest's opponent (its health scaled by the quest), and is won by drags: each of
+        // the player's lines lowers the opponent's health shown on the HUD, the opponent is pinned
+        // and the match ends with the opponent defeated.
+        [Fact]
+        public void TheFirstTutorialFightIsWonByDrags()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(3);
+                QuestData quest = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
+                Assert.Equal("Q_FTUE_000", quest.ID);
+                Assert.Equal(Mathf.CeilToInt(MatchRun.Opponent.Wrestler.HP * quest.SetLoadouts[0].AIStatsFactors[0]), MatchRun.Opponent.MaxHP);
+                Assert.Contains("GridCell_6_6", GameHost.Host.Show());
+
+                match.PlayToTheEnd();
+
+                Assert.Equal(GameState.P2Defeated, MatchRun.State);
+                Assert.True(MatchRun.Opponent.pinned);
+                Assert.Equal(0, MatchRun.Opponent.HP);
+                Assert.Equal(MatchRun.Player.HP.ToString(), GameObject.Find("UI_Battle_HUD/HeroPortraits0/HeroHP").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
+
+        // BAT3: a line of three gems of a colour hits the opponent for three times the player's
+        // stat for that colour, and the three cells get new gems.
+        [Fact]
+        public void ALineOfThreeDamagesTheOpponentByTheRule()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(4);
+                int[] swap = MatchRun.FindSwap(true);
+                GemType colour = MatchRun.LineColour(swap);
+                int before = MatchRun.Opponent.HP;
+
+                match.Drag(swap[0], swap[1], swap[2], swap[3]);
+                run.RunUntil(() => MatchRun.State != GameState.P1Turn && MatchRun.State != GameState.P1PlayingMove && MatchRun.State != GameState.Idle, 600);
+
+                Assert.Equal(before - 3 * (int)MatchRun.Player.GetStatForGemType(colour), MatchRun.Opponent.HP);
+                Assert.Equal(49, PZGameBoard.Instance.GetBlockCount());
+            }
+        }
+
+        // BAT8: a swap that lines up nothing swaps back; the turn stays the player's and nobody is hurt.
+        [Fact]
+        public void ASwapThatMatchesNothingSwapsBack()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(3);
+                int[] swap = MatchRun.FindSwap(false);
+                GemType first = MatchRun.Gem(swap[0], swap[1]), second = MatchRun.Gem(swap[2], swap[3]);
+                int playerHP = MatchRun.Player.HP, opponentHP = MatchRun.Opponent.HP;
+
+                match.Drag(swap[0], swap[1], swap[2], swap[3]);
+                match.WaitForTurn();
+
+                Assert.Equal(first, MatchRun.Gem(swap[0], swap[1]));
+                Assert.Equal(second, MatchRun.Gem(swap[2], swap[3]));
+                Assert.Equal(GameState.P1Turn, MatchRun.State);
+                Assert.Equal(playerHP, MatchRun.Player.HP);
+                Assert.Equal(opponentHP, MatchRun.Opponent.HP);
+            }
+        }
+
+        // BAT4: after the player's line the computer takes its turn with a swap that makes a line
+        // (never an invalid one), which hurts the player, and the turn comes back.
+        [Fact]
+        public void TheComputersTurnMakesALegalMatch()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(3);
+                int[] swap = MatchRun.FindSwap(true);
+                int playerHP = MatchRun.Player.HP;
+                var states = new HashSet<GameState>();
+
+                match.Drag(swap[0], swap[1], swap[2], swap[3]);
+                run.RunUntil(() =>
+                {
+                    match.PassGuide();
+                    states.Add(MatchRun.State);
+                    return MatchRun.State == GameState.P1Turn && MatchRun.Game.CanAcceptUserInput(false, false, false);
+                }, 3000);
+
+                Assert.Contains(GameState.P2PlayingMove, states);
+                Assert.DoesNotContain(GameState.P2InvalidMove, states);
+                Assert.True(MatchRun.Player.HP < playerHP);
+            }
+        }
+
+        // BAT6: a side whose pin meter reaches its end while it still has health is pinned and
+        // kicks out by making its lines; the match goes on.
+        [Fact]
+        public void APinnedPlayerWithHealthKicksOut()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(1);
+                bool pinned = false;
+                for (int i = 0; i < 10 && !pinned; i++)
+                {
+                    int[] swap = MatchRun.FindSwap(true);
+                    match.Drag(swap[0], swap[1], swap[2], swap[3]);
+                    match.WaitForTurn();
+                    pinned = MatchRun.Player.pinned;
+                }
+                Assert.True(pinned);
+                Assert.True(MatchRun.Player.HP > 0);
+
+                int[] kick = MatchRun.FindSwap(true);
+                match.Drag(kick[0], kick[1], kick[2], kick[3]);
+                match.WaitForTurn();
+
+                Assert.False(MatchRun.Player.pinned);
+                Assert.False(MatchRun.IsOver);
+            }
+        }
+
+        // BAT2, BAT6: with no health left the player is pinned by the computer's lines, loses its
+        // turns to the count and is offered to continue.
+        [Fact]
+        public void ThePlayersHealthAtZeroEndsInDefeat()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(3);
+                MatchRun.Game.ApplyDamage(MatchRun.Player, MatchRun.Player.HP);
+                Assert.Equal(0, MatchRun.Player.HP);
+
+                for (int i = 0; i < 20 && GameRun.TopScreen != ResurrectionPopup.prefabName; i++)
+                {
+                    int[] swap = MatchRun.FindSwap(true);
+                    match.Drag(swap[0], swap[1], swap[2], swap[3]);
+                    run.RunUntil(() =>
+                    {
+                        match.PassGuide();
+                        return GameRun.TopScreen == ResurrectionPopup.prefabName || (MatchRun.State == GameState.P1Turn && MatchRun.Game.CanAcceptUserInput(false, false, false));
+                    }, 3000);
+                }
+                Assert.True(MatchRun.Player.pinned);
+                Assert.Equal(ResurrectionPopup.prefabName, GameRun.TopScreen);
+            }
+        }
+    }
+}
