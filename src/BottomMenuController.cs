@@ -125,8 +125,9 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	/// pushes of the same menu elsewhere (TopMenuController, MoreMenuController,
 	/// TourSelectController, FightCardSelectTile), the home screen's name in
 	/// TopMenuTitleBarController, the screens the title bar ties to each hub, and the screen named
-	/// after the menu (Roster_Move_Default, frontEnd_roster_move_default). Menus whose screen src
-	/// does not name (Store, Inventory, Mailbox, Missions, Poster, PVPLeaderboard, ...) are left
+	/// after the menu (Roster_Move_Default, frontEnd_roster_move_default). The missions screen
+	/// (MissionMainController) has no name in src: it is frontEnd_missions. Other menus whose
+	/// screen src does not name (Store, Inventory, Mailbox, Poster, PVPLeaderboard, ...) are left
 	/// out and open their menu panel.
 	/// </summary>
 	private static readonly MenuScreen[] sMenuScreens =
@@ -156,6 +157,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		new MenuScreen(MenuType.PVPLeaderboardReward, "frontEnd_pvp_leaderboard_rewards"),
 		new MenuScreen(MenuType.PVPMilestoneReward, "frontEnd_pvp_milestone_rewards"),
 		new MenuScreen(MenuType.RBEEvent_Detail, "frontEnd_rbe_event_details"),
+		new MenuScreen(MenuType.Missions, "frontEnd_missions"),
 	};
 
 	/// <summary>

@@ -49,7 +49,11 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 	protected override void Awake()
 	{
 		base.Awake();
-		KeepOnlyFirst();
+		if (KeepOnlyFirst())
+		{
+			// A push notification's deep link is followed as any link from outside the game.
+			Cymetec.UrbanAirship.UrbanAirship.Instance.OnDeepLinkRequested += delegate(Uri uri) { HandleOnDeepLinkRequested(uri); };
+		}
 	}
 
 	private void Update()

@@ -9,6 +9,13 @@ public class MailData
 {
 	public string ID { get; private set; }
 
+	/// <summary>
+	/// The mail's title and text as the sender wrote them.
+	/// </summary>
+	public string Subject { get; private set; }
+
+	public string Message { get; private set; }
+
 	public bool IsRead { get; set; }
 
 	/// <summary>
@@ -27,12 +34,14 @@ public class MailData
 	public Dictionary<string, object> CustomData { get; private set; }
 
 	/// <summary>
-	/// Reads one mail of a GET_MAIL reply: {"id", "is_read", "is_claimed", "rewards": ["item:amount",
+	/// Reads one mail of a GET_MAIL reply: {"id", "subject", "message", "is_read", "is_claimed", "rewards": ["item:amount",
 	/// ...], "custom_data": {...}}.
 	/// </summary>
 	public MailData(Dictionary<string, object> dict)
 	{
 		ID = TFUtils.LoadString(dict, "id", string.Empty);
+		Subject = TFUtils.LoadString(dict, "subject", string.Empty);
+		Message = TFUtils.LoadString(dict, "message", string.Empty);
 		IsRead = TFUtils.LoadBool(dict, "is_read", false);
 		IsClaimed = TFUtils.LoadBool(dict, "is_claimed", false);
 		Rewards = new List<RewardEntry>();

@@ -8,7 +8,9 @@ using Multiplayer;
 /// <remarks>
 /// A fetch posts {"mailbox": name} to ic_mail/get_mailbox/; the reply message GET_MAIL carries
 /// {"mailbox": name, "mails": [mail...]} (MailData reads one mail). A reply without "mailbox" is
-/// filed under the name the fetch asked for.
+/// filed under the name the fetch asked for. A read or a claim posts {"mail_id"} to
+/// ic_mail/read_mail/ or ic_mail/claim_mail_rewards/; a claim's reply carries, besides
+/// CLAIM_MAIL_REWARDS, the messages that add the rewards to the player's data.
 /// </remarks>
 public class MailManager : Singleton<MailManager>
 {
@@ -55,6 +57,61 @@ public class MailManager : Singleton<MailManager>
 				callback(success, dict);
 			}
 		});
+	}
+
+	/// <summary>
+	/// Marks the mail read on the server, then here.
+	/// </summary>
+	public void ReadMail(MailData mail, MessageCallback callback)
+	{
+		Send(ICUrls.READ_MAIL_URL, mail, ICMPMessageType.GET_MAIL_BODY, callback);
+	}
+
+	/// <summary>
+	/// Takes the mail's rewards, holding the screen until the server answers. The server refuses a
+	/// mail with no rewards or whose rewards were taken; on success the mail is read and claimed.
+	/// </summary>
+	public void ClaimMailRewards(MailData mail, MessageCallback callback)
+	{
+		Send(ICUrls.CLAIM_MAIL_REWARDS_URL, mail, ICMPMessageType.CLAIM_MAIL_REWARDS, delegate(bool success, Dictionary<string, object> dict)
+		{
+			if (success)
+			{
+				mail.IsClaimed = true;
+			}
+			if (callback != null)
+			{
+				callback(success, dict);
+			}
+		});
+	}
+
+	private void Send(string route, MailData mail, ICMPMessageType reply, MessageCallback callback)
+	{
+		Dictionary<string, object> parameters = new Dictionary<string, object>();
+		parameters["mail_id"] = mail.ID;
+		TFServerOp op = new TFServerOp(Singleton<SessionManager>.Instance.theSession, route, parameters, delegate(bool success, Dictionary<string, object> dict)
+		{
+			if (success)
+			{
+				mail.IsRead = true;
+			}
+			if (callback != null)
+			{
+				callback(success, dict);
+			}
+		});
+		Singleton<ICMultiplayer>.Instance.SetMessageHandler(reply, OnMailChanged);
+		Singleton<ICMultiplayer>.Instance.BlockTillMessage(reply, null, op);
+		op.Execute();
+	}
+
+	/// <summary>
+	/// A read or claim reply: its callback marks the mail.
+	/// </summary>
+	private bool OnMailChanged(ICMPMessageType messageType, List<object>.Enumerator dataEnumerator)
+	{
+		return true;
 	}
 
 	/// <summary>

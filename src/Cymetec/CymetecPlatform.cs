@@ -192,6 +192,11 @@ namespace Cymetec
 				AnalyticsService.Instantiate(gameObject);
 				AnalyticsService.Instance.ForceOffline = string.IsNullOrEmpty(AnalyticsService.ApiKey);
 			}
+			if (instance == this)
+			{
+				// The push service's component starts with the platform.
+				UrbanAirship.UrbanAirship.Instance.enabled = true;
+			}
 		}
 
 		private void OnDestroy()

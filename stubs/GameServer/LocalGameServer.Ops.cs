@@ -58,16 +58,8 @@ namespace GameServer
             Route("wp_superstars/superstar/recruit/", Recruit);
 
             // Daily things, notices, events, contracts
-            Route("wp_userdata/get_daily_rewards/", r => Reply(Msg(MessageType.GET_DAILY_REWARDS, 0, new JsonArray(Now()))));
             Route("wp_userdata/get_daily_gacha_token/", r => Reply(Msg(MessageType.GET_DAILY_GACHA_TOKEN, 0, new JsonArray(DailyToken(ref r.Player.LastDailyGachaToken)))));
             Route("wp_userdata/r21/get_daily_bag_token/", r => Reply(Msg(MessageType.GET_DAILY_BAG_TOKEN, 0, new JsonArray(DailyToken(ref r.Player.LastDailyBagToken)))));
-            Route("wp_tournament/r6/notify/get/", r => Reply(Msg(MessageType.GET_NOTIFICATIONS, 0, new JsonObject
-            {
-                ["ts"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-                ["user_notifies"] = new JsonArray(),
-                ["broadcasts"] = new JsonArray(),
-            })));
-            Route("wp_tournament/r6/notify/ack/", r => Reply(Msg(MessageType.ACKNOWLEDGE_NOTIFICATION, 0)));
             Route("wp_cashcontract/get_player_contract_info/", r => Reply(Msg(MessageType.GET_PLAYER_CASH_CONTRACT_INFO, 0, new JsonObject())));
             Route("wp_rules_events/get_active_events/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS, 0, new JsonArray())));
             Route("wp_rules_events/get_progress/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, new JsonObject())));

@@ -51,6 +51,7 @@ namespace GameServer
             LoadData();
             AddAccountRoutes();
             AddOpRoutes();
+            AddMailRoutes();
         }
 
         public string FilesFolder { get; set; }
@@ -542,7 +543,8 @@ namespace GameServer
             var root = new JsonObject { ["players"] = new JsonArray(players.Select(p => (JsonNode)p.ToJson()).ToArray()) };
             string dir = Path.GetDirectoryName(Path.GetFullPath(DataFile));
             Directory.CreateDirectory(dir);
-            string temp = DataFile + ".tmp";
+            // A server being stopped may still be saving a late request: each write has its own temp file.
+            string temp = DataFile + "." + Guid.NewGuid().ToString("N") + ".tmp";
             File.WriteAllText(temp, root.ToJsonString());
             File.Move(temp, DataFile, true);
         }

@@ -41,6 +41,8 @@ namespace GameServer
         public string FeatureGates = "";
         public long LastDailyGachaToken;
         public long LastDailyBagToken;
+        /// <summary>Mail, notifications, missions and the daily reward (LocalGameServer.Mail.cs keeps its parts).</summary>
+        public JsonObject Mail = new JsonObject();
 
         public bool Banned;
         /// <summary>The client's BanType number: 0 whole app, 1 tournaments, 2 chat, 3 both.</summary>
@@ -135,6 +137,7 @@ namespace GameServer
                 ["feature_gates"] = FeatureGates,
                 ["last_daily_gacha_token"] = LastDailyGachaToken,
                 ["last_daily_bag_token"] = LastDailyBagToken,
+                ["mail"] = Mail.DeepClone(),
                 ["banned"] = Banned,
                 ["ban_type"] = BanType,
                 ["banned_until"] = BannedUntil,
@@ -161,6 +164,7 @@ namespace GameServer
                 FeatureGates = Json.Str(o, "feature_gates") ?? "",
                 LastDailyGachaToken = Json.Long(o, "last_daily_gacha_token"),
                 LastDailyBagToken = Json.Long(o, "last_daily_bag_token"),
+                Mail = o["mail"] as JsonObject != null ? (JsonObject)o["mail"].DeepClone() : new JsonObject(),
                 Banned = Json.Bool(o, "banned"),
                 BanType = (int)Json.Long(o, "ban_type"),
                 BannedUntil = Json.Long(o, "banned_until"),

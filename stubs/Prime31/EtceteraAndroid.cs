@@ -43,6 +43,9 @@ public static class EtceteraAndroid
         AddButton("Cancel", () => { Close(); EtceteraAndroidManager.RaiseAlertCancelled(); });
     }
 
+    /// <summary>The texts of the local notifications scheduled and not cancelled, in order (the device's list).</summary>
+    public static IReadOnlyList<string> ScheduledNotifications { get { return notifications; } }
+
     public static void scheduleNotification(long secondsFromNow, string title, string subtitle, string tickerText, string extraData, int requestCode)
     {
         notifications.Add(title);

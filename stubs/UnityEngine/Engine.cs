@@ -95,6 +95,15 @@ namespace UnityEngine
             SceneManager.RunPendingLoads();
         }
 
+        /// <summary>
+        /// The app goes to the background (true) or comes back (false): every active behaviour gets
+        /// OnApplicationPause, as Unity sends it.
+        /// </summary>
+        public static void Pause(bool paused)
+        {
+            foreach (MonoBehaviour b in ActiveBehaviours().ToList()) if (!b.destroyed && b.isActiveAndEnabled) Messages.Send(b, "OnApplicationPause", paused);
+        }
+
         static bool Runs(MonoBehaviour b) { return !b.destroyed && b.isActiveAndEnabled && started.Contains(b); }
 
         static void RunStarts()

@@ -1,0 +1,122 @@
+// Missions, daily rewards, achievements, rank and the front end's notices (jobs MIS1-MIS4, FE6),
+// through the front end a returning player reaches.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class MissionTests
+    {
+        const string MissionTile = "UIManager/m_ScreenRoot/frontEnd_missions/MissionList/frontEnd_mission_tile(Clone)";
+
+        static List<MissionTileController> Tiles()
+        {
+            return Singleton<UIManager>.Instance.GetScreen<MissionMainController>().GetComponentsInChildren<MissionTileController>().ToList();
+        }
+
+        // MIS1: the missions screen shows the table's missions with the player's progress; a
+        // finished mission's claim gives its reward, leaves the list and counts toward the bag.
+        [Fact]
+        public void AFinishedMissionIsClaimedFromTheMissionsScreen()
+        {
+            using (var run = MailTests.StartInFrontEnd(id => GameHost.Host.Server.SetMissionProgress(id, "MSN_Base_WinPVE", 1)))
+            {
+                run.Do("click BottomMenu/Missions");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_missions" && Tiles().Count == 4 && !Singleton<ICMultiplayer>.Instance.IsBlocked());
+                Assert.Equal("1/1", GameObject.Find(MissionTile + "/progress").GetComponent<UnityEngine.UI.Text>().text);
+
+                int gold = MailTests.Gold;
+                run.Do("click " + MissionTile + "/Claim");
+                run.RunUntil(() => MailTests.Gold == gold + 250 && Tiles().Count == 3);
+                Assert.DoesNotContain("MSN_Base_WinPVE", Tiles().Select(t => t.mission.ID));
+                Assert.Equal(1, Singleton<MissionManager>.Instance.currentMissionInfo.Progress);
+            }
+        }
+
+        // MIS1: a mission short of its target can't be claimed: the server refuses it and it stays.
+        [Fact]
+        public void AMissionNotFinishedCannotBeClaimed()
+        {
+            using (var run = MailTests.StartInFrontEnd(id => GameHost.Host.Server.SetMissionProgress(id, "MSN_Base_LevelBrawler", 1)))
+            {
+                int gold = MailTests.Gold;
+                bool? result = null;
+                Singleton<MissionManager>.Instance.ClaimMission("MSN_Base_LevelBrawler", (ok, d) => result = ok);
+                run.RunUntil(() => result.HasValue);
+                Assert.False(result.Value);
+                Singleton<MissionManager>.Instance.GetMissionsNow();
+                run.RunUntil(() => !Singleton<ICMultiplayer>.Instance.IsBlocked());
+                MissionInfo mission = Singleton<MissionManager>.Instance.currentMissionInfo.Missions.Single(m => m.ID == "MSN_Base_LevelBrawler");
+                Assert.False(mission.CanClaim);
+                Assert.Equal(gold, MailTests.Gold);
+            }
+        }
+
+        // MIS2, FE6: on entering the front end the day's reward is given once (the table's first
+        // day), its notice is shown on the home screen (the login counts for the achievements) and
+        // leaves; a second start the same day gives nothing.
+        [Fact]
+        public void TheDailyRewardIsGivenOnceADay()
+        {
+            using (var run = MailTests.StartInFrontEnd())
+            {
+                GameServer.PlayerRecord player = GameHost.Host.Server.FindPlayer(MailTests.PlayerId);
+                int gold = player.Currencies["SoftCurrency"];
+                Assert.Equal(500, gold);
+                run.RunUntil(() => PlayerPrefs.GetInt("GameAchievement_ACH_Login7") == 1
+                    && !Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Any(n => n is DailyRewardNoticeNode));
+
+                run.Restart();
+                MailTests.WaitForNotices(run);
+                Assert.Equal(gold, GameHost.Host.Server.FindPlayer(MailTests.PlayerId).Currencies["SoftCurrency"]);
+                Assert.Equal(1, PlayerPrefs.GetInt("GameAchievement_ACH_Login7"));
+            }
+        }
+
+        // MIS3: the achievement table loads; the settings menu's achievements button, not signed in
+        // to the platform, tells the player so.
+        [Fact]
+        public void AchievementsNeedTheSignIn()
+        {
+            using (var run = MailTests.StartInFrontEnd())
+            {
+                Assert.Contains(GameAchievementDataDataManager.Instance.GetDatabase(), a => a.ID == "ACH_Login7");
+                run.Do("click BottomMenu/More");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_more_menu");
+                Singleton<MoreMenuController>.Instance.OnAchievementButtonClicked();
+                run.RunUntil(() => Singleton<SimplePopupController>.Instance.IsActive);
+                string account = LORNETIALocalization.Get("!!GOOGLE_PLAY");
+                Assert.Equal(string.Format(LORNETIALocalization.Get("!!ACHIEVEMENTS_NOT_LOGGED_IN_BODY"), account), Singleton<SimplePopupController>.Instance.Body.text);
+            }
+        }
+
+        // MIS4, FE6: rank XP from a reward raises the rank by the XP table, one rank-up notice a rank
+        // in order; the notice shows its popup once and leaves.
+        [Fact]
+        public void RankXPRaisesTheRankAndItsNoticeShowsOnce()
+        {
+            string gift = null;
+            using (var run = MailTests.StartInFrontEnd(id => gift = GameHost.Host.Server.SendMail(id, "Inbox", "XP", "Rank XP", "PlayerRankXP:160")))
+            {
+                WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
+                Assert.Equal(1, player.GetPlayerRank());
+                MailData mail = Singleton<MailManager>.Instance.GetMailBox("Inbox").List.Single(m => m.ID == gift);
+                Singleton<MailManager>.Instance.ClaimMailRewards(mail, null);
+                run.RunUntil(() => player.RankXP == 160);
+
+                Assert.Equal(3, player.GetPlayerRank());
+                Assert.Equal(new[] { "RankUp_2", "RankUp_3" }, player.Notices.OfType<RankupRewardNoticeNode>().Select(n => n.ID));
+
+                GameNoticeNode shown = GameNoticeManager.ShowNoticeIfSameType(typeof(RankupRewardNoticeNode));
+                Assert.Equal("RankUp_2", shown.ID);
+                Assert.True(shown.IsActive());
+                Assert.Equal(LORNETIALocalization.Get("!!PLAYER_RANK_UP_DESC").Replace("<level>", "2"), Singleton<SimplePopupController>.Instance.Body.text);
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => !shown.IsActive());
+                Assert.Equal(new[] { "RankUp_3" }, player.Notices.OfType<RankupRewardNoticeNode>().Select(n => n.ID));
+            }
+        }
+    }
+}
