@@ -118,5 +118,23 @@ namespace Game.Tests
                 Assert.Equal(new[] { "RankUp_3" }, player.Notices.OfType<RankupRewardNoticeNode>().Select(n => n.ID));
             }
         }
+
+        // FE6: new notifications on entering the front end drop the notices kept in the save but
+        // the daily reward and rank-up ones, which keep their order.
+        [Fact]
+        public void NewNotificationsDropTheOtherKeptNotices()
+        {
+            using (var run = MailTests.StartInFrontEnd())
+            {
+                RankupRewardNoticeNode.CreateRankupRewardNotice(2);
+                GameNoticeManager.SaveNoticeNode(GameNoticeManager.CreateNoticeNode<GameNoticeNode>("Other", new Dictionary<string, object>()));
+                DailyRewardNoticeNode.CreateDailyRewardNotice(5);
+                GameHost.Host.Server.Notify(MailTests.PlayerId, "MilestoneReward");
+
+                Singleton<GameNoticeManager>.Instance.RefreshQue();
+                run.RunUntil(() => Singleton<ICMultiplayer>.Instance.notifications.Count == 1);
+                Assert.Equal(new[] { "RankUp_2", "DailyReward_5" }, Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Select(n => n.ID));
+            }
+        }
     }
 }
