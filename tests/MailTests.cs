@@ -31,7 +31,8 @@ namespace Game.Tests
         {
             run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
             run.RunUntil(() => Singleton<GameNoticeManager>.Instance.IsGameNoticeReceiveDone() && !Singleton<UIManager>.Instance.isScreenBusy
-                && Singleton<UIManager>.Instance.QueueCount == 0 && !Singleton<ICMultiplayer>.Instance.IsBlocked(), 1200);
+                && Singleton<UIManager>.Instance.QueueCount == 0 && !Singleton<ICMultiplayer>.Instance.IsBlocked()
+                && !Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Any(n => n is DailyRewardNoticeNode), 1200);
         }
 
         static List<string> MailRows()

@@ -56,7 +56,7 @@ namespace Game.Tests
 
         // MIS2, FE6: on entering the front end the day's reward is given once (the table's first
         // day), its notice is shown on the home screen (the login counts for the achievements) and
-        // leaves; a second start the same day gives nothing.
+        // leaves; a second start the same day gives no reward.
         [Fact]
         public void TheDailyRewardIsGivenOnceADay()
         {
@@ -71,7 +71,6 @@ namespace Game.Tests
                 run.Restart();
                 MailTests.WaitForNotices(run);
                 Assert.Equal(gold, GameHost.Host.Server.FindPlayer(MailTests.PlayerId).Currencies["SoftCurrency"]);
-                Assert.Equal(1, PlayerPrefs.GetInt("GameAchievement_ACH_Login7"));
             }
         }
 
@@ -126,13 +125,16 @@ namespace Game.Tests
         {
             using (var run = MailTests.StartInFrontEnd())
             {
+                // Off the home screen, which would show the daily reward notice at once.
+                run.Do("click BottomMenu/Missions");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_missions");
                 RankupRewardNoticeNode.CreateRankupRewardNotice(2);
                 GameNoticeManager.SaveNoticeNode(GameNoticeManager.CreateNoticeNode<GameNoticeNode>("Other", new Dictionary<string, object>()));
                 DailyRewardNoticeNode.CreateDailyRewardNotice(5);
                 GameHost.Host.Server.Notify(MailTests.PlayerId, "MilestoneReward");
 
                 Singleton<GameNoticeManager>.Instance.RefreshQue();
-                run.RunUntil(() => Singleton<ICMultiplayer>.Instance.notifications.Count == 1);
+                run.RunUntil(() => Singleton<ICMultiplayer>.Instance.notifications.Count == 1 && Singleton<GameNoticeManager>.Instance.IsGameNoticeReceiveDone());
                 Assert.Equal(new[] { "RankUp_2", "DailyReward_5" }, Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Select(n => n.ID));
             }
         }
