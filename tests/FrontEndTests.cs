@@ -13,8 +13,7 @@ namespace Game.Tests
         {
             var run = new GameRun();
             run.StartAsReturningPlayer();
-            run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
-            run.RunUntil(() => !Singleton<UIManager>.Instance.isScreenBusy && Singleton<UIManager>.Instance.QueueCount == 0 && !Singleton<BottomMenuController>.Instance.IsMenuChanging);
+            run.WaitForHome();
             return run;
         }
 

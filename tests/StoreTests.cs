@@ -20,11 +20,11 @@ namespace Game.Tests
         {
             var run = new GameRun();
             run.StartAsReturningPlayer();
-            run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
-            run.RunUntil(() => !Singleton<UIManager>.Instance.isScreenBusy && Singleton<UIManager>.Instance.QueueCount == 0);
+            run.WaitForHome();
             Player.Currencies["HardCurrency"] = hardCurrency;
+            Player.Currencies["SoftCurrency"] = 0;
             Singleton<CurrencyManager>.Instance.RefreshCurrency();
-            run.RunUntil(() => Resources.HardCurrency == hardCurrency && !Singleton<ICMultiplayer>.Instance.IsBlocked());
+            run.RunUntil(() => Resources.HardCurrency == hardCurrency && Resources.SoftCurrency == 0 && !Singleton<ICMultiplayer>.Instance.IsBlocked());
             return run;
         }
 
@@ -124,7 +124,7 @@ namespace Game.Tests
                     Assert.Equal(attempt.Item2, Singleton<ICMultiplayer>.Instance.GetMessageResponse(ICMPMessageType.CONVERT_CURRENCY).errorCode);
                 }
                 Assert.Equal(10, Player.Currencies["HardCurrency"]);
-                Assert.False(Player.Currencies.ContainsKey("SoftCurrency"));
+                Assert.Equal(0, Player.Currencies["SoftCurrency"]);
                 Assert.Equal(10, Resources.HardCurrency);
             }
         }

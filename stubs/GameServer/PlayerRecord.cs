@@ -49,6 +49,8 @@ namespace GameServer
         public Dictionary<string, int> OffersBought = new Dictionary<string, int>();
         /// <summary>The platform store's transactions already granted.</summary>
         public List<string> Transactions = new List<string>();
+        /// <summary>Mail, notifications, missions and the daily reward (LocalGameServer.Mail.cs keeps its parts).</summary>
+        public JsonObject Mail = new JsonObject();
 
         public bool Banned;
         /// <summary>The client's BanType number: 0 whole app, 1 tournaments, 2 chat, 3 both.</summary>
@@ -147,6 +149,7 @@ namespace GameServer
                 ["regen_started"] = Json.Counts(RegenStarted),
                 ["offers_bought"] = Json.Counts(OffersBought),
                 ["transactions"] = new JsonArray(Transactions.Select(t => (JsonNode)t).ToArray()),
+                ["mail"] = Mail.DeepClone(),
                 ["banned"] = Banned,
                 ["ban_type"] = BanType,
                 ["banned_until"] = BannedUntil,
@@ -173,6 +176,7 @@ namespace GameServer
                 FeatureGates = Json.Str(o, "feature_gates") ?? "",
                 LastDailyGachaToken = Json.Long(o, "last_daily_gacha_token"),
                 LastDailyBagToken = Json.Long(o, "last_daily_bag_token"),
+                Mail = o["mail"] as JsonObject != null ? (JsonObject)o["mail"].DeepClone() : new JsonObject(),
                 Banned = Json.Bool(o, "banned"),
                 BanType = (int)Json.Long(o, "ban_type"),
                 BannedUntil = Json.Long(o, "banned_until"),
