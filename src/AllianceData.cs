@@ -7,6 +7,11 @@ using System.Collections.Generic;
 /// </summary>
 public class AllianceData
 {
+	/// <summary>
+	/// The server still calls factions syndicates: its alliance object's keys start with this.
+	/// </summary>
+	private const string KEY_PREFIX = "syndicate_";
+
 	public AllianceData(string id, string name, int level = 1)
 	{
 		ID = id;
@@ -133,11 +138,12 @@ public class AllianceData
 	}
 
 	/// <summary>
-	/// Takes the fields present in the server's alliance object (id, name, level, description,
-	/// headline, symbol, recruitment_status, member_count, max_member_count, members, power, owner,
-	/// language, color, xp, xp_to_next, funds, total_influence, faction_feud_trophy,
-	/// blocked_user_ids);
-	/// missing ones keep their values.
+	/// Takes the fields present in the server's alliance object, whose keys carry the server's
+	/// "syndicate_" prefix (syndicate_id, syndicate_display_name or else syndicate_name, level,
+	/// description, headline, symbol, recruitment_status, member_count, max_member_count, power,
+	/// owner, language, color, xp, xp_to_next, funds, total_influence, faction_feud_trophy,
+	/// blocked_user_ids, members); missing ones keep their values. A member given as an object
+	/// (with its "id") is also taken into the alliance manager's member data.
 	/// </summary>
 	public void LoadFromDict(Dictionary<string, object> dict)
 	{
@@ -145,26 +151,26 @@ public class AllianceData
 		{
 			return;
 		}
-		ID = TFUtils.LoadString(dict, "id", ID);
-		Name = TFUtils.LoadString(dict, "name", Name);
-		Level = TFUtils.LoadInt(dict, "level", Level);
-		Description = TFUtils.LoadString(dict, "description", Description);
-		Headline = TFUtils.LoadString(dict, "headline", Headline);
-		Symbol = TFUtils.LoadString(dict, "symbol", Symbol);
-		RecruitmentStatus = TFUtils.LoadString(dict, "recruitment_status", RecruitmentStatus);
-		MemberCount = TFUtils.LoadInt(dict, "member_count", MemberCount);
-		MaxMemberCount = TFUtils.LoadInt(dict, "max_member_count", MaxMemberCount);
-		Power = TFUtils.LoadFloat(dict, "power", Power);
-		Owner = TFUtils.LoadString(dict, "owner", Owner);
-		Language = TFUtils.LoadString(dict, "language", Language);
-		Color = TFUtils.LoadString(dict, "color", Color);
-		XP = TFUtils.LoadInt(dict, "xp", XP);
-		XPtoNext = TFUtils.LoadInt(dict, "xp_to_next", XPtoNext);
-		Funds = TFUtils.LoadFloat(dict, "funds", Funds);
-		TotalInfluence = TFUtils.LoadLong(dict, "total_influence", TotalInfluence);
-		FactionFeudTrophy = TFUtils.LoadString(dict, "faction_feud_trophy", FactionFeudTrophy);
+		ID = TFUtils.LoadString(dict, KEY_PREFIX + "id", ID);
+		Name = TFUtils.LoadString(dict, KEY_PREFIX + "display_name", TFUtils.LoadString(dict, KEY_PREFIX + "name", Name));
+		Level = TFUtils.LoadInt(dict, KEY_PREFIX + "level", Level);
+		Description = TFUtils.LoadString(dict, KEY_PREFIX + "description", Description);
+		Headline = TFUtils.LoadString(dict, KEY_PREFIX + "headline", Headline);
+		Symbol = TFUtils.LoadString(dict, KEY_PREFIX + "symbol", Symbol);
+		RecruitmentStatus = TFUtils.LoadString(dict, KEY_PREFIX + "recruitment_status", RecruitmentStatus);
+		MemberCount = TFUtils.LoadInt(dict, KEY_PREFIX + "member_count", MemberCount);
+		MaxMemberCount = TFUtils.LoadInt(dict, KEY_PREFIX + "max_member_count", MaxMemberCount);
+		Power = TFUtils.LoadFloat(dict, KEY_PREFIX + "power", Power);
+		Owner = TFUtils.LoadString(dict, KEY_PREFIX + "owner", Owner);
+		Language = TFUtils.LoadString(dict, KEY_PREFIX + "language", Language);
+		Color = TFUtils.LoadString(dict, KEY_PREFIX + "color", Color);
+		XP = TFUtils.LoadInt(dict, KEY_PREFIX + "xp", XP);
+		XPtoNext = TFUtils.LoadInt(dict, KEY_PREFIX + "xp_to_next", XPtoNext);
+		Funds = TFUtils.LoadFloat(dict, KEY_PREFIX + "funds", Funds);
+		TotalInfluence = TFUtils.LoadLong(dict, KEY_PREFIX + "total_influence", TotalInfluence);
+		FactionFeudTrophy = TFUtils.LoadString(dict, KEY_PREFIX + "faction_feud_trophy", FactionFeudTrophy);
 
-		List<object> blocked = TFUtils.LoadList<object>(dict, "blocked_user_ids");
+		List<object> blocked = TFUtils.LoadList<object>(dict, KEY_PREFIX + "blocked_user_ids");
 		if (blocked != null)
 		{
 			BlockedUserIds = new List<string>();
@@ -177,13 +183,21 @@ public class AllianceData
 			}
 		}
 
-		List<object> members = TFUtils.LoadList<object>(dict, "members");
+		List<object> members = TFUtils.LoadList<object>(dict, KEY_PREFIX + "members");
 		if (members != null)
 		{
 			MemberIds = new List<string>();
 			foreach (object member in members)
 			{
-				if (member != null)
+				Dictionary<string, object> memberDict = member as Dictionary<string, object>;
+				if (memberDict != null)
+				{
+					AllianceUserData user = new AllianceUserData(string.Empty, string.Empty, 1, 0, 0, 0, 0);
+					user.LoadFromDict(memberDict);
+					MemberIds.Add(user.Id);
+					Singleton<AllianceManager>.Instance.AddAllianceUserData(user);
+				}
+				else if (member != null)
 				{
 					MemberIds.Add(member.ToString());
 				}

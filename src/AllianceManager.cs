@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// The player's alliance and the alliance members known to the client. Without an alliance,
-/// PlayerAlliance is a placeholder with a blank name (see AllianceData.hasRealAllianceName), never
-/// null.
+/// The player's alliance and the alliance members known to the client, kept across scenes.
+/// Without an alliance, PlayerAlliance is a placeholder with a blank name (see
+/// AllianceData.hasRealAllianceName), never null.
 /// </summary>
 public class AllianceManager : Singleton<AllianceManager>
 {
@@ -47,6 +47,15 @@ public class AllianceManager : Singleton<AllianceManager>
 	public static AllianceManager INSTANCE
 	{
 		get { return Instance; }
+	}
+
+	/// <summary>
+	/// The player's alliance is known from the login on, so the manager outlives scene loads.
+	/// </summary>
+	protected override void Awake()
+	{
+		base.Awake();
+		KeepOnlyFirst();
 	}
 
 	public AllianceData PlayerAlliance { get; set; } = new AllianceData(string.Empty, " ");

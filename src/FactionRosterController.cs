@@ -41,6 +41,7 @@ public class FactionRosterController : MonoBehaviour
 			row.rosterController = this;
 			row.myEntry = memberId == playerId;
 			row.DataPopulateCallback = PopulateMemberTile;
+			row.onClick = OpenMemberProfile;
 			mRows.Add(row);
 		}
 		ShowRows(false);
@@ -92,6 +93,15 @@ public class FactionRosterController : MonoBehaviour
 			row.DataPopulateCallback -= PopulateMemberTile;
 		}
 		mRows.Clear();
+	}
+
+	/// <summary>
+	/// A member tile's click opens the member's profile in the faction listed.
+	/// </summary>
+	private void OpenMemberProfile(FactionMemberTileData row)
+	{
+		FactionDetailsController details = GetComponentInParent<FactionDetailsController>();
+		FactionPlayerProfileController.OpenPlayerProfile(row.UserData.Id, details != null ? details.Alliance : null, false);
 	}
 
 	private void PopulateMemberTile(EnhancedScrollerCellView cellView, ScrollerDataBase data, GameObject go)

@@ -60,15 +60,23 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 	public event Action<AllianceUserData, string> OnUserRoleChange;
 
 	/// <summary>
-	/// Turns a faction error code into a result listeners can show. Only the "already exists"
-	/// codes (-16 Alliance already exists, -43 Alliance Name already in use) have a result of
-	/// their own; every other code reports plain Error.
+	/// Turns a faction error code into a result listeners can show, by the codes' meaning in
+	/// ErrorCodes: -16 and -43 (the name is taken), -20 (no permission), -24 (not open, apply to
+	/// join) and -25 (full) have results of their own; every other code reports plain Error.
 	/// </summary>
 	private AllianceProcessResult GetfactionErrorCode(int errorCode)
 	{
-		if (errorCode == -16 || errorCode == -43)
+		switch (errorCode)
 		{
-			return AllianceProcessResult.ErrorCreateAlreadyExists;
+			case -16:
+			case -43:
+				return AllianceProcessResult.ErrorCreateAlreadyExists;
+			case -20:
+				return AllianceProcessResult.ErrorPermissionDenyed;
+			case -24:
+				return AllianceProcessResult.ErrorFactionIsRequestOnly;
+			case -25:
+				return AllianceProcessResult.ErrorFactionIsFull;
 		}
 		return AllianceProcessResult.Error;
 	}

@@ -111,13 +111,15 @@ public class PubNubManager_v2 : Singleton<PubNubManager_v2>
 			}
 		}
 
-		// The server lists messages oldest first: older pages take the last ones before the token,
-		// newer pages the first ones after it.
+		// The server lists messages oldest first: older pages take the last ones before the token
+		// and hand them on newest first (each goes in above the ones before it, and the channel
+		// stops at the player's own joining), newer pages the first ones after it, oldest first.
 		int first = direction < 0 ? Mathf.Max(0, candidates.Count - count) : 0;
 		int last = direction < 0 ? candidates.Count : Mathf.Min(count, candidates.Count);
 		int delivered = 0;
-		for (int i = first; i < last; i++)
+		for (int n = first; n < last; n++)
 		{
+			int i = direction < 0 ? first + last - 1 - n : n;
 			long entryToken = TFUtils.LoadLong(candidates[i], "timetoken", 0L);
 			Dictionary<string, object> wrapped = new Dictionary<string, object>();
 			wrapped["message"] = candidates[i]["message"];

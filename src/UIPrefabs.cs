@@ -11,6 +11,13 @@ public static class UIPrefabs
 {
 	public const string ResourceFolder = "UIPrefabs/";
 
+	/// <summary>
+	/// The faction rework (UIManager.DevFactionV2_Active) keeps its versions of screens that it
+	/// gives other classes under the same short names (the faction edit screen in place of the
+	/// alliance create form) in this folder of ResourceFolder.
+	/// </summary>
+	public const string FactionV2Folder = "DevFactionV2/";
+
 	private static readonly Dictionary<string, GameObject> sPrefabs = new Dictionary<string, GameObject>();
 
 	/// <summary>
@@ -64,7 +71,7 @@ public static class UIPrefabs
 			Debug.LogError("UIPrefabs: no prefab " + ResourceFolder + shortName);
 			yield break;
 		}
-		Register(shortName, prefab);
+		Register(shortName, shortName, prefab);
 	}
 
 	/// <summary>
@@ -99,6 +106,19 @@ public static class UIPrefabs
 		{
 			return null;
 		}
+		// With the faction rework on, its version of a screen takes the short name's place.
+		if (Singleton<UIManager>.HasInstance && Singleton<UIManager>.Instance.DevFactionV2_Active)
+		{
+			GameObject reworked = Cached(FactionV2Folder + shortName);
+			if (reworked == null && (reworked = Resources.Load<GameObject>(ResourceFolder + FactionV2Folder + shortName)) != null)
+			{
+				Register(FactionV2Folder + shortName, shortName, reworked);
+			}
+			if (reworked != null)
+			{
+				return reworked;
+			}
+		}
 		GameObject prefab = Cached(shortName);
 		if (prefab != null)
 		{
@@ -113,7 +133,7 @@ public static class UIPrefabs
 			}
 			return null;
 		}
-		Register(shortName, prefab);
+		Register(shortName, shortName, prefab);
 		return prefab;
 	}
 
@@ -127,13 +147,13 @@ public static class UIPrefabs
 		return null;
 	}
 
-	private static void Register(string shortName, GameObject prefab)
+	private static void Register(string key, string shortName, GameObject prefab)
 	{
 		UIScreen screen = prefab.GetComponent<UIScreen>();
 		if (screen != null && string.IsNullOrEmpty(screen.m_PrefabShortName))
 		{
 			screen.m_PrefabShortName = shortName;
 		}
-		sPrefabs[shortName] = prefab;
+		sPrefabs[key] = prefab;
 	}
 }

@@ -39,7 +39,7 @@ namespace GameServer
             Route("ic_multiplayer/superstars/get/", r => Reply(Msg(MessageType.GET_ALL_WRESTLERS, 0, WrestlerData(r.Player))));
             Route("wp_userdata/get_all_user_color_tp/", r => Reply(Msg(MessageType.GET_ALL_COLOR_TP, 0, Json.Counts(r.Player.ColorTP, "TP_Color_"))));
             Route("offers/get_offers/", r => Reply(Msg(MessageType.GET_OFFERS, 0, r.Player.Offers.DeepClone())));
-            Route("ic_multiplayer/get_player_profile/", r => Reply(Msg(MessageType.GET_PLAYER_PROFILE, 0, Profile(r.Player))));
+            Route("ic_multiplayer/get_player_profile/", r => Reply(new[] { Msg(MessageType.GET_PLAYER_PROFILE, 0, Profile(r.Player)) }.Concat(PlayerFactionMessages(r.Player)).ToArray()));
             Route("wp_userdata/get_user_data/", r => Reply(Msg(MessageType.GET_USER_DATA, 0,
                 Json.Counts(r.Player.Currencies).ToJsonString(), r.Player.XP, Json.Counts(r.Player.Posters).ToJsonString(),
                 Json.Counts(r.Player.Tokens).ToJsonString(), r.Player.PveProgress.DeepClone(), WrestlerData(r.Player),
@@ -99,21 +99,6 @@ namespace GameServer
             NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");
             NotServed(MessageType.CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD, "wp_rules_events/claim_milestone_reward/");
             NotServed(MessageType.VERIFY_AND_AWARD_PURCHASE, "ic_billing/r21/verify_and_award_purchase/");
-            NotServed(MessageType.ALLIANCE_CREATED, "ic_syndicate/create_syndicate/");
-            NotServed(MessageType.GET_PLAYER_ALLIANCE, "ic_syndicate/get_player_syndicate/");
-            NotServed(MessageType.GET_OPEN_ALLIANCES, "ic_syndicate/get_open_syndicates/");
-            NotServed(MessageType.GET_OPEN_ALLIANCES_BY_NAME, "ic_syndicate/get_open_syndicates_by_name/");
-            NotServed(MessageType.GET_OTHER_ALLIANCES, "ic_syndicate/get_other_syndicates/");
-            NotServed(MessageType.JOIN_ALLIANCE, "ic_syndicate/join_syndicate/");
-            NotServed(MessageType.LEAVE_ALLIANCE, "ic_syndicate/leave_syndicate/");
-            NotServed(MessageType.APPLY_TO_ALLIANCE_SENT, "ic_syndicate/apply_to_syndicate/");
-            NotServed(MessageType.REVOKE_APPLICATION_TO_ALLIANCE_SENT, "ic_syndicate/revoke_application/");
-            NotServed(MessageType.SET_MEMBER_RANK, "ic_syndicate/promote_syndicate_member/", "ic_syndicate/demote_syndicate_member/",
-                "ic_syndicate/r12/promote_syndicate_member/", "ic_syndicate/r12/demote_syndicate_member/");
-            NotServed(MessageType.KICK_ALLIANCE_MEMBER, "ic_syndicate/kick_member/");
-            NotServed(MessageType.TRANSFER_LEADERSHIP, "ic_syndicate/transfer_leadership/");
-            NotServed(MessageType.UPDATE_ALLIANCE_DATA, "ic_syndicate/set_syndicate_description/", "ic_syndicate/set_syndicate_headline/",
-                "ic_syndicate/set_syndicate_symbol/", "ic_syndicate/set_syndicate_recruitment_status/");
             NotServed(MessageType.SYNDICATE_SEND_MESSAGE, "ic_syndicate/send_mail/");
         }
 

@@ -51,6 +51,7 @@ namespace GameServer
             LoadData();
             AddAccountRoutes();
             AddOpRoutes();
+            AddAllianceRoutes();
         }
 
         public string FilesFolder { get; set; }
@@ -533,6 +534,8 @@ namespace GameServer
             foreach (JsonObject o in list.OfType<JsonObject>())
                 players.Add(PlayerRecord.FromJson(o));
             nextPlayer = players.Count + 1;
+            LoadFactions(root["factions"] as JsonArray);
+            LoadChannels(root["channels"] as JsonObject);
         }
 
         private void SaveData()
@@ -540,6 +543,8 @@ namespace GameServer
             if (string.IsNullOrEmpty(DataFile))
                 return;
             var root = new JsonObject { ["players"] = new JsonArray(players.Select(p => (JsonNode)p.ToJson()).ToArray()) };
+            root["factions"] = FactionsToJson();
+            root["channels"] = ChannelsToJson();
             string dir = Path.GetDirectoryName(Path.GetFullPath(DataFile));
             Directory.CreateDirectory(dir);
             string temp = DataFile + ".tmp";
