@@ -19,6 +19,7 @@ public class AllianceChooseLogoController : UIScreen
 
     private bool mIsStarted = false;
     private Coroutine mSetChosenRoutine = null;
+    private System.Action<AllianceLogoData> mChooseLogoCallback = null;
 
     private void OnDisable()
     {
@@ -122,6 +123,14 @@ public class AllianceChooseLogoController : UIScreen
             }
         }
 
+        // The faction edit screen gives the logo it shows and takes the pick through its callback.
+        AllianceLogoData shownLogo = info != null ? info.TryGet<AllianceLogoData>("logoData") : null;
+        if (shownLogo != null && logoDatabase.Contains(shownLogo))
+        {
+            currentIconIndex = logoDatabase.IndexOf(shownLogo);
+        }
+        mChooseLogoCallback = info != null ? info.TryGet<System.Action<AllianceLogoData>>("chooseLogoCallback") : null;
+
         foreach (AllianceChooseLogoTileController t in aclcList)
         {
             if(t.Index == currentIconIndex)
@@ -147,8 +156,12 @@ public class AllianceChooseLogoController : UIScreen
 	
 	public void SubmitLogoChange()
 	{
+        if (mChooseLogoCallback != null)
+        {
+            mChooseLogoCallback(AllianceLogoDataManager.Instance.GetData(currentIconIndex));
+        }
         // Avoids a crash when the screen is popped while the player is in the alliance create screen.
-        if (AllianceManager.Instance.PlayerAlliance.hasRealAllianceName())
+        else if (AllianceManager.Instance.PlayerAlliance.hasRealAllianceName())
         {
             AllianceMainController allianceMainController = UIManager.Instance.TryGetScreen<AllianceMainController>();
             if (allianceMainController && allianceMainController.topMenu)

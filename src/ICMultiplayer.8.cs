@@ -8,41 +8,48 @@ using UnityEngine;
 /// </summary>
 public partial class ICMultiplayer : Singleton<ICMultiplayer>
 {
+	// The alliance handlers raise these under their own names; each is the event the screens
+	// listen to (onProcess..., declared with the handlers).
+
 	/// <summary>
 	/// Raised with the alliance id and the applicant's user id when an officer approves an
-	/// application.
+	/// application (onProcessApproveAllianceInviteSent).
 	/// </summary>
-	public event Action<string, string> AllianceApplicationApproved;
+	private Action<string, string> AllianceApplicationApproved { get { return bcf; } }
 
 	/// <summary>
-	/// Raised after an alliance data update message has been worked in.
+	/// Raised after an alliance data update message has been worked in (onProcessUpdateAllianceData).
 	/// </summary>
-	public event Action AllianceDataUpdated;
+	private Action AllianceDataUpdated { get { return onProcessUpdateAllianceData; } }
 
 	/// <summary>
-	/// Raised with the inviter's user id and the alliance id when the player's join is accepted.
+	/// Raised with the inviter's user id and the alliance id when the player's join is accepted
+	/// (onProcessAllianceJoinRequestAccepted).
 	/// </summary>
-	public event Action<string, string> AllianceJoinAccepted;
+	private Action<string, string> AllianceJoinAccepted { get { return bch; } }
 
 	/// <summary>
-	/// Raised with the applicant's user id when the player's alliance rejects an application.
+	/// Raised with the applicant's user id when the player's alliance rejects an application
+	/// (onProcessRejectAllianceInviteSent).
 	/// </summary>
-	public event Action<string> AllianceJoinRejected;
+	private Action<string> AllianceJoinRejected { get { return bcg; } }
 
 	/// <summary>
-	/// Raised with the new member's data when someone joins the player's alliance.
+	/// Raised with the new member's data when someone joins the player's alliance
+	/// (onProcessAddAllianceMember).
 	/// </summary>
-	public event Action<AllianceUserData> OnAllianceMemberJoined;
+	private Action<AllianceUserData> OnAllianceMemberJoined { get { return bci; } }
 
 	/// <summary>
-	/// Raised with the alliance id, the removed user's id and whether they were kicked.
+	/// Raised with the alliance id, the removed user's id and whether they were kicked
+	/// (onProcessRemoveAllianceMember).
 	/// </summary>
-	public event Action<string, string, bool> OnAllianceMemberRemoved;
+	private Action<string, string, bool> OnAllianceMemberRemoved { get { return bcj; } }
 
 	/// <summary>
-	/// Raised with the previous owner's and the new owner's user ids.
+	/// Raised with the previous owner's and the new owner's user ids (onProcessTransferOwnership).
 	/// </summary>
-	public event Action<string, string> OnLeadershipChanged;
+	private Action<string, string> OnLeadershipChanged { get { return bck; } }
 
 	/// <summary>
 	/// Raised with the result when the server refuses a rank change.
@@ -50,14 +57,15 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 	public event Action<AllianceProcessResult> OnRankChangeAttemptFinished;
 
 	/// <summary>
-	/// Raised with the member and their previous rank after a rank change.
+	/// Raised with the member and their previous rank after a rank change (onProcessSetMemberRank).
 	/// </summary>
-	public event Action<AllianceUserData, int> OnUserRankChanged;
+	private Action<AllianceUserData, int> OnUserRankChanged { get { return onProcessSetMemberRank; } }
 
 	/// <summary>
-	/// Raised with the member and their previous role after a role change.
+	/// Raised with the member and their previous role after a role change
+	/// (onProcessSetMemberRankV2).
 	/// </summary>
-	public event Action<AllianceUserData, string> OnUserRoleChange;
+	private Action<AllianceUserData, string> OnUserRoleChange { get { return bcd; } }
 
 	/// <summary>
 	/// Turns a faction error code into a result listeners can show, by the codes' meaning in

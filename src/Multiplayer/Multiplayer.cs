@@ -147,12 +147,20 @@ namespace Multiplayer
 
 		public static TFServerOp UpgradeAllianceToR12(Session session, MessageCallback callback = null) { return Op(session, ICUrls.MIGRATE_ALLIANCE_R12, callback); }
 		/// <summary>
-		/// Marks the alliance that the reply brings as one the player created (WLGlobals).
+		/// Marks the alliance that the reply brings as one the player created (WLGlobals), until
+		/// the reply has been taken.
 		/// </summary>
 		public static TFServerOp CreateAlliance(Session session, string name, string displayName, string description, string headline, string symbol, string language, string recruitmentStatus, string color, MessageCallback callback = null)
 		{
 			WLGlobals.CREATING_ALLIANCE = true;
-			return Op(session, ICUrls.CREATE_ALLIANCE_URL, callback, "name", name, "display_name", displayName, "description", description, "headline", headline,
+			return Op(session, ICUrls.CREATE_ALLIANCE_URL, delegate(bool success, Dictionary<string, object> dict)
+			{
+				WLGlobals.CREATING_ALLIANCE = false;
+				if (callback != null)
+				{
+					callback(success, dict);
+				}
+			}, "name", name, "display_name", displayName, "description", description, "headline", headline,
 				"symbol", symbol, "language", language, "recruitment_status", recruitmentStatus, "color", color);
 		}
 		public static TFServerOp GetPlayerAlliance(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_PLAYER_ALLIANCE_URL, callback); }
@@ -160,12 +168,20 @@ namespace Multiplayer
 		public static TFServerOp GetOpenAlliancesByName(Session session, string name, MessageCallback callback = null) { return Op(session, ICUrls.GET_OPEN_ALLIANCES_BY_NAME_URL, callback, "name", name); }
 		public static TFServerOp GetOtherAlliances(Session session, List<string> names, MessageCallback callback = null) { return Op(session, ICUrls.GET_ALLIANCES_BY_LIST_URL, callback, "names", names); }
 		/// <summary>
-		/// Marks the alliance that the reply brings as one the player joined (WLGlobals).
+		/// Marks the alliance that the reply brings as one the player joined (WLGlobals), until the
+		/// reply has been taken.
 		/// </summary>
 		public static TFServerOp JoinAlliance(Session session, string allianceId, MessageCallback callback = null)
 		{
 			WLGlobals.JOINING_ALLIANCE = true;
-			return Op(session, ICUrls.JOIN_ALLIANCE_URL, callback, "syndicate_id", allianceId);
+			return Op(session, ICUrls.JOIN_ALLIANCE_URL, delegate(bool success, Dictionary<string, object> dict)
+			{
+				WLGlobals.JOINING_ALLIANCE = false;
+				if (callback != null)
+				{
+					callback(success, dict);
+				}
+			}, "syndicate_id", allianceId);
 		}
 		public static TFServerOp ApplyToAlliance(Session session, string allianceId, string message, MessageCallback callback = null) { return Op(session, ICUrls.APPLY_TO_ALLIANCE_URL, callback, "syndicate_id", allianceId, "message", message); }
 		public static TFServerOp RevokeAllianceApplication(Session session, string allianceId, MessageCallback callback = null) { return Op(session, ICUrls.REVOKE_APPLY_ALLIANCE_URL, callback, "syndicate_id", allianceId); }

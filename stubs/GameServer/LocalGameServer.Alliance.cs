@@ -117,7 +117,16 @@ namespace GameServer
             Route("ic_syndicate/get_player_syndicate/", r =>
             {
                 FactionRecord f = FactionOf(r.Player);
-                return f == null ? Reply(Msg(MessageType.GET_PLAYER_ALLIANCE, ALLIANCE_NOT_FOUND)) : Reply(Msg(MessageType.GET_PLAYER_ALLIANCE, 0, FactionText(f)));
+                if (f == null)
+                    return Reply(Msg(MessageType.GET_PLAYER_ALLIANCE, ALLIANCE_NOT_FOUND));
+                // Then the members' power, one id and power after another, for the screens to redraw.
+                JsonArray power = Msg(MessageType.UPDATE_ALLIANCE_DATA, 0, f.Id, "power", "0");
+                foreach (KeyValuePair<string, string> m in f.Members)
+                {
+                    power.Add(m.Key);
+                    power.Add(0);
+                }
+                return Reply(Msg(MessageType.GET_PLAYER_ALLIANCE, 0, FactionText(f)), power);
             });
             Route("ic_syndicate/get_open_syndicates/", r => Reply(Msg(MessageType.GET_OPEN_ALLIANCES, 0, FactionList(f => f.RecruitmentStatus != "closed"))));
             Route("ic_syndicate/get_open_syndicates_by_name/", r =>
@@ -265,6 +274,7 @@ namespace GameServer
             }
             RemoveMember(f, r.Player, false, null);
             messages.Add(Msg(MessageType.LEAVE_ALLIANCE, 0, f.Id));
+            messages.Add(NoFaction());
             return Reply(messages.ToArray());
         }
 
@@ -280,6 +290,7 @@ namespace GameServer
             if (refusal != 0)
                 return Reply(Msg(MessageType.KICK_ALLIANCE_MEMBER, refusal));
             RemoveMember(f, Need(target), true, r.Player);
+            Publish("user_" + target, NoFaction().ToJsonString());
             return Reply(Msg(MessageType.KICK_ALLIANCE_MEMBER, 0, f.Id, f.Id, target));
         }
 
@@ -333,9 +344,17 @@ namespace GameServer
 
         #region Members
 
+        /// <summary>Tells a player it has no faction now (its standing with an empty faction id).</summary>
+        private static JsonArray NoFaction()
+        {
+            return Msg(MessageType.UPDATE_PLAYER_ALLIANCE_DATA, 0, "", "", "", "[]", "[]", "[]");
+        }
+
+        /// <summary>A new member's applications elsewhere end with its joining.</summary>
         private void AddMember(FactionRecord f, PlayerRecord p)
         {
-            f.Applicants.Remove(p.PlayerId);
+            foreach (FactionRecord other in factions)
+                other.Applicants.Remove(p.PlayerId);
             f.Members.Add(new KeyValuePair<string, string>(p.PlayerId, LowestRole()));
             Notify(f, Msg(MessageType.ADD_ALLIANCE_MEMBER, 0, f.Id, p.PlayerId, NameOf(p), "", 0));
             PublishChat(f, p, "Management", "!!FACTION_SYS_MES_JOINED");
