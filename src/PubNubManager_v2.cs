@@ -11,8 +11,8 @@ using UnityEngine;
 /// (see PubNubManagerManager). A page is read from the game server's chat/history route and each
 /// of its chat messages is handed to the handler the channel listens with on PubNubManager,
 /// wrapped as {"message": the published text, "timetoken": its time token}, so the channel files it
-/// in time order. Messages that are not chat entries (JSON objects), such as pushed updates, are
-/// left out of pages. One page per channel is loaded at a time.
+/// in time order (a server message list among them, such as a faction help request, is handed on
+/// the same way). Other messages are left out of pages. One page per channel is loaded at a time.
 /// </summary>
 public class PubNubManager_v2 : Singleton<PubNubManager_v2>
 {
@@ -160,7 +160,8 @@ public class PubNubManager_v2 : Singleton<PubNubManager_v2>
 	}
 
 	/// <summary>
-	/// A chat entry is published as the text of a JSON object.
+	/// A chat entry is published as the text of a JSON object; the faction chat's help requests
+	/// as the text of a server message list.
 	/// </summary>
 	private static bool IsChatEntry(Dictionary<string, object> entry)
 	{
@@ -171,7 +172,7 @@ public class PubNubManager_v2 : Singleton<PubNubManager_v2>
 		}
 		string text = message as string;
 		object content = text != null ? Json.Deserialize(text) : message;
-		return content is Dictionary<string, object>;
+		return content is Dictionary<string, object> || content is List<object>;
 	}
 
 	/// <summary>

@@ -32,6 +32,8 @@ namespace GameServer
         public List<KeyValuePair<string, string>> Members = new List<KeyValuePair<string, string>>();
         /// <summary>The players who asked to join and wait for an answer.</summary>
         public List<string> Applicants = new List<string>();
+        /// <summary>The members' help requests, as the faction chat carries them.</summary>
+        public List<JsonObject> HelpRequests = new List<JsonObject>();
 
         public string RoleOf(string playerId)
         {
@@ -54,6 +56,7 @@ namespace GameServer
                 ["color"] = Color, ["owner"] = Owner, ["level"] = Level, ["xp"] = XP, ["created"] = Created,
                 ["members"] = new JsonArray(Members.Select(m => (JsonNode)new JsonObject { ["id"] = m.Key, ["role"] = m.Value }).ToArray()),
                 ["applicants"] = new JsonArray(Applicants.Select(a => (JsonNode)a).ToArray()),
+                ["help_requests"] = new JsonArray(HelpRequests.Select(h => (JsonNode)h.DeepClone()).ToArray()),
             };
         }
 
@@ -70,6 +73,9 @@ namespace GameServer
             JsonArray members = o["members"] as JsonArray;
             if (members != null)
                 f.Members = members.OfType<JsonObject>().Select(m => new KeyValuePair<string, string>(Json.Str(m, "id"), Json.Str(m, "role"))).ToList();
+            JsonArray help = o["help_requests"] as JsonArray;
+            if (help != null)
+                f.HelpRequests = help.OfType<JsonObject>().Select(h => (JsonObject)h.DeepClone()).ToList();
             return f;
         }
     }
@@ -87,6 +93,7 @@ namespace GameServer
         private const int ALLIANCE_FULL = -25;
         private const int OPEN_JOIN_DIRECTLY = -26;
         private const int CANNOT_KICK_SELF = -27;
+        private const int HELP_EXISTS = -32;
         private const int INVALID_INPUT = -34;
         private const int IN_ANOTHER_ALLIANCE = -37;
         private const int CANNOT_KICK_LEADER = -38;
@@ -172,6 +179,7 @@ namespace GameServer
             Route("ic_syndicate/set_syndicate_headline/", r => SetFactionValue(r, "headline", "EditFactionDetails"));
             Route("ic_syndicate/set_syndicate_symbol/", r => SetFactionValue(r, "symbol", "EditFactionDetails"));
             Route("ic_syndicate/set_syndicate_recruitment_status/", r => SetFactionValue(r, "recruitment_status", "EditFactionStatus"));
+            Route("wp_healtask/request_heal/", RequestHelp);
         }
 
         /// <summary>The messages that tell a client its faction (none without one): the profile's reply carries them.</summary>
@@ -338,6 +346,36 @@ namespace GameServer
             JsonArray message = Msg(MessageType.UPDATE_ALLIANCE_DATA, 0, f.Id, property, value);
             Notify(f, message);
             return Reply((JsonArray)message.DeepClone());
+        }
+
+        /// <summary>
+        /// Body {"wrestler_id"}: asks the faction's members to help an injured wrestler of the
+        /// player's heal; the request goes in the faction chat and lasts until the wrestler's
+        /// injury ends. One request a wrestler at a time, and at most HelpCount (the game's
+        /// parameter table) at once; a player with no faction or no such injured wrestler is
+        /// refused.
+        /// </summary>
+        private ServerReply RequestHelp(ServerRequest r)
+        {
+            FactionRecord f = FactionOf(r.Player);
+            string wrestlerId = r.Param("wrestler_id") ?? "";
+            JsonObject wrestler = r.Player.Wrestlers.FirstOrDefault(w => Json.Str(w, "ID") == wrestlerId);
+            long now = Now();
+            long recovery = wrestler == null ? 0 : Json.Long(wrestler, "hp_time");
+            List<JsonObject> open = f == null ? null : f.HelpRequests.Where(h => Json.Str(h, "UserId") == r.Player.PlayerId
+                && Json.Long(h, "timeExpire") > now && Json.Long(h, "progressCurrent") < Json.Long(h, "progressMax")).ToList();
+            int refusal = f == null ? ALLIANCE_NOT_FOUND : wrestler == null || wrestler["hp"] == null || Json.Long(wrestler, "hp") > 0 || recovery <= now ? INVALID_INPUT
+                : open.Any(h => Json.Str(h, "wrestlerId") == wrestlerId) || open.Count >= MiscParam("HelpCount", 0) ? HELP_EXISTS : 0;
+            if (refusal != 0)
+                return Reply(Msg(MessageType.HEAL_REQUEST_SENT, refusal));
+            var help = new JsonObject
+            {
+                ["UserId"] = r.Player.PlayerId, ["playerName"] = NameOf(r.Player), ["wrestlerId"] = wrestlerId, ["timeSubmission"] = now,
+                ["timeExpire"] = recovery, ["progressCurrent"] = 0, ["progressMax"] = Math.Max(1, f.Members.Count - 1),
+            };
+            f.HelpRequests.Add(help);
+            Publish("Chat" + f.Id, Msg(MessageType.GET_HEAL_REQUEST, 0, help.DeepClone()).ToJsonString());
+            return Reply(Msg(MessageType.HEAL_REQUEST_SENT, 0, wrestlerId));
         }
 
         #endregion

@@ -87,7 +87,6 @@ namespace GameServer
             NotServed(MessageType.EVO_WRESTLER, "wp_superstars/superstar/evo/");
             NotServed(MessageType.LEVEL_UP_WRESTLER, "wp_superstars/superstar/level_up/");
             NotServed(MessageType.HEAL_WRESTLER, "wp_superstars/r9/superstar/heal/", "wp_superstars/r9/superstar/heal_max/");
-            NotServed(MessageType.HEAL_REQUEST_SENT, "wp_healtask/request_heal/");
             NotServed(MessageType.USE_CONSUMABLE, "wp_consumables/use_consumable/");
             NotServed(MessageType.END_MATCH, "wp_match/r21/match/end_match/");
             NotServed(MessageType.RESURRECT, "wp_match/r21/match/resurrect/");
