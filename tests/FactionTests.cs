@@ -339,10 +339,10 @@ namespace Game.Tests
             }
         }
 
-        // FAC7, FAC14: the leader promotes a recruit from the alliance menu's roster; a recruit's
-        // rank change is refused (one must rank above the member and the rank given), as are its
-        // change of the faction's status and a kick of the leader; the leader cannot leave without
-        // naming a successor.
+        // FAC7, FAC14: the leader promotes a recruit from the alliance menu's roster and then puts
+        // them out; a recruit's rank change is refused (one must rank above the member and the rank
+        // given), as are its change of the faction's status and a kick of the leader; the leader
+        // cannot leave without naming a successor.
         [Fact]
         public void RankChangesFollowTheRanksAndTheLeaderNeedsASuccessorToLeave()
         {
@@ -374,6 +374,13 @@ namespace Game.Tests
                 Multiplayer.Multiplayer.LeaveAlliance(Singleton<SessionManager>.Instance.theSession, id).Execute();
                 run.RunUntil(() => Singleton<ICMultiplayer>.Instance.GetMessageResponse(ICMPMessageType.LEAVE_ALLIANCE).errorCode == -39);
                 Assert.Equal(PlayerId, GameHost.Host.Server.Factions.Single().Owner);
+
+                row = GameObject.Find(rows).transform.Cast<Transform>().Last(t => t.name == "frontEnd_tile_alliance_member(Clone)");
+                row.Find("Admin").GetComponent<Button>().onClick.Invoke();
+                row.Find("AdminPanel/Kick").GetComponent<Button>().onClick.Invoke();
+                run.RunUntil(() => !Faction.MemberIds.Contains(recruit.Id));
+                Assert.Null(GameHost.Host.Server.Factions.Single().RoleOf(recruit.Id));
+                Assert.Null(Singleton<AllianceManager>.Instance.GetAllianceUserData(recruit.Id));
             }
         }
 
