@@ -54,6 +54,7 @@ namespace GameServer
             AddStoreRoutes();
             AddInventoryRoutes();
             AddMailRoutes();
+            AddAllianceRoutes();
         }
 
         public string FilesFolder { get; set; }
@@ -536,6 +537,8 @@ namespace GameServer
             foreach (JsonObject o in list.OfType<JsonObject>())
                 players.Add(PlayerRecord.FromJson(o));
             nextPlayer = players.Count + 1;
+            LoadFactions(root["factions"] as JsonArray);
+            LoadChannels(root["channels"] as JsonObject);
         }
 
         private void SaveData()
@@ -543,6 +546,8 @@ namespace GameServer
             if (string.IsNullOrEmpty(DataFile))
                 return;
             var root = new JsonObject { ["players"] = new JsonArray(players.Select(p => (JsonNode)p.ToJson()).ToArray()) };
+            root["factions"] = FactionsToJson();
+            root["channels"] = ChannelsToJson();
             string dir = Path.GetDirectoryName(Path.GetFullPath(DataFile));
             Directory.CreateDirectory(dir);
             // A server being stopped may still be saving a late request: each write has its own temp file.
