@@ -404,11 +404,11 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
 			int enumId = LORNETIASingleton<LORNETIAResourceManager>.Instance.StartLoadResourceCoroutine("Characters/" + wrestler.EntrancePrefab, null, wrestler.Form.GetCharacterAssetBundleName(visualId), LoadResourceCallback, param, true, bundleType, true, false, false);
 			yield return LORNETIASingleton<LORNETIAResourceManager>.Instance.EnumerateLoadResourceCoroutine(enumId);
 			object asset = param.loadedResource;
-			// If the entrance prefab does not load, the regular prefab is tried with the equipped
-			// skin's bundle.
+			// If the entrance prefab does not load, the regular prefab is tried from the same
+			// bundle.
 			if(asset == null)
 			{
-				enumId = LORNETIASingleton<LORNETIAResourceManager>.Instance.StartLoadResourceCoroutine("Characters/" + wrestler.Prefab, null, wrestler.Form.GetCharacterAssetBundleName(wrestler.EquipedSkinVisual.ID), LoadResourceCallback, param, true, bundleType, true, false, false);
+				enumId = LORNETIASingleton<LORNETIAResourceManager>.Instance.StartLoadResourceCoroutine("Characters/" + wrestler.Prefab, null, wrestler.Form.GetCharacterAssetBundleName(visualId), LoadResourceCallback, param, true, bundleType, true, false, false);
 				yield return LORNETIASingleton<LORNETIAResourceManager>.Instance.EnumerateLoadResourceCoroutine(enumId);
 				asset = param.loadedResource;
 			}

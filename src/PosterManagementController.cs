@@ -11,14 +11,15 @@ using System.Text.RegularExpressions;
 public class PosterManagementController : UIScreen
 {
     /// <summary>
-    /// The screen on the UI stack, else any live one; null when there is none.
+    /// The screen on the UI stack, else any live one, else the screen's prefab.
     /// </summary>
     public static PosterManagementController Instance
     {
         get
         {
             PosterManagementController screen = Singleton<UIManager>.HasInstance ? Singleton<UIManager>.Instance.TryGetScreen<PosterManagementController>() : null;
-            return screen != null ? screen : FindObjectOfType<PosterManagementController>();
+            screen = screen != null ? screen : FindObjectOfType<PosterManagementController>();
+            return screen != null ? screen : UIPrefabs.GetPrefab<PosterManagementController>("frontEnd_poster_detail");
         }
     }
 
@@ -103,14 +104,6 @@ public class PosterManagementController : UIScreen
 	private PosterTileScript mPosterTile;
 
     private PosterData currPoster;
-
-    /// <summary>
-    /// Makes this poster the one the screen shows.
-    /// </summary>
-    public void RefreshSelection(PosterData poster)
-    {
-        currPoster = poster;
-    }
 
     /// <summary>
     /// Buys one more block of wrestler slots at the current price, and saves.

@@ -234,13 +234,11 @@ public class RosterFullViewController : MonoBehaviour
 
 	public void OnClickPoster(PosterTileScript _tile)
 	{
-		// Closes any open sort popup before the poster detail menu opens over this screen.
+		// Closes any open sort popup before the poster detail screen opens over this screen.
 		OnClickSortButton(true);
 
 		PosterData _data = _tile.Poster;
-		PosterManagementController.Instance.RefreshSelection(_data);
-
-		BottomMenuController.Instance.ShowSingleMenuOverlapOnExistingMenu(MenuType.Poster_Detail);
+		PosterManagementController.ShowPosterDetailsPopup(_data);
 	}
 
 	public void PopulateWrestlerTile(EnhancedUI.EnhancedScroller.EnhancedScrollerCellView _cellview, ScrollerDataBase _data, GameObject _go)

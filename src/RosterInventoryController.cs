@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The roster screen (frontEnd_roster_default): the player's wrestlers, either browsed or picked
-/// from for a slot. The "Mode" screen info value, a MenuMode name, tells which.
+/// from for a slot. The "Mode" screen info value, a MenuMode name, tells which. Each push fills
+/// its grid (FullView) from the player's roster and posters.
 /// </summary>
 public class RosterInventoryController : UIScreen
 {
@@ -30,6 +31,11 @@ public class RosterInventoryController : UIScreen
 	{
 		Stardom
 	}
+
+	/// <summary>
+	/// The grid of the player's wrestlers and posters the screen shows.
+	/// </summary>
+	public RosterFullViewController FullView;
 
 	private MenuMode mMode = MenuMode.Roster;
 
@@ -71,6 +77,10 @@ public class RosterInventoryController : UIScreen
 			{
 				Debug.LogWarning("RosterInventoryController: unknown mode " + mode);
 			}
+		}
+		if (FullView != null)
+		{
+			FullView.MenuShowFunc();
 		}
 		return base.PushRoutine(info);
 	}

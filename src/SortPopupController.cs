@@ -225,6 +225,23 @@ public class SortPopupController : Singleton<SortPopupController>
 		return 0;
 	}
 
+	/// <summary>
+	/// The order the player picked for the category and whether it is turned round; false when
+	/// none was picked.
+	/// </summary>
+	public static bool TryGetChosenSort(Category category, out SortTypeEnum sortType, out bool reversed)
+	{
+		string kept = PlayerPrefs.GetString(PrefsPrefix(category) + "SortType", string.Empty);
+		reversed = PlayerPrefs.GetInt(PrefsPrefix(category) + "Reversed", 0) == 1;
+		sortType = SortTypeEnum.Rarity;
+		if (string.IsNullOrEmpty(kept) || !Enum.IsDefined(typeof(SortTypeEnum), kept))
+		{
+			return false;
+		}
+		sortType = (SortTypeEnum)Enum.Parse(typeof(SortTypeEnum), kept);
+		return true;
+	}
+
 	private SortOption[] Options(Category category)
 	{
 		SortOption[] options = category == Category.Poster ? PosterOptions : WrestlerOptions;

@@ -629,12 +629,18 @@ public class WPResourceData
 	}
 
 	/// <summary>
-	/// Orders the posters: those whose wrestler the player lacks first, then by rarity and
-	/// training points (highest first).
+	/// Orders the posters: by the order picked in the sort menu, if any, then those whose wrestler
+	/// the player lacks first, then by rarity and training points (highest first).
 	/// </summary>
 	public void SortPosterInventory()
 	{
 		List<SortEntry> entries = new List<SortEntry>();
+		SortTypeEnum chosen;
+		bool reversed;
+		if (SortPopupController.TryGetChosenSort(SortPopupController.Category.Poster, out chosen, out reversed))
+		{
+			entries.Add(new SortEntry(chosen, reversed));
+		}
 		entries.Add(new SortEntry(SortTypeEnum.WrestlerToRecruit, false));
 		entries.Add(new SortEntry(SortTypeEnum.Rarity, false));
 		entries.Add(new SortEntry(SortTypeEnum.TrainingPoint, false));
@@ -815,22 +821,48 @@ public class WPResourceData
 	}
 
 	/// <summary>
-	/// Orders the roster by the player's choice (RosterSortType: Stardom is rarity and tier, then
-	/// talent, then level, highest first), reversed when RosterReverseSort is set.
+	/// Orders the roster by the player's choice: the order picked in the sort menu (talent, level,
+	/// or name; highest first), ties and the other orders by
+	/// stardom (RosterSortType: rarity and tier, then talent, then level, highest first); reversed
+	/// as the sort menu says, or else when RosterReverseSort is set.
 	/// </summary>
 	public void SortWrestlerInventory()
 	{
-		bool reverse = mPlayerData.rosterReverseSort;
+		SortTypeEnum chosen;
+		bool reverse;
+		if (!SortPopupController.TryGetChosenSort(SortPopupController.Category.Wrestler, out chosen, out reverse))
+		{
+			reverse = mPlayerData.rosterReverseSort;
+		}
 		List<WrestlerItem> original = new List<WrestlerItem>(Wrestlers);
 		Wrestlers.Sort(delegate(WrestlerItem a, WrestlerItem b)
 		{
-			int result = CompareStardom(a, b);
+			int result = CompareChosen(chosen, a, b);
+			if (result == 0)
+			{
+				result = CompareStardom(a, b);
+			}
 			if (reverse)
 			{
 				result = -result;
 			}
 			return result != 0 ? result : original.IndexOf(a).CompareTo(original.IndexOf(b));
 		});
+	}
+
+	private static int CompareChosen(SortTypeEnum sortType, WrestlerItem a, WrestlerItem b)
+	{
+		switch (sortType)
+		{
+			case SortTypeEnum.Talent:
+				return b.Talent.CompareTo(a.Talent);
+			case SortTypeEnum.Level:
+				return b.Level.CompareTo(a.Level);
+			case SortTypeEnum.Alphabetical:
+				return string.Compare(LORNETIALocalization.Get(a.Form.Name), LORNETIALocalization.Get(b.Form.Name), StringComparison.CurrentCulture);
+			default:
+				return 0;
+		}
 	}
 
 	private static int CompareStardom(WrestlerItem a, WrestlerItem b)
@@ -860,8 +892,52 @@ public class WPResourceData
 		{
 			return;
 		}
-		SendToServer(Multiplayer.ICUrls.UPDATE_WRESTLER_URL, "wrestler_id", wrestler.FormID, "wrestler_data", Json.Serialize(wrestler.ToDict()));
+		SendWrestlerChange(wrestler, true);
 		RaiseWrestlerUpdated(wrestler);
+	}
+
+	private readonly HashSet<WrestlerItem> mWrestlersSending = new HashSet<WrestlerItem>();
+
+	/// <summary>
+	/// The changes waiting for a wrestler's request on its way: true when the whole entry is to be
+	/// sent, false for only its moves.
+	/// </summary>
+	private readonly Dictionary<WrestlerItem, bool> mWrestlerChangesWaiting = new Dictionary<WrestlerItem, bool>();
+
+	/// <summary>
+	/// Sends a change of a wrestler when a player is logged in: its whole entry (UPDATE_WRESTLER)
+	/// or its equipped moves, an empty ID for an empty slot (ASSIGN_MOVES). One request a wrestler
+	/// is on its way at a time; a change made meanwhile is sent, as the wrestler then is, once it is
+	/// answered, so the server ends with the last state.
+	/// </summary>
+	private void SendWrestlerChange(WrestlerItem wrestler, bool wholeEntry)
+	{
+		Session session = SessionManager.HasInstance ? SessionManager.Instance.theSession : null;
+		if (wrestler == null || session == null || !session.PlayerIsLoggedIn())
+		{
+			return;
+		}
+		if (!mWrestlersSending.Add(wrestler))
+		{
+			bool waiting;
+			mWrestlerChangesWaiting.TryGetValue(wrestler, out waiting);
+			mWrestlerChangesWaiting[wrestler] = waiting || wholeEntry;
+			return;
+		}
+		MessageCallback answered = delegate
+		{
+			mWrestlersSending.Remove(wrestler);
+			bool waiting;
+			if (mWrestlerChangesWaiting.TryGetValue(wrestler, out waiting))
+			{
+				mWrestlerChangesWaiting.Remove(wrestler);
+				SendWrestlerChange(wrestler, waiting);
+			}
+		};
+		TFServerOp op = wholeEntry
+			? Multiplayer.Multiplayer.UpdateWrestler(session, wrestler.FormID, Json.Serialize(wrestler.ToDict()), answered)
+			: Multiplayer.Multiplayer.AssignMoves(session, wrestler.FormID, new List<object>(Array.ConvertAll(wrestler.AbilitySet, a => (object)(a != null && a.Form != null ? a.Form.ID : string.Empty))), answered);
+		op.Execute();
 	}
 
 	/// <summary>
@@ -921,7 +997,8 @@ public class WPResourceData
 
 	/// <summary>
 	/// Puts the move in the slot (moving it out of any other); a null move empties the slot. The
-	/// slot holds the wrestler's own item of the move, so it keeps the move's level.
+	/// slot holds the wrestler's own item of the move, so it keeps the move's level. The server is
+	/// told the wrestler's moves (as for each change of them below).
 	/// </summary>
 	public void EquipCard(AbilityItem card, int slot, WrestlerItem wrestler)
 	{
@@ -938,6 +1015,7 @@ public class WPResourceData
 			wrestler.AbilitySet[previous] = null;
 		}
 		wrestler.AbilitySet[slot] = own;
+		SendWrestlerChange(wrestler, false);
 	}
 
 	/// <summary>
@@ -958,6 +1036,7 @@ public class WPResourceData
 		{
 			wrestler.MarkAbilitySetGiven();
 			wrestler.AbilitySet[slot] = null;
+			SendWrestlerChange(wrestler, false);
 		}
 	}
 
@@ -970,11 +1049,12 @@ public class WPResourceData
 		}
 		wrestler.MarkAbilitySetGiven();
 		wrestler.AbilitySet[slot] = null;
+		SendWrestlerChange(wrestler, false);
 	}
 
 	/// <summary>
 	/// Puts one of the player's badges in the wrestler's badge slot (the current wrestler's when
-	/// null), taking it off any wrestler wearing it.
+	/// null), taking it off any wrestler wearing it; the server is told each wrestler that changed.
 	/// </summary>
 	public void EquipBadge(BadgeItem badge, int slot, WrestlerItem wrestler)
 	{
@@ -994,10 +1074,15 @@ public class WPResourceData
 				if (owned.BadgeSet[i] == badge)
 				{
 					owned.BadgeSet[i] = null;
+					if (owned != wrestler)
+					{
+						SendWrestlerChange(owned, true);
+					}
 				}
 			}
 		}
 		wrestler.BadgeSet[slot] = badge;
+		SendWrestlerChange(wrestler, true);
 	}
 
 	/// <summary>
@@ -1017,6 +1102,7 @@ public class WPResourceData
 		if (slot >= 0)
 		{
 			wrestler.BadgeSet[slot] = null;
+			SendWrestlerChange(wrestler, true);
 		}
 	}
 

@@ -234,7 +234,7 @@ public class WrestlerItem
 	public int Xp
 	{
 		get { return mXp; }
-		set { mXp = Math.Max(0, value); }
+		set { mXp = value; }
 	}
 
 	/// <summary>

@@ -76,6 +76,8 @@ namespace Multiplayer
 		public static TFServerOp LevelUpWrestler(Session session, string wrestlerId, bool multipleLevels, int level, MessageCallback callback = null) { return Op(session, ICUrls.WRESTLER_LEVEL_UP_URL, callback, "wrestler_id", wrestlerId, "multiple_levels", multipleLevels, "level", level); }
 		public static TFServerOp HealWrestler(Session session, string wrestlerId, MessageCallback callback = null) { return Op(session, ICUrls.WRESTLER_HEAL_URL, callback, "wrestler_id", wrestlerId); }
 		public static TFServerOp HealWrestlerMax(Session session, string wrestlerId, MessageCallback callback = null) { return Op(session, ICUrls.WRESTLER_HEAL_MAX_URL, callback, "wrestler_id", wrestlerId); }
+		public static TFServerOp UpdateWrestler(Session session, string wrestlerId, string wrestlerData, MessageCallback callback = null) { return Op(session, ICUrls.UPDATE_WRESTLER_URL, callback, "wrestler_id", wrestlerId, "wrestler_data", wrestlerData); }
+		public static TFServerOp AssignMoves(Session session, string wrestlerId, List<object> moves, MessageCallback callback = null) { return Op(session, ICUrls.WRESTLER_ASSIGN_ACTIVE_MOVES_URL, callback, "wrestler_id", wrestlerId, "moves", moves); }
 
 		/// <summary>
 		/// Asks the player's faction to heal a wrestler; sent at once.

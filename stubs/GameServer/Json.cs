@@ -42,9 +42,11 @@ namespace GameServer
             if (v == null)
                 return 0;
             long l;
+            int i;
             double d;
             string s;
             if (v.TryGetValue(out l)) return l;
+            if (v.TryGetValue(out i)) return i;
             if (v.TryGetValue(out d)) return (long)d;
             if (v.TryGetValue(out s) && long.TryParse(s, out l)) return l;
             return 0;

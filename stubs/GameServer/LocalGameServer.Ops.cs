@@ -84,8 +84,6 @@ namespace GameServer
 
             // Routes the client calls whose game rules the stand-in does not model yet
             NotServed(MessageType.CONVERT_CURRENCY, "wp_userdata/convert_user_currency/");
-            NotServed(MessageType.EVO_WRESTLER, "wp_superstars/superstar/evo/");
-            NotServed(MessageType.LEVEL_UP_WRESTLER, "wp_superstars/superstar/level_up/");
             NotServed(MessageType.HEAL_WRESTLER, "wp_superstars/r9/superstar/heal/", "wp_superstars/r9/superstar/heal_max/");
             NotServed(MessageType.HEAL_REQUEST_SENT, "wp_healtask/request_heal/");
             NotServed(MessageType.USE_CONSUMABLE, "wp_consumables/use_consumable/");

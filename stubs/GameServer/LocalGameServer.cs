@@ -51,6 +51,7 @@ namespace GameServer
             LoadData();
             AddAccountRoutes();
             AddOpRoutes();
+            AddRosterRoutes();
         }
 
         public string FilesFolder { get; set; }

@@ -2,7 +2,9 @@
 // settings assets, which Unity would load from its own files. Each entry names the classes on an
 // object and only the serialized values the code needs; the serialized engine-object fields it
 // leaves empty get blank placeholder objects, and serialized strings, arrays, lists and serializable
-// classes start empty, as Unity's deserializer leaves them. See the README for the format.
+// classes start empty, as Unity's deserializer leaves them; a field may refer to a prefab asset,
+// {"prefab": "Path/As/Loaded"}; a "Dir/*" entry stands for every asset under Dir (art that is all
+// one blank). See the README for the format.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,7 +56,16 @@ namespace UnityEngine
         public static bool HasScene(string name) { return scenes.ContainsKey(name); }
         public static int SceneIndex(string name) { return sceneNames.IndexOf(name); }
         public static string SceneAt(int index) { return index >= 0 && index < sceneNames.Count ? sceneNames[index] : null; }
-        public static bool HasPrefab(string path) { return prefabs.ContainsKey(path); }
+        public static bool HasPrefab(string path) { return PrefabKey(path) != null; }
+
+        /// <summary>The entry of a path: its own, else the nearest "Dir/*" entry, standing for every asset under Dir.</summary>
+        static string PrefabKey(string path)
+        {
+            if (prefabs.ContainsKey(path)) return path;
+            for (int slash = path.LastIndexOf('/'); slash > 0; slash = path.LastIndexOf('/', slash - 1))
+                if (prefabs.ContainsKey(path.Substring(0, slash) + "/*")) return path.Substring(0, slash) + "/*";
+            return null;
+        }
         internal static IEnumerable<string> PrefabNames { get { return prefabs.Keys.ToList(); } }
 
         internal static List<GameObject> BuildScene(string name, Scene scene)
@@ -76,7 +87,7 @@ namespace UnityEngine
         /// <summary>Builds a prefab (an inactive template that nothing wakes) or a settings asset.</summary>
         internal static Object BuildAsset(string path)
         {
-            JsonElement spec = prefabs[path];
+            JsonElement spec = prefabs[PrefabKey(path)];
             var pending = new List<PendingFields>();
             JsonElement assetType;
             if (spec.TryGetProperty("asset", out assetType))
@@ -192,6 +203,13 @@ namespace UnityEngine
                     Transform found = v.GetString() == "" ? root.transform : root.transform.Find(v.GetString());
                     if (found == null) throw new InvalidOperationException("views table: no object " + v.GetString() + " under " + root.name);
                     return type == typeof(GameObject) ? (object)found.gameObject : found.GetComponent(type);
+                }
+                JsonElement asset;
+                if (v.TryGetProperty("prefab", out asset))
+                {
+                    var prefab = Resources.Load(asset.GetString()) as GameObject;
+                    if (prefab == null) throw new InvalidOperationException("views table: no prefab " + asset.GetString());
+                    return type == typeof(GameObject) ? (object)prefab : prefab.GetComponent(type);
                 }
                 GameObject child = BuildObject(v, owner.transform, name, pending);
                 return type == typeof(GameObject) ? (object)child : child.GetComponent(type);
