@@ -144,7 +144,6 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		new MenuScreen(MenuType.FightCardHub, "frontEnd_fight_card_hub"),
 		new MenuScreen(MenuType.Blocked_Users, "frontEnd_blocked_user"),
 		new MenuScreen(MenuType.Roster_Default, "frontEnd_roster_default"),
-		new MenuScreen(MenuType.Roster_SS, "frontEnd_roster_ss"),
 		new MenuScreen(MenuType.Roster_Move_Default, "frontEnd_roster_move_default"),
 		new MenuScreen(MenuType.Roster_Move_Equip, "frontEnd_roster_move_equip"),
 		new MenuScreen(MenuType.Roster_Move_Upgrade, "frontEnd_roster_move_upgrade"),

@@ -1204,7 +1204,7 @@ public class WPAnalyticsManager : Singleton<WPAnalyticsManager>
 		bool isEquip = false;
 		foreach(AbilityItem _a in _w.AbilitySet)
 		{
-			if(_a.Form.ID == _ability.Form.ID) isEquip = true;
+			if(_a != null && _a.Form.ID == _ability.Form.ID) isEquip = true;
 		}
 		mAbilityLevelupInfo["is_equipped"] = isEquip;
 		mAbilityLevelupInfo["merge_qty"] = _tp_qty;

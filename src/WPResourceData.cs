@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using MiniJSON;
+using UnityEngine;
 
 /// <summary>
 /// What the player owns: wrestlers, currencies, posters, tokens, badges, skins and colour training
@@ -896,19 +898,17 @@ public class WPResourceData
 		RaiseWrestlerUpdated(wrestler);
 	}
 
-	private readonly HashSet<WrestlerItem> mWrestlersSending = new HashSet<WrestlerItem>();
-
 	/// <summary>
-	/// The changes waiting for a wrestler's request on its way: true when the whole entry is to be
-	/// sent, false for only its moves.
+	/// The wrestlers changed in this frame, to be sent at its end: true when the whole entry is to
+	/// be sent, false for only its moves.
 	/// </summary>
-	private readonly Dictionary<WrestlerItem, bool> mWrestlerChangesWaiting = new Dictionary<WrestlerItem, bool>();
+	private readonly Dictionary<WrestlerItem, bool> mWrestlerChanges = new Dictionary<WrestlerItem, bool>();
 
 	/// <summary>
 	/// Sends a change of a wrestler when a player is logged in: its whole entry (UPDATE_WRESTLER)
-	/// or its equipped moves, an empty ID for an empty slot (ASSIGN_MOVES). One request a wrestler
-	/// is on its way at a time; a change made meanwhile is sent, as the wrestler then is, once it is
-	/// answered, so the server ends with the last state.
+	/// or its equipped moves, an empty ID for an empty slot (ASSIGN_MOVES). The changes of one
+	/// frame (a swap of two moves is several) go at its end as one request a wrestler, as the
+	/// wrestler then is.
 	/// </summary>
 	private void SendWrestlerChange(WrestlerItem wrestler, bool wholeEntry)
 	{
@@ -917,27 +917,28 @@ public class WPResourceData
 		{
 			return;
 		}
-		if (!mWrestlersSending.Add(wrestler))
+		bool sending = mWrestlerChanges.Count > 0;
+		bool whole;
+		mWrestlerChanges.TryGetValue(wrestler, out whole);
+		mWrestlerChanges[wrestler] = whole || wholeEntry;
+		if (!sending)
 		{
-			bool waiting;
-			mWrestlerChangesWaiting.TryGetValue(wrestler, out waiting);
-			mWrestlerChangesWaiting[wrestler] = waiting || wholeEntry;
-			return;
+			Singleton<PlayerInfoScript>.Instance.StartCoroutine(SendWrestlerChangesAtEndOfFrame(session));
 		}
-		MessageCallback answered = delegate
+	}
+
+	private IEnumerator SendWrestlerChangesAtEndOfFrame(Session session)
+	{
+		yield return new WaitForEndOfFrame();
+		foreach (KeyValuePair<WrestlerItem, bool> change in new List<KeyValuePair<WrestlerItem, bool>>(mWrestlerChanges))
 		{
-			mWrestlersSending.Remove(wrestler);
-			bool waiting;
-			if (mWrestlerChangesWaiting.TryGetValue(wrestler, out waiting))
-			{
-				mWrestlerChangesWaiting.Remove(wrestler);
-				SendWrestlerChange(wrestler, waiting);
-			}
-		};
-		TFServerOp op = wholeEntry
-			? Multiplayer.Multiplayer.UpdateWrestler(session, wrestler.FormID, Json.Serialize(wrestler.ToDict()), answered)
-			: Multiplayer.Multiplayer.AssignMoves(session, wrestler.FormID, new List<object>(Array.ConvertAll(wrestler.AbilitySet, a => (object)(a != null && a.Form != null ? a.Form.ID : string.Empty))), answered);
-		op.Execute();
+			WrestlerItem wrestler = change.Key;
+			TFServerOp op = change.Value
+				? Multiplayer.Multiplayer.UpdateWrestler(session, wrestler.FormID, Json.Serialize(wrestler.ToDict()))
+				: Multiplayer.Multiplayer.AssignMoves(session, wrestler.FormID, new List<object>(Array.ConvertAll(wrestler.AbilitySet, a => (object)(a != null && a.Form != null ? a.Form.ID : string.Empty))));
+			op.Execute();
+		}
+		mWrestlerChanges.Clear();
 	}
 
 	/// <summary>
