@@ -21,12 +21,18 @@ namespace Game.Tests
             var run = new GameRun();
             GameHost.Host.Server.NewPlayerSetup = setup;
             run.StartAsReturningPlayer();
+            OpenRoster(run);
+            return run;
+        }
+
+        /// <summary>From the start of the program to the roster screen.</summary>
+        static void OpenRoster(GameRun run)
+        {
             run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
             WaitIdle(run);
             run.Do("click BottomMenu/Roster");
             run.RunUntil(() => GameRun.TopScreen == "frontEnd_roster_default");
             WaitIdle(run);
-            return run;
         }
 
         static void WaitIdle(GameRun run)
@@ -47,10 +53,58 @@ namespace Game.Tests
         /// <summary>Opens the hub of the grid's first wrestler.</summary>
         static RosterSuperstarHubController OpenFirstSuperstar(GameRun run)
         {
-            run.Do("click \"" + Grid + "/Roster/Container/WrestlerTile(Clone)#2\"");
+            return OpenSuperstar(run, GridWrestlers()[0]);
+        }
+
+        /// <summary>Opens the hub of the wrestler from its tile (the grid's first is the "add slots" tile).</summary>
+        static RosterSuperstarHubController OpenSuperstar(GameRun run, string wrestlerId)
+        {
+            run.Do("click \"" + Grid + "/Roster/Container/WrestlerTile(Clone)#" + (Array.IndexOf(GridWrestlers(), wrestlerId) + 2) + "\"");
             run.RunUntil(() => GameRun.TopScreen == "frontEnd_roster_ss");
             WaitIdle(run);
             return Singleton<UIManager>.Instance.TryGetScreen<RosterSuperstarHubController>();
+        }
+
+        const string Rock = "SS_TheRock_Tattoo_1Star_Bronze";
+
+        /// <summary>Changes the player's wrestler and saves it, as a player who got that far.</summary>
+        static void Progress(GameRun run, Action<WrestlerItem> change)
+        {
+            change(Resources.GetWrestler(Rock));
+            Singleton<PlayerInfoScript>.Instance.SaveWP();
+            run.RunUntil(() => Json.Long(ServerPlayer.Wrestlers.Single(w => Json.Str(w, "ID") == Rock), "xp") == Resources.GetWrestler(Rock).Xp);
+        }
+
+        /// <summary>
+        /// The hub of the player's wrestler at its max level with its move at its cap, the player
+        /// holding the soft currency and main evolution tokens given (and 5 secondary tokens).
+        /// </summary>
+        static GameRun StartInMaxedSuperstar(int softCurrency, int mainTokens)
+        {
+            GameRun run = StartInRoster(p => { p.Currencies["SoftCurrency"] = softCurrency; p.Tokens["TKN_SS_Bronze"] = mainTokens; p.Tokens["TKN_Universal_Bronze"] = 5; });
+            Progress(run, w => { w.Xp = 10450; w.GetAbility("ABL_Clothesline").AbilityLevel = 2; });
+            OpenSuperstar(run, Rock);
+            return run;
+        }
+
+        /// <summary>The server's entry of the player's wrestler.</summary>
+        static System.Text.Json.Nodes.JsonObject ServerWrestler(string id)
+        {
+            return ServerPlayer.Wrestlers.Single(w => Json.Str(w, "ID") == id);
+        }
+
+        static string PopupTitle()
+        {
+            SimplePopupController popup = Singleton<SimplePopupController>.Instance;
+            return popup.GetPopupPriority() != SimplePopupController.PopupPriority.NONE ? popup.Title.text : null;
+        }
+
+        /// <summary>Starts the program again on the same device and opens the wrestler's hub.</summary>
+        static RosterSuperstarHubController RestartInSuperstar(GameRun run, string wrestlerId)
+        {
+            run.Restart();
+            OpenRoster(run);
+            return OpenSuperstar(run, wrestlerId);
         }
 
         // ROS2, ROS3: the Roster button shows the player's wrestlers from the save and the tables,
@@ -131,6 +185,129 @@ namespace Game.Tests
                 Assert.Equal(1, wrestler.Level);
                 Assert.Equal(50, Resources.SoftCurrency);
                 Assert.DoesNotContain(GameHost.Host.Server.Requests, r => r.Contains("level_up"));
+            }
+        }
+        // MOV1, MOV5: a move dragged onto an equip slot is equipped there; the server is told the
+        // wrestler's moves (ASSIGN_MOVES) and the slot holds it after a restart.
+        [Fact]
+        public void AMoveDraggedOntoASlotIsEquippedAndKeptAfterARestart()
+        {
+            using (var run = StartInRoster())
+            {
+                WrestlerItem wrestler = OpenSuperstar(run, Rock).CURRENT_WRESTLER;
+                run.Do("click " + Hub + "/Tabs/MovesTab");
+                run.Do("drag \"" + Hub + "/Moves/mMoveNodeRoot/MoveMiniTile(Clone)\" \"" + Hub + "/Moves/Slot2/MoveTile(Clone)\"");
+                Assert.Null(wrestler.AbilitySet[0]);
+                Assert.Equal("ABL_Clothesline", wrestler.AbilitySet[2].Form.ID);
+                run.RunUntil(() => Json.Strings(ServerWrestler(Rock), "ActiveMoves").SequenceEqual(new[] { "", "", "ABL_Clothesline", "", "" }));
+
+                wrestler = RestartInSuperstar(run, Rock).CURRENT_WRESTLER;
+                Assert.Null(wrestler.AbilitySet[0]);
+                Assert.Equal("ABL_Clothesline", wrestler.AbilitySet[2].Form.ID);
+            }
+        }
+
+        // ROS7: a badge dragged onto a slot of its shape is worn there and kept after a restart;
+        // one of another shape is refused and stays in the list.
+        [Fact]
+        public void ABadgeDraggedOntoASlotOfItsShapeIsWornAndKeptAfterARestart()
+        {
+            using (var run = StartInRoster())
+            {
+                foreach (string id in new[] { "badge_blue_weight", "badge_green_flat" })
+                {
+                    var badge = new BadgeItem(id);
+                    badge.AssignUniqueId();
+                    Resources.Badges.Add(badge);
+                }
+                Progress(run, w => { });
+                run.RunUntil(() => GameRun.SavedOnServer("badge_green_flat"));
+                WrestlerItem wrestler = OpenSuperstar(run, Rock).CURRENT_WRESTLER;
+                run.Do("click " + Hub + "/Tabs/BadgesTab");
+
+                // The list's first badge is the blue one (shape 1), the second the green (shape 2).
+                run.Do("drag \"" + Hub + "/Badges/TileGrid/BadgeTile(Clone)#2\" " + Hub + "/Badges/Slot0");
+                Assert.Null(wrestler.BadgeSet[0]);
+                run.Do("drag \"" + Hub + "/Badges/TileGrid/BadgeTile(Clone)\" " + Hub + "/Badges/Slot0");
+                Assert.Equal("badge_blue_weight", wrestler.BadgeSet[0].Form.ID);
+                int worn = wrestler.BadgeSet[0].UniqueId;
+                run.RunUntil(() => ServerWrestler(Rock)["Badges"].ToJsonString() == "[" + worn + ",0,0,0,0]");
+
+                wrestler = RestartInSuperstar(run, Rock).CURRENT_WRESTLER;
+                Assert.Equal(worn, wrestler.BadgeSet[0].UniqueId);
+                run.Do("click " + Hub + "/Tabs/BadgesTab");
+                Assert.NotNull(GameObject.Find(Hub + "/Badges/Slot0/BadgeTile(Clone)"));
+            }
+        }
+
+        // MOV2: the posters picked for a move give their training points (doubled for the move's
+        // colour) against the level's cost in the TP table; the move goes up, the posters are
+        // spent on the server, and a move at its cap is refused with the game's message.
+        [Fact]
+        public void APosterSpentOnAMoveRaisesItsLevelAndAMoveAtItsCapIsRefused()
+        {
+            using (var run = StartInRoster(p => p.Posters["Poster_TP_1_Red"] = 2))
+            {
+                WrestlerItem wrestler = OpenSuperstar(run, Rock).CURRENT_WRESTLER;
+                run.Do("click " + Hub + "/Tabs/MovesTab");
+                run.Do("click " + Hub + "/Moves/Train");
+                run.Do("click \"" + Hub + "/MoveUpgrade/Posters/Container/PosterTile(Clone)\"");
+                Assert.Equal("40", GameObject.Find(Hub + "/MoveUpgrade/Posters/Container/PosterTile(Clone)/TechPointLabel").GetComponent<Text>().text);
+                run.Do("click " + Hub + "/MoveUpgrade/Consume");
+                run.RunUntil(() => wrestler.GetAbility("ABL_Clothesline").AbilityLevel == 2 && !InputLock.IsLocked(false), 1200);
+                run.RunUntil(() => ServerPlayer.Posters["Poster_TP_1_Red"] == 1);
+                run.RunUntil(() => ServerWrestler(Rock)["Moves"].ToJsonString().Contains("\"Level\":2"));
+
+                run.Do("click \"" + Hub + "/MoveUpgrade/Posters/Container/PosterTile(Clone)\"");
+                run.Do("click " + Hub + "/MoveUpgrade/Consume");
+                Assert.Equal(LORNETIALocalization.Get("!!Err_Ability_Max_Level_Title"), PopupTitle());
+                Engine.RunFrames(30);
+                Assert.Equal(1, Resources.GetPosterCount(PosterDataManager.Instance.GetData("Poster_TP_1_Red")));
+            }
+        }
+
+        // ROS4, ROS6, ROS9: at its max level, with its moves at their cap, a superstar shows what
+        // the next tier brings; its awakening costs the tier's soft currency and evolution tokens,
+        // which the server takes as it makes the wrestler its group's next tier.
+        [Fact]
+        public void AMaxedSuperstarAwakensForItsCostAndShowsWhatItBrings()
+        {
+            using (var run = StartInMaxedSuperstar(1500, 12))
+            {
+                run.Do("click \"" + Hub + "/Details/UnlockIcons/UnlockFeatureTile(Clone)\"");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_ss_enhance_info");
+                Assert.Equal(LORNETIALocalization.Get("!!ROSTER_ENHANCE_RARITY_INFO"), GameObject.Find("UIManager/m_ScreenRoot/frontEnd_ss_enhance_info/TileGrid_Root/EnhanceInfoTile(Clone)/Title").GetComponent<Text>().text);
+                run.Do("click UIManager/m_ScreenRoot/frontEnd_ss_enhance_info/Close");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_roster_ss");
+                WaitIdle(run);
+
+                run.Do("click " + Hub + "/Details/Enhance");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_roster_management_evo");
+                WaitIdle(run);
+                run.Do("click UIManager/m_ScreenRoot/frontEnd_roster_management_evo/Evo");
+                Assert.Equal(LORNETIALocalization.Get("!!AWAKENING_TITLE"), PopupTitle());
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => Resources.GetWrestler("SS_TheRock_Tattoo_1Star_Silver") != null, 1200);
+                Assert.Null(Resources.GetWrestler(Rock));
+                run.RunUntil(() => Resources.SoftCurrency == 500);
+                Assert.Equal(2, Resources.GetTokenCount(TokenDataManager.Instance.GetData("TKN_SS_Bronze")));
+                Assert.Equal(500, ServerPlayer.Currencies["SoftCurrency"]);
+                Assert.Equal(0, ServerPlayer.Tokens["TKN_Universal_Bronze"]);
+                Assert.Equal(10450, Json.Long(ServerWrestler("SS_TheRock_Tattoo_1Star_Silver"), "xp"));
+            }
+        }
+
+        // ROS6: an awakening the player can't pay for is refused with the game's message.
+        [Fact]
+        public void AnAwakeningThePlayerCannotPayForIsRefusedWithTheGamesMessage()
+        {
+            using (var run = StartInMaxedSuperstar(999, 10))
+            {
+                run.Do("click " + Hub + "/Details/Enhance");
+                Assert.Equal(LORNETIALocalization.Get("!!NEED_MONEY_TITLE"), PopupTitle());
+                Engine.RunFrames(60);
+                Assert.Equal("frontEnd_roster_ss", GameRun.TopScreen);
+                Assert.DoesNotContain(GameHost.Host.Server.Requests, r => r.Contains("superstar/evo"));
             }
         }
     }
