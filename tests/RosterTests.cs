@@ -87,6 +87,14 @@ namespace Game.Tests
             return run;
         }
 
+        /// <summary>The path of the tile under the container (one of several alike) whose script matches.</summary>
+        static string TileOf<T>(string container, Func<T, bool> match) where T : Component
+        {
+            T[] tiles = GameObject.Find(container).GetComponentsInChildren<T>();
+            T tile = tiles.First(match);
+            return "\"" + container + "/" + tile.name + "#" + (tiles.Where(t => t.name == tile.name).ToList().IndexOf(tile) + 1) + "\"";
+        }
+
         /// <summary>The server's entry of the player's wrestler.</summary>
         static System.Text.Json.Nodes.JsonObject ServerWrestler(string id)
         {
@@ -308,6 +316,45 @@ namespace Game.Tests
                 Engine.RunFrames(60);
                 Assert.Equal("frontEnd_roster_ss", GameRun.TopScreen);
                 Assert.DoesNotContain(GameHost.Host.Server.Requests, r => r.Contains("superstar/evo"));
+            }
+        }
+        // POS1, POS3, POS7: the roster's Posters button lists the player's posters; one's Info shows
+        // its wrestler and moves, and Recruit spends the poster on that wrestler, who joins the
+        // roster, on the server too.
+        [Fact]
+        public void APosterFromThePosterListRecruitsItsWrestler()
+        {
+            using (var run = StartInRoster(p => { p.Posters["Poster_TP_1_Red"] = 1; p.Posters["Poster_HighFlyer_1Star_Bronze"] = 1; }))
+            {
+                const string Screen = "UIManager/m_ScreenRoot/frontEnd_roster_default";
+                run.Do("click " + Screen + "/Posters");
+                run.Do("click " + TileOf<PosterTileScript>(Screen + "/PosterMain/List/Container", t => t.Poster.ID == "Poster_HighFlyer_1Star_Bronze"));
+                run.Do("click " + Screen + "/PosterMain/Info");
+                Assert.Equal(LORNETIALocalization.Get("!!SSG_HIGHFLYER_NAME"), GameObject.Find(Screen + "/PosterInfo/mTextName").GetComponent<Text>().text);
+                Assert.Equal("Dropkick", GameObject.Find(Screen + "/PosterInfo/mTextMoveName").GetComponent<Text>().text);
+
+                run.Do("click " + Screen + "/PosterMain/Recruit");
+                Assert.NotNull(Resources.GetWrestler("WR_HighFlyer_1Star_Bronze"));
+                Assert.Equal(0, Resources.GetPosterCount(PosterDataManager.Instance.GetData("Poster_HighFlyer_1Star_Bronze")));
+                run.RunUntil(() => ServerPlayer.Posters["Poster_HighFlyer_1Star_Bronze"] == 0);
+                run.RunUntil(() => ServerPlayer.Wrestlers.Any(w => Json.Str(w, "ID") == "WR_HighFlyer_1Star_Bronze"));
+            }
+        }
+
+        // POS2, MOV4: a poster of the roster's poster panel opens its details: its wrestler at its
+        // best, and its moves as move info tiles.
+        [Fact]
+        public void APosterOfTheRosterOpensItsDetailsWithItsWrestlersMoves()
+        {
+            using (var run = StartInRoster(p => p.Posters["Poster_HighFlyer_1Star_Bronze"] = 1))
+            {
+                run.Do("click " + TileOf<PosterTileScript>(Grid + "/Posters/Container", t => t.Poster.ID == "Poster_HighFlyer_1Star_Bronze"));
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_poster_detail");
+                WaitIdle(run);
+                const string Detail = "UIManager/m_ScreenRoot/frontEnd_poster_detail";
+                Assert.Equal(LORNETIALocalization.Get("!!SSG_HIGHFLYER_NAME"), GameObject.Find(Detail + "/mSSName").GetComponent<Text>().text);
+                Assert.Equal(LORNETIALocalization.Get("!!MAX_LV") + " 20", GameObject.Find(Detail + "/TextSSLevel").GetComponent<Text>().text);
+                Assert.Equal("Dropkick " + LORNETIALocalization.Get("!!LV") + "1", GameObject.Find(Detail + "/Moves/Container/frontEnd_tile_move_info(Clone)/MoveName").GetComponent<Text>().text);
             }
         }
     }

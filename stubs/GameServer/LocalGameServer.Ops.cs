@@ -182,8 +182,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Body {"poster_id"}: spends one of the player's posters on the wrestler it shows
-        /// ("Poster_X" recruits "SS_X", unless RecruitMap says otherwise). The reply is the new
+        /// Body {"poster_id"}: spends one of the player's posters on the wrestler it shows (the
+        /// poster table's WrestlerID, unless RecruitMap says otherwise; else "Poster_X" recruits "SS_X"). The reply is the new
         /// wrestler, then the poster's new count; no such poster is NOT_ENOUGH_RESOURCES.
         /// </summary>
         private ServerReply Recruit(ServerRequest r)
@@ -194,6 +194,8 @@ namespace GameServer
                 return Reply(Msg(MessageType.RECRUIT_WRESTLER, NOT_ENOUGH_RESOURCES));
             string wrestlerId;
             if (!RecruitMap.TryGetValue(posterId, out wrestlerId))
+                wrestlerId = Json.Str(Row("Poster", posterId), "WrestlerID");
+            if (string.IsNullOrEmpty(wrestlerId))
                 wrestlerId = posterId.StartsWith("Poster_", StringComparison.Ordinal) ? "SS_" + posterId.Substring("Poster_".Length) : posterId;
 
             r.Player.Posters[posterId] = count - 1;
