@@ -39,11 +39,6 @@ namespace GameServer
         }
 
         /// <summary>A table of Assets/StreamingAssets/Blueprints (db_NAME.json) as its rows; empty when missing.</summary>
-        private JsonObject Row(string table, string id)
-        {
-            return Table(table).OfType<JsonObject>().FirstOrDefault(o => Json.Str(o, "ID") == id);
-        }
-
         /// <summary>
         /// The gacha events whose dates (when they have any) hold now, less those whose machine a
         /// running event took over (its Machine column).

@@ -25,6 +25,12 @@ namespace GameServer
         /// The rows of one of the game's data tables (StreamingAssets/Blueprints/db_NAME.json under
         /// FilesFolder), read once; none when it is not there.
         /// </summary>
+        /// <summary>The row of a data table whose ID is given, or null.</summary>
+        private JsonObject Row(string table, string id)
+        {
+            return Table(table).FirstOrDefault(row => Json.Str(row, "ID") == id);
+        }
+
         private List<JsonObject> Table(string name)
         {
             List<JsonObject> rows;
@@ -82,8 +88,6 @@ namespace GameServer
             Route("wp_tournament/r6/syndicate_lb/", r => Reply(Msg(MessageType.FACTION_LEADERBOARD, 0, EmptyBoard())));
 
             // Routes the client calls whose game rules the stand-in does not model yet
-            NotServed(MessageType.EVO_WRESTLER, "wp_superstars/superstar/evo/");
-            NotServed(MessageType.LEVEL_UP_WRESTLER, "wp_superstars/superstar/level_up/");
             NotServed(MessageType.HEAL_WRESTLER, "wp_superstars/r9/superstar/heal/", "wp_superstars/r9/superstar/heal_max/");
             NotServed(MessageType.USE_CONSUMABLE, "wp_consumables/use_consumable/");
             NotServed(MessageType.END_MATCH, "wp_match/r21/match/end_match/");
@@ -165,8 +169,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Body {"poster_id"}: spends one of the player's posters on the wrestler it shows
-        /// ("Poster_X" recruits "SS_X", unless RecruitMap says otherwise). The reply is the new
+        /// Body {"poster_id"}: spends one of the player's posters on the wrestler it shows (the
+        /// poster table's WrestlerID, unless RecruitMap says otherwise; else "Poster_X" recruits "SS_X"). The reply is the new
         /// wrestler, then the poster's new count; no such poster is NOT_ENOUGH_RESOURCES.
         /// </summary>
         private ServerReply Recruit(ServerRequest r)
@@ -177,6 +181,8 @@ namespace GameServer
                 return Reply(Msg(MessageType.RECRUIT_WRESTLER, NOT_ENOUGH_RESOURCES));
             string wrestlerId;
             if (!RecruitMap.TryGetValue(posterId, out wrestlerId))
+                wrestlerId = Json.Str(Row("Poster", posterId), "WrestlerID");
+            if (string.IsNullOrEmpty(wrestlerId))
                 wrestlerId = posterId.StartsWith("Poster_", StringComparison.Ordinal) ? "SS_" + posterId.Substring("Poster_".Length) : posterId;
 
             r.Player.Posters[posterId] = count - 1;

@@ -55,6 +55,7 @@ namespace GameServer
             AddInventoryRoutes();
             AddMailRoutes();
             AddAllianceRoutes();
+            AddRosterRoutes();
         }
 
         public string FilesFolder { get; set; }
