@@ -34,6 +34,8 @@ namespace Game.Tests
             string assets = AssetsWith("\"DevR15_BETA_Active\": false", "\"DevR15_BETA_Active\": true");
             using (var run = new GameRun(assets))
             {
+                // The skip resets the player's server data and opens the front end on its reply.
+                run.RunUntil(() => GameHost.Host.Server.Requests.Exists(r => r.EndsWith("reset_user_from_tutorial")) && !ICMultiplayer.Instance.IsBlocked(), 3000);
                 run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
                 WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
                 Assert.True(player.IsExperienced("TutorialEndMessage"));
