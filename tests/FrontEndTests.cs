@@ -9,7 +9,7 @@ namespace Game.Tests
 {
     public class FrontEndTests
     {
-        static GameRun StartInFrontEnd()
+        internal static GameRun StartInFrontEnd()
         {
             var run = new GameRun();
             run.StartAsReturningPlayer();

@@ -14,9 +14,7 @@ namespace Game.Tests
 
         static GameRun StartInSettings()
         {
-            var run = new GameRun();
-            run.StartAsReturningPlayer();
-            run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
+            GameRun run = FrontEndTests.StartInFrontEnd();
             OpenSettings(run);
             return run;
         }
@@ -271,6 +269,36 @@ namespace Game.Tests
                 OpenSettings(run);
                 run.RunUntil(() => GameObject.Find(Menu + "Music").GetComponent<Slider>().value == 0f);
                 Assert.Equal(0f, GameObject.Find(Menu + "Sound").GetComponent<Slider>().value);
+            }
+        }
+    }
+}
+
+namespace Game.Tests
+{
+    // The platform's parts on the front end's paths (jobs FE1, SVC1-SVC3, SVC5, SVC6, DATA3, DATA5,
+    // DATA8).
+    public class PlatformTests
+    {
+        // FE1: the front end's stage preloads the screens under its dark panel and takes the panel
+        // down; the superstar hub has it show the current wrestler's model in the first slot, with
+        // the face-side camera on.
+        [Fact]
+        public void TheStagePreloadsItsScreensAndShowsTheCurrentWrestler()
+        {
+            using (var run = FrontEndTests.StartInFrontEnd())
+            {
+                FrontEndWrestlerController stage = FrontEndWrestlerController.Instance;
+                run.RunUntil(() => stage.isPreloadScreensDone);
+                run.RunUntil(() => !Singleton<ICWaitIndicator>.Instance.DarkPanel.gameObject.activeSelf);
+
+                WrestlerItem current = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrentWrestler();
+                Singleton<UIManager>.Instance.QueuePush("frontEnd_roster_ss");
+                run.RunUntil(() => stage.GetLoadedWrestlerItem(0) == current && stage.ModelLoadingDone);
+                Assert.EndsWith(stage.GetLoadedModel(0).name.Replace("(Clone)", ""), current.EntrancePrefab);
+                Assert.True(stage.GetLoadedModel(0).activeInHierarchy);
+                Assert.True(stage.WrestlerCams[(int)WrestlerCamMode.FaceSide].enabled);
+                Assert.False(stage.WrestlerCams[(int)WrestlerCamMode.Default].enabled);
             }
         }
     }
