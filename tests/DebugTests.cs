@@ -1,6 +1,8 @@
 // The debug tools and cheats (jobs DBG1-DBG4, DBG6, DBG7), each where a scene or prefab of the views
 // table holds it, set by its serialized fields.
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -24,6 +26,84 @@ namespace Game.Tests
             Assert.Contains(from, text);
             File.WriteAllText(views, text.Replace(from, to));
             return copy;
+        }
+
+        static string Text(string path)
+        {
+            return GameObject.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+        }
+
+        // DBG1: holding D (or four fingers) opens the platform's debug menu with the SDK's version
+        // and the device token; its close button takes it down, and it opens again the next time.
+        [Fact]
+        public void TheKeyOpensThePlatformsDebugMenuAndItsCloseButtonClosesIt()
+        {
+            using (var run = new GameRun())
+            {
+                run.RunUntil(() => GameRun.Scene == "Connect");
+                Assert.Null(GameObject.Find("CymetecPlatform/Panel"));
+                Input.SetKey(KeyCode.D, true);
+                run.RunUntil(() => GameObject.Find("CymetecPlatform/Panel") != null, 400);
+                Input.SetKey(KeyCode.D, false);
+                Assert.Equal("Version: 2.11.1", Text("CymetecPlatform/Panel/VersionText"));
+                Assert.Equal("Device token: " + Cymetec.CymetecPlatform.Instance.DeviceToken, Text("CymetecPlatform/Panel/DeviceTokenText"));
+                Assert.Equal("Schedule Local notif", Text("CymetecPlatform/Panel/LocalNotif/Text"));
+                run.Do("click CymetecPlatform/Panel/LocalNotif");
+
+                run.Do("click CymetecPlatform/Panel/CloseBtn");
+                Engine.Frame();
+                Assert.Null(GameObject.Find("CymetecPlatform/Panel"));
+                Engine.RunFrames(400);
+                Assert.Null(GameObject.Find("CymetecPlatform/Panel"));
+
+                Input.SetKey(KeyCode.D, true);
+                run.RunUntil(() => GameObject.Find("CymetecPlatform/Panel") != null, 400);
+                Input.SetKey(KeyCode.D, false);
+                Assert.Equal("Version: 2.11.1", Text("CymetecPlatform/Panel/VersionText"));
+            }
+        }
+
+        // DBG4: the front end's debug menu is hidden when it wakes. Opened (as a debug command
+        // would), its dropdown makes a button of each option: the chosen one is told to the
+        // listeners and can't be chosen again while another can; its text input passes on what
+        // is typed and opens only once.
+        [Fact]
+        public void TheDebugMenusDropdownAndTextInputPassOnTheChoiceAndTheText()
+        {
+            using (var run = FrontEndTests.StartInFrontEnd())
+            {
+                Assert.Null(GameObject.Find("DebugMenu"));
+                DebugMenuController menu = Resources.FindObjectsOfTypeAll<DebugMenuController>().Single();
+                menu.gameObject.SetActive(true);
+                DebugMenuDropdown dropdown = menu.GetComponentInChildren<DebugMenuDropdown>(true);
+                DebugTextInput input = menu.GetComponentInChildren<DebugTextInput>(true);
+                Assert.False(dropdown.gameObject.activeSelf);
+                dropdown.Open();
+                Assert.False(dropdown.gameObject.activeSelf);
+
+                var chosen = new List<int>();
+                dropdown.onSelect.AddListener(chosen.Add);
+                dropdown.Init("Opponents", new[] { "Easy", "Hard", "Boss" }, 0);
+                dropdown.Open();
+                Assert.Equal("Opponents", Text("DebugMenu/Dropdown/header"));
+                Assert.Equal("Hard", Text("DebugMenu/Dropdown/Holder/Hard/Text"));
+                run.Do("click DebugMenu/Dropdown/Holder/Boss");
+                Assert.Equal(new[] { 2 }, chosen);
+                Assert.Equal("Boss", dropdown.selectionText);
+                Assert.False(GameObject.Find("DebugMenu/Dropdown/Holder/Boss").GetComponent<UnityEngine.UI.Button>().interactable);
+                Assert.True(GameObject.Find("DebugMenu/Dropdown/Holder/Easy").GetComponent<UnityEngine.UI.Button>().interactable);
+                run.Do("click DebugMenu/Dropdown/buttonClose");
+                Assert.False(dropdown.gameObject.activeSelf);
+
+                var typed = new List<string>();
+                input.onTextInputEvent.AddListener(typed.Add);
+                Assert.True(input.Open("Player id", "p0"));
+                Assert.False(input.Open("Other", "x"));
+                Assert.Equal("Player id", Text("DebugMenu/TextInput/header"));
+                run.Do("type DebugMenu/TextInput/textInput p000042");
+                Assert.Equal(new[] { "p000042" }, typed);
+                Assert.Equal("p000042", input.inputText);
+            }
         }
 
         // DBG7: with the R15 beta switch on in the views table, a new player skips the tutorial: the

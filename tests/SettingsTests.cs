@@ -2,6 +2,7 @@
 // Google Play sign-in, and the music and sound levels, from a returning player's front end.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -280,6 +281,32 @@ namespace Game.Tests
     // DATA8).
     public class PlatformTests
     {
+        // DBG6, SVC1, SVC2: the front end's frame-rate recorder reports the front end's frame rate
+        // to analytics when the game leaves the scene; the analytics service keeps its batch on the
+        // device, as there is no collector here.
+        [Fact]
+        public void LeavingTheFrontEndKeepsItsFrameRateInTheAnalyticsOnTheDevice()
+        {
+            using (var run = new GameRun())
+            {
+                PlayerPrefs.SetString("Cymetec.Analytics.DeviceToken", "0a1b2c3d");
+                PlayerPrefs.Save();
+                run.StartAsReturningPlayer();
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
+                Engine.RunFrames(30);
+
+                Singleton<SessionManager>.Instance.theSession.ReloadGame();
+                Cymetec.AnalyticsService.Instance.Flush();
+                string folder = Path.Combine(run.DataPath, "analytics_batches");
+                Func<Cymetec.Event> framerate = () => !Directory.Exists(folder) ? null : Directory.GetFiles(folder)
+                    .SelectMany(f => Cymetec.Platform.MessagePack.MsgPackSerializer.Deserialize<Cymetec.EventBatch>(File.ReadAllBytes(f)).Events)
+                    .FirstOrDefault(e => e.Name == "framerate");
+                run.RunUntil(() => framerate() != null);
+                Assert.Equal("FrontEnd", framerate().Parameters["scene"]);
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
+            }
+        }
+
         // FE1: the front end's stage preloads the screens under its dark panel and takes the panel
         // down; the superstar hub has it show the current wrestler's model in the first slot, with
         // the face-side camera on.
