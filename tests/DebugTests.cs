@@ -106,6 +106,27 @@ namespace Game.Tests
             }
         }
 
+        // DBG2: the remote debug console's reply, pushed on the player's channel, is kept as the
+        // console's response; a refused one leaves it as it was.
+        [Fact]
+        public void TheRemoteConsolesReplyIsKeptAndARefusedOneIsNot()
+        {
+            using (var run = FrontEndTests.StartInFrontEnd())
+            {
+                DebugRemoteConsoleController.SetDebugConsoleResponse();
+                Assert.Equal(string.Empty, DebugRemoteConsoleController.Response);
+                run.RunUntil(() => Singleton<ICMultiplayer>.Instance.subscribedPlayerChannel);
+                string player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.ID;
+                GameHost.Host.Server.Push(player, "[[" + (int)ICMPMessageType.DEBUGCONSOLE + ", 0, \"3 quests unlocked\"]]");
+                run.RunUntil(() => DebugRemoteConsoleController.Response == "3 quests unlocked");
+
+                GameHost.Host.Server.Push(player, "[[" + (int)ICMPMessageType.DEBUGCONSOLE + ", -1, \"denied\"]]");
+                GameHost.Host.Server.Push(player, "[[" + (int)ICMPMessageType.GET_ALL_CURRENCY + ", 0, \"{\\\"HardCurrency\\\": 55}\"]]");
+                run.RunUntil(() => Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.HardCurrency == 55);
+                Assert.Equal("3 quests unlocked", DebugRemoteConsoleController.Response);
+            }
+        }
+
         // DBG7: with the R15 beta switch on in the views table, a new player skips the tutorial: the
         // start goes to the front end with the tutorial's blocks done and the beta's purse.
         [Fact]

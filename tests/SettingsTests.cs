@@ -298,12 +298,46 @@ namespace Game.Tests
                 Singleton<SessionManager>.Instance.theSession.ReloadGame();
                 Cymetec.AnalyticsService.Instance.Flush();
                 string folder = Path.Combine(run.DataPath, "analytics_batches");
-                Func<Cymetec.Event> framerate = () => !Directory.Exists(folder) ? null : Directory.GetFiles(folder)
-                    .SelectMany(f => Cymetec.Platform.MessagePack.MsgPackSerializer.Deserialize<Cymetec.EventBatch>(File.ReadAllBytes(f)).Events)
-                    .FirstOrDefault(e => e.Name == "framerate");
+                // The batch is written on a worker thread: a file still being written is read again.
+                Func<Cymetec.Event> framerate = () =>
+                {
+                    try
+                    {
+                        return !Directory.Exists(folder) ? null : Directory.GetFiles(folder)
+                            .SelectMany(f => Cymetec.Platform.MessagePack.MsgPackSerializer.Deserialize<Cymetec.EventBatch>(File.ReadAllBytes(f)).Events)
+                            .FirstOrDefault(e => e.Name == "framerate");
+                    }
+                    catch (Exception)
+                    {
+                        return null;
+                    }
+                };
                 run.RunUntil(() => framerate() != null);
                 Assert.Equal("FrontEnd", framerate().Parameters["scene"]);
                 run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
+            }
+        }
+
+        // SVC6: a game text localizes its key when it starts, in capitals with the all-caps
+        // marker; one marked not to localize keeps its text.
+        [Fact]
+        public void AGameTextLocalizesItsKeyUnlessMarkedNotTo()
+        {
+            using (var run = FrontEndTests.StartInFrontEnd())
+            {
+                Func<Type, LORNETIAText> text = marker =>
+                {
+                    var go = new GameObject("Label", typeof(RectTransform));
+                    if (marker != null) go.AddComponent(marker);
+                    LORNETIAText label = go.AddComponent<LORNETIAText>();
+                    label.text = "!!MORE_MENU_TITLE";
+                    return label;
+                };
+                LORNETIAText plain = text(null), caps = text(typeof(LORNETIATextAllCaps)), kept = text(typeof(LORNETIATextNotLocalize));
+                Engine.Frame();
+                Assert.Equal("Settings", plain.text);
+                Assert.Equal("SETTINGS", caps.text);
+                Assert.Equal("!!MORE_MENU_TITLE", kept.text);
             }
         }
 
