@@ -106,6 +106,30 @@ namespace Game.Tests
             }
         }
 
+        // DBG6: the debug menu's performance panel counts the frames a second; after its five
+        // seconds it takes the scene's cameras, and its switch turns them off and back to how they
+        // were.
+        [Fact]
+        public void ThePerformancePanelCountsFramesAndSwitchesTheCamerasOffAndBack()
+        {
+            using (var run = FrontEndTests.StartInFrontEnd())
+            {
+                FrontEndWrestlerController.Instance.SwitchWrestlerCam(WrestlerCamMode.Default);
+                Resources.FindObjectsOfTypeAll<DebugMenuController>().Single().gameObject.SetActive(true);
+                Engine.RunFrames(61);
+                Assert.Equal("60fps", Text("DebugMenu/PerfProfiler/fps"));
+                Engine.RunFrames(5 * 60);
+                Camera[] cams = FrontEndWrestlerController.Instance.WrestlerCams;
+                bool[] was = cams.Select(c => c.enabled).ToArray();
+                Assert.Equal(new[] { true, false, false }, was);
+
+                run.Do("click DebugMenu/PerfProfiler/buttons/Cameras");
+                Assert.All(cams, c => Assert.False(c.enabled));
+                run.Do("click DebugMenu/PerfProfiler/buttons/Cameras");
+                Assert.Equal(was, cams.Select(c => c.enabled).ToArray());
+            }
+        }
+
         // DBG2: the remote debug console's reply, pushed on the player's channel, is kept as the
         // console's response; a refused one leaves it as it was.
         [Fact]

@@ -31,13 +31,25 @@ namespace UnityEngine.Events
             if (m_Target == null) return;
             MethodInfo method = m_Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .Where(m => m.Name == m_MethodName && m.GetParameters().Length <= 1)
-                .OrderBy(m => m.GetParameters().Length == (m_HasArgument ? 1 : args.Length) ? 0 : 1).FirstOrDefault();
+                .OrderBy(m => m.GetParameters().Length == (m_HasArgument ? 1 : args.Length) ? 0 : 1)
+                .ThenBy(m => Takes(m, args) ? 0 : 1).FirstOrDefault();
             if (method == null) throw new MissingMethodException(m_Target.GetType().Name, m_MethodName);
             ParameterInfo[] parameters = method.GetParameters();
             object[] given = parameters.Length == 0 ? new object[0]
                 : new[] { m_HasArgument ? Convert(m_Argument, parameters[0].ParameterType) : args.Length > 0 ? args[0] : null };
             try { method.Invoke(m_Target, given); }
             catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+        }
+
+        // Of overloads by the same name, the one whose parameter takes the argument set (a value
+        // or text) or the event's own argument, as the scene names the call with its signature.
+        bool Takes(MethodInfo method, object[] args)
+        {
+            ParameterInfo[] parameters = method.GetParameters();
+            if (parameters.Length == 0) return true;
+            Type type = parameters[0].ParameterType;
+            if (m_HasArgument) return type == typeof(string) || type.IsPrimitive || type.IsEnum;
+            return args.Length > 0 && args[0] != null && type.IsInstanceOfType(args[0]);
         }
 
         static object Convert(string value, Type type)
