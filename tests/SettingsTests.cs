@@ -231,6 +231,22 @@ namespace Game.Tests
             }
         }
 
+        // SET4, ST7: choosing the save linked to the Facebook account reloads the game.
+        [Fact]
+        public void ChoosingTheLinkedSaveReloadsTheGame()
+        {
+            using (var run = StartInSettings())
+            {
+                LinkOnAnotherDevice("fb_local_user");
+                run.Do("click " + Menu + "FacebookLogin");
+                run.RunUntil(() => PopupTitle() == "!!FB_SETTINGS_LINKED");
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => GameRun.Scene == "AppReloadScene");
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
+                Facebook.Unity.FB.LogOut();
+            }
+        }
+
         // SET5: Google Play is never signed in here: its button offers the sign-in, which fails,
         // and the achievements ask for the sign-in and then say the player is not signed in.
         [Fact]
