@@ -110,7 +110,9 @@ namespace Game.Tests
             {
                 UIManager ui = Singleton<UIManager>.Instance;
                 ui.QueuePush("frontEnd_gacha_main");
-                ui.QueuePush("frontEnd_more_menu");
+                var settings = new UIScreen.ScreenInfo();
+                settings.Add("MenuType", MenuType.More);
+                ui.QueuePush("frontEnd_more_menu", settings);
                 Engine.Frame();
                 Assert.True(ui.isScreenBusy);
                 Assert.Equal(1, ui.QueueCount);
