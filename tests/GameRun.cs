@@ -75,6 +75,12 @@ namespace Game.Tests
                 && !Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Exists(n => n is DailyRewardNoticeNode), 1200);
         }
 
+        /// <summary>Marks the day's reward taken at the server, so a test's currencies stay as it sets them.</summary>
+        public static void TakeTodaysReward(GameServer.PlayerRecord player)
+        {
+            player.Mail["daily"] = new System.Text.Json.Nodes.JsonObject { ["last"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ["day"] = 1 };
+        }
+
         public string Do(string command) { return GameHost.Host.Execute(command); }
 
         /// <summary>Runs frames until the condition holds, failing after the limit.</summary>

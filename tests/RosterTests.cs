@@ -22,7 +22,7 @@ namespace Game.Tests
             // The day's reward is taken, so the currencies set are what the player holds.
             GameHost.Host.Server.NewPlayerSetup = p =>
             {
-                p.Mail["daily"] = new System.Text.Json.Nodes.JsonObject { ["last"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ["day"] = 1 };
+                GameRun.TakeTodaysReward(p);
                 if (setup != null) setup(p);
             };
             run.StartAsReturningPlayer();
