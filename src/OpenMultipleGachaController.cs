@@ -214,6 +214,8 @@ public class OpenMultipleGachaController : Singleton<OpenMultipleGachaController
 	{
 		Reset();
 		ContainerAnimator.enabled = true;
+		// The strip of the gacha's possible rewards loads now; a box of ten waits for it.
+		Singleton<TopScrollBarController>.Instance.Populate(GachaEventStatus.Event.WeightTable.AllPossibleRewards.ToList());
 		
 		// Fewer than 10 packs: the box is spawned force-opened straight away. 10 or more: it drops
 		// after the top scroll bar has loaded. Zero packs spawns no box at all.

@@ -68,6 +68,76 @@ namespace Game.Tests
             }
         }
 
+        // GAC2: an opened pack idles until a tap on the tap area cracks it; its animation's events
+        // reveal it (the strip of the gacha's possible rewards gives way to the rarity's message),
+        // and the Next button leads to the result.
+        [Fact]
+        public void ATapCracksThePackAndItsRevealLeadsToTheResult()
+        {
+            using (var run = StartOnTheLootMenu(100, 0))
+            {
+                GameHost.Host.Server.GachaRandom = new System.Random(BadgeSeed());
+                run.Do("click " + Tile);
+                Engine.RunFrames(30);
+                run.Do("click " + Tile + "/PullOption1");
+                run.RunUntil(() => Pack != null && Pack.TotalStarAmount == 1 && TopScrollBarController.Instance.isLoadDone);
+                GachaEventStatus rumble = Singleton<GachaSequenceController>.Instance.GetCurrentGachaEvent();
+                Assert.Equal(rumble.Event.WeightTable.AllPossibleRewards.Count, TopScrollBarController.Instance.listCard.Count);
+                CardPackController pack = Pack;
+                Engine.RunFrames(60);
+                Assert.False(pack.IsDoneRevealSuperStar);
+
+                run.Do("click GachaSequence/ClickArea");
+                run.RunUntil(() => pack.IsDoneRevealSuperStar, 40);
+                Assert.Equal(1, pack.CurrentReavealStarAmount);
+                run.RunUntil(() => GameObject.Find("GachaSequence/OpenMultiple/ButtonNext") != null, 300);
+                Assert.Equal("!!GACHA_RESULT_DEFAULT", GameObject.Find("GachaSequence/TopScrollBar/AwesomeText/Message").GetComponent<Text>().text);
+                run.Do("click GachaSequence/OpenMultiple/ButtonNext");
+                run.RunUntil(() => GameRun.TopScreen == GachaSequenceController.ResultScreenName && !Singleton<UIManager>.Instance.isScreenBusy);
+            }
+        }
+
+        // GAC2: five packs: those drawn as items come out of the box one after another, each
+        // revealing itself when nobody taps it (two seconds after its strip is ready), the counter
+        // going down; the currencies drawn wait for the result.
+        [Fact]
+        public void PacksNobodyTapsRevealThemselvesInTurn()
+        {
+            using (var run = StartOnTheLootMenu(300, 0))
+            {
+                GameHost.Host.Server.GachaRandom = new System.Random(3);
+                run.Do("click " + Tile);
+                Engine.RunFrames(30);
+                run.Do("click " + Tile + "/PullOption2");
+                run.RunUntil(() => Pack != null && Pack.TotalStarAmount == 1 && TopScrollBarController.Instance.isLoadDone);
+                List<RewardEntry> drawn = Singleton<GachaManager>.Instance.RewardEntries;
+                int packs = drawn.Count(e => e.ItemRewarded.ItemType != InventoryItemType.Currency);
+                Assert.InRange(packs, 2, 4);
+                Text remaining = GameObject.Find("GachaSequence/OpenMultiple/RemainingCardAmountLabel").GetComponent<Text>();
+                Assert.Equal("x" + packs, remaining.text);
+
+                var opened = new List<CardPackController>();
+                for (int frame = 0; frame < 1800 && GameObject.Find("GachaSequence/OpenMultiple/ButtonNext") == null; frame++)
+                {
+                    if (Pack != null && !opened.Contains(Pack))
+                        opened.Add(Pack);
+                    if (opened.Count == 1)
+                        Assert.True(frame >= 100 || !Pack.IsDoneRevealSuperStar);
+                    Engine.Frame();
+                }
+                Assert.Equal(packs, opened.Count);
+                Assert.Equal("x1", remaining.text);
+                run.Do("click GachaSequence/OpenMultiple/ButtonNext");
+                run.RunUntil(() => GameRun.TopScreen == GachaSequenceController.ResultScreenName && !Singleton<UIManager>.Instance.isScreenBusy);
+                Assert.Equal("5/5", GameObject.Find("UIManager/m_ScreenRoot/frontEnd_gacha_result/GachaCount").GetComponent<Text>().text);
+            }
+        }
+
+        static CardPackController Pack
+        {
+            get { return Singleton<OpenSingleGachaController>.Instance.CurrentCardPackageController; }
+        }
+
         // GAC1: without enough currency the tile refuses the pack with the game's message, and
         // nothing is asked of the server.
         [Fact]

@@ -194,8 +194,9 @@ namespace UnityEngine
             {
                 if (v.ValueKind == JsonValueKind.String && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
                 {
-                    // An asset (a sprite, clip, material...) named by the scene: blank art of that name.
-                    Object named = Placeholder(type, v.GetString(), null);
+                    // An asset (a sprite, clip, material, controller...) named by the scene: the table's
+                    // asset of that path, else blank art of that name.
+                    Object named = HasPrefab(v.GetString()) ? Resources.Load(v.GetString(), type) : Placeholder(type, v.GetString(), null);
                     if (named != null) named.blank = false;
                     return named;
                 }

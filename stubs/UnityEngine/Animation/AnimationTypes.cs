@@ -1,5 +1,6 @@
 // Stand-in for Unity's animation assets: controllers (see Animator), override controllers swapping
-// clips, clips (all of no length), animation events, state machine behaviours.
+// clips, clips (of the length and with the events their controller's state lists; blank art is of no
+// length), animation events, state machine behaviours.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +11,9 @@ namespace UnityEngine
 
     public class AnimationClip : Motion
     {
-        public float length { get { return 0f; } }
+        internal float seconds;
+        internal AnimationEvent[] clipEvents = new AnimationEvent[0];
+        public float length { get { return seconds; } }
         public float frameRate = 30f;
         public bool legacy;
         public WrapMode wrapMode;
@@ -19,7 +22,9 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         // The views table may list a controller asset's states: name, layer, clip (else the state's name),
-        // StateMachineBehaviour class names, a trigger entering it from any state, the state following it.
+        // StateMachineBehaviour class names, a trigger entering it from any state, the state following it
+        // once it ends, its clip's length in seconds (0 ends at once), whether it loops, the clip's events
+        // and its transitions.
         [Serializable]
         public class State
         {
@@ -29,6 +34,21 @@ namespace UnityEngine
             public string[] behaviours = new string[0];
             public string trigger = "";
             public string next = "";
+            public float length;
+            public bool loop;
+            public AnimationEvent[] events = new AnimationEvent[0];
+            public Transition[] transitions = new Transition[0];
+        }
+
+        // A transition to another state of the layer once all its conditions hold ("p" a bool or trigger
+        // set, "!p" not set, "p > n", "p < n", "p == n", "p != n" on a number) and, with an exit time,
+        // the state's normalized time has reached it.
+        [Serializable]
+        public class Transition
+        {
+            public string to = "";
+            public string[] when = new string[0];
+            public float exitTime;
         }
 
         public State[] states = new State[0];
@@ -39,7 +59,7 @@ namespace UnityEngine
             if (clips == null) clips = new Dictionary<string, AnimationClip>();
             string name = string.IsNullOrEmpty(s.clip) ? s.name : s.clip;
             AnimationClip c;
-            if (!clips.TryGetValue(name, out c)) clips[name] = c = new AnimationClip { name = name };
+            if (!clips.TryGetValue(name, out c)) clips[name] = c = new AnimationClip { name = name, seconds = s.length, clipEvents = s.events ?? new AnimationEvent[0] };
             return c;
         }
 

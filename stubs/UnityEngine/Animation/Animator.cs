@@ -1,5 +1,6 @@
-// Stand-in for Unity's Animator: keeps parameters by name, layer weights and states; a state is finished
-// at once (no clip has length). A controller's listed states run their behaviours each frame.
+// Stand-in for Unity's Animator: keeps parameters by name, layer weights and states. A controller's listed
+// states run their behaviours each frame, play their clip over its length (a clip of no length ends at
+// once), send its events to the object's scripts as they pass, and follow their transitions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,16 +26,18 @@ namespace UnityEngine
         internal string layerName;
         internal int shortHash;
         internal float time;
+        internal float clipLength;
+        internal bool looping;
 
         public int shortNameHash { get { return shortHash; } }
         public int fullPathHash { get { return stateName == null ? shortHash : Animator.StringToHash(layerName + "." + stateName); } }
         public int nameHash { get { return fullPathHash; } }
-        public float normalizedTime { get { return Math.Max(1f, time); } }
-        public float length { get { return 0f; } }
+        public float normalizedTime { get { return clipLength > 0f ? time : Math.Max(1f, time); } }
+        public float length { get { return clipLength; } }
         public float speed { get; internal set; }
         public float speedMultiplier { get { return 1f; } }
         public int tagHash { get { return 0; } }
-        public bool loop { get { return false; } }
+        public bool loop { get { return looping; } }
         public bool IsName(string name) { return !string.IsNullOrEmpty(stateName) && (name == stateName || name == layerName + "." + stateName); }
         public bool IsTag(string tag) { return false; }
     }
@@ -170,7 +173,9 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Layer l = LayerAt(layerIndex);
-            return new AnimatorStateInfo { stateName = l.state, layerName = GetLayerName(layerIndex), shortHash = l.hash, time = l.time, speed = speed };
+            RuntimeAnimatorController.State s = StateNamed(l.state, layerIndex);
+            return new AnimatorStateInfo { stateName = l.state, layerName = GetLayerName(layerIndex), shortHash = l.hash, time = l.time, speed = speed,
+                clipLength = s == null ? 0f : ClipLength(s), looping = s != null && s.loop };
         }
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
@@ -262,23 +267,101 @@ namespace UnityEngine
                 ResetTrigger(s.trigger);
                 GoTo(s.layer, s.name, StringToHash(s.name), float.NegativeInfinity);
             }
-            for (int i = 0; i < layerCount; i++) Step(i);
+            for (int i = 0; i < layerCount; i++) Step(i, deltaTime);
         }
 
-        void Step(int layerIndex)
+        float ClipLength(RuntimeAnimatorController.State s)
+        {
+            AnimationClip clip = controller.ClipOf(s);
+            return clip == null ? 0f : clip.length;
+        }
+
+        void Step(int layerIndex, float deltaTime)
         {
             Layer l = LayerAt(layerIndex);
             RuntimeAnimatorController.State s = StateNamed(l.state, layerIndex);
             if (s == null) return;
+            AnimationClip clip = controller.ClipOf(s);
+            float length = clip == null ? 0f : clip.length;
+            // The clip's events due in this step: on entering, those at its start; then those passed.
+            float from = l.time - 1e-4f;
             if (l.entered != s)
             {
                 l.entered = s;
                 foreach (StateMachineBehaviour b in BehavioursOf(s)) b.OnStateEnter(this, GetCurrentAnimatorStateInfo(layerIndex), layerIndex);
                 if (l.entered != s) return;
             }
+            else
+            {
+                from = l.time;
+                if (length > 0f) l.time += deltaTime * speed / length;
+            }
+            if (clip != null) FireEvents(clip, length, from, l.time, s.loop);
+            if (l.entered != s) return;
             foreach (StateMachineBehaviour b in BehavioursOf(s)) b.OnStateUpdate(this, GetCurrentAnimatorStateInfo(layerIndex), layerIndex);
-            if (l.entered == s && speed != 0f && !string.IsNullOrEmpty(s.next) && StateNamed(s.next, layerIndex) != null)
+            if (l.entered != s) return;
+            float normalized = length > 0f ? l.time : Math.Max(1f, l.time);
+            foreach (RuntimeAnimatorController.Transition t in s.transitions ?? new RuntimeAnimatorController.Transition[0])
+            {
+                if (t == null || (t.exitTime > 0f && (speed == 0f || normalized < t.exitTime)) || StateNamed(t.to, layerIndex) == null) continue;
+                if (!(t.when ?? new string[0]).All(Holds)) continue;
+                foreach (string c in t.when ?? new string[0])
+                    if (firedTriggers.Contains(c.Trim())) ResetTrigger(c.Trim());
+                GoTo(layerIndex, t.to, StringToHash(t.to), float.NegativeInfinity);
+                return;
+            }
+            if (speed != 0f && normalized >= 1f && !string.IsNullOrEmpty(s.next) && StateNamed(s.next, layerIndex) != null)
                 GoTo(layerIndex, s.next, StringToHash(s.next), float.NegativeInfinity);
+        }
+
+        /// <summary>A transition's condition: "p" (a bool or trigger set), "!p", or "p OP n" with OP one of &gt; &lt; == !=.</summary>
+        bool Holds(string condition)
+        {
+            string[] parts = (condition ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 1) return parts[0].StartsWith("!") ? !GetBool(parts[0].Substring(1)) : GetBool(parts[0]);
+            if (parts.Length != 3) return false;
+            AnimatorControllerParameter p = Find(parts[0]);
+            float value = p == null ? 0f : p.type == AnimatorControllerParameterType.Float ? p.defaultFloat : p.defaultInt;
+            float n = float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture);
+            switch (parts[1])
+            {
+                case ">": return value > n;
+                case "<": return value < n;
+                case "==": return value == n;
+                case "!=": return value != n;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Sends the clip's events whose time lies after from and up to to (normalized times; each
+        /// loop again for a looping clip; all at once for a clip of no length) to the scripts on this
+        /// object, with the parameter their method takes.
+        /// </summary>
+        void FireEvents(AnimationClip clip, float length, float from, float to, bool loop)
+        {
+            var due = new List<AnimationEvent>();
+            foreach (AnimationEvent e in clip.clipEvents.Where(x => x != null).OrderBy(x => x.time))
+            {
+                float at = length > 0f ? e.time / length : 0f;
+                for (int cycle = Math.Max(0, (int)Math.Floor(from)); cycle <= (loop ? (int)Math.Floor(to) : 0); cycle++)
+                    if (cycle + at > from && cycle + at <= to) due.Add(e);
+            }
+            foreach (AnimationEvent e in due)
+            {
+                if (destroyed || !enabled) return;
+                bool any = false;
+                foreach (MonoBehaviour receiver in gameObject.GetComponents<MonoBehaviour>())
+                {
+                    System.Reflection.MethodInfo m = Messages.Find(receiver.GetType(), e.functionName, 1);
+                    if (m == null) continue;
+                    any = true;
+                    Type arg = m.GetParameters().Length == 1 ? m.GetParameters()[0].ParameterType : null;
+                    Messages.Send(receiver, e.functionName, arg == null ? null : arg == typeof(AnimationEvent) ? e : arg == typeof(int) ? e.intParameter
+                        : arg.IsEnum ? Enum.ToObject(arg, e.intParameter) : arg == typeof(float) ? e.floatParameter : arg == typeof(string) ? (object)e.stringParameter : e.objectReferenceParameter);
+                }
+                if (!any) Debug.LogError("AnimationEvent '" + e.functionName + "' on animation '" + clip.name + "' has no receiver! Are you missing a component?");
+            }
         }
 
         static readonly uint[] crcTable = Enumerable.Range(0, 256).Select(n =>
