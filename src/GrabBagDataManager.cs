@@ -1,13 +1,21 @@
 using System.Collections.Generic;
-using UnityEngine;
+using System.IO;
 
 /// <summary>
-/// Lookups over the grab bag rows held in GrabBagData.allData. The rows are loaded there; this
-/// manager only finds them, so it serves nothing until they are.
+/// The grab bag table (Blueprints/db_GrabBag.json), loaded like the other tables. Its rows are
+/// also kept in GrabBagData.allData; the pools they draw from are the gacha pools, kept as
+/// GrabBagPoolData.allData (one per gacha pool, by its ID) before the rows are read.
 /// </summary>
-public class GrabBagDataManager
+public class GrabBagDataManager : DataManager<GrabBagData>
 {
 	private static GrabBagDataManager _instance;
+
+	public GrabBagDataManager(string path)
+	{
+		FilePath = path;
+		AddDependency(CurrencyDataManager.Instance);
+		AddDependency(GachaPoolDataManager.Instance);
+	}
 
 	public static GrabBagDataManager Instance
 	{
@@ -15,43 +23,34 @@ public class GrabBagDataManager
 		{
 			if (_instance == null)
 			{
-				_instance = new GrabBagDataManager();
+				_instance = new GrabBagDataManager(Path.Combine("Blueprints", "db_GrabBag.json"));
 			}
 			return _instance;
 		}
 	}
 
-	/// <summary>
-	/// Every bag row in table order; a new list, empty while the rows are not loaded.
-	/// </summary>
-	public List<GrabBagData> GetDatabase()
+	protected override void ParseRows(List<object> jlist)
 	{
-		if (GrabBagData.allData == null)
+		List<GrabBagPoolData> pools = new List<GrabBagPoolData>();
+		foreach (GachaPoolData gachaPool in GachaPoolDataManager.Instance.GetDatabase())
 		{
-			return new List<GrabBagData>();
+			GrabBagPoolData pool = new GrabBagPoolData();
+			pool.id = gachaPool.ID;
+			pool.uniqueKey = gachaPool.ID;
+			pools.Add(pool);
 		}
-		return new List<GrabBagData>(GrabBagData.allData);
+		GrabBagPoolData.allData = pools.ToArray();
+		base.ParseRows(jlist);
 	}
 
-	/// <summary>
-	/// The first bag row with this ID, or null; a miss is logged unless silent.
-	/// </summary>
-	public GrabBagData GetData(string id, bool silent = false)
+	protected override void PostLoad()
 	{
-		if (GrabBagData.allData != null && id != null)
-		{
-			foreach (GrabBagData data in GrabBagData.allData)
-			{
-				if (data != null && data.ID == id)
-				{
-					return data;
-				}
-			}
-		}
-		if (!silent)
-		{
-			Debug.LogWarning("GrabBagDataManager: no bag '" + id + "'");
-		}
-		return null;
+		GrabBagData.allData = DatabaseArray.ToArray();
+	}
+
+	public override void Unload()
+	{
+		base.Unload();
+		GrabBagData.DisposeAllData();
 	}
 }

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// The heal-request and grab-bag events the faction chat and the grab bag screen listen to.
+/// The heal-request and grab-bag events the faction chat and the grab bag screen listen to, and
+/// the handler of an opened grab bag.
 /// </summary>
 public partial class ICMultiplayer : Singleton<ICMultiplayer>
 {
@@ -27,4 +28,42 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 	/// Raised with the items and the transaction when a mission reward's grab bag is opened.
 	/// </summary>
 	public event Action<List<GrabBagOpenData>, WPAnalyticsTransaction> onProcessMissionRewardGrabBagOpen;
+
+	/// <summary>
+	/// What an opened bag gave: a list of {"bag_id", "item_id", "amount", "balance",
+	/// "poster_usage", "converted_to", "converted_to_amount"}, then the analytics transaction.
+	/// </summary>
+	[CommMessageHandler(ICMPMessageType.GRABBAG_OPEN)]
+	protected void ProcessGrabBagOpen(ICMPMessageType message, List<object>.Enumerator dataEnumerator)
+	{
+		ICMessageResponse response = Singleton<ICMultiplayer>.Instance.GetMessageResponse(message);
+		if (response.errorCode < 0)
+		{
+			LogErrorToConsole(response, message);
+			return;
+		}
+		List<GrabBagOpenData> items = new List<GrabBagOpenData>();
+		foreach (object entry in (List<object>)dataEnumerator.Current)
+		{
+			Dictionary<string, object> dict = (Dictionary<string, object>)entry;
+			GrabBagOpenData item = new GrabBagOpenData();
+			item.bagID = TFUtils.LoadString(dict, "bag_id", string.Empty);
+			item.itemID = TFUtils.LoadString(dict, "item_id", string.Empty);
+			item.amount = TFUtils.LoadInt(dict, "amount", 1);
+			item.balance = TFUtils.LoadInt(dict, "balance", 0);
+			item.posterUsage = (PosterUsageType)TFUtils.LoadInt(dict, "poster_usage", (int)PosterUsageType.None);
+			item.convertedToItemID = TFUtils.LoadString(dict, "converted_to", string.Empty);
+			item.convertedToAmount = TFUtils.LoadInt(dict, "converted_to_amount", 0);
+			items.Add(item);
+		}
+		WPAnalyticsTransaction transaction = null;
+		if (dataEnumerator.MoveNext())
+		{
+			transaction = new WPAnalyticsTransaction((Dictionary<string, object>)dataEnumerator.Current);
+		}
+		if (onProcessGrabBagOpen != null)
+		{
+			onProcessGrabBagOpen(items, transaction);
+		}
+	}
 }

@@ -191,7 +191,16 @@ public class InventoryController : UIScreen
 			return;
 		}
 		CurrencyData currency = tile.data as CurrencyData;
-		if (currency != null)
+		// A bag token is an unopened grab bag: the bag that opens with it shows.
+		GrabBagData bag = currency != null && currency.CurrencyCategory == CurrencyCategoryEnum.BagToken
+			? GrabBagDataManager.Instance.GetDatabase().Find(data => data.Curency == currency) : null;
+		if (bag != null)
+		{
+			GrabBag held = new GrabBag();
+			held.Populate(bag.ID, bag, tile.quantity);
+			InventoryModalsScript.ShowGrabBag(held, tile.quantity);
+		}
+		else if (currency != null)
 		{
 			InventoryModalsScript.ShowLoot(currency, tile.quantity);
 		}

@@ -1,6 +1,6 @@
-// The inventory (jobs INV1-INV4, INV6): the Inventory menu's categories, a category's grid and
-// its drop-down, an item's modal, and the server's inventory updates, through the front end a
-// returning player reaches.
+// The inventory (jobs INV1-INV4, INV6) and grab bags (GAC4): the Inventory menu's categories, a
+// category's grid and its drop-down, an item's modal, opening a grab bag, and the server's
+// inventory updates and bag openings, through the front end a returning player reaches.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -49,6 +49,15 @@ namespace Game.Tests
             run.RunUntil(() => GameRun.TopScreen == screen && !Singleton<UIManager>.Instance.isScreenBusy && Singleton<UIManager>.Instance.QueueCount == 0);
         }
 
+        /// <summary>The Inventory button, then the first category's tile: the loot grid.</summary>
+        static void OpenTheLootGrid(GameRun run)
+        {
+            run.Do("click BottomMenu/Inventory");
+            WaitFor(run, "frontEnd_inventory_menu");
+            run.Do("click " + Screens + "frontEnd_inventory_menu/MenuGrid/CategoryTile(Clone)");
+            WaitFor(run, "frontEnd_inventory_grid");
+        }
+
         static string Text(string path)
         {
             return GameObject.Find(path).GetComponent<Text>().text;
@@ -95,10 +104,7 @@ namespace Game.Tests
         {
             using (var run = StartInFrontEnd(new Dictionary<string, int> { { "HealthPack", 1 } }))
             {
-                run.Do("click BottomMenu/Inventory");
-                WaitFor(run, "frontEnd_inventory_menu");
-                run.Do("click " + Screens + "frontEnd_inventory_menu/MenuGrid/CategoryTile(Clone)");
-                WaitFor(run, "frontEnd_inventory_grid");
+                OpenTheLootGrid(run);
 
                 run.Do("click " + Screens + "frontEnd_inventory_grid/DropDownButton");
                 Shown<InventoryDropDownItem>(Screens + "frontEnd_inventory_grid/DropDown").Single(i => i.Type == InventoryType.Tokens).OnClickDropDownItem();
@@ -130,6 +136,93 @@ namespace Game.Tests
                 WaitFor(run, "frontEnd_inventory_modal");
                 Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/UnavailableGO"));
                 Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/ButtonConfirm"));
+            }
+        }
+
+        // INV4, GAC4: a bag token in the loot grid is an unopened grab bag: its modal opens the bag's
+        // screen with its pools; opening spends a token, the bag drops, a tap opens it and each tap
+        // shows the next item the server drew, which the player then holds; the last bag opened
+        // leaves the screen.
+        [Fact]
+        public void AGrabBagFromTheInventoryOpensAndThePlayerHoldsItsItems()
+        {
+            using (var run = StartInFrontEnd(new Dictionary<string, int> { { "TokenBagToken", 2 } }))
+            {
+                OpenTheLootGrid(run);
+                run.Do("click " + Screens + "frontEnd_inventory_grid/TileGrid/ItemTile(Clone)");
+                WaitFor(run, "frontEnd_inventory_modal");
+                Assert.Equal("!!GRAB_BAG_TOKEN_LOW_NAME", Text(Screens + "frontEnd_inventory_modal/ItemTitle"));
+                run.Do("click " + Screens + "frontEnd_inventory_modal/ButtonOpen");
+                WaitFor(run, "frontEnd_grabBag");
+                const string bag = Screens + "frontEnd_grabBag/";
+                Assert.Equal("Available: 2", Text(bag + "NumAvailable"));
+                // The bag's pools: its tokens by colour (bronze, silver) and the daily pool's currencies.
+                Assert.Equal(3, Shown<GrabBagModalTileScript>(bag + "Tiles").Count);
+
+                WPResourceData resources = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData;
+                GameServer.PlayerRecord player = GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier);
+                GameHost.Host.Server.GachaRandom = new System.Random(1);
+                for (int left = 1; left >= 0; left--)
+                {
+                    var opened = new List<GrabBagOpenData>();
+                    Singleton<ICMultiplayer>.Instance.onProcessGrabBagOpen += (items, transaction) => opened.AddRange(items);
+                    run.Do("click " + bag + (left == 1 ? "ButtonOpen" : "ButtonOpenQuick"));
+                    run.RunUntil(() => opened.Count > 0);
+                    Assert.InRange(opened.Count, 2, 3);
+                    Assert.Equal(left, player.Currencies["TokenBagToken"]);
+                    Assert.Equal(left, resources.GetCurrencyAmount("TokenBagToken"));
+
+                    Engine.RunFrames(10);
+                    run.Do("click " + bag + "Prize");
+                    foreach (GrabBagOpenData item in opened)
+                    {
+                        Engine.RunFrames(10);
+                        // What the player holds of the item now: its balance after the last of it drawn.
+                        int balance = opened.Last(o => o.itemID == item.itemID).balance;
+                        TokenData token = TokenDataManager.Instance.GetData(item.itemID, true);
+                        Assert.Equal(token != null ? token.Name : CurrencyDataManager.Instance.GetData(item.itemID).CurrencyName, Text(bag + "BagRevealItemName"));
+                        Assert.Equal(balance, token != null ? resources.GetTokenCount(token) : resources.GetCurrencyAmount(item.itemID));
+                        Assert.Equal(balance, token != null ? player.Tokens[item.itemID] : player.Currencies[item.itemID]);
+                        run.Do("click " + bag + "Prize");
+                    }
+                    Engine.RunFrames(10);
+                }
+                WaitFor(run, "frontEnd_inventory_grid");
+            }
+        }
+
+        // GAC4: the server opens as many bags as the tokens pay for, each giving between the bag's
+        // fewest and most items, drawn from its pools; an opening without a token, or of a bag the
+        // table lacks, is refused and changes nothing.
+        [Fact]
+        public void TheServerOpensBagsForTheirTokensFromTheBagsPools()
+        {
+            using (var run = StartInFrontEnd(new Dictionary<string, int> { { "TokenBagToken", 2 } }))
+            {
+                GrabBagData bag = GrabBagDataManager.Instance.GetData("TokenBag_Low");
+                GameHost.Host.Server.GachaRandom = new System.Random(2);
+                GameServer.PlayerRecord player = GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier);
+                var opened = new List<GrabBagOpenData>();
+                var replies = new List<bool>();
+                Singleton<ICMultiplayer>.Instance.onProcessGrabBagOpen += (items, transaction) => opened.AddRange(items);
+                Singleton<GrabBagManager>.Instance.RequestGrabBagBuyOpen(bag.ID, 2, false, (ok, dict) => replies.Add(ok));
+                run.RunUntil(() => replies.Count == 1);
+                Assert.InRange(opened.Count, 2 * bag.PullCountMin, 2 * bag.PullCountMax);
+                string[] pools = bag.BagPoolIDs.SelectMany(id => GachaPoolDataManager.Instance.GetData(id).AllPossibleRewards).Select(r => r.ItemRewarded.GetItemID()).ToArray();
+                Assert.All(opened, item => Assert.Contains(item.itemID, pools));
+                Assert.Equal(0, player.Currencies["TokenBagToken"]);
+                Assert.Equal(0, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount("TokenBagToken"));
+
+                string held = player.ToJson().ToJsonString();
+                int drawn = opened.Count;
+                foreach (string refused in new[] { bag.ID, "NoSuchBag" })
+                {
+                    Singleton<GrabBagManager>.Instance.RequestGrabBagBuyOpen(refused, 1, false, (ok, dict) => replies.Add(ok));
+                    run.RunUntil(() => replies.Count == (refused == bag.ID ? 2 : 3));
+                }
+                Assert.Equal(drawn, opened.Count);
+                Assert.Equal(new[] { true, false, false }, replies);
+                Assert.Equal(held, player.ToJson().ToJsonString());
             }
         }
 

@@ -1,5 +1,6 @@
 // Part of the plain stand-in for the game's server (not the real server): the inventory and gacha
-// routes (the gachas running, opening packs, the daily tokens), drawn from the game's own tables.
+// routes (the gachas running, opening packs and grab bags, the daily tokens), drawn from the game's
+// own tables.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +22,7 @@ namespace GameServer
             Route("wp_gacha/r7/open_gacha/", OpenGacha);
             Route("wp_userdata/get_daily_gacha_token/", r => DailyToken(r, MessageType.GET_DAILY_GACHA_TOKEN, ref r.Player.LastDailyGachaToken, "DailyGachaToken"));
             Route("wp_userdata/r21/get_daily_bag_token/", r => DailyToken(r, MessageType.GET_DAILY_BAG_TOKEN, ref r.Player.LastDailyBagToken, null));
+            Route("wp_grabbag/open_bag/", OpenGrabBag);
         }
 
         /// <summary>
@@ -142,21 +144,71 @@ namespace GameServer
                 if (current == poolId)
                     rows.Add(row);
             }
-            int total = rows.Sum(row => Math.Max(0, (int)Number(row, "Weight")));
-            if (total <= 0 || depth > 8)
+            JsonObject picked = depth > 8 ? null : Pick(rows, row => (int)Number(row, "Weight"));
+            if (picked == null)
+                return null;
+            string item = Json.Str(picked, "Item");
+            bool isPool = Table("GachaPool").OfType<JsonObject>().Any(o => Json.Str(o, "ID") == item);
+            return isPool ? Draw(item, depth + 1) : picked;
+        }
+
+        /// <summary>One of the choices, each as likely as its weight (none below 0); null when no weight is above 0.</summary>
+        private T Pick<T>(List<T> choices, Func<T, int> weight) where T : class
+        {
+            int total = choices.Sum(c => Math.Max(0, weight(c)));
+            if (total <= 0)
                 return null;
             int pick = GachaRandom.Next(total);
-            foreach (JsonObject row in rows)
+            return choices.FirstOrDefault(c => (pick -= Math.Max(0, weight(c))) < 0);
+        }
+
+        /// <summary>
+        /// Body {"bag_id", "count", "buy", "cash_contract"}: count bags of the grab bag table are
+        /// opened, each paid with one of its token (its Currency), or when bought with its Cost of
+        /// that currency; each gives PullCountMin to PullCountMax items, each drawn from one of its
+        /// Pools ("poolID:weight", gacha pools) picked by weight, and kept for the player. The new
+        /// counts of the currency paid and of the currencies, posters and tokens drawn come first as
+        /// an inventory update; the reply lists the items ({"bag_id", "item_id", "amount",
+        /// "balance"}). An unknown bag or a count below 1 is INVALID_INPUT; a price the player can't
+        /// pay is NOT_ENOUGH_RESOURCES, and nothing changes.
+        /// </summary>
+        private ServerReply OpenGrabBag(ServerRequest r)
+        {
+            string bagId = r.Param("bag_id");
+            JsonObject bag = Row("GrabBag", bagId);
+            int count = (int)Json.Long(r.BodyJson, "count");
+            if (bag == null || count <= 0)
+                return Reply(Msg(MessageType.GRABBAG_OPEN, INVALID_INPUT));
+            string pay = Json.Str(bag, "Currency") ?? "";
+            int cost = (Json.Bool(r.BodyJson, "buy") ? (int)Number(bag, "Cost") : 1) * count;
+            int have;
+            r.Player.Currencies.TryGetValue(pay, out have);
+            if (pay.Length == 0 || have < cost)
+                return Reply(Msg(MessageType.GRABBAG_OPEN, NOT_ENOUGH_RESOURCES));
+
+            r.Player.Currencies[pay] = have - cost;
+            var update = new JsonObject { [pay] = have - cost };
+            var items = new JsonArray();
+            List<string[]> pools = (Json.Str(bag, "Pools") ?? "").Split(',').Select(p => p.Split(':')).Where(p => p[0].Trim().Length > 0).ToList();
+            int min = Math.Max(0, (int)Number(bag, "PullCountMin"));
+            int max = Math.Max(min, (int)Number(bag, "PullCountMax"));
+            for (int opened = 0; opened < count; opened++)
             {
-                pick -= Math.Max(0, (int)Number(row, "Weight"));
-                if (pick < 0)
+                for (int pull = GachaRandom.Next(min, max + 1); pull > 0; pull--)
                 {
-                    string item = Json.Str(row, "Item");
-                    bool isPool = Table("GachaPool").OfType<JsonObject>().Any(o => Json.Str(o, "ID") == item);
-                    return isPool ? Draw(item, depth + 1) : row;
+                    string[] pool = Pick(pools, p => p.Length > 1 ? int.Parse(p[1].Trim()) : 1);
+                    JsonObject drawn = pool == null ? null : Draw(pool[0].Trim());
+                    if (drawn == null)
+                        continue;
+                    string item = Json.Str(drawn, "Item");
+                    int amount = Math.Max(1, (int)Number(drawn, "Amount"));
+                    int balance = Give(r.Player, item, amount);
+                    if (!r.Player.Items.ContainsKey(item))
+                        update[item] = balance;
+                    items.Add(new JsonObject { ["bag_id"] = bagId, ["item_id"] = item, ["amount"] = amount, ["balance"] = balance });
                 }
             }
-            return null;
+            return Reply(Msg(MessageType.INVENTORY_UPDATE_PARTIAL, 0, update), Msg(MessageType.GRABBAG_OPEN, 0, items));
         }
 
         /// <summary>Adds amount of an item to the player's currencies, posters, tokens or other items; returns the new count.</summary>
