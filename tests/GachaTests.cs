@@ -1,6 +1,6 @@
 // The gacha (jobs GAC1-GAC3, GAC5): the loot menu's gacha tiles, opening packs through the
-// server, the card-pack sequence and the result screen, and the server's rules for paying and
-// drawing.
+// server, the card-pack sequence (taps, the packs' animations, the strip of possible rewards) and
+// the result screen, and the server's rules for paying and drawing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,6 +94,9 @@ namespace Game.Tests
                 Assert.Equal("!!GACHA_RESULT_DEFAULT", GameObject.Find("GachaSequence/TopScrollBar/AwesomeText/Message").GetComponent<Text>().text);
                 run.Do("click GachaSequence/OpenMultiple/ButtonNext");
                 run.RunUntil(() => GameRun.TopScreen == GachaSequenceController.ResultScreenName && !Singleton<UIManager>.Instance.isScreenBusy);
+                // The badge drawn shows on the result screen in its tile.
+                PosterTileScript tile = GameObject.Find("UIManager/m_ScreenRoot/frontEnd_gacha_result/TileGrid").GetComponentInChildren<PosterTileScript>();
+                Assert.Equal(Player.Items.Single(i => i.Value == 1).Key, tile.mReward.ItemRewarded.GetItemID());
             }
         }
 
