@@ -14,7 +14,7 @@ namespace GameHost
     public static class Host
     {
         public const string Help =
-            "frames N | click PATH | drag FROM TO | type PATH TEXT | show | quit   (a path is Root/Child/..., quote it if it has spaces)";
+            "frames N | click PATH | drag FROM TO | type PATH TEXT | show | quit   (a path is Root/Child/..., quote it if it has spaces; Name#N is the Nth of several alike)";
 
         /// <summary>The game server's stand-in that this run's client talks to.</summary>
         public static LocalGameServer Server { get; private set; }
@@ -97,9 +97,30 @@ namespace GameHost
 
         public static GameObject Find(string path)
         {
-            GameObject go = GameObject.Find(path.Contains("/") ? "/" + path.TrimStart('/') : path);
+            GameObject go = path.Contains("#") ? FindNth(path) : GameObject.Find(path.Contains("/") ? "/" + path.TrimStart('/') : path);
             if (go == null) throw new ArgumentException("no active object at " + path);
             return go;
+        }
+
+        /// <summary>
+        /// A path whose parts may end in #N: the Nth (from 1) active object of that name there, for
+        /// one of several alike (the tiles of a list).
+        /// </summary>
+        static GameObject FindNth(string path)
+        {
+            IEnumerable<Transform> level = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root).Distinct();
+            Transform found = null;
+            foreach (string part in path.Trim('/').Split('/'))
+            {
+                int hash = part.LastIndexOf('#'), n;
+                string name = part;
+                if (hash < 0 || !int.TryParse(part.Substring(hash + 1), out n)) n = 1;
+                else name = part.Substring(0, hash);
+                found = level.Where(t => t.name == name && t.gameObject.activeInHierarchy).Skip(n - 1).FirstOrDefault();
+                if (found == null) return null;
+                level = found.Cast<Transform>();
+            }
+            return found == null ? null : found.gameObject;
         }
 
         static PointerEventData Pointer(GameObject press)

@@ -5,7 +5,9 @@ using UnityEngine.UI;
 /// <summary>
 /// The PvP hub screen (frontEnd_pvp_hub): the player's PvP standing (league, rank points, rank,
 /// battles and wins, win streak) and defensive lineup. On push it fetches the standing (GET_PVP)
-/// and shows it when the reply comes; the lineup screens refresh it when they close.
+/// and shows it when the reply comes; the lineup screens refresh it when they close. It also
+/// fetches the tournament running (announcing a new one, PVPNewNotification) and the battle log,
+/// and its buttons open the attack and defence lineups, the leaderboard and the battle log.
 /// </summary>
 public class PVPHubPanel : UIScreen
 {
@@ -33,11 +35,45 @@ public class PVPHubPanel : UIScreen
 	public override IEnumerator PushRoutine(ScreenInfo info)
 	{
 		PopulateHubPanel();
-		if (Singleton<SessionManager>.Instance.theSession != null)
+		Session session = Singleton<SessionManager>.Instance.theSession;
+		if (session != null)
 		{
-			Multiplayer.Multiplayer.ExecuteBlockingGetPVPData(Singleton<SessionManager>.Instance.theSession, OnGetPVPData);
+			Multiplayer.Multiplayer.GetTournaments(session, OnGetTournaments).Execute();
+			Multiplayer.Multiplayer.GetBattleLog(session).Execute();
+			Multiplayer.Multiplayer.ExecuteBlockingGetPVPData(session, OnGetPVPData);
 		}
 		yield return base.PushRoutine(info);
+	}
+
+	public void OnClickAttack()
+	{
+		Singleton<UIManager>.Instance.QueuePush("frontEnd_pvp_offensive");
+	}
+
+	public void OnClickDefense()
+	{
+		Singleton<UIManager>.Instance.QueuePush("frontEnd_pvp_defensive");
+	}
+
+	public void OnClickLeaderboard()
+	{
+		Singleton<UIManager>.Instance.QueuePush("frontEnd_pvp_leaderboard");
+	}
+
+	public void OnClickBattleLog()
+	{
+		Singleton<UIManager>.Instance.QueuePush("frontEnd_pvp_battlelog");
+	}
+
+	/// <summary>
+	/// Once the tournament is known, a new one is announced over the hub.
+	/// </summary>
+	private void OnGetTournaments(bool success, Dictionary<string, object> dict)
+	{
+		if (this != null && success)
+		{
+			PVPNewNotification.Show();
+		}
 	}
 
 	/// <summary>

@@ -72,6 +72,24 @@ public class RosterInventoryController : UIScreen
 				Debug.LogWarning("RosterInventoryController: unknown mode " + mode);
 			}
 		}
+		OpenLineupPicker(info);
 		return base.PushRoutine(info);
+	}
+
+	/// <summary>
+	/// Opened for a PVP line-up's slot, the roster shows the wrestler picker (WrestlerSelectBanner)
+	/// of the screen asking: the attack screen's (PVPOffensiveSSController, which sets both its
+	/// line-ups) or the defence screen's (PVPDefensiveSSController), with the wrestler of the other
+	/// slot ("ExcludeSS") blocked. A pick fills the slot and closes the picker, and the roster with it.
+	/// </summary>
+	private void OpenLineupPicker(ScreenInfo info)
+	{
+		WrestlerSelectBanner banner = WrestlerSelectBanner.GetDefaultBanner();
+		if (banner == null || (mMode != MenuMode.PVP_Offensive && mMode != MenuMode.PVP_Defensive && mMode != MenuMode.PVP_DefenseSelect))
+		{
+			return;
+		}
+		WrestlerSelectBanner.SelecMode pick = mMode == MenuMode.PVP_DefenseSelect ? WrestlerSelectBanner.SelecMode.PvP_Defense : WrestlerSelectBanner.SelecMode.PvP_Offense;
+		banner.Open(pick, null, CloseScreen, info.TryGet<WrestlerItem>("ExcludeSS"));
 	}
 }

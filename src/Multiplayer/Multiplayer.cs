@@ -122,6 +122,8 @@ namespace Multiplayer
 			op.Execute();
 		}
 
+		public static TFServerOp GetTournaments(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_TOURNAMENTS, callback); }
+		public static TFServerOp GetBattleLog(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_BATTLE_LOG, callback); }
 		public static TFServerOp GetGlobalLeaderboard(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GLOBAL_LEADERBOARD, callback); }
 		public static TFServerOp GetUserLeaderboard(Session session, MessageCallback callback = null) { return Op(session, ICUrls.USER_LEADERBOARD, callback); }
 		public static TFServerOp GetFactionLeaderboard(Session session, MessageCallback callback = null) { return Op(session, ICUrls.FACTION_LEADERBOARD, callback); }

@@ -76,17 +76,8 @@ namespace GameServer
             })));
             Route("wp_tournament/r6/notify/ack/", r => Reply(Msg(MessageType.ACKNOWLEDGE_NOTIFICATION, 0)));
             Route("wp_cashcontract/get_player_contract_info/", r => Reply(Msg(MessageType.GET_PLAYER_CASH_CONTRACT_INFO, 0, new JsonObject())));
-            Route("wp_rules_events/get_active_events/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS, 0, new JsonArray())));
-            Route("wp_rules_events/get_progress/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, new JsonObject())));
 
-            // PVP data and leaderboards: an unranked player on empty boards
-            Route("wp_tournament/r6/get_pvp/", r => Reply(Msg(MessageType.GET_PVP, 0, new JsonObject
-            {
-                ["player_name"] = r.Player.PlayerName, ["league_id"] = "", ["battles"] = 0, ["atk_wins"] = 0, ["def_wins"] = 0,
-                ["win_streak"] = 0, ["fame"] = 0, ["last_milestone_fame"] = 0, ["elo"] = 0, ["win_streak_reset_time"] = 0,
-            })));
-            Route("wp_tournament/r6/global_lb/", r => Reply(Msg(MessageType.GLOBAL_LEADERBOARD, 0, EmptyBoard())));
-            Route("wp_tournament/r6/user_lb/", r => Reply(Msg(MessageType.USER_LEADERBOARD, 0, EmptyBoard())));
+            // The faction leaderboard: no factions on it
             Route("wp_tournament/r6/syndicate_lb/", r => Reply(Msg(MessageType.FACTION_LEADERBOARD, 0, EmptyBoard())));
 
             // Routes the client calls whose game rules the stand-in does not model yet
@@ -98,12 +89,7 @@ namespace GameServer
             NotServed(MessageType.END_MATCH, "wp_match/r21/match/end_match/");
             NotServed(MessageType.RESURRECT, "wp_match/r21/match/resurrect/");
             NotServed(MessageType.EXIT_FIGHT_CARD, "pve/exit_fight_card/");
-            NotServed(MessageType.REQUEST_OPPONENTS, "wp_tournament/r6/request_opponents/");
-            NotServed(MessageType.MATCH_START, "wp_tournament/r6/match_start/");
-            NotServed(MessageType.MATCH_RESULT, "wp_tournament/r6/match_result/");
-            NotServed(MessageType.MATCH_REVENGE, "wp_tournament/r6/match_revenge/");
             NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");
-            NotServed(MessageType.CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD, "wp_rules_events/claim_milestone_reward/");
             NotServed(MessageType.ALLIANCE_CREATED, "ic_syndicate/create_syndicate/");
             NotServed(MessageType.GET_PLAYER_ALLIANCE, "ic_syndicate/get_player_syndicate/");
             NotServed(MessageType.GET_OPEN_ALLIANCES, "ic_syndicate/get_open_syndicates/");

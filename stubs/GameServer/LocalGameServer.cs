@@ -53,6 +53,7 @@ namespace GameServer
             AddOpRoutes();
             AddStoreRoutes();
             AddInventoryRoutes();
+            AddPvpRoutes();
         }
 
         public string FilesFolder { get; set; }

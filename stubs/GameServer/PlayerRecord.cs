@@ -50,6 +50,19 @@ namespace GameServer
         /// <summary>The platform store's transactions already granted.</summary>
         public List<string> Transactions = new List<string>();
 
+        /// <summary>PVP: rank points (Elo), battles fought, wins attacking and defending, the win streak and fame.</summary>
+        public int Elo, Battles, AttackWins, DefenseWins, WinStreak, Fame, LastMilestoneFame;
+        /// <summary>The defensive line-up other players fight: the wrestlers' entries as the client sent them.</summary>
+        public JsonArray Defense = new JsonArray();
+        /// <summary>The PVP battles, newest first.</summary>
+        public JsonArray BattleLog = new JsonArray();
+        /// <summary>The opponents last offered, the match started (its opponent) and the revenge asked for.</summary>
+        public List<string> OpponentsOffered = new List<string>();
+        public string MatchOpponent, RevengeOpponent, RevengeId;
+        /// <summary>Rules-based events: uses of each point method ("event/method"), and the milestones claimed.</summary>
+        public Dictionary<string, int> EventPoints = new Dictionary<string, int>();
+        public List<string> MilestonesClaimed = new List<string>();
+
         public bool Banned;
         /// <summary>The client's BanType number: 0 whole app, 1 tournaments, 2 chat, 3 both.</summary>
         public int BanType;
@@ -147,6 +160,14 @@ namespace GameServer
                 ["regen_started"] = Json.Counts(RegenStarted),
                 ["offers_bought"] = Json.Counts(OffersBought),
                 ["transactions"] = new JsonArray(Transactions.Select(t => (JsonNode)t).ToArray()),
+                ["pvp"] = new JsonObject
+                {
+                    ["elo"] = Elo, ["battles"] = Battles, ["atk_wins"] = AttackWins, ["def_wins"] = DefenseWins, ["win_streak"] = WinStreak,
+                    ["fame"] = Fame, ["last_milestone_fame"] = LastMilestoneFame, ["defense"] = Defense.DeepClone(), ["battle_log"] = BattleLog.DeepClone(),
+                    ["offered"] = new JsonArray(OpponentsOffered.Select(t => (JsonNode)t).ToArray()),
+                    ["match_opponent"] = MatchOpponent, ["revenge_opponent"] = RevengeOpponent, ["revenge_id"] = RevengeId,
+                    ["event_points"] = Json.Counts(EventPoints), ["milestones_claimed"] = new JsonArray(MilestonesClaimed.Select(t => (JsonNode)t).ToArray()),
+                },
                 ["banned"] = Banned,
                 ["ban_type"] = BanType,
                 ["banned_until"] = BannedUntil,
@@ -186,6 +207,25 @@ namespace GameServer
             Json.ReadCounts(o["regen_started"] as JsonObject, p.RegenStarted);
             Json.ReadCounts(o["offers_bought"] as JsonObject, p.OffersBought);
             p.Transactions = Json.Strings(o, "transactions");
+            JsonObject pvp = o["pvp"] as JsonObject;
+            if (pvp != null)
+            {
+                p.Elo = (int)Json.Long(pvp, "elo");
+                p.Battles = (int)Json.Long(pvp, "battles");
+                p.AttackWins = (int)Json.Long(pvp, "atk_wins");
+                p.DefenseWins = (int)Json.Long(pvp, "def_wins");
+                p.WinStreak = (int)Json.Long(pvp, "win_streak");
+                p.Fame = (int)Json.Long(pvp, "fame");
+                p.LastMilestoneFame = (int)Json.Long(pvp, "last_milestone_fame");
+                p.Defense = pvp["defense"] as JsonArray != null ? (JsonArray)pvp["defense"].DeepClone() : new JsonArray();
+                p.BattleLog = pvp["battle_log"] as JsonArray != null ? (JsonArray)pvp["battle_log"].DeepClone() : new JsonArray();
+                p.OpponentsOffered = Json.Strings(pvp, "offered");
+                p.MatchOpponent = Json.Str(pvp, "match_opponent");
+                p.RevengeOpponent = Json.Str(pvp, "revenge_opponent");
+                p.RevengeId = Json.Str(pvp, "revenge_id");
+                Json.ReadCounts(pvp["event_points"] as JsonObject, p.EventPoints);
+                p.MilestonesClaimed = Json.Strings(pvp, "milestones_claimed");
+            }
             JsonArray wrestlers = o["wrestlers"] as JsonArray;
             if (wrestlers != null)
                 p.Wrestlers = wrestlers.OfType<JsonObject>().Select(w => (JsonObject)w.DeepClone()).ToList();
