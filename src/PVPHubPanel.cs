@@ -6,7 +6,8 @@ using UnityEngine.UI;
 /// The PvP hub screen (frontEnd_pvp_hub): the player's PvP standing (league, rank points, rank,
 /// battles and wins, win streak) and defensive lineup. On push it fetches the standing (GET_PVP)
 /// and shows it when the reply comes; the lineup screens refresh it when they close. It also
-/// fetches the tournament running (announcing a new one, PVPNewNotification) and the battle log,
+/// fetches the tournament running (the push waits for it; a new one is announced,
+/// PVPNewNotification) and the battle log,
 /// and its buttons open the attack and defence lineups, the leaderboard and the battle log.
 /// </summary>
 public class PVPHubPanel : UIScreen
@@ -38,9 +39,19 @@ public class PVPHubPanel : UIScreen
 		Session session = Singleton<SessionManager>.Instance.theSession;
 		if (session != null)
 		{
-			Multiplayer.Multiplayer.GetTournaments(session, OnGetTournaments).Execute();
+			bool known = false;
+			Multiplayer.Multiplayer.GetTournaments(session, delegate(bool success, Dictionary<string, object> dict)
+			{
+				known = true;
+				OnGetTournaments(success, dict);
+			}).Execute();
 			Multiplayer.Multiplayer.GetBattleLog(session).Execute();
 			Multiplayer.Multiplayer.ExecuteBlockingGetPVPData(session, OnGetPVPData);
+			// The title bar names the tournament's season once the push is done.
+			while (!known)
+			{
+				yield return null;
+			}
 		}
 		yield return base.PushRoutine(info);
 	}

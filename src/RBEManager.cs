@@ -3,7 +3,8 @@ using System.Collections.Generic;
 /// <summary>
 /// The rules-based events the server runs now: keeps the event list of the last
 /// GET_RULES_BASED_EVENTS reply (a list of event objects, see RBEEventData) and counts the events
-/// for the sidebar button's badge.
+/// for the sidebar button's badge; keeps the player's progress in each (GET_RULES_BASED_EVENTS_PROGRESS,
+/// a list of RBEUser objects) and the last event leaderboard (GET_RULES_BASED_EVENT_LEADERBOARD).
 /// </summary>
 public class RBEManager : Singleton<RBEManager>
 {
@@ -11,6 +12,16 @@ public class RBEManager : Singleton<RBEManager>
 	/// The events of the last reply; empty until one came. A refused reply keeps the list.
 	/// </summary>
 	public List<RBEEventData> lastRBEEvents = new List<RBEEventData>();
+
+	/// <summary>
+	/// The player's progress in each event, from the last progress reply.
+	/// </summary>
+	public List<RBEUser> lastRBEUsers = new List<RBEUser>();
+
+	/// <summary>
+	/// The event leaderboard of the last leaderboard reply; null until one came.
+	/// </summary>
+	public RBELeaderboard lastRBELeaderboard;
 
 	/// <summary>
 	/// Debug switch: event leaderboards are filled up to 20 rows with made-up players and scores.
@@ -21,6 +32,8 @@ public class RBEManager : Singleton<RBEManager>
 	{
 		base.Awake();
 		Singleton<ICMultiplayer>.Instance.SetMessageHandler(ICMPMessageType.GET_RULES_BASED_EVENTS, OnRBEEventsReceived);
+		Singleton<ICMultiplayer>.Instance.SetMessageHandler(ICMPMessageType.GET_RULES_BASED_EVENTS_PROGRESS, OnRBEProgressReceived);
+		Singleton<ICMultiplayer>.Instance.SetMessageHandler(ICMPMessageType.GET_RULES_BASED_EVENT_LEADERBOARD, OnRBELeaderboardReceived);
 	}
 
 	protected override void OnDestroy()
@@ -28,6 +41,8 @@ public class RBEManager : Singleton<RBEManager>
 		if (Singleton<ICMultiplayer>.HasInstance)
 		{
 			Singleton<ICMultiplayer>.Instance.SetMessageHandler(ICMPMessageType.GET_RULES_BASED_EVENTS, null);
+			Singleton<ICMultiplayer>.Instance.SetMessageHandler(ICMPMessageType.GET_RULES_BASED_EVENTS_PROGRESS, null);
+			Singleton<ICMultiplayer>.Instance.SetMessageHandler(ICMPMessageType.GET_RULES_BASED_EVENT_LEADERBOARD, null);
 		}
 		base.OnDestroy();
 	}
@@ -46,6 +61,37 @@ public class RBEManager : Singleton<RBEManager>
 			}
 		}
 		return count;
+	}
+
+	/// <summary>
+	/// The player's progress in the event; null when none came.
+	/// </summary>
+	public RBEUser GetUser(string eventID)
+	{
+		return lastRBEUsers.Find(user => user.EventID == eventID);
+	}
+
+	private bool OnRBEProgressReceived(ICMPMessageType messageType, List<object>.Enumerator dataEnumerator)
+	{
+		if (Singleton<ICMultiplayer>.Instance.GetMessageResponse(messageType).errorCode >= 0)
+		{
+			List<RBEUser> users = new List<RBEUser>();
+			foreach (object item in dataEnumerator.Current as List<object> ?? new List<object>())
+			{
+				users.Add(new RBEUser((Dictionary<string, object>)item));
+			}
+			lastRBEUsers = users;
+		}
+		return true;
+	}
+
+	private bool OnRBELeaderboardReceived(ICMPMessageType messageType, List<object>.Enumerator dataEnumerator)
+	{
+		if (Singleton<ICMultiplayer>.Instance.GetMessageResponse(messageType).errorCode >= 0)
+		{
+			lastRBELeaderboard = new RBELeaderboard((Dictionary<string, object>)dataEnumerator.Current);
+		}
+		return true;
 	}
 
 	private bool OnRBEEventsReceived(ICMPMessageType messageType, List<object>.Enumerator dataEnumerator)

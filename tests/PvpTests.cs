@@ -106,6 +106,13 @@ namespace Game.Tests
             public readonly string Id;
             readonly string token;
 
+            /// <summary>The test's own player, its calls made with its session.</summary>
+            public Rival(PlayerRecord player)
+            {
+                Id = player.PlayerId;
+                token = player.SessionToken;
+            }
+
             public Rival(string device, string name, params string[] wrestlers)
             {
                 JsonObject login = (JsonObject)Post("account/userLogin", new JsonObject { ["device_id"] = device }, null, null)["data"];
@@ -353,15 +360,45 @@ namespace Game.Tests
             }
         }
 
-        // PVP8: the opponents offered leave out the player asking, closest rank points first, and
-        // only players with a defence.
+        // PVP7: each PVP win earns the running event's points; its details show the score, the points
+        // by method and the event's leaderboard, and a milestone reached is claimed once, for its reward.
+        [Fact]
+        public void PvpWinsEarnEventPointsAndAReachedMilestoneIsClaimedOnce()
+        {
+            using (var run = InventoryTests.StartInFrontEnd(new Dictionary<string, int>()))
+            {
+                var me = new Rival(Me);
+                for (int i = 0; i < 5; i++)
+                    me.Fight("house_Q_PVP_001", true);
+                new Rival("rival-device", "Rival", Rock, Cena).Fight("house_Q_PVP_001", true);
+
+                run.Do("click BottomMenu/RBEEvent");
+                string details = Screens + "frontEnd_rbe_event_details/";
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_rbe_event_details" && Idle() && Text(details + "LeaderboardText") != "");
+                Assert.Equal("100", Text(details + "ScoreText"));
+                Assert.Equal("WinPVE: 0\nWinPVP: 100", Text(details + "PointMethodsText"));
+                Assert.Equal("100", Text(details + "NextMilestoneText"));
+                Assert.Equal("1. " + Me.PlayerName + " 100\n2. Rival 20", Text(details + "LeaderboardText").Replace("Player " + Me.PlayerId, Me.PlayerName));
+
+                run.Do("click " + details + "Claim");
+                run.RunUntil(() => Idle() && Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.SoftCurrency == 1000);
+                Assert.Equal("", Text(details + "NextMilestoneText"));
+                Assert.Null(GameObject.Find(details + "Claim"));
+                Assert.Equal(-34, Code(me.Call("wp_rules_events/claim_milestone_reward/", new JsonObject { ["event_id"] = "RBE_Rumble" })));
+                Assert.Equal(1000, Me.Currencies["SoftCurrency"]);
+            }
+        }
+
+        // PVP8: the opponents offered leave out the player asking, come closest rank points first,
+        // and only have defences as big as the tournament's matches need (two wrestlers).
         [Fact]
         public void OpponentsLeaveOutThePlayerAndComeClosestFirst()
         {
             using (var run = StartInHub())
             {
-                var near = new Rival("rival-near", "Near", Rock);
-                var far = new Rival("rival-far", "Far", Cena);
+                var near = new Rival("rival-near", "Near", Rock, Cena);
+                var far = new Rival("rival-far", "Far", Cena, Rock);
+                new Rival("rival-short", "Short", Rock).Record.Elo = 450;
                 var asking = new Rival("rival-asking", "Asking", Rock, Cena);
                 near.Record.Elo = 500;
                 far.Record.Elo = 100;

@@ -133,6 +133,7 @@ namespace Multiplayer
 		public static TFServerOp ClaimCashContractRewards(Session session, string cashContractId, MessageCallback callback = null) { return Op(session, ICUrls.CLAIM_CASH_CONTRACT_REWARDS, callback, "contract_id", cashContractId); }
 		public static TFServerOp GetRulesBasedEvents(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_RULES_BASED_EVENTS, callback); }
 		public static TFServerOp GetRulesBasedEventsProgress(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_RULES_BASED_EVENTS_PROGRESS, callback); }
+		public static TFServerOp GetRulesBasedEventLeaderboard(Session session, string eventId, MessageCallback callback = null) { return Op(session, ICUrls.GET_RULES_BASED_EVENT_LEADERBOARD, callback, "event_id", eventId); }
 		public static TFServerOp ClaimRulesBasedEventMilestoneReward(Session session, string eventId, MessageCallback callback = null) { return Op(session, ICUrls.CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD, callback, "event_id", eventId); }
 
 		public static TFServerOp VerifyAndAwardPurchase(Session session, string storeId, string productId, string packageId, string offerId, string receipt, string signature,

@@ -45,6 +45,7 @@ namespace GameServer
             Route("wp_rules_events/get_progress/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0,
                 new JsonArray(RunningEvents().Select(e => (JsonNode)EventProgress(r.Player, e)).ToArray()))));
             Route("wp_rules_events/claim_milestone_reward/", ClaimMilestone);
+            Route("wp_rules_events/get_leaderboard/", EventLeaderboard);
         }
 
         #region Tournament and standing
@@ -212,6 +213,16 @@ namespace GameServer
         }
 
         /// <summary>
+        /// Whether the player's defence can be fought in the tournament's matches: it holds as many
+        /// wrestlers as the tournament quest's set loadouts (one at least).
+        /// </summary>
+        private bool CanDefend(PlayerRecord p)
+        {
+            JsonArray loadouts = TournamentQuest()?["SetLoadouts"] as JsonArray;
+            return p.Defense.Count >= Math.Max(1, loadouts == null ? 0 : loadouts.Count);
+        }
+
+        /// <summary>
         /// The house opponent of the tables: the tournament quest's set loadouts, at the player's
         /// own rank points, named by PVPConfig's HouseOpponentName row.
         /// </summary>
@@ -227,7 +238,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Body {"force_refresh"}: the other players with a defensive line-up, closest in rank points
+        /// Body {"force_refresh"}: the other players with a defence to fight (CanDefend), closest in rank points
         /// first (OpponentsOffered at most), or the house opponent of the tables when there is none.
         /// A refresh the player asks for costs MiscParams' PVPCostToFindNewMatch in soft currency:
         /// too little is NOT_ENOUGH_RESOURCES and changes nothing. The reply is {"opponents",
@@ -248,7 +259,7 @@ namespace GameServer
                     return Reply(Msg(MessageType.REQUEST_OPPONENTS, NOT_ENOUGH_RESOURCES));
                 currencies[SoftCurrencyId] = have - cost;
             }
-            List<JsonObject> offered = players.Where(p => p != me && p.Defense.Count > 0)
+            List<JsonObject> offered = players.Where(p => p != me && CanDefend(p))
                 .OrderBy(p => Math.Abs(p.Elo - me.Elo)).ThenBy(p => p.PlayerId, StringComparer.Ordinal).Take(OpponentsOffered)
                 .Select(p => Opponent(me, p, p.Defense.OfType<JsonObject>())).ToList();
             if (offered.Count == 0)
@@ -343,7 +354,7 @@ namespace GameServer
             return Reply(Msg(MessageType.MATCH_RESULT, 0, new JsonObject
             {
                 ["win"] = win, ["win_streak"] = me.WinStreak, ["fame"] = me.Fame, ["fame_delta"] = fameDelta, ["elo"] = me.Elo, ["elo_delta"] = delta,
-                ["opponent_elo"] = opponentElo + opponentDelta, ["opponent_elo_delta"] = opponentDelta, ["xp"] = xp, ["win_streak_reset_time"] = 0,
+                ["opponent_elo"] = other != null ? other.Elo : opponentElo, ["opponent_elo_delta"] = opponentDelta, ["xp"] = xp, ["win_streak_reset_time"] = 0,
             }));
         }
 
@@ -374,14 +385,14 @@ namespace GameServer
         /// <summary>
         /// Body {"revenge_id"}: the attacker of a defence the player lost, as an opponent with its
         /// defensive line-up now, whom the player may then start a match against. An unknown or taken
-        /// revenge, or an attacker gone, is OPPONENT_UNAVAILABLE.
+        /// revenge, or an attacker gone or with no defence to fight, is OPPONENT_UNAVAILABLE.
         /// </summary>
         private ServerReply MatchRevenge(ServerRequest r)
         {
             string revengeId = r.Param("revenge_id") ?? "";
             JsonObject entry = revengeId == "" ? null : r.Player.BattleLog.OfType<JsonObject>().FirstOrDefault(e => Json.Str(e, "revenge_id") == revengeId);
             PlayerRecord attacker = entry == null ? null : players.FirstOrDefault(p => p.PlayerId == Json.Str(entry["opponent"] as JsonObject, "user_id"));
-            if (attacker == null || attacker.Defense.Count == 0)
+            if (attacker == null || !CanDefend(attacker))
                 return Reply(Msg(MessageType.MATCH_REVENGE, OPPONENT_UNAVAILABLE));
             r.Player.RevengeOpponent = attacker.PlayerId;
             r.Player.RevengeId = revengeId;
@@ -464,6 +475,21 @@ namespace GameServer
                 ["eventID"] = id, ["segment"] = segment, ["score"] = score, ["rank"] = rank, ["event_active"] = true, ["name"] = PvpName(p),
                 ["event_points"] = points, ["claimable_milestones"] = claimable,
             };
+        }
+
+        /// <summary>
+        /// Body {"event_id"}: the running event's leaderboard, {"eventID", "lb": [{"name", "score"}...]},
+        /// the players with points in it, best first (then by id). An event not running is INVALID_INPUT.
+        /// </summary>
+        private ServerReply EventLeaderboard(ServerRequest r)
+        {
+            JsonObject e = RunningEvents().FirstOrDefault(x => Json.Str(x, "ID") == r.Param("event_id"));
+            if (e == null)
+                return Reply(Msg(MessageType.GET_RULES_BASED_EVENT_LEADERBOARD, INVALID_INPUT));
+            var lb = new JsonArray(players.Select(p => new { p, score = EventScore(p, e) }).Where(x => x.score > 0)
+                .OrderByDescending(x => x.score).ThenBy(x => x.p.PlayerId, StringComparer.Ordinal)
+                .Select(x => (JsonNode)new JsonObject { ["name"] = PvpName(x.p), ["score"] = x.score }).ToArray());
+            return Reply(Msg(MessageType.GET_RULES_BASED_EVENT_LEADERBOARD, 0, new JsonObject { ["eventID"] = Json.Str(e, "ID"), ["lb"] = lb }));
         }
 
         /// <summary>
