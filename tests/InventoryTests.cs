@@ -37,6 +37,10 @@ namespace Game.Tests
             player["save"] = save.ToJsonString();
             player["currencies"] = held;
             player["tokens"] = new JsonObject { ["TKN_SS_Bronze"] = 2 };
+            // The day's reward is taken, so the currencies are these alone.
+            var record = GameServer.PlayerRecord.FromJson(player);
+            GameRun.TakeTodaysReward(record);
+            player["mail"] = record.Mail.DeepClone();
             System.IO.File.WriteAllText(file, data.ToJsonString());
             run.Restart();
             run.WaitForHome();

@@ -124,6 +124,8 @@ namespace Multiplayer
 			op.Execute();
 		}
 
+		public static TFServerOp GetTournaments(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_TOURNAMENTS, callback); }
+		public static TFServerOp GetBattleLog(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_BATTLE_LOG, callback); }
 		public static TFServerOp GetGlobalLeaderboard(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GLOBAL_LEADERBOARD, callback); }
 		public static TFServerOp GetUserLeaderboard(Session session, MessageCallback callback = null) { return Op(session, ICUrls.USER_LEADERBOARD, callback); }
 		public static TFServerOp GetFactionLeaderboard(Session session, MessageCallback callback = null) { return Op(session, ICUrls.FACTION_LEADERBOARD, callback); }
@@ -133,6 +135,7 @@ namespace Multiplayer
 		public static TFServerOp ClaimCashContractRewards(Session session, string cashContractId, MessageCallback callback = null) { return Op(session, ICUrls.CLAIM_CASH_CONTRACT_REWARDS, callback, "contract_id", cashContractId); }
 		public static TFServerOp GetRulesBasedEvents(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_RULES_BASED_EVENTS, callback); }
 		public static TFServerOp GetRulesBasedEventsProgress(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_RULES_BASED_EVENTS_PROGRESS, callback); }
+		public static TFServerOp GetRulesBasedEventLeaderboard(Session session, string eventId, MessageCallback callback = null) { return Op(session, ICUrls.GET_RULES_BASED_EVENT_LEADERBOARD, callback, "event_id", eventId); }
 		public static TFServerOp ClaimRulesBasedEventMilestoneReward(Session session, string eventId, MessageCallback callback = null) { return Op(session, ICUrls.CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD, callback, "event_id", eventId); }
 
 		public static TFServerOp VerifyAndAwardPurchase(Session session, string storeId, string productId, string packageId, string offerId, string receipt, string signature,

@@ -56,6 +56,7 @@ namespace GameServer
             AddMailRoutes();
             AddAllianceRoutes();
             AddRosterRoutes();
+            AddPvpRoutes();
         }
 
         public string FilesFolder { get; set; }
