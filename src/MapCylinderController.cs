@@ -13,9 +13,10 @@ using UnityEngine.EventSystems;
 public class MapCylinderController : Singleton<MapCylinderController>
 {
 	/// <summary>
-	/// Turns the cylinder while the player drags across it, when touch input is on.
+	/// Turns the cylinder while the player drags across it, when touch input is on; a tap on one
+	/// of its nodes picks that node's quest.
 	/// </summary>
-	public class CylinderSpin : MonoBehaviour, IDragHandler
+	public class CylinderSpin : MonoBehaviour, IDragHandler, IPointerClickHandler
 	{
 		public bool useTouchInput = true;
 
@@ -37,6 +38,16 @@ public class MapCylinderController : Singleton<MapCylinderController>
 			}
 			Transform target = Target != null ? Target : transform;
 			target.Rotate(Vector3.up, -eventData.delta.x * DegreesPerPixel);
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			GameObject tapped = eventData != null ? eventData.pointerCurrentRaycast.gameObject : null;
+			MapCylinderNodeScript node = tapped != null ? tapped.GetComponentInParent<MapCylinderNodeScript>() : null;
+			if (node != null && node.MapNodeData != null && node.MapNodeData.Quest != null)
+			{
+				node.OnClickQuestNode();
+			}
 		}
 	}
 

@@ -96,7 +96,9 @@ public class PVECircuitSelectController : StackBaseController
 				continue;
 			}
 			List<LeagueData> leagues = isBook ? LeagueDataManager.BookDict[league.BookID] : new List<LeagueData> { league };
-			mCells.Add(BuildCell(league, isBook, leagues));
+			CircuitTileCell cell = BuildCell(league, isBook, leagues);
+			cell.DataPopulateCallback = PopulateCircuitTile;
+			mCells.Add(cell);
 		}
 
 		if (FocusLeague == null || !mCells.Exists(c => c.League == FocusLeague))
@@ -109,6 +111,15 @@ public class PVECircuitSelectController : StackBaseController
 		{
 			Scroller.SetData(mCells.ToArray());
 			Scroller.Reset(true);
+		}
+	}
+
+	private void PopulateCircuitTile(EnhancedUI.EnhancedScroller.EnhancedScrollerCellView cellView, ScrollerDataBase data, GameObject go)
+	{
+		CircuitTileScript tile = go != null ? go.GetComponent<CircuitTileScript>() : null;
+		if (tile != null)
+		{
+			tile.Populate(this, data as CircuitTileCell);
 		}
 	}
 

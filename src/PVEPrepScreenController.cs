@@ -99,6 +99,17 @@ public class PVEPrepScreenController : UIScreen
 		base.OnFocus();
 	}
 
+	/// <summary>
+	/// The slots follow their wrestlers' health as it recovers or is healed.
+	/// </summary>
+	private void Update()
+	{
+		foreach (PVEPrepScreenWrestlerSlot slot in PlayerSlots)
+		{
+			slot.Refresh();
+		}
+	}
+
 	public override IEnumerator PopRoutine()
 	{
 		if (Singleton<MapCylinderController>.HasInstance)

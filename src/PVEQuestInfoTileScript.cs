@@ -148,13 +148,20 @@ public class PVEQuestInfoTileScript : UIScreen
 	}
 
 	/// <summary>
-	/// The panel's fight button: the quest is locked in on the map and its prep screen opens.
+	/// The panel's fight button: the quest is locked in on the map and its prep screen opens. A
+	/// quest not open yet says so and opens nothing.
 	/// </summary>
 	public void OnClickFight()
 	{
 		QuestData quest = GetLastSelectedQuest();
-		if (quest == null || mNode.ProgressionStatus == MapProgression.Locked)
+		if (quest == null)
 		{
+			return;
+		}
+		if (mNode.ProgressionStatus == MapProgression.Locked)
+		{
+			Singleton<LORNETIASoundPlayer>.Instance.PlayErrorSound();
+			Singleton<SimplePopupController>.Instance.ShowMessage(LORNETIALocalization.Get("!!LOCKED"), LORNETIALocalization.Get("!!QUEST_LOCKED_BODY"));
 			return;
 		}
 		MapCylinderController map = Singleton<MapCylinderController>.Instance;

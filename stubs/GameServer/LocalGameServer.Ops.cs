@@ -92,10 +92,8 @@ namespace GameServer
             // Routes the client calls whose game rules the stand-in does not model yet
             NotServed(MessageType.EVO_WRESTLER, "wp_superstars/superstar/evo/");
             NotServed(MessageType.LEVEL_UP_WRESTLER, "wp_superstars/superstar/level_up/");
-            NotServed(MessageType.HEAL_WRESTLER, "wp_superstars/r9/superstar/heal/", "wp_superstars/r9/superstar/heal_max/");
             NotServed(MessageType.HEAL_REQUEST_SENT, "wp_healtask/request_heal/");
             NotServed(MessageType.USE_CONSUMABLE, "wp_consumables/use_consumable/");
-            NotServed(MessageType.END_MATCH, "wp_match/r21/match/end_match/");
             NotServed(MessageType.RESURRECT, "wp_match/r21/match/resurrect/");
             NotServed(MessageType.EXIT_FIGHT_CARD, "pve/exit_fight_card/");
             NotServed(MessageType.REQUEST_OPPONENTS, "wp_tournament/r6/request_opponents/");

@@ -53,6 +53,7 @@ namespace GameServer
             AddOpRoutes();
             AddStoreRoutes();
             AddInventoryRoutes();
+            AddPveRoutes();
         }
 
         public string FilesFolder { get; set; }

@@ -61,7 +61,8 @@ namespace GameServer
 
         /// <summary>
         /// Takes in a save the client posted: besides keeping its text, the roster, currencies,
-        /// colour pools and PVE progress it carries become what the server answers with.
+        /// colour pools and PVE progress it carries become what the server answers with (the
+        /// progress keeping what the server recorded that the save's copy lacks).
         /// </summary>
         public void TakeSave(string save)
         {
@@ -81,7 +82,7 @@ namespace GameServer
             }
             JsonObject pve = root["PVEProgressionData"] as JsonObject;
             if (pve != null)
-                PveProgress = (JsonObject)pve.DeepClone();
+                PveProgress = LocalGameServer.KeepPveProgress(PveProgress, (JsonObject)pve.DeepClone());
         }
 
         /// <summary>
