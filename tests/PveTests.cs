@@ -1,6 +1,6 @@
-// The PVE campaign (jobs PVE2, PVE3, PVE5, PVE9, PVE10): the bottom menu's campaign button, a
-// circuit's tours, a tour's cylinder map, a quest's info and prep screen and its battle; the
-// server's stand-in keeps a story match's end and heals with health packs.
+// The PVE campaign (jobs PVE2-PVE6, PVE9, PVE10): the bottom menu's campaign button, a circuit's
+// tours, a tour's cylinder map and its sidebar, a quest's info, prep screen and special rules, and
+// its battle; the server's stand-in keeps a story match's end and heals with health packs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -214,6 +214,50 @@ namespace Game.Tests
                 Assert.Equal(LORNETIALocalization.Get("!!Wrestler_Resurrect"), Singleton<SimplePopupController>.Instance.Title.text);
                 Assert.Equal(300, wrestler.GetCurrentHP());
                 Assert.Equal(requests, GameHost.Host.Server.Requests.Count(q => q.Contains("superstar/heal")));
+            }
+        }
+        // PVE6: a quest with a special gem rule shows its rules popup the first time its prep
+        // screen opens, with the rule's modifier, and the bar shows the rule's gem; the prep
+        // screen's rules button opens the popup again.
+        [Fact]
+        public void AQuestsSpecialRulesShowOnItsFirstPrepAndOnItsRulesButton()
+        {
+            using (var run = StartWithLeagueOpen(new Dictionary<string, int> { { "SoftCurrency", 500 } }))
+            {
+                // The quest after the first is open, as a win on the first leaves it.
+                Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, "Q_NXT_003");
+                OpenMap(run);
+                PickQuest(run, "Q2");
+                WaitFor(run, "frontEnd_popup_stipulation_rules");
+                string popup = Screens + "frontEnd_popup_stipulation_rules/";
+                Assert.Equal("!!STIP_RULE_POPUP_TITLE_SUB_MATCHTYPE", Text(popup + "TextTitle"));
+                Assert.Contains("!!STIP_RULE_POPUP_INFO_GEM_MOD_MULTIPLIER", Text(popup + "GemModSpawnInfo"));
+                Assert.True(GameObject.Find(popup + "ModIcon0").activeSelf);
+                Assert.True(Singleton<TopMenuTitleBarController>.Instance.ListGemIconInfo[0].activeSelf);
+
+                run.Do("click " + popup + "Close");
+                WaitFor(run, "frontEnd_event");
+                run.Do("click " + Screens + "frontEnd_event/Layout/Rules");
+                WaitFor(run, "frontEnd_popup_stipulation_rules");
+            }
+        }
+
+        // PVE4: the map's sidebar shows the links placed on the map; an offer's link opens the
+        // offer's purchase modal.
+        [Fact]
+        public void TheMapsSidebarLinksOpenWhatTheyLinkTo()
+        {
+            using (var run = StartWithLeagueOpen(new Dictionary<string, int> { { "SoftCurrency", 500 } }))
+            {
+                OpenMap(run);
+                string links = Screens + "frontEnd_pve_sidebar/SidebarLinkParent";
+                run.RunUntil(() => GameObject.Find(links).GetComponentsInChildren<SidebarLinkButtonScript>().Length == 2);
+                Assert.Equal(new[] { "SL_StarterPack", "SL_Loot" }, GameObject.Find(links).GetComponentsInChildren<SidebarLinkButtonScript>().Select(l => l.SidebarLinkBtn.data.ID));
+
+                run.Do("click " + links + "/SidebarLinkButton(Clone)/button");
+                StoreConfirmModals modals = Singleton<StoreConfirmModals>.Instance;
+                run.RunUntil(() => modals.OffersModalObject.activeInHierarchy);
+                Assert.Equal(OffersDataManager.Instance.GetData("offer_starter_pack", true).StoreItemName, modals.OfferTitleText.text);
             }
         }
     }
