@@ -260,5 +260,32 @@ namespace Game.Tests
                 Assert.Equal(OffersDataManager.Instance.GetData("offer_starter_pack", true).StoreItemName, modals.OfferTitleText.text);
             }
         }
+        // PVE1, PVE7: the league select lists a tile a league with its name; a league's tile opens
+        // its map with a node a map reward; a node shows what its reward gives, and another node
+        // swaps the panel to its own.
+        [Fact]
+        public void TheLeagueSelectOpensALeaguesMapWhoseRewardsShowWhatTheyGive()
+        {
+            using (var run = StartWithLeagueOpen(new Dictionary<string, int> { { "SoftCurrency", 500 } }))
+            {
+                run.Do("click BottomMenu/Leagues");
+                Engine.RunFrames(5);
+                List<PVELeagueTileScript> tiles = GameObject.Find("PVELeague/Scroll/Tiles").GetComponentsInChildren<PVELeagueTileScript>().ToList();
+                Assert.Equal(new[] { "!!LEAGUE_FTUE_NAME", "!!LEAGUE_NXT_NAME" }, tiles.Select(t => t.LeagueName.text));
+                // Both tiles are named alike, so the story league's is tapped through its own button.
+                tiles[1].OpenLeagueButton.onClick.Invoke();
+                Engine.RunFrames(5);
+                string map = "FrontEndMapController/SpawnPoint/Map_Orlando(Clone)/Rewards/";
+
+                run.Do("click " + map + "MR_NXT_1");
+                Engine.RunFrames(5);
+                Func<string[]> shown = () => GameObject.Find("PVERewardInfoController/Grid").GetComponentsInChildren<RewardTileScript>().Select(t => t.Amount.text + " " + t.Name.text).ToArray();
+                Assert.Equal(new[] { "+ 1000 " + LORNETIALocalization.Get("!!CURRENCY_SOFT") }, shown());
+                run.Do("click " + map + "MR_NXT_2");
+                run.RunUntil(() => shown().Length == 2);
+                Engine.RunFrames(2);
+                Assert.Equal(new[] { "+ 20 " + LORNETIALocalization.Get("!!CURRENCY_HARD"), "+ 2000 " + LORNETIALocalization.Get("!!CURRENCY_SOFT") }, shown());
+            }
+        }
     }
 }
