@@ -22,8 +22,9 @@ namespace Game.Tests
         static GameRun StartWithLeagueOpen(Dictionary<string, int> currencies)
         {
             GameRun run = InventoryTests.StartInFrontEnd(currencies);
-            Server().PveProgress["Leagues"] = new JsonObject { ["0"] = new JsonArray("League_FTUE", "League_NXT") };
             Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.AddUnlockedLeague(0, "League_NXT");
+            Singleton<PlayerInfoScript>.Instance.SaveWP();
+            run.RunUntil(() => GameRun.SavedOnServer("\"League_FTUE\",\"League_NXT\""));
             return run;
         }
 
@@ -96,7 +97,7 @@ namespace Game.Tests
 
                 PickQuest(run, "Q1");
                 WaitFor(run, "frontEnd_event");
-                Assert.Equal("!!SSG_HIGHFLYER_NAME", Text(Screens + "frontEnd_event/Opponent/Slot1/WrestlerName"));
+                Assert.Equal(WrestlerDataManager.Instance.GetData("WR_HighFlyer_1Star_Bronze", true).Name, Text(Screens + "frontEnd_event/Opponent/Slot1/WrestlerName"));
                 run.Do("click " + Screens + "frontEnd_event/Fight");
                 run.RunUntil(() => GameRun.Scene == "Battle", 600);
 
@@ -175,14 +176,13 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Hurts the player's first wrestler to this health, at the server and on the device.</summary>
-        static WrestlerItem Hurt(int hp)
+        /// <summary>Hurts the player's first wrestler to this health, and saves it at the server.</summary>
+        static WrestlerItem Hurt(GameRun run, int hp)
         {
             WrestlerItem wrestler = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.Wrestlers[0];
             wrestler.SetCurrentHP(hp);
-            JsonObject kept = Server().Wrestlers.First(w => (string)w["ID"] == wrestler.Form.ID);
-            kept["hp"] = hp;
-            kept["hp_time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            Singleton<PlayerInfoScript>.Instance.SaveWP();
+            run.RunUntil(() => Server().Wrestlers.Any(w => (string)w["ID"] == wrestler.Form.ID && w["hp"] != null && (int)w["hp"] == hp));
             return wrestler;
         }
 
@@ -194,7 +194,7 @@ namespace Game.Tests
         {
             using (var run = StartWithLeagueOpen(new Dictionary<string, int> { { "HealthPack", 1 } }))
             {
-                WrestlerItem wrestler = Hurt(300);
+                WrestlerItem wrestler = Hurt(run, 300);
                 OpenMap(run);
                 PickQuest(run, "Q1");
                 WaitFor(run, "frontEnd_event");
@@ -206,7 +206,7 @@ namespace Game.Tests
                 Assert.Equal(0, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.HealthPack);
                 Assert.Equal(0, Server().Currencies["HealthPack"]);
 
-                Hurt(300);
+                Hurt(run, 300);
                 run.RunUntil(() => GameObject.Find(health + "HP") != null);
                 int requests = GameHost.Host.Server.Requests.Count(q => q.Contains("superstar/heal"));
                 run.Do("click " + health + "Heal");
