@@ -128,8 +128,9 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	/// after the menu (Roster_Move_Default, frontEnd_roster_move_default; Inventory,
 	/// frontEnd_inventory_menu, InventoryMenuScript's screen), and the store named like its pack
 	/// popup (frontEnd_store_pack_popup), which TopMenuController.ShowStore opens with screen
-	/// values. Menus whose screen src does not name (Mailbox, Missions, Poster, PVPLeaderboard,
-	/// ...) are left out and open their menu panel.
+	/// values. The missions screen (MissionMainController) has no name in src: it is
+	/// frontEnd_missions. Other menus whose screen src does not name (Mailbox, Poster,
+	/// PVPLeaderboard, ...) are left out and open their menu panel.
 	/// </summary>
 	private static readonly MenuScreen[] sMenuScreens =
 	{
@@ -160,6 +161,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		new MenuScreen(MenuType.PVPLeaderboardReward, "frontEnd_pvp_leaderboard_rewards"),
 		new MenuScreen(MenuType.PVPMilestoneReward, "frontEnd_pvp_milestone_rewards"),
 		new MenuScreen(MenuType.RBEEvent_Detail, "frontEnd_rbe_event_details"),
+		new MenuScreen(MenuType.Missions, "frontEnd_missions"),
 	};
 
 	/// <summary>

@@ -63,6 +63,18 @@ namespace Game.Tests
             Restart();
         }
 
+        /// <summary>
+        /// Runs until the front end's home screen is up and idle, with the game notices' requests on
+        /// entering it done (the day's reward among them).
+        /// </summary>
+        public void WaitForHome()
+        {
+            RunUntil(() => Scene == "FrontEnd" && TopScreen == BottomMenuController.HomeScreenName, 3000);
+            RunUntil(() => Singleton<GameNoticeManager>.Instance.IsGameNoticeReceiveDone() && !Singleton<UIManager>.Instance.isScreenBusy
+                && Singleton<UIManager>.Instance.QueueCount == 0 && !Singleton<ICMultiplayer>.Instance.IsBlocked() && !Singleton<BottomMenuController>.Instance.IsMenuChanging
+                && !Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Exists(n => n is DailyRewardNoticeNode), 1200);
+        }
+
         public string Do(string command) { return GameHost.Host.Execute(command); }
 
         /// <summary>Runs frames until the condition holds, failing after the limit.</summary>

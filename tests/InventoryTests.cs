@@ -39,8 +39,7 @@ namespace Game.Tests
             player["tokens"] = new JsonObject { ["TKN_SS_Bronze"] = 2 };
             System.IO.File.WriteAllText(file, data.ToJsonString());
             run.Restart();
-            run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
-            run.RunUntil(() => !Singleton<UIManager>.Instance.isScreenBusy && Singleton<UIManager>.Instance.QueueCount == 0 && !Singleton<BottomMenuController>.Instance.IsMenuChanging);
+            run.WaitForHome();
             return run;
         }
 

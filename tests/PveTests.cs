@@ -165,8 +165,7 @@ namespace Game.Tests
                 Assert.Equal(wrestler.HP - 400, (int)Server().Wrestlers.First(w => (string)w["ID"] == wrestlerId)["hp"]);
 
                 run.Restart();
-                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
-                run.RunUntil(() => !Singleton<UIManager>.Instance.isScreenBusy && Singleton<UIManager>.Instance.QueueCount == 0 && !Singleton<BottomMenuController>.Instance.IsMenuChanging);
+                run.WaitForHome();
                 OpenMap(run);
                 Assert.Equal(MapProgression.Completed, Node("Q1").ProgressionStatus);
                 Assert.Equal(MapProgression.Unlocked, Node("Q2").ProgressionStatus);
