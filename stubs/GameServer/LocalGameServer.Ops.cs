@@ -79,9 +79,7 @@ namespace GameServer
             Route("wp_tournament/r6/syndicate_lb/", r => Reply(Msg(MessageType.FACTION_LEADERBOARD, 0, EmptyBoard())));
 
             // Routes the client calls whose game rules the stand-in does not model yet
-            NotServed(MessageType.HEAL_WRESTLER, "wp_superstars/r9/superstar/heal/", "wp_superstars/r9/superstar/heal_max/");
             NotServed(MessageType.USE_CONSUMABLE, "wp_consumables/use_consumable/");
-            NotServed(MessageType.END_MATCH, "wp_match/r21/match/end_match/");
             NotServed(MessageType.RESURRECT, "wp_match/r21/match/resurrect/");
             NotServed(MessageType.EXIT_FIGHT_CARD, "pve/exit_fight_card/");
             NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");

@@ -57,6 +57,7 @@ namespace GameServer
             AddAllianceRoutes();
             AddRosterRoutes();
             AddPvpRoutes();
+            AddPveRoutes();
         }
 
         public string FilesFolder { get; set; }
