@@ -19,7 +19,7 @@ namespace Game.Tests
         /// A returning player on the home screen with these currencies and the story's first league
         /// open (as the first-time tutorial's last quest leaves it), at the server and on the device.
         /// </summary>
-        static GameRun StartWithLeagueOpen(Dictionary<string, int> currencies)
+        internal static GameRun StartWithLeagueOpen(Dictionary<string, int> currencies)
         {
             GameRun run = InventoryTests.StartInFrontEnd(currencies);
             Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.AddUnlockedLeague(0, "League_NXT");
@@ -33,7 +33,7 @@ namespace Game.Tests
             return GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier);
         }
 
-        static void WaitFor(GameRun run, string screen)
+        internal static void WaitFor(GameRun run, string screen)
         {
             run.RunUntil(() => GameRun.TopScreen == screen && !Singleton<UIManager>.Instance.isScreenBusy && Singleton<UIManager>.Instance.QueueCount == 0);
         }
@@ -44,7 +44,7 @@ namespace Game.Tests
         }
 
         /// <summary>From the home screen to the story league's cylinder map: the campaign button, its circuit, its tour.</summary>
-        static void OpenMap(GameRun run)
+        internal static void OpenMap(GameRun run)
         {
             run.Do("click BottomMenu/Campaign");
             WaitFor(run, "frontEnd_circuit");
@@ -56,7 +56,7 @@ namespace Game.Tests
         }
 
         /// <summary>Taps a node of the map and the fight button of its quest's info.</summary>
-        static void PickQuest(GameRun run, string node)
+        internal static void PickQuest(GameRun run, string node)
         {
             run.Do("click MapCylinderController/Cylinder/Node_" + node);
             WaitFor(run, "frontEnd_event_info");
