@@ -41,6 +41,20 @@ public partial class AbilityData : ILoadableData
 	public int MaxLevel;
 
 	/// <summary>
+	/// The help panel's text for a move whose script asks the player to pick (a localization key,
+	/// stored looked up).
+	/// </summary>
+	public string Instructions;
+
+	/// <summary>
+	/// The script's bounds, TriggerMinVal1..6 and TriggerMaxVal1..6 (each typed as ParseValData
+	/// reads it; null when the row leaves it empty): the script's Nth value lies between them by the
+	/// move's level.
+	/// </summary>
+	public readonly object[] TriggerMinVals = new object[6];
+	public readonly object[] TriggerMaxVals = new object[6];
+
+	/// <summary>
 	/// The row of the move's trigger script, or null when it has none.
 	/// </summary>
 	public TriggerScriptData triggerScriptData
@@ -75,7 +89,8 @@ public partial class AbilityData : ILoadableData
 	/// Reads the columns ID, Name and MoveName (localization keys, stored looked up), Description,
 	/// LongDescription, GemType (a GemType name, None when missing), AbilityType (an AbilityType
 	/// name, None when missing), MoveCardIconTexture, AssetBundleName, AssetName, SoundEffect,
-	/// Notes, AnimTrigger, PlayAnimAfterScript, TriggerScript, EndTurn, GenerateMP (true when
+	/// Notes, AnimTrigger, PlayAnimAfterScript, TriggerScript, MaxLevel, Cost (the move points it
+	/// takes), Instructions, TriggerMinVal1..6 and TriggerMaxVal1..6, EndTurn, GenerateMP (true when
 	/// missing) and WhenToCall (a WhenToCall name, None when missing). An unknown GemType, AbilityType or WhenToCall name throws, stopping the table's load.
 	/// </summary>
 	public void Populate(Dictionary<string, object> dict)
@@ -99,6 +114,14 @@ public partial class AbilityData : ILoadableData
 		PlayAnimAfterScript = TFUtils.LoadBool(dict, "PlayAnimAfterScript", false);
 		TriggerScript = TFUtils.LoadString(dict, "TriggerScript", string.Empty);
 		MaxLevel = TFUtils.LoadInt(dict, "MaxLevel", 1);
+		level1AbilityUserMovepointCost = TFUtils.LoadInt(dict, "Cost", 0);
+		Instructions = TFUtils.LoadLocalizedString(dict, "Instructions", string.Empty);
+		for (int i = 0; i < TriggerMinVals.Length; i++)
+		{
+			bool parsed;
+			TriggerMinVals[i] = ParseValData(TFUtils.LoadString(dict, "TriggerMinVal" + (i + 1), string.Empty), out parsed);
+			TriggerMaxVals[i] = ParseValData(TFUtils.LoadString(dict, "TriggerMaxVal" + (i + 1), string.Empty), out parsed);
+		}
 		EndTurn = TFUtils.LoadBool(dict, "EndTurn", false);
 		GenerateMP = TFUtils.LoadBool(dict, "GenerateMP", true);
 		WTCall = (WhenToCall)Enum.Parse(typeof(WhenToCall), TFUtils.LoadString(dict, "WhenToCall", WhenToCall.None.ToString()));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 /// <summary>
 /// One move of a side in a running match: the move card (Item), whose side owns it, and how much
@@ -134,9 +135,9 @@ public class AbilityState
 	}
 
 	/// <summary>
-	/// Runs a trigger script (a public static method of AbilityTriggerScript named by the move's
-	/// TriggerScript, taking the values dictionary) with this move as the current ability. The
-	/// script row, when given, is passed as "TriggerScriptData".
+	/// Runs a trigger script (a public static method of AbilityTriggerScript, taking the values
+	/// dictionary) with this move as the current ability: the move's own TriggerScript, or the
+	/// script row given (a trap's or countdown's), which is also passed as "TriggerScriptData".
 	/// </summary>
 	public object CallScriptFunction(ScriptTriggerType trigger, object scriptData, Dictionary<string, object> fnParams)
 	{
@@ -144,15 +145,15 @@ public class AbilityState
 		{
 			return null;
 		}
-		string scriptName = Item.Form.TriggerScript;
+		TriggerScriptData row = scriptData as TriggerScriptData;
+		string scriptName = row != null ? row.ID : Item.Form.TriggerScript;
 		MethodInfo method = string.IsNullOrEmpty(scriptName) ? null : typeof(AbilityTriggerScript).GetMethod(scriptName);
 		if ((object)method == null)
 		{
 			return null;
 		}
 
-		Dictionary<string, object> values = new Dictionary<string, object>();
-		values[AbilityScriptArgsKey.TriggerType.ToString()] = trigger;
+		Dictionary<string, object> values = ScriptValues(trigger);
 		values["TriggerScriptData"] = scriptData;
 		if (fnParams != null)
 		{
@@ -163,6 +164,55 @@ public class AbilityState
 		}
 
 		WPGame.Instance.currentAbilityState = this;
-		return method.Invoke(null, new object[] { values });
+		try
+		{
+			return method.Invoke(null, new object[] { values });
+		}
+		catch (TargetInvocationException e)
+		{
+			ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+			return null;
+		}
+	}
+
+	/// <summary>
+	/// The values a script of this move reads (AbilityScriptArgsKey): the trigger, the move's name
+	/// and help text, this move, not as a secondary effect, and its bounds TriggerMinValN and
+	/// TriggerMaxValN with valN between them by the move's level (LevelGrowth; the lower bound
+	/// when they are not both numbers).
+	/// </summary>
+	public Dictionary<string, object> ScriptValues(ScriptTriggerType trigger)
+	{
+		AbilityData form = Item.Form;
+		Dictionary<string, object> values = new Dictionary<string, object>();
+		values[AbilityScriptArgsKey.TriggerType.ToString()] = trigger;
+		values[AbilityScriptArgsKey.AbilityName.ToString()] = form.Name;
+		values[AbilityScriptArgsKey.Instructions.ToString()] = form.Instructions;
+		values[AbilityScriptArgsKey.AbilityState.ToString()] = this;
+		values[AbilityScriptArgsKey.Secondly.ToString()] = false;
+		values[AbilityScriptArgsKey.GemMatch.ToString()] = null;
+		for (int i = 0; i < form.TriggerMinVals.Length; i++)
+		{
+			object min = form.TriggerMinVals[i];
+			object max = form.TriggerMaxVals[i] ?? min;
+			values["TriggerMinVal" + (i + 1)] = min;
+			values["TriggerMaxVal" + (i + 1)] = max;
+			values["val" + (i + 1)] = ValueByLevel(min, max, Item.LevelGrowth);
+		}
+		return values;
+	}
+
+	private static object ValueByLevel(object min, object max, float growth)
+	{
+		if (min is int && max is int)
+		{
+			return (int)System.Math.Round((int)min + ((int)max - (int)min) * growth);
+		}
+		if ((min is int || min is float) && (max is int || max is float))
+		{
+			float low = System.Convert.ToSingle(min), high = System.Convert.ToSingle(max);
+			return low + (high - low) * growth;
+		}
+		return min;
 	}
 }

@@ -308,9 +308,12 @@ public class PlayerState
 		return !ability.IsDefensive();
 	}
 
+	/// <summary>
+	/// Whether the side may use this move of its own now: charged and eligible in its position.
+	/// </summary>
 	public bool CanUseAbility(AbilityState ability)
 	{
-		return ability != null && AbilitySet.Contains(ability) && IsAbilityEligible(ability);
+		return ability != null && AbilitySet.Contains(ability) && ability.CanBeUsed() && IsAbilityEligible(ability);
 	}
 
 	/// <summary>

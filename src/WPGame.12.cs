@@ -529,11 +529,8 @@ public partial class WPGame : Singleton<WPGame>
 			return AbilityTriggerScriptPriorities.BASE_PRIORITY;
 		}
 
-		Dictionary<string, object> values = new Dictionary<string, object>();
-		values["TriggerType"] = ScriptTriggerType.Ability;
+		Dictionary<string, object> values = ability.ScriptValues(ScriptTriggerType.Ability);
 		values["TriggerScriptData"] = null;
-		values["AbilityState"] = ability;
-		values["Secondly"] = false;
 		try
 		{
 			object result = method.Invoke(null, new object[] { values });

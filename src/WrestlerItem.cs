@@ -504,9 +504,24 @@ public class WrestlerItem
 	}
 
 	/// <summary>
-	/// The equipped abilities, one slot per ability the row allows; empty slots are null.
+	/// The equipped abilities, one slot per ability the row allows; empty slots are null. Until a
+	/// set is given (the save's ActiveMoves, a loadout), it is the innate cards.
 	/// </summary>
-	public AbilityItem[] AbilitySet { get; private set; } = new AbilityItem[WrestlerData.ABILITIES_PER_WRESTLER];
+	public AbilityItem[] AbilitySet
+	{
+		get
+		{
+			if (!mAbilitySetGiven)
+			{
+				// Building the innate cards fills the default set.
+				AbilityItem[] innate = InnateCards;
+			}
+			return mAbilitySet;
+		}
+		private set { mAbilitySet = value; }
+	}
+
+	private AbilityItem[] mAbilitySet = new AbilityItem[WrestlerData.ABILITIES_PER_WRESTLER];
 
 	/// <summary>
 	/// The worn badges, one slot per badge slot; empty slots are null.
@@ -1241,11 +1256,11 @@ public class WrestlerItem
 			return;
 		}
 		int slot = 0;
-		for (int i = 0; i < mInnateCards.Length && slot < AbilitySet.Length; i++)
+		for (int i = 0; i < mInnateCards.Length && slot < mAbilitySet.Length; i++)
 		{
 			if (mInnateCards[i] != null)
 			{
-				AbilitySet[slot++] = mInnateCards[i];
+				mAbilitySet[slot++] = mInnateCards[i];
 			}
 		}
 	}

@@ -1,19 +1,34 @@
-// Stand-in for NGUI's EventDelegate: a callback held in a list; the lists run their delegates in order.
+// Stand-in for NGUI's EventDelegate: a callback held in a list, or a method of a target set in a
+// scene or prefab (by name, with no arguments); the lists run their delegates in order.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
-    Callback mCallback;
+    [NonSerialized] Callback mCallback;
+    [SerializeField] MonoBehaviour mTarget;
+    [SerializeField] string mMethodName;
     public bool oneShot;
 
+    public EventDelegate() { }
     public EventDelegate(Callback call) { mCallback = call; }
 
     public bool Execute()
     {
+        if (mCallback == null && mTarget != null && !string.IsNullOrEmpty(mMethodName))
+        {
+            MethodInfo method = mTarget.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            if (method == null) throw new MissingMethodException(mTarget.GetType().Name, mMethodName);
+            try { method.Invoke(mTarget, null); }
+            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            return true;
+        }
         if (mCallback == null) return false;
         mCallback();
         return true;
