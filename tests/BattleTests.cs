@@ -1,6 +1,7 @@
 // The match (jobs BAT1-BAT4, BAT6, BAT8, BAT9): a new player's first tutorial fight, played at the
 // host by drags from the battle scene's load.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -128,6 +129,30 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Takes the player's health to nothing by the match's own damage rule and plays on until
+        /// the computer has pinned the player to the count and the offer to continue shows.
+        /// </summary>
+        static void LoseToTheCount(GameRun run, MatchRun match)
+        {
+            MatchRun.Game.ApplyDamage(MatchRun.Player, MatchRun.Player.HP);
+            Assert.Equal(0, MatchRun.Player.HP);
+            for (int i = 0; i < 20 && GameRun.TopScreen != ResurrectionPopup.prefabName; i++)
+            {
+                int[] swap = MatchRun.FindSwap(true);
+                match.Drag(swap[0], swap[1], swap[2], swap[3]);
+                run.RunUntil(() =>
+                {
+                    match.PassGuide();
+                    return GameRun.TopScreen == ResurrectionPopup.prefabName || (MatchRun.State == GameState.P1Turn && MatchRun.Game.CanAcceptUserInput(false, false, false));
+                }, 3000);
+            }
+            Assert.True(MatchRun.Player.pinned);
+            Assert.Equal(ResurrectionPopup.prefabName, GameRun.TopScreen);
+        }
+
+        const string ContinueOffer = "UIManager/m_ScreenRoot/battle_resurrection_popup/";
+
         // BAT2, BAT6: with no health left the player is pinned by the computer's lines, loses its
         // turns to the count and is offered to continue.
         [Fact]
@@ -135,20 +160,54 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                var match = new MatchRun(run).Start(3);
-                MatchRun.Game.ApplyDamage(MatchRun.Player, MatchRun.Player.HP);
-                Assert.Equal(0, MatchRun.Player.HP);
+                LoseToTheCount(run, new MatchRun(run).Start(3));
+            }
+        }
 
-                for (int i = 0; i < 20 && GameRun.TopScreen != ResurrectionPopup.prefabName; i++)
-                {
-                    int[] swap = MatchRun.FindSwap(true);
-                    match.Drag(swap[0], swap[1], swap[2], swap[3]);
-                    run.RunUntil(() =>
-                    {
-                        match.PassGuide();
-                        return GameRun.TopScreen == ResurrectionPopup.prefabName || (MatchRun.State == GameState.P1Turn && MatchRun.Game.CanAcceptUserInput(false, false, false));
-                    }, 3000);
-                }
+        // BAT15: continuing costs the wrestler's resurrection price in cash, taken at the server;
+        // the player comes back with full health and the match goes on.
+        [Fact]
+        public void AContinueForItsPriceRevivesThePlayer()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(3);
+                GameServer.PlayerRecord player = GameHost.Host.Server.Players.Single();
+                player.Currencies["HardCurrency"] = 50;
+                Singleton<CurrencyManager>.Instance.RefreshCurrency();
+                LoseToTheCount(run, match);
+                int price = MiscParams.Instance.GetResurrectionCost(MatchRun.Player.Wrestler.Form.Rarity, 0);
+
+                run.Do("click " + ContinueOffer + "Yes");
+                match.WaitForTurn();
+
+                Assert.Equal(50 - price, player.Currencies["HardCurrency"]);
+                Assert.Equal(MatchRun.Player.MaxHP, MatchRun.Player.HP);
+                Assert.False(MatchRun.Player.pinned);
+                Assert.False(MatchRun.Game.isMatchOver);
+            }
+        }
+
+        // BAT15: a player short of the price is offered cash instead (declined here), nothing is
+        // taken and the player stays beaten, left to decline the continue.
+        [Fact]
+        public void AContinueThePlayerCannotPayIsRefusedAndTheDefeatStands()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(3);
+                GameServer.PlayerRecord player = GameHost.Host.Server.Players.Single();
+                player.Currencies["HardCurrency"] = 0;
+                Singleton<CurrencyManager>.Instance.RefreshCurrency();
+                LoseToTheCount(run, match);
+
+                run.Do("click " + ContinueOffer + "Yes");
+                run.RunUntil(() => Singleton<SimplePopupController>.Instance.GetPopupPriority() != SimplePopupController.PopupPriority.NONE);
+                run.Do("click SimplePopupController/Button2");
+                Engine.RunFrames(10);
+
+                Assert.Equal(0, player.Currencies["HardCurrency"]);
+                Assert.Equal(0, MatchRun.Player.HP);
                 Assert.True(MatchRun.Player.pinned);
                 Assert.Equal(ResurrectionPopup.prefabName, GameRun.TopScreen);
             }

@@ -488,12 +488,6 @@ namespace GameServer
             return i > 0 ? Json.Str(Roles()[i - 1], "ID") : LowestRole();
         }
 
-        /// <summary>A value of the game's parameter table (db_MiscParams.json), or the fallback.</summary>
-        private long MiscParam(string name, long fallback)
-        {
-            JsonObject row = Table("MiscParams").FirstOrDefault(o => Json.Str(o, "Parameter") == name);
-            return row == null ? fallback : Json.Long(row, "Value");
-        }
 
         #endregion
 

@@ -31,6 +31,13 @@ namespace GameServer
             return Table(table).FirstOrDefault(row => Json.Str(row, "ID") == id);
         }
 
+        /// <summary>A value of the game's parameter table (db_MiscParams.json), or the fallback.</summary>
+        private long MiscParam(string name, long fallback)
+        {
+            JsonObject row = Table("MiscParams").FirstOrDefault(o => Json.Str(o, "Parameter") == name);
+            return row == null ? fallback : Json.Long(row, "Value");
+        }
+
         private List<JsonObject> Table(string name)
         {
             List<JsonObject> rows;
@@ -80,7 +87,6 @@ namespace GameServer
 
             // Routes the client calls whose game rules the stand-in does not model yet
             NotServed(MessageType.USE_CONSUMABLE, "wp_consumables/use_consumable/");
-            NotServed(MessageType.RESURRECT, "wp_match/r21/match/resurrect/");
             NotServed(MessageType.EXIT_FIGHT_CARD, "pve/exit_fight_card/");
             NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");
             NotServed(MessageType.SYNDICATE_SEND_MESSAGE, "ic_syndicate/send_mail/");

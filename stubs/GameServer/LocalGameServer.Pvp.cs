@@ -250,8 +250,7 @@ namespace GameServer
             int cost = 0;
             if (Json.Bool(r.BodyJson, "force_refresh"))
             {
-                JsonObject row = Table("MiscParams").FirstOrDefault(c => Json.Str(c, "Parameter") == "PVPCostToFindNewMatch");
-                cost = row == null ? 0 : (int)Json.Long(row, "Value");
+                cost = (int)MiscParam("PVPCostToFindNewMatch", 0);
                 Dictionary<string, int> currencies = Regenerate(me);
                 int have;
                 currencies.TryGetValue(SoftCurrencyId, out have);

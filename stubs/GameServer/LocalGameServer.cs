@@ -58,6 +58,7 @@ namespace GameServer
             AddRosterRoutes();
             AddPvpRoutes();
             AddPveRoutes();
+            AddBattleRoutes();
         }
 
         public string FilesFolder { get; set; }
