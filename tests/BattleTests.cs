@@ -151,6 +151,15 @@ namespace Game.Tests
             Assert.Equal(ResurrectionPopup.prefabName, GameRun.TopScreen);
         }
 
+        /// <summary>Gives the player this much cash at the server and on the device.</summary>
+        static GameServer.PlayerRecord HoldingCash(int cash)
+        {
+            GameServer.PlayerRecord player = GameHost.Host.Server.Players.Single();
+            player.Currencies["HardCurrency"] = cash;
+            Singleton<CurrencyManager>.Instance.RefreshCurrency();
+            return player;
+        }
+
         const string ContinueOffer = "UIManager/m_ScreenRoot/battle_resurrection_popup/";
 
         // BAT2, BAT6: with no health left the player is pinned by the computer's lines, loses its
@@ -172,9 +181,7 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var match = new MatchRun(run).Start(3);
-                GameServer.PlayerRecord player = GameHost.Host.Server.Players.Single();
-                player.Currencies["HardCurrency"] = 50;
-                Singleton<CurrencyManager>.Instance.RefreshCurrency();
+                GameServer.PlayerRecord player = HoldingCash(50);
                 LoseToTheCount(run, match);
                 int price = MiscParams.Instance.GetResurrectionCost(MatchRun.Player.Wrestler.Form.Rarity, 0);
 
@@ -196,9 +203,7 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var match = new MatchRun(run).Start(3);
-                GameServer.PlayerRecord player = GameHost.Host.Server.Players.Single();
-                player.Currencies["HardCurrency"] = 0;
-                Singleton<CurrencyManager>.Instance.RefreshCurrency();
+                GameServer.PlayerRecord player = HoldingCash(0);
                 LoseToTheCount(run, match);
 
                 run.Do("click " + ContinueOffer + "Yes");
