@@ -14,7 +14,7 @@ namespace GameHost
     public static class Host
     {
         public const string Help =
-            "frames N | click PATH | drag FROM TO | type PATH TEXT | show | quit   (a path is Root/Child/..., quote it if it has spaces; Name#N is the Nth of several alike)";
+            "frames N | click PATH | drag FROM TO | type PATH TEXT | show [PATH] | quit   (a path is Root/Child/..., quote it if it has spaces; Name#N is the Nth of several alike)";
 
         /// <summary>The game server's stand-in that this run's client talks to.</summary>
         public static LocalGameServer Server { get; private set; }
@@ -60,7 +60,7 @@ namespace GameHost
                 case "type":
                     return Type(Need(args, 1), string.Join(" ", args.Skip(2)));
                 case "show":
-                    return Show();
+                    return args.Count > 1 ? Show(Find(args[1])) : Show();
                 case "quit":
                     Application.Quit();
                     return "";
@@ -192,6 +192,14 @@ namespace GameHost
             field.text = typed;
             field.onEndEdit.Invoke(typed);
             return "";
+        }
+
+        /// <summary>The active objects under one (and it), one a line, as Show lists them.</summary>
+        public static string Show(GameObject root)
+        {
+            var sb = new StringBuilder();
+            Show(root.transform, 0, sb);
+            return sb.ToString();
         }
 
         /// <summary>The active objects, one a line, indented by depth, with the texts they show.</summary>

@@ -63,7 +63,7 @@ public class TutorialController : Singleton<TutorialController>
 
 	/// <summary>
 	/// Shows the step being played in the guide (its text is the string "!!" and the step's ID in
-	/// capitals); a match holds while one is shown.
+	/// capitals); a match holds while one is shown, once its board is out.
 	/// </summary>
 	private void Update()
 	{
@@ -78,7 +78,8 @@ public class TutorialController : Singleton<TutorialController>
 		}
 		if (Singleton<WPGame>.HasInstance)
 		{
-			Singleton<WPGame>.Instance.tutorialPause = active != null;
+			// A match being set up plays its entrance on; it holds once its board is out.
+			Singleton<WPGame>.Instance.tutorialPause = active != null && PZGame.Instance != null && PZGame.Instance.GetPuzzleState() != PZGame.PuzzleState.None;
 		}
 	}
 
