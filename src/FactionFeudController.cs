@@ -13,6 +13,7 @@ using UnityEngine.UI;
 public class FactionFeudController : UIScreen
 {
 	public const string prefabName = "frontEnd_factionFeud";
+	public const string BrawlHelpPrefabName = "frontEnd_factionfeud_brawlhelp";
 
 	[Header("Feud")]
 	public Text val_FeudTitle;
@@ -27,12 +28,6 @@ public class FactionFeudController : UIScreen
 	public FactionFeudMemberTileScript MemberTileTemplate;
 	public Transform AllyMembersRoot;
 	public Transform OpponentMembersRoot;
-
-	/// <summary>
-	/// True once the server has answered about the player's past and pending teams, so a player
-	/// without a team can be told so (rather than shown a wait).
-	/// </summary>
-	private bool mPreviousTeamsComplete;
 
 	private FactionFeudManager.State mLastState;
 	private Coroutine mTimerCoroutine;
@@ -52,7 +47,6 @@ public class FactionFeudController : UIScreen
 
 	public override IEnumerator PushRoutine(ScreenInfo info)
 	{
-		mPreviousTeamsComplete = false;
 		RedrawFactionFeudData();
 		StartTimer();
 		yield return base.PushRoutine(info);
@@ -78,13 +72,43 @@ public class FactionFeudController : UIScreen
 	}
 
 	/// <summary>
-	/// The server has answered about the player's past teams (a pending team has come): the hub can
-	/// now tell a player without a team so.
+	/// The server has answered about the player's past teams (a pending team has come): redraws.
 	/// </summary>
 	public void FlagPreviousTeamsComplete()
 	{
-		mPreviousTeamsComplete = true;
 		RedrawFactionFeudData();
+	}
+
+	public void OnClickJoinTeam()
+	{
+		Singleton<FactionFeudManager>.Instance.JoinTeam();
+	}
+
+	public void OnClickLeaveTeam()
+	{
+		Singleton<FactionFeudManager>.Instance.LeaveTeam();
+	}
+
+	public void OnClickFindOpponent()
+	{
+		Singleton<FactionFeudManager>.Instance.FindOpponent();
+	}
+
+	/// <summary>
+	/// The feud leaderboard, with the standings asked for anew.
+	/// </summary>
+	public void OnClickLeaderboard()
+	{
+		Singleton<UIManager>.Instance.QueuePush(FactionFeudLeaderboardController.prefabName);
+		Singleton<FactionFeudManager>.Instance.GetFactionFeudLeaderboard();
+	}
+
+	/// <summary>
+	/// How a brawl's fights score (FactionFeudBrawlHelpScript).
+	/// </summary>
+	public void OnClickBrawlHelp()
+	{
+		Singleton<UIManager>.Instance.QueuePush(BrawlHelpPrefabName);
 	}
 
 	/// <summary>
@@ -99,7 +123,7 @@ public class FactionFeudController : UIScreen
 		FactionFeudMatchup ally = manager.curAllianceMatchup;
 		FactionFeudMatchup opponent = manager.curOpponentMatchup;
 		bool searching = manager.curPendingMatchup != null || (ally != null && opponent == null);
-		UnityUtils.SetActive(NoTeamRoot, ally == null && manager.curPendingMatchup == null && mPreviousTeamsComplete);
+		UnityUtils.SetActive(NoTeamRoot, ally == null && manager.curPendingMatchup == null && mLastState == FactionFeudManager.State.Active);
 		UnityUtils.SetActive(SearchingRoot, searching);
 		UnityUtils.SetActive(OpponentRoot, ally != null && opponent != null);
 

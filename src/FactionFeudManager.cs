@@ -55,6 +55,15 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	private bool m_Searching;
 
 	/// <summary>
+	/// The feud's fights are played in the battle scene, so the manager outlives scene loads.
+	/// </summary>
+	protected override void Awake()
+	{
+		base.Awake();
+		KeepOnlyFirst();
+	}
+
+	/// <summary>
 	/// Another name of Instance.
 	/// </summary>
 	public static FactionFeudManager INST
@@ -276,11 +285,14 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 
 	/// <summary>
 	/// Asks the server for the whole feud state (FF_GET_FEUD_STATE); flag says what to do with the
-	/// screens when it arrives.
+	/// screens when it arrives. A trip to the feud hub asked for is kept until a state arrives.
 	/// </summary>
 	public void UnifiedUpdate(UnifiedUpdateCallbackFlag flag)
 	{
-		menuRoutingToPerform = flag;
+		if (menuRoutingToPerform != UnifiedUpdateCallbackFlag.Routing_FeudHub)
+		{
+			menuRoutingToPerform = flag;
+		}
 		Multiplayer.Multiplayer.GetFeudState(Singleton<SessionManager>.Instance.theSession, null).Execute();
 	}
 
@@ -299,6 +311,130 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 	{
 		string feudId = curFactionFeud != null ? curFactionFeud.ID : null;
 		Multiplayer.Multiplayer.GetFeudUserLeaderboard(Singleton<SessionManager>.Instance.theSession, feudId, null).Execute();
+	}
+
+	/// <summary>
+	/// Asks for the factions' standings in the current feud (GET_FEUD_LEADERBOARD), which then
+	/// asks for the members' standings.
+	/// </summary>
+	public void GetFactionFeudLeaderboard()
+	{
+		string feudId = curFactionFeud != null ? curFactionFeud.ID : null;
+		Multiplayer.Multiplayer.GetFeudLeaderboard(Singleton<SessionManager>.Instance.theSession, feudId, null).Execute();
+	}
+
+	/// <summary>
+	/// The player's wrestlers a feud team fights with: as many as the feud's slots hold (one at
+	/// least), the most talented uninjured first.
+	/// </summary>
+	public List<WrestlerItem> GetFeudRoster()
+	{
+		int places = 0;
+		if (curFactionFeud != null)
+		{
+			foreach (FightCardSlotTemplateData slot in curFactionFeud.slots)
+			{
+				places += slot.SlotCount;
+			}
+		}
+		List<WrestlerItem> roster = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.Wrestlers.FindAll(w => w != null && w.Form != null && !w.IsInjured());
+		roster.Sort((a, b) => b.Talent.CompareTo(a.Talent));
+		return roster.GetRange(0, Math.Min(roster.Count, Math.Max(1, places)));
+	}
+
+	/// <summary>
+	/// Joins the player's faction's team with the feud roster (JOIN_TEAM); one attempt at a time.
+	/// </summary>
+	public void JoinTeam()
+	{
+		if (m_JoinAttemptPending)
+		{
+			return;
+		}
+		m_JoinAttemptPending = true;
+		string[] wrestlerIds = GetFeudRoster().ConvertAll(w => w.Form.ID).ToArray();
+		SendAndRefresh(ICMPMessageType.JOIN_TEAM, Multiplayer.Multiplayer.JoinFeudTeam(Singleton<SessionManager>.Instance.theSession, wrestlerIds));
+	}
+
+	/// <summary>
+	/// Leaves the team before it searches (LEAVE_TEAM); one attempt at a time.
+	/// </summary>
+	public void LeaveTeam()
+	{
+		if (m_UnjoinAttemptPending)
+		{
+			return;
+		}
+		m_UnjoinAttemptPending = true;
+		SendAndRefresh(ICMPMessageType.LEAVE_TEAM, Multiplayer.Multiplayer.LeaveFeudTeam(Singleton<SessionManager>.Instance.theSession));
+	}
+
+	/// <summary>
+	/// Sends the player's team to find an opponent (JOIN_FEUD_MATCHMAKER).
+	/// </summary>
+	public void FindOpponent()
+	{
+		if (curAllianceMatchup == null)
+		{
+			return;
+		}
+		SendAndRefresh(ICMPMessageType.JOIN_FEUD_MATCHMAKER, Multiplayer.Multiplayer.JoinFeudMatchmaker(Singleton<SessionManager>.Instance.theSession));
+	}
+
+	/// <summary>
+	/// Claims the opponent member (FF_CLAIM_OPPONENT), unless the player holds the claim already;
+	/// done gets whether the player holds it, and a refusal is shown.
+	/// </summary>
+	public void ClaimOpponent(FactionFeudMember member, Action<bool> done)
+	{
+		string playerId = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.ID;
+		if (member.claimedByID == playerId)
+		{
+			done(true);
+			return;
+		}
+		TFServerOp op = Multiplayer.Multiplayer.ClaimFeudOpponent(Singleton<SessionManager>.Instance.theSession, member.ID);
+		Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.FF_CLAIM_OPPONENT, delegate(ICMPMessageType type)
+		{
+			int errorCode = Singleton<ICMultiplayer>.Instance.GetMessageResponse(type).errorCode;
+			if (errorCode < 0)
+			{
+				Singleton<SimplePopupController>.Instance.ShowMessage(LORNETIALocalization.Get("!!OPPONENT_UNAVAILABLE_TITLE"),
+					string.Format(LORNETIALocalization.Get("!!SERVER_RESPONSE"), ICMultiplayer.TranslateErrorCode(errorCode)));
+			}
+			else
+			{
+				member.claimedByID = playerId;
+			}
+			done(errorCode >= 0);
+			return true;
+		}, op);
+		op.Execute();
+	}
+
+	/// <summary>
+	/// Lets the player's claim go (FF_RELEASE_OPPONENT) and redraws the screens.
+	/// </summary>
+	public void ReleaseOpponent()
+	{
+		SendAndRefresh(ICMPMessageType.FF_RELEASE_OPPONENT, Multiplayer.Multiplayer.ReleaseFeudOpponent(Singleton<SessionManager>.Instance.theSession));
+	}
+
+	/// <summary>
+	/// Sends the op with the screen blocked until its reply; a reply that is not a refusal asks
+	/// for the feud state to redraw the screens (the handlers refresh after a refusal).
+	/// </summary>
+	private void SendAndRefresh(ICMPMessageType type, TFServerOp op)
+	{
+		Singleton<ICMultiplayer>.Instance.BlockTillMessage(type, delegate(ICMPMessageType message)
+		{
+			if (Singleton<ICMultiplayer>.Instance.GetMessageResponse(message).errorCode >= 0)
+			{
+				UnifiedUpdate(UnifiedUpdateCallbackFlag.RefreshUI);
+			}
+			return true;
+		}, op);
+		op.Execute();
 	}
 
 	public void JoinAttemptComplete()
@@ -604,10 +740,15 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
 			leaderboard.RedrawFactionFeudData();
 		}
 
+		// The faction home shows its tray once a feud is known (as its own redraw does).
 		FactionHomeController home = ui.TryGetScreen<FactionHomeController>();
-		if (home != null && home.FactionFeudTray != null && home.FactionFeudTray.gameObject.activeInHierarchy)
+		if (home != null && home.FactionFeudTray != null)
 		{
-			home.FactionFeudTray.Populate(false, false);
+			home.FactionFeudTray.gameObject.SetActive(curFactionFeud != null || prevFactionFeud != null);
+			if (home.FactionFeudTray.gameObject.activeInHierarchy)
+			{
+				home.FactionFeudTray.Populate(false, false);
+			}
 		}
 	}
 

@@ -6,10 +6,16 @@ using UnityEngine.UI;
 /// The fight card screen: a fight card's hub (frontEnd_fight_card_hub, given "FightCard") or a
 /// faction feud member's card (frontEnd_factionfeud_fightcard, given "FactionFeud",
 /// "FactionFeudMember", "FactionFeudMemberAllianceName" and "IsOpponentFactionFeudMember"). It
-/// shows the card's title and team and tints itself in the card's colours.
+/// shows the card's title and team and tints itself in the card's colours; a feud member's card
+/// claims the member and starts the fight against them.
 /// </summary>
 public class FightClubController : UIScreen
 {
+	/// <summary>
+	/// The quest the battle plays a feud fight on.
+	/// </summary>
+	private const string FeudQuestID = "Q_NXT_001";
+
 	public Text TitleText;
 	public Text TotalTalentText;
 	public Image[] BGColor1Images;
@@ -105,6 +111,56 @@ public class FightClubController : UIScreen
 		}
 		Tint(BGColor1Images, background);
 		Tint(AccentColor1Images, accent);
+	}
+
+	/// <summary>
+	/// A feud member's fight button: claims the member (unless the player holds the claim) and
+	/// starts the feud fight, the player's first uninjured wrestler of their team against the
+	/// member's; with none to fight, nothing starts.
+	/// </summary>
+	public void OnClickFight()
+	{
+		if (mFeudMember == null)
+		{
+			return;
+		}
+		FactionFeudManager feud = Singleton<FactionFeudManager>.Instance;
+		FactionFeudMember me = feud.curAllianceMatchup != null ? feud.curAllianceMatchup.GetMemberByID(Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.ID) : null;
+		WrestlerItem mine = me != null ? System.Array.Find(me.wrestlers, w => w != null && !w.IsInjured()) : null;
+		WrestlerItem theirs = System.Array.Find(mFeudMember.wrestlers, w => w != null && !w.IsInjured());
+		if (mine == null || theirs == null)
+		{
+			Singleton<LORNETIASoundPlayer>.Instance.PlayErrorSound();
+			return;
+		}
+		feud.ClaimOpponent(mFeudMember, delegate(bool claimed)
+		{
+			if (!claimed)
+			{
+				return;
+			}
+			GameStateData state = Singleton<PlayerInfoScript>.Instance.StateData;
+			state.IsPVP = false;
+			state.IsFightCard = false;
+			state.IsFactionFeud = true;
+			System.Array.Clear(state.PlayerWrestlers, 0, state.PlayerWrestlers.Length);
+			System.Array.Clear(state.OpponentWrestlers, 0, state.OpponentWrestlers.Length);
+			state.PlayerWrestlers[0] = mine;
+			state.OpponentWrestler = theirs;
+			// The battle plays every feud fight on this quest (WPGame.Setup).
+			QuestData quest = QuestDataManager.Instance.GetDataWithDifficulty(FeudQuestID, Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty());
+			state.SetActiveQuest(quest, quest.League);
+			LORNETIASingleton<SceneFlowManager>.Instance.SetReturnLocation(SceneFlowManager.ReturnLocation.FactionFeud);
+			LORNETIASingleton<SceneFlowManager>.Instance.LoadBattleScene(false);
+		});
+	}
+
+	/// <summary>
+	/// Lets the player's claim on the feud member go.
+	/// </summary>
+	public void OnClickRelease()
+	{
+		Singleton<FactionFeudManager>.Instance.ReleaseOpponent();
 	}
 
 	private static void Tint(Image[] images, Color color)

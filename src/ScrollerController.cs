@@ -201,6 +201,8 @@ public class ScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
     public virtual EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)
     {
         var cellView = scroller.GetCellView(_CellViewPrefab) as ScrollerTileCellView;
+        // A cell copied from a template its screen hides (the feud leaderboard's) is shown.
+        cellView.gameObject.SetActive(true);
         cellView.cellIndex = cellIndex;
         cellView.dataIndex = dataIndex;
         cellView.SetData(data[dataIndex]);

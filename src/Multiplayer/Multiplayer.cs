@@ -222,6 +222,12 @@ namespace Multiplayer
 
 		public static TFServerOp GetFeudState(Session session, MessageCallback callback = null) { return Op(session, ICUrls.GET_FEUD_STATE, callback); }
 		public static TFServerOp GetFeudPendingTeamData(Session session, MessageCallback callback = null) { return Op(session, ICUrls.FF_GET_PENDING_TEAM_DATA, callback); }
+		public static TFServerOp GetFeudLeaderboard(Session session, string feudId, MessageCallback callback = null) { return Op(session, ICUrls.FF_GET_LEADERBOARD, callback, "feud_id", feudId); }
+		public static TFServerOp JoinFeudTeam(Session session, string[] wrestlerIds, MessageCallback callback = null) { return Op(session, ICUrls.JOIN_TEAM, callback, "wrestler_ids", wrestlerIds); }
+		public static TFServerOp LeaveFeudTeam(Session session, MessageCallback callback = null) { return Op(session, ICUrls.LEAVE_TEAM, callback); }
+		public static TFServerOp JoinFeudMatchmaker(Session session, MessageCallback callback = null) { return Op(session, ICUrls.JOIN_FEUD_MATCHMAKER, callback); }
+		public static TFServerOp ClaimFeudOpponent(Session session, string opponentId, MessageCallback callback = null) { return Op(session, ICUrls.FF_CLAIM_OPPONENT, callback, "opponent_id", opponentId); }
+		public static TFServerOp ReleaseFeudOpponent(Session session, MessageCallback callback = null) { return Op(session, ICUrls.FF_RELEASE_OPPONENT, callback); }
 		public static TFServerOp GetFeudUserLeaderboard(Session session, string feudId, MessageCallback callback = null) { return Op(session, ICUrls.FF_GET_USER_LEADERBOARD, callback, "feud_id", feudId); }
 
 		#endregion

@@ -28,10 +28,12 @@ namespace GameServer
         /// they took; a win keeps the best stars (1 to 3) on the quest, opens the quests its map
         /// node leads to and the league it unlocks, and gives the quest's XP and guaranteed drop.
         /// The reply is ["pve", win, the wrestlers changed, [xp, "drop:1" or ""], {}, faction XP 0].
-        /// Other battle types are not modelled.
+        /// A feud fight ("ff") is FeudMatchEnd's; other battle types are not modelled.
         /// </summary>
         private ServerReply EndMatch(ServerRequest r)
         {
+            if (r.Param("battle_type") == "ff")
+                return FeudMatchEnd(r);
             if (r.Param("battle_type") != "pve")
                 return Reply(Msg(MessageType.END_MATCH, NOT_SERVED));
             int difficulty = (int)Json.Long(r.BodyJson, "difficulty");
@@ -39,19 +41,7 @@ namespace GameServer
             if (quest == null || !IsQuestOpen(r.Player.PveProgress, quest, difficulty))
                 return Reply(Msg(MessageType.END_MATCH, INVALID_INPUT));
 
-            var changed = new JsonArray();
-            List<string> ids = Json.Strings(r.BodyJson, "wrestler_ids");
-            List<string> damages = Json.Strings(r.BodyJson, "wrestler_damages");
-            for (int i = 0; i < ids.Count && i < damages.Count; i++)
-            {
-                JsonObject wrestler = r.Player.Wrestlers.FirstOrDefault(w => Json.Str(w, "ID") == ids[i]);
-                int damage;
-                if (wrestler == null || !int.TryParse(damages[i], out damage))
-                    continue;
-                SetHP(wrestler, CurrentHP(wrestler) - Math.Max(0, damage));
-                changed.Add(wrestler.DeepClone());
-            }
-
+            JsonArray changed = TakeDamage(r);
             bool win = Json.Bool(r.BodyJson, "win");
             int xp = 0;
             string drop = "";
@@ -77,6 +67,24 @@ namespace GameServer
             }
             progress["LastActiveQuest"] = Json.Str(quest, "ID");
             return Reply(Msg(MessageType.END_MATCH, 0, "pve", win, changed, new JsonArray(xp, drop), new JsonObject(), 0));
+        }
+
+        /// <summary>The match's "wrestler_ids" of the player lose their "wrestler_damages"; the wrestlers changed.</summary>
+        private JsonArray TakeDamage(ServerRequest r)
+        {
+            var changed = new JsonArray();
+            List<string> ids = Json.Strings(r.BodyJson, "wrestler_ids");
+            List<string> damages = Json.Strings(r.BodyJson, "wrestler_damages");
+            for (int i = 0; i < ids.Count && i < damages.Count; i++)
+            {
+                JsonObject wrestler = r.Player.Wrestlers.FirstOrDefault(w => Json.Str(w, "ID") == ids[i]);
+                int damage;
+                if (wrestler == null || !int.TryParse(damages[i], out damage))
+                    continue;
+                SetHP(wrestler, CurrentHP(wrestler) - Math.Max(0, damage));
+                changed.Add(wrestler.DeepClone());
+            }
+            return changed;
         }
 
         /// <summary>

@@ -58,6 +58,7 @@ namespace GameServer
             AddRosterRoutes();
             AddPvpRoutes();
             AddPveRoutes();
+            AddFeudRoutes();
         }
 
         public string FilesFolder { get; set; }
@@ -542,6 +543,7 @@ namespace GameServer
             nextPlayer = players.Count + 1;
             LoadFactions(root["factions"] as JsonArray);
             LoadChannels(root["channels"] as JsonObject);
+            feudRecord = root["feud"] as JsonObject;
         }
 
         private void SaveData()
@@ -551,6 +553,7 @@ namespace GameServer
             var root = new JsonObject { ["players"] = new JsonArray(players.Select(p => (JsonNode)p.ToJson()).ToArray()) };
             root["factions"] = FactionsToJson();
             root["channels"] = ChannelsToJson();
+            root["feud"] = feudRecord?.DeepClone();
             string dir = Path.GetDirectoryName(Path.GetFullPath(DataFile));
             Directory.CreateDirectory(dir);
             // A server being stopped may still be saving a late request: each write has its own temp file.
