@@ -75,7 +75,7 @@ namespace Game.Tests
         /// <summary>Taps through the war animation on top, back to the hub.</summary>
         static void TapThroughWarAnims(GameRun run, string title)
         {
-            run.RunUntil(() => GameRun.TopScreen == FactionFeudWarAnimsScript.prefabName && FactionTests.Text(Screens + "frontEnd_factionFeud_warAnims/val_Title") == title, 1200);
+            run.RunUntil(() => GameRun.TopScreen == FactionFeudWarAnimsScript.prefabName && FactionTests.Text(Screens + "frontEnd_factionFeud_warAnims/val_Title") == title && !InputLock.IsLocked(false), 1200);
             run.Do("click " + Screens + "frontEnd_factionFeud_warAnims/Tap");
             FactionTests.Idle(run, FactionFeudController.prefabName);
         }
@@ -290,6 +290,37 @@ namespace Game.Tests
                 Assert.Equal(0, loner.Error(Feud(loner, "join_faction_feud_matchmaker"), ICMPMessageType.JOIN_FEUD_MATCHMAKER));
                 Assert.Equal(-2030, loner.Error(Feud(loner, "leave_team"), ICMPMessageType.LEAVE_TEAM));
                 Assert.Equal(-2030, loner.Error(Feud(loner, "join_faction_feud_matchmaker"), ICMPMessageType.JOIN_FEUD_MATCHMAKER));
+            }
+        }
+
+        // FAC10, FAC11: once the feud is over the tray opens the leaderboard, which plays the feud's
+        // end for a faction on the board: its place, then its trophy and the prizes of its tier of
+        // the leaderboard table; a tap closes it.
+        [Fact]
+        public void TheFeudsEndShowsTheFactionsPlaceTrophyAndPrizes()
+        {
+            using (var run = FactionTests.StartInFrontEnd())
+            {
+                FactionTests.CreateFaction(run, "Iron Fist");
+                OtherPlayer mate = TeamMate(GameHost.Host.Server.Factions.Single(), "second-device");
+                Feud(mate, "join_faction_feud_matchmaker");
+                Feud(mate, "claim_opponent", new JsonObject { ["opponent_id"] = (string)Opponent(mate)["user_id"] });
+                EndFight(mate, true, 0);
+                GameHost.Host.Server.EndFeud();
+
+                FactionTests.OpenFactionHome(run);
+                run.RunUntil(() => GameObject.Find(Screens + "frontEnd_faction_home/FeudTray") != null && Singleton<FactionFeudManager>.Instance.curState == FactionFeudManager.State.Available);
+                run.Do("click " + Screens + "frontEnd_faction_home/FeudTray");
+                const string anims = Screens + "frontEnd_factionFeud_warAnims/";
+                run.RunUntil(() => GameRun.TopScreen == FactionFeudWarAnimsScript.prefabName && FactionTests.Text(anims + "val_Title") == "!!FF_FEUD_OVER" && !InputLock.IsLocked(false), 1200);
+                Assert.Equal(new[] { "Iron Fist", "50" }, new[] { "val_FactionName", "val_WarScore" }.Select(t => FactionTests.Text(anims + "FactionTile/" + t)));
+                run.RunUntil(() => GameObject.Find(anims + "RewardScrollTile/PrizeGridRoot/frontEnd_prize_button_tile(Clone)") != null && !InputLock.IsLocked(false), 1200);
+                Assert.Equal("!!FF_FIRST_PLACE", FactionTests.Text(anims + "val_TrophyPlace"));
+                Assert.Equal(new[] { "x500", "x20000" }, GameObject.Find(anims + "RewardScrollTile/PrizeGridRoot").transform.Cast<Transform>()
+                    .Where(t => t.name == "frontEnd_prize_button_tile(Clone)").Select(t => t.Find("Label").GetComponent<Text>().text));
+                run.Do("click " + anims + "Tap");
+                FactionTests.Idle(run, FactionFeudLeaderboardController.prefabName);
+                Assert.Equal("!!ENDED", FactionTests.Text(Screens + "frontEnd_factionfeud_leaderboard/val_Timer"));
             }
         }
     }
