@@ -45,7 +45,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 		// The coroutine waits until the connection is no longer blocked before it touches the
 		// matchup. It also does nothing unless its argument equals the current alliance matchup's
 		// teamID.
-		StartCoroutine(QueueFeudMatchFound(opponent_roster_info));
+		StartCoroutine(QueueFeudMatchFound(team_id));
 	}
 
 	[CommMessageHandler((ICMPMessageType.NO_FEUD_MATCH_FOUND))]

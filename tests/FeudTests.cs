@@ -127,8 +127,8 @@ namespace Game.Tests
             }
         }
 
-        // FAC10, FAC11, FAC12, FAC13: a team mate beats the house faction's only member, which ends
-        // the brawl: back on the hub the player is shown the brawl's end; the leaderboard lists the
+        // FAC10, FAC11, FAC12, FAC13: a team mate's search finds the house faction, which the hub
+        // shows at once ("opponent found"); the mate beats its only member, which ends the brawl: back on the hub the player is shown the brawl's end; the leaderboard lists the
         // faction first with the fight's score (by the scoring table), and its members' tab the
         // team mate's; the brawl help shows what each kind of play scores; the rules open the modals.
         [Fact]
@@ -142,6 +142,8 @@ namespace Game.Tests
                 FactionTests.Open(run, Hub + "NoTeam/Join", FactionFeudController.prefabName);
                 run.RunUntil(() => GameObject.Find(Hub + "Team/FindOpponent") != null);
                 Assert.Equal(0, mate.Error(Feud(mate, "join_faction_feud_matchmaker"), ICMPMessageType.JOIN_FEUD_MATCHMAKER));
+                TapThroughWarAnims(run, "!!FF_OPP_FOUND");
+                Assert.Equal("!!LEAGUE_NXT_NAME", FactionTests.Text(Hub + "Brawl/OpponentFaction/val_FactionName"));
                 Assert.Equal(0, mate.Error(Feud(mate, "claim_opponent", new JsonObject { ["opponent_id"] = (string)Opponent(mate)["user_id"] }), ICMPMessageType.FF_CLAIM_OPPONENT));
                 JsonArray result = EndFight(mate, true, 0, 2, 1);
                 Assert.Equal(70, (int)result[5]);
@@ -173,8 +175,8 @@ namespace Game.Tests
             }
         }
 
-        // FAC13, FAC15: an opponent a team mate has claimed is refused on the fight card with the
-        // server's reason, and nothing starts; once let go, another member's claim is taken. A
+        // FAC13, FAC15: the faction details' feud button opens the feud too. An opponent a team
+        // mate has claimed is refused on the fight card with the server's reason, and nothing starts; once let go, another member's claim is taken. A
         // release without a claim and a claim of no such member are refused.
         [Fact]
         public void AnOpponentClaimedByAnotherIsRefusedUntilLetGo()
@@ -184,7 +186,9 @@ namespace Game.Tests
                 FactionTests.CreateFaction(run, "Iron Fist");
                 FactionRecord faction = GameHost.Host.Server.Factions.Single();
                 OtherPlayer mate = TeamMate(faction, "second-device");
-                OpenHub(run);
+                FactionTests.OpenFactionHome(run);
+                FactionTests.Open(run, Screens + "frontEnd_faction_home/FactionTileRoot/FactionTile(Clone)/Button", FactionDetailsController.prefabName);
+                FactionTests.Open(run, Screens + "frontEnd_allianceDetail/Feud", FactionFeudController.prefabName);
                 FactionTests.Open(run, Hub + "NoTeam/Join", FactionFeudController.prefabName);
                 run.RunUntil(() => GameObject.Find(Hub + "Team/FindOpponent") != null);
                 run.Do("click " + Hub + "Team/FindOpponent");
