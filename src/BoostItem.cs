@@ -128,20 +128,17 @@ public class BoostItem
             end = DateTime.SpecifyKind(DateTime.Parse(strInput), DateTimeKind.Utc);
         }
         BoostData data = null;
-        // Only ID and times are saved; everything else is refilled from the matching game-data
-        // entry. With no match, those fields and the three enum types stay at defaults.
+        // Only ID and times are saved; everything else, the three enum types among it, is
+        // refilled from the matching game-data entry. With no match, those stay at defaults.
         for (int i = 0; i < BoostDataManager.Instance.GetDataCount(); i++)
         {
             if(BoostDataManager.Instance.GetData(i).ID == ID)
             {
                 data = BoostDataManager.Instance.GetData(i);
-                name = data.Name;
-                value1 = ParseValData(data.BoostResultValue1);
-                value2 = ParseValData(data.BoostResultValue2);
-                logo = "UI/ErasAndStables/UI_GroupLogo_Link_Gen";
-                description = data.Description;
-                duration = data.Duration;
-                groupID = data.WrestlerGroupID;
+                DateTime savedStart = start, savedEnd = end;
+                RegisterData(data);
+                start = savedStart;
+                end = savedEnd;
                 break;
             }
         }

@@ -1,9 +1,22 @@
+using System.Collections.Generic;
+
 /// <summary>
 /// The consumable's currency (the inventory count of it) and ability (what using it does), and
 /// whether using it makes sense in a match.
 /// </summary>
-public partial class ConsumableData
+public partial class ConsumableData : ILoadableData
 {
+	/// <summary>
+	/// Reads a row of db_Consumable.json: ID (that of its currency and of its ability), Name and
+	/// Description.
+	/// </summary>
+	public void Populate(Dictionary<string, object> dict)
+	{
+		id = TFUtils.LoadString(dict, "ID", null);
+		Name = TFUtils.LoadString(dict, "Name", string.Empty);
+		description = TFUtils.LoadString(dict, "Description", string.Empty);
+	}
+
 	/// <summary>
 	/// Why a consumable would do nothing; USEFUL when it can be used.
 	/// </summary>

@@ -1,13 +1,17 @@
-using System.Collections.Generic;
-using UnityEngine;
+using System.IO;
 
 /// <summary>
-/// Lookups over the consumable rows held in ConsumableData.allDatas. The rows are loaded there;
-/// this manager only finds them.
+/// The consumables table, Blueprints/db_Consumable.json, loaded like the other tables; its rows
+/// are also kept in ConsumableData.allDatas.
 /// </summary>
-public class ConsumableDataManager
+public class ConsumableDataManager : DataManager<ConsumableData>
 {
 	private static ConsumableDataManager _instance;
+
+	public ConsumableDataManager(string path)
+	{
+		FilePath = path;
+	}
 
 	public static ConsumableDataManager Instance
 	{
@@ -15,18 +19,15 @@ public class ConsumableDataManager
 		{
 			if (_instance == null)
 			{
-				_instance = new ConsumableDataManager();
+				_instance = new ConsumableDataManager(Path.Combine("Blueprints", "db_Consumable.json"));
 			}
 			return _instance;
 		}
 	}
 
-	/// <summary>
-	/// Every consumable row in table order, as a new list.
-	/// </summary>
-	public List<ConsumableData> GetDatabase()
+	protected override void PostLoad()
 	{
-		return new List<ConsumableData>(ConsumableData.allDatas);
+		ConsumableData.allDatas = DatabaseArray.ToArray();
 	}
 
 	/// <summary>
@@ -36,35 +37,13 @@ public class ConsumableDataManager
 	{
 		if (currencyID != null)
 		{
-			foreach (ConsumableData data in ConsumableData.allDatas)
+			foreach (ConsumableData data in DatabaseArray)
 			{
 				if (data != null && data.ConsumableCurrency != null && data.ConsumableCurrency.ID == currencyID)
 				{
 					return data;
 				}
 			}
-		}
-		return null;
-	}
-
-	/// <summary>
-	/// The first consumable row with this ID, or null; a miss is logged unless silent.
-	/// </summary>
-	public ConsumableData GetData(string id, bool silent = false)
-	{
-		if (id != null)
-		{
-			foreach (ConsumableData data in ConsumableData.allDatas)
-			{
-				if (data != null && data.ID == id)
-				{
-					return data;
-				}
-			}
-		}
-		if (!silent)
-		{
-			Debug.LogWarning("ConsumableDataManager: no consumable '" + id + "'");
 		}
 		return null;
 	}

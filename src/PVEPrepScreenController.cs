@@ -171,6 +171,20 @@ public class PVEPrepScreenController : UIScreen
 		Populate();
 	}
 
+	/// <summary>
+	/// The consumables button (while consumables are released): the consumables to take into the
+	/// match, shown against the quest's opponents.
+	/// </summary>
+	public void OnClickConsumables()
+	{
+		if (InTransition || !Singleton<UIManager>.Instance.Consumable_r11_Active)
+		{
+			return;
+		}
+		SetOpponents(Singleton<PlayerInfoScript>.Instance.StateData);
+		Singleton<UIManager>.Instance.QueuePush("frontEnd_consumables", null);
+	}
+
 	public void OnRPSInfoPressed()
 	{
 		Singleton<UIManager>.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("all_rps_popup"), null);
@@ -355,15 +369,20 @@ public class PVEPrepScreenController : UIScreen
 				state.PlayerWrestlers[i] = null;
 			}
 		}
-		for (int i = 0; i < state.OpponentWrestlers.Length; i++)
-		{
-			state.OpponentWrestlers[i] = i < mOpponents.Length ? mOpponents[i] : null;
-		}
+		SetOpponents(state);
 		state.IsPVP = false;
 		state.IsFactionFeud = false;
 		state.IsFightCard = Quest.League != null && Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(Quest.League.ID) != null;
 		state.SetActiveQuest(Quest, Quest.League);
 		Singleton<PlayerInfoScript>.Instance.SaveWP(() => sLoadBattleScene(Quest));
+	}
+
+	private void SetOpponents(GameStateData state)
+	{
+		for (int i = 0; i < state.OpponentWrestlers.Length; i++)
+		{
+			state.OpponentWrestlers[i] = i < mOpponents.Length ? mOpponents[i] : null;
+		}
 	}
 
 	/// <summary>

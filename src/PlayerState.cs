@@ -215,7 +215,9 @@ public class PlayerState
 	}
 
 	/// <summary>
-	/// Recomputes MaxHP with the side's boosts; HP stays within it.
+	/// Recomputes MaxHP with the side's boosts; a side at full health stays full (a health boost
+	/// gives it the health it adds, as the boosted health shown before the match), else HP stays
+	/// within it.
 	/// </summary>
 	public void UpdateStats()
 	{
@@ -223,9 +225,10 @@ public class PlayerState
 		{
 			return;
 		}
+		bool full = HP == MaxHP;
 		int hp = m_StatsFactors != null ? Mathf.CeilToInt(Wrestler.HP * m_StatsFactors[0]) : Wrestler.HP;
 		MaxHP = Singleton<BoostController>.Instance.ApplyBoostHealth(Type, hp);
-		if (HP > MaxHP)
+		if (full || HP > MaxHP)
 		{
 			HP = MaxHP;
 		}
@@ -264,7 +267,7 @@ public class PlayerState
 	}
 
 	/// <summary>
-	/// The base stat plus what the badges' effect scripts add for it, never below 0.
+	/// The base stat plus what the badges' stat effect scripts add for it, never below 0.
 	/// </summary>
 	public float GetStatForGemType(GemType type)
 	{
@@ -280,6 +283,10 @@ public class PlayerState
 			}
 			for (int i = 0; i < badge.Form.Effects.Length; i++)
 			{
+				if (badge.Form.Effects[i].ScriptType != BadgeItem.ScriptType.WrestlerStat)
+				{
+					continue;
+				}
 				object result = badge.CallScriptFunction(i, extra);
 				if (result is float)
 				{

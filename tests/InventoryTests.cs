@@ -81,7 +81,7 @@ namespace Game.Tests
                 run.Do("click BottomMenu/Inventory");
                 WaitFor(run, "frontEnd_inventory_menu");
                 List<InventoryMenuTileScript> categories = Shown<InventoryMenuTileScript>(Screens + "frontEnd_inventory_menu/MenuGrid");
-                Assert.Equal(new[] { InventoryType.Loot, InventoryType.Posters, InventoryType.Tokens }, categories.Select(c => c.inventoryType));
+                Assert.Equal(new[] { InventoryType.Loot, InventoryType.Posters, InventoryType.Tokens, InventoryType.Consumables }, categories.Select(c => c.inventoryType));
                 Assert.Equal("5", categories[0].Amount.text);
                 Assert.Equal("2", categories[2].Amount.text);
 

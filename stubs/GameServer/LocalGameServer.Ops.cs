@@ -86,7 +86,6 @@ namespace GameServer
             Route("wp_tournament/r6/syndicate_lb/", r => Reply(Msg(MessageType.FACTION_LEADERBOARD, 0, EmptyBoard())));
 
             // Routes the client calls whose game rules the stand-in does not model yet
-            NotServed(MessageType.USE_CONSUMABLE, "wp_consumables/use_consumable/");
             NotServed(MessageType.EXIT_FIGHT_CARD, "pve/exit_fight_card/");
             NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");
             NotServed(MessageType.SYNDICATE_SEND_MESSAGE, "ic_syndicate/send_mail/");

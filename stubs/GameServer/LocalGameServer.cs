@@ -59,6 +59,7 @@ namespace GameServer
             AddPvpRoutes();
             AddPveRoutes();
             AddBattleRoutes();
+            AddConsumableRoutes();
         }
 
         public string FilesFolder { get; set; }
