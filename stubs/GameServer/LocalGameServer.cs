@@ -60,6 +60,7 @@ namespace GameServer
             AddPveRoutes();
             AddBattleRoutes();
             AddFeudRoutes();
+            AddConsumableRoutes();
         }
 
         public string FilesFolder { get; set; }
@@ -184,7 +185,9 @@ namespace GameServer
             if (l == null)
                 return;
             try { l.Stop(); } catch (ObjectDisposedException) { }
-            l.Close();
+            // The framework's listener can throw while it takes down its endpoint; it is closed
+            // either way.
+            try { l.Close(); } catch (ArgumentNullException) { }
             try { if (loop != null) loop.Wait(2000); } catch (AggregateException) { }
         }
 
