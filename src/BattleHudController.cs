@@ -3023,6 +3023,7 @@ public class BattleHudController : Singleton<BattleHudController>
 			// Post-match for a skipped-server loss opens at once; a skipped-server win waits for
 			// the victory banner in WaitCallingPostMatchWhenSkipServerAfterWin.
 			if (!Singleton<UIManager>.Instance.DevR16_Active && !win) {
+				this.isVictoryBannerDone = true;
 				Singleton<PostMatchPanelLoader>.Instance.GetController<PostMatchController>().ShowPostMatchScreen(win);
 			}
 		}

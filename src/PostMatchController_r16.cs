@@ -194,7 +194,7 @@ public class PostMatchController_r16 : MonoBehaviour
 
     private PostMatchFlowCommand CreateFlow(Type postMatchFlowType)
     {
-        return Activator.CreateInstance(postMatchFlowType, this) as PostMatchFlowCommand;
+        return Activator.CreateInstance(postMatchFlowType, new object[] { this }) as PostMatchFlowCommand;
     }
 
     public PostMatchRevealCommand CreateReveal<T>() where T : PostMatchReveal

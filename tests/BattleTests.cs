@@ -139,16 +139,7 @@ namespace Game.Tests
                 MatchRun.Game.ApplyDamage(MatchRun.Player, MatchRun.Player.HP);
                 Assert.Equal(0, MatchRun.Player.HP);
 
-                for (int i = 0; i < 20 && GameRun.TopScreen != ResurrectionPopup.prefabName; i++)
-                {
-                    int[] swap = MatchRun.FindSwap(true);
-                    match.Drag(swap[0], swap[1], swap[2], swap[3]);
-                    run.RunUntil(() =>
-                    {
-                        match.PassGuide();
-                        return GameRun.TopScreen == ResurrectionPopup.prefabName || (MatchRun.State == GameState.P1Turn && MatchRun.Game.CanAcceptUserInput(false, false, false));
-                    }, 3000);
-                }
+                match.PlayUntilOfferedToContinue();
                 Assert.True(MatchRun.Player.pinned);
                 Assert.Equal(ResurrectionPopup.prefabName, GameRun.TopScreen);
             }

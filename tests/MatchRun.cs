@@ -102,6 +102,24 @@ namespace Game.Tests
             return g != GemType.None && (across >= 3 || down >= 3);
         }
 
+        /// <summary>
+        /// With the player's health at nothing, plays matching swaps until the computer has pinned
+        /// the player and the offer to continue is up.
+        /// </summary>
+        public void PlayUntilOfferedToContinue()
+        {
+            for (int i = 0; i < 20 && GameRun.TopScreen != ResurrectionPopup.prefabName; i++)
+            {
+                int[] swap = FindSwap(true);
+                Drag(swap[0], swap[1], swap[2], swap[3]);
+                run.RunUntil(() =>
+                {
+                    PassGuide();
+                    return GameRun.TopScreen == ResurrectionPopup.prefabName || (State == GameState.P1Turn && Game.CanAcceptUserInput(false, false, false));
+                }, 3000);
+            }
+        }
+
         /// <summary>Plays the first matching swap of each turn until the match is over.</summary>
         public void PlayToTheEnd(int turns = 60)
         {

@@ -158,7 +158,10 @@ namespace UnityEngine
                 if (p.fields.ValueKind == JsonValueKind.Object)
                     foreach (JsonProperty f in p.fields.EnumerateObject()) SetMember(p.target, f.Name, f.Value, p.root, p.owner, pending, p.fill);
             }
-            foreach (PendingFields p in pending) FillDefaults(p.target, p.owner, 0, p.fill);
+            // A field the table sets to null stays empty, as a scene's field left at None.
+            foreach (PendingFields p in pending)
+                FillDefaults(p.target, p.owner, 0, p.fill, p.fields.ValueKind == JsonValueKind.Object
+                    ? p.fields.EnumerateObject().Where(f => f.Value.ValueKind == JsonValueKind.Null).Select(f => f.Name).ToList() : null);
         }
 
         static void SetMember(object target, string member, JsonElement value, GameObject root, GameObject owner, List<PendingFields> pending, bool fill = false)
@@ -295,11 +298,12 @@ namespace UnityEngine
         /// (a component entry's "fill": true) its empty references to the game's own components get
         /// blank objects too, filled the same way.
         /// </summary>
-        static void FillDefaults(object target, GameObject owner, int depth, bool fill)
+        static void FillDefaults(object target, GameObject owner, int depth, bool fill, List<string> keepEmpty = null)
         {
             if (depth > 4) return;
             foreach (FieldInfo f in SerializedState.SerializedFields(target.GetType()))
             {
+                if (keepEmpty != null && keepEmpty.Contains(f.Name)) continue;
                 object current = f.GetValue(target);
                 var asObject = current as Object;
                 if (current != null && (asObject == null || !ReferenceEquals(asObject, null))) 

@@ -1,0 +1,137 @@
+// After the match (jobs PM1-PM4, ST8): the post-match screens of both flows (the legacy
+// PostMatchController and the r16 command flow), their rewards and the way back to the front end.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PostMatchTests
+    {
+        const string Legacy = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/";
+        const string R16 = "PostMatchPanelLoader/UI_Battle_PostMatch_r16(Clone)/";
+
+        /// <summary>
+        /// Runs to the battle scene's load and selects the r16 flow there, as the scene's UI manager
+        /// would (before the post-match loader starts).
+        /// </summary>
+        static void UseR16(GameRun run)
+        {
+            run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+            Singleton<UIManager>.Instance.DevR16_Active = true;
+        }
+
+        static string Step { get { TutorialState s = TutorialController.GetActiveState(); return s == null ? null : s.ID; } }
+
+        static bool Shown(string path) { return GameObject.Find(path) != null; }
+
+        static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
+
+        /// <summary>Plays the first tutorial fight to its end, passing the guide's steps up to the given one.</summary>
+        static MatchRun WinTheFirstFight(GameRun run, string untilStep)
+        {
+            var match = new MatchRun(run).Start(3);
+            match.PlayToTheEnd();
+            Assert.Equal(GameState.P2Defeated, MatchRun.State);
+            run.RunUntil(() => { if (Step != untilStep) match.PassGuide(); return Step == untilStep && match.GuideShown; }, 3000);
+            return match;
+        }
+
+        /// <summary>
+        /// Loses the first tutorial fight: the player's health drops to nothing, the computer pins
+        /// the player, and the offer to continue is refused.
+        /// </summary>
+        static void LoseTheFirstFight(GameRun run)
+        {
+            var match = new MatchRun(run).Start(3);
+            MatchRun.Game.ApplyDamage(MatchRun.Player, MatchRun.Player.HP);
+            match.PlayUntilOfferedToContinue();
+            run.RunUntil(() => GameObject.Find("UIManager/m_ScreenRoot/battle_resurrection_popup/No") != null);
+            run.Do("click UIManager/m_ScreenRoot/battle_resurrection_popup/No");
+        }
+
+        // PM1, PM3: the legacy flow. The first tutorial fight won by drags shows the post-match: the
+        // first-time reward (the tutorial's 200 coins, in the save) and the guide's Loot1_TapAdvance;
+        // passing it completes Fight1, and the advance button leaves for the front end.
+        [Fact]
+        public void TheLegacyPostMatchShowsTheFirstFightsRewardAndReturnsToTheFrontEnd()
+        {
+            using (var run = new GameRun())
+            {
+                int coins = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount("SoftCurrency");
+                WinTheFirstFight(run, "Loot1_TapAdvance");
+                Assert.True(Shown(Legacy + "Guaranteed"));
+                Assert.Equal(coins + 200, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount("SoftCurrency"));
+
+                run.Do("click TutorialController/Guide/Next");
+                Assert.True(Singleton<TutorialController>.Instance.IsBlockComplete("Fight1"));
+                run.RunUntil(() => Shown(Legacy + "Advance"), 1200);
+                run.Do("click " + Legacy + "Advance");
+                run.RunUntil(() => GameRun.Scene == "FrontEnd", 1200);
+                run.RunUntil(() => GameRun.SavedOnServer(TutorialBlock.SAVE_KEY_PREFIX + "Fight1"));
+            }
+        }
+    
+        // PM2, PM3: the r16 flow. The same victory runs the road's victory flow: the mode's info and
+        // outcome, the first-time reward, then the summary with the reward on its strip and the next
+        // quest's opponent; its continue leaves for the front end once Loot1_TapAdvance is passed.
+        [Fact]
+        public void TheR16PostMatchShowsTheFirstFightsRewardAndReturnsToTheFrontEnd()
+        {
+            using (var run = new GameRun())
+            {
+                UseR16(run);
+                WinTheFirstFight(run, "Loot1_TapAdvance");
+                const string Summary = R16 + "Summary/battle_postmatch_summary(Clone)/";
+                Assert.Equal("!!PM_SUMMARY_FIRST_TIME", Text(Summary + "Rewards/Grid/PostMatchRewardScrollerTile(Clone)/Title"));
+                Assert.Equal("x200", Text(Summary + "Rewards/Grid/PostMatchRewardScrollerTile(Clone)/Prize/frontEnd_prize_button_tile(Clone)/Label"));
+                // The next quest's opponent (Q_FTUE_001's).
+                WrestlerItem next = PVEPrepScreenController.BuildOpponentWrestler(QuestDataManager.Instance.GetData("Q_FTUE_001", true).SetLoadouts[0]);
+                Assert.Equal(next.Form.Name, Text(Summary + "Victory/battle_postmatch_summary_victory(Clone)/Next0/Name"));
+                Assert.Equal("!!CONTINUE", Text(R16 + "Buttons/Big/Label"));
+                Assert.False(Shown(R16 + "Buttons/Small"));
+
+                run.Do("click TutorialController/Guide/Next");
+                run.RunUntil(() => Shown(R16 + "Buttons/Big"), 1200);
+                run.Do("click " + R16 + "Buttons/Big");
+                run.RunUntil(() => GameRun.Scene == "FrontEnd", 1200);
+            }
+        }
+    
+        // PM1: a lost match in the legacy flow shows the defeat's parts in turn, then the advance
+        // button; no reward is shown.
+        [Fact]
+        public void TheLegacyPostMatchShowsTheDefeat()
+        {
+            using (var run = new GameRun())
+            {
+                LoseTheFirstFight(run);
+                run.RunUntil(() => Shown(Legacy + "Advance"), 1200);
+                Assert.Equal(GameState.P2Victory, MatchRun.State);
+                Assert.False(Shown(Legacy + "Guaranteed"));
+                Assert.Empty(GameObject.Find(Legacy + "Rewards").GetComponentsInChildren<RewardTileScript>());
+            }
+        }
+
+        // PM2: a lost match in the r16 flow runs the road's defeat flow: the summary shows both
+        // sides' superstars and the defeat tip (the winner's victory line and name), with the
+        // buttons back to the map and to try again.
+        [Fact]
+        public void TheR16PostMatchShowsTheDefeatWithItsTip()
+        {
+            using (var run = new GameRun())
+            {
+                UseR16(run);
+                LoseTheFirstFight(run);
+                const string Summary = R16 + "Summary/battle_postmatch_summary(Clone)/";
+                run.RunUntil(() => Shown(R16 + "Buttons/Big"), 1200);
+                SSGroupData winner = SSGroupDataManager.Instance.GetData(MatchRun.Opponent.Wrestler.Form.GroupID);
+                Assert.Equal(winner.dialogueVictory, Text(Summary + "Defeat/battle_postmatch_summary_defeat(Clone)/Tip/Quote"));
+                Assert.Equal(winner.Name, Text(Summary + "Defeat/battle_postmatch_summary_defeat(Clone)/Tip/Name"));
+                Assert.Equal("!!PM_SUMMARY_BACK_TO_MAP", Text(R16 + "Buttons/Small/Label"));
+                Assert.Equal("!!PM_SUMMARY_TRY_AGAIN", Text(R16 + "Buttons/Big/Label"));
+            }
+        }
+    }
+}
