@@ -1,5 +1,6 @@
 // After the match (jobs PM1-PM4, ST8): the post-match screens of both flows (the legacy
 // PostMatchController and the r16 command flow), their rewards and the way back to the front end.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -36,6 +37,45 @@ namespace Game.Tests
             Assert.Equal(GameState.P2Defeated, MatchRun.State);
             run.RunUntil(() => { if (Step != untilStep) match.PassGuide(); return Step == untilStep && match.GuideShown; }, 3000);
             return match;
+        }
+
+        /// <summary>The blocks of the first-time tutorial, in the order they are played.</summary>
+        static readonly string[] FirstTimeTutorial = { "Fight1", "Backstage1", "Backstage1_2", "Fight2", "Backstage2", "Fight3", "Fight4", "Backstage3", "Backstage3_r6", "Backstage4" };
+
+        /// <summary>
+        /// A returning player past the first-time tutorial (every block of it done: the last one by the
+        /// returning player's start) with the story's
+        /// first league open, at this rank XP, at the server and on the device.
+        /// </summary>
+        static GameRun StartPastTheTutorial(int rankXP)
+        {
+            GameRun run = InventoryTests.StartInFrontEnd(new Dictionary<string, int> { { "SoftCurrency", 500 } },
+                FirstTimeTutorial.Take(FirstTimeTutorial.Length - 1).ToArray());
+            Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.AddUnlockedLeague(0, "League_NXT");
+            Singleton<PlayerInfoScript>.Instance.SaveWP();
+            run.RunUntil(() => GameRun.SavedOnServer("\"League_FTUE\",\"League_NXT\""));
+            GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier).XP = rankXP;
+            Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.RankXP = rankXP;
+            return run;
+        }
+
+        /// <summary>
+        /// From the home screen to the story's first quest's battle, whose opponent is then beaten:
+        /// its health is taken and the match goes to the opponent's defeat (the computer's moves in a
+        /// story match wait for the match's abilities).
+        /// </summary>
+        static void WinTheFirstStoryQuest(GameRun run, bool r16 = false)
+        {
+            PveTests.OpenMap(run);
+            PveTests.PickQuest(run, "Q1");
+            PveTests.WaitFor(run, "frontEnd_event");
+            run.Do("click UIManager/m_ScreenRoot/frontEnd_event/Fight");
+            if (r16)
+                UseR16(run);
+            new MatchRun(run).Start(3);
+            Assert.Equal("Q_NXT_001", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID);
+            MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
+            MatchRun.Game.SetGameState(GameState.P2Defeated);
         }
 
         /// <summary>
@@ -131,6 +171,50 @@ namespace Game.Tests
                 Assert.Equal(winner.Name, Text(Summary + "Defeat/battle_postmatch_summary_defeat(Clone)/Tip/Name"));
                 Assert.Equal("!!PM_SUMMARY_BACK_TO_MAP", Text(R16 + "Buttons/Small/Label"));
                 Assert.Equal("!!PM_SUMMARY_TRY_AGAIN", Text(R16 + "Buttons/Big/Label"));
+            }
+        }
+    
+        // PM1, PM3, PM4: a story quest won: the server keeps the quest's XP and the end's reply
+        // carries the new total; the post-match counts the XP on its tile and the rank reached
+        // shows its notice before the advance button comes.
+        [Fact]
+        public void AStoryWinCountsTheServersXPAndShowsTheRankUp()
+        {
+            using (var run = StartPastTheTutorial(45))
+            {
+                WinTheFirstStoryQuest(run);
+                run.RunUntil(() => Shown("SimplePopupController/Button1"), 1200);
+                Assert.Equal("Rank Up!", Text("SimplePopupController/Title"));
+                Assert.Equal("You reached rank 2!", Text("SimplePopupController/Body"));
+                Assert.False(Shown(Legacy + "Advance"));
+                Assert.Equal(55, GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier).XP);
+                Assert.Equal(55, Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.RankXP);
+
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => Shown(Legacy + "Advance"), 1200);
+                Assert.Equal("10", Text(Legacy + "Rewards/PostMatchRewardTile(Clone)/Amount"));
+            }
+        }
+    
+        // PM2, PM3, PM4: the same win in the r16 flow: the XP reveal shows the XP gained, the
+        // summary's strip has the player's XP and the rank reached shows its notice.
+        [Fact]
+        public void AStoryWinInTheR16FlowRevealsTheXPAndTheRankUp()
+        {
+            using (var run = StartPastTheTutorial(45))
+            {
+                WinTheFirstStoryQuest(run, true);
+                const string Xp = R16 + "Items/battle_postmatch_items(Clone)/XP/";
+                run.RunUntil(() => Shown(Xp + "Gained") && Text(Xp + "Gained") != "", 1200);
+                Assert.Equal("+10", Text(Xp + "Gained"));
+                Assert.Equal("+10", Text(Xp + "Icon/frontEnd_prize_button_tile(Clone)/Label"));
+                run.RunUntil(() => Shown("SimplePopupController/Button1"), 1200);
+                Assert.Equal("You reached rank 2!", Text("SimplePopupController/Body"));
+                const string Summary = R16 + "Summary/battle_postmatch_summary(Clone)/";
+                Assert.Contains(GameObject.Find(Summary + "Rewards/Grid").GetComponentsInChildren<Text>(), t => t.text == "!!PM_SUMMARY_PLAYER_XP");
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => Shown(R16 + "Buttons/Big"), 1200);
+                Assert.Equal("!!CONTINUE", Text(R16 + "Buttons/Big/Label"));
             }
         }
     }

@@ -27,7 +27,8 @@ namespace GameServer
         /// that difficulty (else INVALID_INPUT, and nothing changes). Its wrestlers lose the damage
         /// they took; a win keeps the best stars (1 to 3) on the quest, opens the quests its map
         /// node leads to and the league it unlocks, and gives the quest's XP and guaranteed drop.
-        /// The reply is ["pve", win, the wrestlers changed, [xp, "drop:1" or ""], {}, faction XP 0].
+        /// The reply is ["pve", win, the wrestlers changed, [xp, "drop:1" or ""], {}, faction XP 0],
+        /// after the XP's new total (GET_XP) when XP was given.
         /// Other battle types are not modelled.
         /// </summary>
         private ServerReply EndMatch(ServerRequest r)
@@ -55,6 +56,7 @@ namespace GameServer
             bool win = Json.Bool(r.BodyJson, "win");
             int xp = 0;
             string drop = "";
+            var messages = new List<JsonArray>();
             JsonObject progress = r.Player.PveProgress;
             if (win)
             {
@@ -68,6 +70,8 @@ namespace GameServer
                 progress["WonQuestInLastPVEBattle"] = questId;
                 xp = (int)Json.Long(quest, "XPReward");
                 r.Player.XP += xp;
+                if (xp > 0)
+                    messages.Add(Msg(MessageType.GET_XP, 0, r.Player.XP));
                 drop = Json.Str(quest, "GuaranteedDrop") ?? "";
                 if (drop.Length > 0)
                 {
@@ -76,7 +80,10 @@ namespace GameServer
                 }
             }
             progress["LastActiveQuest"] = Json.Str(quest, "ID");
-            return Reply(Msg(MessageType.END_MATCH, 0, "pve", win, changed, new JsonArray(xp, drop), new JsonObject(), 0));
+            // The XP's new total comes before the end: the post-match counts the XP up to it and
+            // shows the rank it reaches.
+            messages.Add(Msg(MessageType.END_MATCH, 0, "pve", win, changed, new JsonArray(xp, drop), new JsonObject(), 0));
+            return Reply(messages.ToArray());
         }
 
         /// <summary>
