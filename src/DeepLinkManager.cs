@@ -46,6 +46,11 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 	private MenuType m_TargetMenu = MenuType.None;
 	private LeagueData m_TargetLeague;
 
+	/// <summary>
+	/// A quest whose prep screen opens over its league's map; null for the map alone.
+	/// </summary>
+	private QuestData m_TargetQuest;
+
 	protected override void Awake()
 	{
 		base.Awake();
@@ -65,6 +70,62 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 			CachedTargetURI = null;
 			HandleOnDeepLinkRequested(uri);
 		}
+
+		// Back from a battle, the front end goes where the battle was started from, once.
+		SceneFlowManager sceneFlow = LORNETIASingleton<SceneFlowManager>.Instance;
+		if (sceneFlow.GetReturnLocation() != SceneFlowManager.ReturnLocation.NotSet && !JumpActive && IsFrontEndUp())
+		{
+			SceneFlowManager.ReturnLocation location = sceneFlow.GetReturnLocation();
+			sceneFlow.SetReturnLocation(SceneFlowManager.ReturnLocation.NotSet);
+			JumpToReturnLocation(location);
+		}
+	}
+
+	/// <summary>
+	/// Jumps to a place a battle returns to: the map of the league of the quest last played (and
+	/// for PVEPrep that quest's prep screen, for FightCardHub the fight card hub), the league select
+	/// where the tutorial's backstage steps go on, the PvP hub, the loot or the roster menu. The
+	/// home screen (MainMenu) needs no jump.
+	/// </summary>
+	private void JumpToReturnLocation(SceneFlowManager.ReturnLocation location)
+	{
+		SceneFlowManager sceneFlow = LORNETIASingleton<SceneFlowManager>.Instance;
+		switch (location)
+		{
+			case SceneFlowManager.ReturnLocation.Map:
+			case SceneFlowManager.ReturnLocation.PVEPrep:
+			case SceneFlowManager.ReturnLocation.FightCardHub:
+				string questID = Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.LastActiveQuest;
+				QuestData quest = QuestDataManager.Instance.GetDataWithDifficulty(questID, Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty());
+				if (quest == null || quest.League == null)
+				{
+					return;
+				}
+				JumpToPvELeague(quest.League, questID);
+				m_TargetQuest = location == SceneFlowManager.ReturnLocation.PVEPrep ? quest : null;
+				if (location == SceneFlowManager.ReturnLocation.FightCardHub)
+				{
+					sceneFlow.SetDeepLinkJumpLocation(location);
+				}
+				break;
+			case SceneFlowManager.ReturnLocation.Map_FTUE_Backstage3:
+			case SceneFlowManager.ReturnLocation.Map_FTUE_Backstage4:
+				SetMenuTarget(MenuType.PVELeague);
+				break;
+			case SceneFlowManager.ReturnLocation.Pvp:
+			case SceneFlowManager.ReturnLocation.PVPMain:
+				JumpToPvPTournament();
+				break;
+			case SceneFlowManager.ReturnLocation.GachaMain:
+				SetMenuTarget(MenuType.Gacha);
+				break;
+			case SceneFlowManager.ReturnLocation.Roster:
+				SetMenuTarget(MenuType.Roster);
+				break;
+			default:
+				return;
+		}
+		StartDeepLinkJump();
 	}
 
 	/// <summary>
@@ -75,6 +136,7 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 	{
 		m_Target = Target.PvELeague;
 		m_TargetLeague = league;
+		m_TargetQuest = null;
 	}
 
 	/// <summary>
@@ -152,6 +214,7 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 		m_Target = Target.Menu;
 		m_TargetMenu = menu;
 		m_TargetLeague = null;
+		m_TargetQuest = null;
 	}
 
 	private static bool IsFrontEndUp()
@@ -205,9 +268,38 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 						info.Add("League", m_TargetLeague);
 						bottomMenu.OnClickButtonScreenInfo(MenuType.PVECylinderMap, info, null);
 					}
+					if (m_TargetQuest != null)
+					{
+						// The quest's prep screen, as its map node opens it once the map (and the
+						// sidebar it shows) is up.
+						UIManager ui = Singleton<UIManager>.Instance;
+						while (ui.isScreenBusy || ui.QueueCount > 0)
+						{
+							yield return null;
+						}
+						Singleton<PlayerInfoScript>.Instance.StateData.SetActiveQuest(m_TargetQuest, m_TargetLeague);
+						UIScreen.ScreenInfo prep = new UIScreen.ScreenInfo();
+						prep.Add("isPVE", true);
+						prep.Add("Quest", m_TargetQuest);
+						Singleton<UIManager>.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("frontEnd_event"), prep);
+					}
 					break;
 				case Target.Menu:
 					bottomMenu.OnClickButton(m_TargetMenu);
+					break;
+			}
+
+			// The screen past the menu that the jump was asked to open.
+			switch (LORNETIASingleton<SceneFlowManager>.Instance.TakeDeepLinkJumpLocation())
+			{
+				case SceneFlowManager.ReturnLocation.PvpPreMatch:
+					bottomMenu.OnClickButton(MenuType.PVPOffensiveSS);
+					break;
+				case SceneFlowManager.ReturnLocation.FightCardHub:
+					bottomMenu.OnClickButton(MenuType.FightCardHub);
+					break;
+				case SceneFlowManager.ReturnLocation.FactionFeud:
+					Singleton<UIManager>.Instance.QueuePush(FactionFeudController.prefabName);
 					break;
 			}
 		}
@@ -219,6 +311,7 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 		m_Target = Target.None;
 		m_TargetMenu = MenuType.None;
 		m_TargetLeague = null;
+		m_TargetQuest = null;
 		Singleton<ICWaitIndicator>.Instance.HideDarkPanelWithoutInputlock(true);
 		JumpActive = false;
 	}

@@ -59,9 +59,29 @@ public class SceneFlowManager : LORNETIASingleton<SceneFlowManager>
 		returnLocation = location;
 	}
 
+	/// <summary>
+	/// Where the front end goes when it is next up (a battle's prep screen, map or hub); NotSet for
+	/// the home screen.
+	/// </summary>
+	public ReturnLocation GetReturnLocation()
+	{
+		return returnLocation;
+	}
+
 	public void SetDeepLinkJumpLocation(ReturnLocation location)
 	{
 		deepLinkJumpLocation = location;
+	}
+
+	/// <summary>
+	/// The screen a deep link jump opens past its menu (the PvP pre-match, the fight card hub, the
+	/// faction feud), once; NotSet when there is none.
+	/// </summary>
+	public ReturnLocation TakeDeepLinkJumpLocation()
+	{
+		ReturnLocation location = deepLinkJumpLocation;
+		deepLinkJumpLocation = ReturnLocation.NotSet;
+		return location;
 	}
 
 	/// <summary>

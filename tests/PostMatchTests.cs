@@ -11,7 +11,7 @@ namespace Game.Tests
     public class PostMatchTests
     {
         const string Legacy = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/";
-        const string R16 = "PostMatchPanelLoader/UI_Battle_PostMatch_r16(Clone)/";
+        const string R16 = "PostMatchPanelLoader/UI_Battle_PostMatch_r16/";
 
         /// <summary>
         /// Runs to the battle scene's load and selects the r16 flow there, as the scene's UI manager
@@ -76,6 +76,25 @@ namespace Game.Tests
             Assert.Equal("Q_NXT_001", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID);
             MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
             MatchRun.Game.SetGameState(GameState.P2Defeated);
+        }
+
+        /// <summary>
+        /// From the home screen to the story's first quest's battle, lost: the player's health is
+        /// taken, the match goes to the player's defeat and the offer to continue is refused.
+        /// </summary>
+        static void LoseTheFirstStoryQuest(GameRun run, bool r16)
+        {
+            PveTests.OpenMap(run);
+            PveTests.PickQuest(run, "Q1");
+            PveTests.WaitFor(run, "frontEnd_event");
+            run.Do("click UIManager/m_ScreenRoot/frontEnd_event/Fight");
+            if (r16)
+                UseR16(run);
+            new MatchRun(run).Start(3);
+            MatchRun.Game.ApplyDamage(MatchRun.Player, MatchRun.Player.HP);
+            MatchRun.Game.SetGameState(GameState.P1Defeated);
+            run.RunUntil(() => GameObject.Find("UIManager/m_ScreenRoot/battle_resurrection_popup/No") != null);
+            run.Do("click UIManager/m_ScreenRoot/battle_resurrection_popup/No");
         }
 
         /// <summary>
@@ -215,6 +234,60 @@ namespace Game.Tests
                 run.Do("click SimplePopupController/Button1");
                 run.RunUntil(() => Shown(R16 + "Buttons/Big"), 1200);
                 Assert.Equal("!!CONTINUE", Text(R16 + "Buttons/Big/Label"));
+            }
+        }
+    
+        // ST8: the story win's advance goes back to the front end, to the map of the quest's
+        // league, where the quest is now done and the next one open.
+        [Fact]
+        public void AStoryWinReturnsToTheQuestsMap()
+        {
+            using (var run = StartPastTheTutorial(0))
+            {
+                WinTheFirstStoryQuest(run);
+                run.RunUntil(() => Shown(Legacy + "Advance"), 1200);
+                run.Do("click " + Legacy + "Advance");
+                run.RunUntil(() => GameRun.Scene == "FrontEnd", 1200);
+                PveTests.WaitFor(run, "frontEnd_pve_sidebar");
+                Assert.NotNull(Singleton<UIManager>.Instance.TryGetScreen<MapCylinderStackController>());
+                Assert.Equal("League_NXT", Singleton<MapCylinderController>.Instance.CurrentLeague.ID);
+                Assert.Equal(MapProgression.Unlocked, Singleton<MapCylinderController>.Instance.MapNodeScripts.First(n => n.MapNodeData.NodeIndex == "Q2").MapNodeData.ProgressionStatus);
+            }
+        }
+
+        // ST8, PM2: a story defeat in the r16 flow: the summary's try-again goes back to the
+        // quest's prep screen, over its league's map.
+        [Fact]
+        public void AStoryDefeatsTryAgainReturnsToThePrepScreen()
+        {
+            using (var run = StartPastTheTutorial(0))
+            {
+                LoseTheFirstStoryQuest(run, true);
+                run.RunUntil(() => Shown(R16 + "Buttons/Big"), 3000);
+                run.Do("click " + R16 + "Buttons/Big");
+                run.RunUntil(() => GameRun.Scene == "FrontEnd", 1200);
+                PveTests.WaitFor(run, "frontEnd_event");
+                Assert.Equal("Q_NXT_001", Singleton<UIManager>.Instance.TryGetScreen<PVEPrepScreenController>().Quest.ID);
+                Assert.NotNull(Singleton<UIManager>.Instance.TryGetScreen<MapCylinderStackController>());
+            }
+        }
+
+        // ST8: the return from a battle to the PvP hub (as a PvP match's post-match leaves) fades
+        // out, loads the front end, jumps to the hub and gives input back.
+        [Fact]
+        public void GoingToTheFrontEndFromABattleJumpsToThePvPHub()
+        {
+            using (var run = StartPastTheTutorial(0))
+            {
+                WinTheFirstStoryQuest(run);
+                run.RunUntil(() => Shown(Legacy + "Advance"), 1200);
+                LORNETIASingleton<SceneFlowManager>.Instance.SetReturnLocation(SceneFlowManager.ReturnLocation.NotSet);
+                GotoFrontEnd.To(SceneFlowManager.ReturnLocation.Pvp);
+                run.RunUntil(() => GameRun.Scene == "FrontEnd", 1200);
+                // The hub is up under the new season's notice it shows.
+                run.RunUntil(() => Singleton<UIManager>.Instance.TryGetScreen<PVPHubPanel>() != null && !Singleton<DeepLinkManager>.Instance.JumpActive, 1200);
+                run.RunUntil(() => !InputLock.IsLocked(false));
+                Assert.Null(Singleton<UIManager>.Instance.TryGetScreen<MapCylinderStackController>());
             }
         }
     }

@@ -3,7 +3,7 @@
 // object and only the serialized values the code needs; the serialized engine-object fields it
 // leaves empty get blank placeholder objects, and serialized strings, arrays, lists and serializable
 // classes start empty, as Unity's deserializer leaves them; a field may refer to a prefab asset,
-// {"prefab": "Path/As/Loaded"}; a "Dir/*" entry stands for every asset under Dir (art that is all
+// {"prefab": "Path/As/Loaded"}, and a scene's root or child may be an instance of one; a "Dir/*" entry stands for every asset under Dir (art that is all
 // one blank). See the README for the format.
 using System;
 using System.Collections;
@@ -146,7 +146,21 @@ namespace UnityEngine
                 }
             }
             if (spec.TryGetProperty("children", out v))
-                foreach (JsonElement child in v.EnumerateArray()) BuildObject(child, go.transform, null, pending);
+                foreach (JsonElement child in v.EnumerateArray())
+                {
+                    // A child {"prefab": PATH} is an instance of that prefab placed under this object;
+                    // its references are its own, as a nested prefab's are.
+                    JsonElement prefab;
+                    if (!child.TryGetProperty("prefab", out prefab))
+                    {
+                        BuildObject(child, go.transform, null, pending);
+                        continue;
+                    }
+                    var own = new List<PendingFields>();
+                    GameObject instance = BuildObject(prefabs[prefab.GetString()], null, Path.GetFileName(prefab.GetString()), own);
+                    instance.transform.SetParent(go.transform, false);
+                    Finish(own);
+                }
             return go;
         }
 
