@@ -59,12 +59,8 @@ namespace Game.Tests
             return run;
         }
 
-        /// <summary>
-        /// From the home screen to the story's first quest's battle, whose opponent is then beaten:
-        /// its health is taken and the match goes to the opponent's defeat (the computer's moves in a
-        /// story match wait for the match's abilities).
-        /// </summary>
-        static void WinTheFirstStoryQuest(GameRun run, bool r16 = false)
+        /// <summary>From the home screen to the story's first quest's battle (in the r16 flow or the legacy one).</summary>
+        static void StartTheFirstStoryQuest(GameRun run, bool r16)
         {
             PveTests.OpenMap(run);
             PveTests.PickQuest(run, "Q1");
@@ -74,6 +70,16 @@ namespace Game.Tests
                 UseR16(run);
             new MatchRun(run).Start(3);
             Assert.Equal("Q_NXT_001", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID);
+        }
+
+        /// <summary>
+        /// From the home screen to the story's first quest's battle, whose opponent is then beaten:
+        /// its health is taken and the match goes to the opponent's defeat (the computer's moves in a
+        /// story match wait for the match's abilities).
+        /// </summary>
+        static void WinTheFirstStoryQuest(GameRun run, bool r16 = false)
+        {
+            StartTheFirstStoryQuest(run, r16);
             MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
             MatchRun.Game.SetGameState(GameState.P2Defeated);
         }
@@ -84,13 +90,7 @@ namespace Game.Tests
         /// </summary>
         static void LoseTheFirstStoryQuest(GameRun run, bool r16)
         {
-            PveTests.OpenMap(run);
-            PveTests.PickQuest(run, "Q1");
-            PveTests.WaitFor(run, "frontEnd_event");
-            run.Do("click UIManager/m_ScreenRoot/frontEnd_event/Fight");
-            if (r16)
-                UseR16(run);
-            new MatchRun(run).Start(3);
+            StartTheFirstStoryQuest(run, r16);
             MatchRun.Game.ApplyDamage(MatchRun.Player, MatchRun.Player.HP);
             MatchRun.Game.SetGameState(GameState.P1Defeated);
             run.RunUntil(() => GameObject.Find("UIManager/m_ScreenRoot/battle_resurrection_popup/No") != null);
