@@ -3,7 +3,7 @@
 // object and only the serialized values the code needs; the serialized engine-object fields it
 // leaves empty get blank placeholder objects, and serialized strings, arrays, lists and serializable
 // classes start empty, as Unity's deserializer leaves them; a field may refer to a prefab asset,
-// {"prefab": "Path/As/Loaded"}; a "Dir/*" entry stands for every asset under Dir (art that is all
+// {"prefab": "Path/As/Loaded"}, and a scene's root or child may be an instance of one; a "Dir/*" entry stands for every asset under Dir (art that is all
 // one blank). See the README for the format.
 using System;
 using System.Collections;
@@ -146,7 +146,21 @@ namespace UnityEngine
                 }
             }
             if (spec.TryGetProperty("children", out v))
-                foreach (JsonElement child in v.EnumerateArray()) BuildObject(child, go.transform, null, pending);
+                foreach (JsonElement child in v.EnumerateArray())
+                {
+                    // A child {"prefab": PATH} is an instance of that prefab placed under this object;
+                    // its references are its own, as a nested prefab's are.
+                    JsonElement prefab;
+                    if (!child.TryGetProperty("prefab", out prefab))
+                    {
+                        BuildObject(child, go.transform, null, pending);
+                        continue;
+                    }
+                    var own = new List<PendingFields>();
+                    GameObject instance = BuildObject(prefabs[prefab.GetString()], null, Path.GetFileName(prefab.GetString()), own);
+                    instance.transform.SetParent(go.transform, false);
+                    Finish(own);
+                }
             return go;
         }
 
@@ -158,7 +172,10 @@ namespace UnityEngine
                 if (p.fields.ValueKind == JsonValueKind.Object)
                     foreach (JsonProperty f in p.fields.EnumerateObject()) SetMember(p.target, f.Name, f.Value, p.root, p.owner, pending, p.fill);
             }
-            foreach (PendingFields p in pending) FillDefaults(p.target, p.owner, 0, p.fill);
+            // A field the table sets to null stays empty, as a scene's field left at None.
+            foreach (PendingFields p in pending)
+                FillDefaults(p.target, p.owner, 0, p.fill, p.fields.ValueKind == JsonValueKind.Object
+                    ? p.fields.EnumerateObject().Where(f => f.Value.ValueKind == JsonValueKind.Null).Select(f => f.Name).ToList() : null);
         }
 
         static void SetMember(object target, string member, JsonElement value, GameObject root, GameObject owner, List<PendingFields> pending, bool fill = false)
@@ -295,11 +312,12 @@ namespace UnityEngine
         /// (a component entry's "fill": true) its empty references to the game's own components get
         /// blank objects too, filled the same way.
         /// </summary>
-        static void FillDefaults(object target, GameObject owner, int depth, bool fill)
+        static void FillDefaults(object target, GameObject owner, int depth, bool fill, List<string> keepEmpty = null)
         {
             if (depth > 4) return;
             foreach (FieldInfo f in SerializedState.SerializedFields(target.GetType()))
             {
+                if (keepEmpty != null && keepEmpty.Contains(f.Name)) continue;
                 object current = f.GetValue(target);
                 var asObject = current as Object;
                 if (current != null && (asObject == null || !ReferenceEquals(asObject, null))) 
