@@ -103,6 +103,12 @@ public class MainMenuController : UIScreen
 			mDailyRewardPending = false;
 			Singleton<GameNoticeManager>.Instance.ProcessDailyRewardNotices();
 		}
+
+		// The first-time tutorial's home-screen blocks start here, in turn, once the home is idle.
+		if (IsHomeOnTop() && !IsTutorialActive() && !Singleton<TutorialController>.Instance.IsFTUEComplete())
+		{
+			Singleton<TutorialController>.Instance.StartNextFrontEndBlock();
+		}
 	}
 
 	private void OnDisable()

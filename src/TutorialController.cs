@@ -177,6 +177,23 @@ public class TutorialController : Singleton<TutorialController>
 	}
 
 	/// <summary>
+	/// Plays the first block, in table order, that is played on the front end (its first step's
+	/// scene) and comes after a block that is done, when it is not done itself.
+	/// </summary>
+	public void StartNextFrontEndBlock()
+	{
+		foreach (TutorialBlock block in TutorialDataManager.Instance.GetDatabase())
+		{
+			if (!block.Completed && block.States.Count > 0 && block.States[0].Scene == SceneFlowManager.Scene.FrontEnd
+				&& !string.IsNullOrEmpty(block.After) && IsBlockComplete(block.After))
+			{
+				StartTutorialBlock(block.ID);
+				return;
+			}
+		}
+	}
+
+	/// <summary>
 	/// Plays the step, whatever comes before it, unless it is done.
 	/// </summary>
 	public void StartTutorial(string stateID)
