@@ -29,12 +29,19 @@ namespace GameServer
         /// node leads to and the league it unlocks, and gives the quest's XP and guaranteed drop.
         /// The reply is ["pve", win, the wrestlers changed, [xp, "drop:1" or ""], {}, faction XP 0],
         /// after the XP's new total (GET_XP) when XP was given.
-        /// A feud fight ("ff") is FeudMatchEnd's; other battle types are not modelled.
+        /// A feud fight ("ff") is FeudMatchEnd's; a PVP match's ("pvp") is scored as its match result
+        /// is, the reply ["pvp", win, [], the result]; other battle types are not modelled.
         /// </summary>
         private ServerReply EndMatch(ServerRequest r)
         {
             if (r.Param("battle_type") == "ff")
                 return FeudMatchEnd(r);
+            if (r.Param("battle_type") == "pvp")
+            {
+                JsonObject result = ScorePvpMatch(r.Player, Json.Bool(r.BodyJson, "win"));
+                return Reply(result == null ? Msg(MessageType.END_MATCH, NO_MATCH_STARTED)
+                    : Msg(MessageType.END_MATCH, 0, "pvp", (bool)result["win"], new JsonArray(), result));
+            }
             if (r.Param("battle_type") != "pve")
                 return Reply(Msg(MessageType.END_MATCH, NOT_SERVED));
             int difficulty = (int)Json.Long(r.BodyJson, "difficulty");

@@ -305,12 +305,20 @@ namespace GameServer
         /// </summary>
         private ServerReply MatchResult(ServerRequest r)
         {
-            PlayerRecord me = r.Player;
+            JsonObject result = ScorePvpMatch(r.Player, Json.Bool(r.BodyJson, "win"));
+            return Reply(result == null ? Msg(MessageType.MATCH_RESULT, NO_MATCH_STARTED) : Msg(MessageType.MATCH_RESULT, 0, result));
+        }
+
+        /// <summary>
+        /// The end of the player's PVP match (the one its match start recorded): both sides' standing
+        /// and battle logs are scored. The result the client reads, or null when no match was started.
+        /// </summary>
+        private JsonObject ScorePvpMatch(PlayerRecord me, bool win)
+        {
             string opponentId = me.MatchOpponent;
             if (string.IsNullOrEmpty(opponentId))
-                return Reply(Msg(MessageType.MATCH_RESULT, NO_MATCH_STARTED));
+                return null;
             me.MatchOpponent = null;
-            bool win = Json.Bool(r.BodyJson, "win");
             PlayerRecord other = players.FirstOrDefault(p => p.PlayerId == opponentId);
             JsonObject opponent = other != null ? Opponent(me, other, other.Defense.OfType<JsonObject>()) : HouseOpponent(me);
             int opponentElo = other != null ? other.Elo : me.Elo;
@@ -350,11 +358,11 @@ namespace GameServer
             }
             me.RevengeOpponent = null;
             me.RevengeId = null;
-            return Reply(Msg(MessageType.MATCH_RESULT, 0, new JsonObject
+            return new JsonObject
             {
                 ["win"] = win, ["win_streak"] = me.WinStreak, ["fame"] = me.Fame, ["fame_delta"] = fameDelta, ["elo"] = me.Elo, ["elo_delta"] = delta,
                 ["opponent_elo"] = other != null ? other.Elo : opponentElo, ["opponent_elo_delta"] = opponentDelta, ["xp"] = xp, ["win_streak_reset_time"] = 0,
-            }));
+            };
         }
 
         /// <summary>The row IDs of the offensive line-up of the player's last save.</summary>
