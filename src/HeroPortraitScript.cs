@@ -131,6 +131,31 @@ public class HeroPortraitScript : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Opens the superstar info popup of the wrestler shown: the HUD's popup for its side
+	/// (BattleHudController.wrestlerInfoPopups, the user's first, the opponent's second) under
+	/// PopupParent. None opens while one is open, while the portrait opens none, or before the
+	/// first-time tutorial is done (as the HUD's portrait click).
+	/// </summary>
+	public void OnClickSuperstarInfo()
+	{
+		PlayerState player = GetPlayer();
+		if (isSSInfoPopupDisabled || player == null || PopupParent == null || PopupParent.childCount > 0
+			|| !Singleton<TutorialController>.Instance.IsFTUEComplete())
+		{
+			return;
+		}
+		bool isOpponent = player.Type == PlayerType.Opponent;
+		BattleSuperstarInfoPopupController[] popups = Singleton<BattleHudController>.Instance.wrestlerInfoPopups;
+		int side = isOpponent ? 1 : 0;
+		if (popups == null || side >= popups.Length || popups[side] == null)
+		{
+			return;
+		}
+		BattleSuperstarInfoPopupController popup = PopupParent.InstantiateAsChild(popups[side]);
+		popup.Show(player.Wrestler, isOpponent);
+	}
+
+	/// <summary>
 	/// Closes the superstar info popup when one is open.
 	/// </summary>
 	public void OnCloseSuperstarInfo()

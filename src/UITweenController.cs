@@ -19,6 +19,19 @@ public class UITweenController : MonoBehaviour
 	/// </summary>
 	public List<EventDelegate> OnFinished = new List<EventDelegate>();
 
+	/// <summary>
+	/// Objects a play shows: set active as it starts. (A panel whose open state is its own active
+	/// state, such as the battle's pause menu.)
+	/// </summary>
+	[SerializeField]
+	private GameObject[] m_ActivateOnPlay;
+
+	/// <summary>
+	/// Objects a play hides: set inactive once it has finished, before OnFinished runs.
+	/// </summary>
+	[SerializeField]
+	private GameObject[] m_DeactivateOnFinish;
+
 	private bool mPlaying;
 	private bool mFinishing;
 	private bool mFinishDeferred;
@@ -196,6 +209,7 @@ public class UITweenController : MonoBehaviour
 	private void StartTweens(bool playSounds)
 	{
 		mPlaying = true;
+		SetActive(m_ActivateOnPlay, true);
 		foreach (UITweener tween in Tweens)
 		{
 			if (tween != null)
@@ -224,6 +238,21 @@ public class UITweenController : MonoBehaviour
 		else
 		{
 			CheckFinished();
+		}
+	}
+
+	private static void SetActive(GameObject[] objects, bool active)
+	{
+		if (objects == null)
+		{
+			return;
+		}
+		foreach (GameObject obj in objects)
+		{
+			if (obj != null)
+			{
+				obj.SetActive(active);
+			}
 		}
 	}
 
@@ -259,6 +288,7 @@ public class UITweenController : MonoBehaviour
 		mParamCallbacks.Clear();
 
 		mFinishing = true;
+		SetActive(m_DeactivateOnFinish, false);
 		EventDelegate.Execute(OnFinished);
 		foreach (EventDelegate.Callback callback in callbacks)
 		{
