@@ -123,7 +123,7 @@ namespace Game.Tests
                 Assert.True(Shown(info + "NoBoosts"));
             }
         }
-    
+
         // BAT14: in a quest with a special gem rule the pause button shows the rules icon and the
         // pause menu shows the quest's rules under their divider.
         [Fact]
