@@ -23,7 +23,7 @@ namespace Game.Tests
         const string Rock = "SS_TheRock_Tattoo_1Star_Bronze", Cena = "SS_JohnCena_Tshirt_1Star_Bronze";
 
         /// <summary>A returning player with this soft currency, in the PVP hub opened from the bottom menu.</summary>
-        static GameRun StartInHub(int softCurrency = 0)
+        internal static GameRun StartInHub(int softCurrency = 0)
         {
             GameRun run = InventoryTests.StartInFrontEnd(new Dictionary<string, int> { ["SoftCurrency"] = softCurrency });
             OpenHub(run);
@@ -59,7 +59,7 @@ namespace Game.Tests
             run.RunUntil(() => GameRun.TopScreen == screen && Idle(), limit);
         }
 
-        static bool CanFight()
+        internal static bool CanFight()
         {
             GameObject fight = GameObject.Find(Offense + "Fight");
             return fight != null && fight.GetComponent<Button>().interactable && Idle();
