@@ -449,7 +449,7 @@ public class IntroPanelController : MonoBehaviour
     /// </summary>
     public IntroTweenUnit GetTweenUnit(SpecialMatchType matchType)
     {
-        IntroTweenUnit tempU = new IntroTweenUnit();
+        IntroTweenUnit tempU = SingleMatchUnit;
 
         if (Singleton<WPGame>.Instance.isSurvivalMatch)
         {

@@ -1,6 +1,5 @@
-// Match types (jobs BAT5, BAT7): the tag team match's tag button, forced tags and the partner's save;
-// the special matches (submission, ladder, cage, hardcore, gauntlet) their quests start.
-using System.Linq;
+// Match types (jobs BAT5, BAT7): the tag team match's tag button and the partner's save; the special
+// matches their quests start (the special league's map: submission, ladder, cage, hardcore, gauntlet).
 using UnityEngine;
 using Xunit;
 
@@ -9,13 +8,40 @@ namespace Game.Tests
     public class MatchTypeTests
     {
         const string Hud = "UI_Battle_HUD/";
+        const string Screens = "UIManager/m_ScreenRoot/";
+
+        /// <summary>
+        /// With the special matches' league open (as a win over the story's boss leaves it) and this
+        /// map node's quest open, to its battle: the campaign's second circuit, its tour, the node,
+        /// its info and the prep screen's fight.
+        /// </summary>
+        static MatchRun StartSpecialMatch(GameRun run, int node)
+        {
+            WPPVEProgressionData progress = Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData;
+            progress.AddUnlockedLeague(0, "League_Special");
+            progress.AddQuestToCompList(0, "Q_SPC_00" + node);
+            run.Do("click BottomMenu/Campaign");
+            PveTests.WaitFor(run, "frontEnd_circuit");
+            run.Do("click \"" + Screens + "frontEnd_circuit/Scroller/Container/CircuitTile(Clone)#2\"");
+            PveTests.WaitFor(run, "frontEnd_tour_select");
+            run.Do("click " + Screens + "frontEnd_tour_select/Scroller/Container/TourTile(Clone)");
+            PveTests.WaitFor(run, "frontEnd_pve_sidebar");
+            PveTests.PickQuest(run, "Q" + node);
+            PveTests.WaitFor(run, "frontEnd_event");
+            run.Do("click " + Screens + "frontEnd_event/Fight");
+            // A line-up weaker than the opponents is warned of: fight anyway.
+            Engine.RunFrames(5);
+            if (GameObject.Find("SimplePopupController/Button1") != null)
+                run.Do("click SimplePopupController/Button1");
+            return new MatchRun(run).Start(1);
+        }
 
         /// <summary>From the PVP hub to a match against the house's tag team (the tournament quest's).</summary>
         static MatchRun StartTagMatch(GameRun run)
         {
-            run.Do("click UIManager/m_ScreenRoot/frontEnd_pvp_hub/Attack");
+            run.Do("click " + Screens + "frontEnd_pvp_hub/Attack");
             run.RunUntil(PvpTests.CanFight, 1200);
-            run.Do("click UIManager/m_ScreenRoot/frontEnd_pvp_offensive/Fight");
+            run.Do("click " + Screens + "frontEnd_pvp_offensive/Fight");
             return new MatchRun(run).Start(1);
         }
 
@@ -49,6 +75,66 @@ namespace Game.Tests
                 Assert.Same(partner, MatchRun.Player);
                 Assert.Equal(1, game.currentPlayerIndex);
                 Assert.True(game.playerSwitchCounter > 0);
+            }
+        }
+
+        // BAT5: with the count down, the tag button of a pinned wrestler brings the partner in
+        // to break the pin instead: the wrestler stays in, free, and the count starts again.
+        [Fact]
+        public void ThePartnerBreaksAPinInsteadOfTaggingIn()
+        {
+            using (var run = PvpTests.StartInHub())
+            {
+                MatchRun match = StartTagMatch(run);
+                WPGame game = MatchRun.Game;
+                PlayerState first = MatchRun.Player;
+                game.playerSwitchCounter = 0;
+                first.BeginPin(3, GemType.Rainbow, 100);
+                run.Do("click " + Hud + "PlayerTag");
+                match.WaitForTurn();
+                Assert.Same(first, MatchRun.Player);
+                Assert.False(first.pinned);
+                Assert.True(game.playerSwitchCounter > 0);
+            }
+        }
+
+        // BAT7: the special matches' quests start their rules: in a submission match ("I quit") a
+        // blow that takes all health leaves the wrestler not in a submission on 1.
+        [Fact]
+        public void ASubmissionMatchKeepsAWrestlerUpUntilTheySubmit()
+        {
+            using (var run = PostMatchTests.StartPastTheTutorial(0))
+            {
+                StartSpecialMatch(run, 1);
+                Assert.Equal("Q_SPC_001", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID);
+                Assert.Equal(SpecialMatchType.IQuit, WPGame.GetSpecialMatchType());
+                MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
+                Assert.Equal(1, (int)MatchRun.Opponent.HP);
+            }
+        }
+
+        // BAT7: a cage match is fought over rounds: beating the opponent wins a round, both
+        // wrestlers come back to full health and the winner's blows grow by a quarter.
+        [Fact]
+        public void ACageMatchRoundWonRestoresHealthAndRaisesTheWinnersDamage()
+        {
+            using (var run = PostMatchTests.StartPastTheTutorial(0))
+            {
+                MatchRun match = StartSpecialMatch(run, 3);
+                WPGame game = MatchRun.Game;
+                Assert.Equal(SpecialMatchType.CageMatch, WPGame.GetSpecialMatchType());
+                Assert.Equal(1f, game.GetCageMatchDamageMultiplier(PlayerType.User));
+
+                // The opponent falls, the board at rest as a move's end leaves it.
+                game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
+                PZGame.Instance.SetPuzzleState(PZGame.PuzzleState.Ready);
+                game.SetGameState(GameState.P2Defeated);
+                Engine.RunFrames(2);
+                match.WaitForTurn();
+                Assert.False(MatchRun.IsOver);
+                Assert.Equal((int)MatchRun.Opponent.MaxHP, (int)MatchRun.Opponent.HP);
+                Assert.Equal(1.25f, game.GetCageMatchDamageMultiplier(PlayerType.User));
+                Assert.Equal(1f, game.GetCageMatchDamageMultiplier(PlayerType.Opponent));
             }
         }
     }

@@ -47,7 +47,7 @@ namespace Game.Tests
         /// returning player's start) with the story's
         /// first league open, at this rank XP, at the server and on the device.
         /// </summary>
-        static GameRun StartPastTheTutorial(int rankXP)
+        internal static GameRun StartPastTheTutorial(int rankXP)
         {
             GameRun run = InventoryTests.StartInFrontEnd(new Dictionary<string, int> { { "SoftCurrency", 500 } },
                 FirstTimeTutorial.Take(FirstTimeTutorial.Length - 1).ToArray());
