@@ -207,6 +207,28 @@ namespace Game.Tests
             }
         }
 
+        // PVP2, ST8: the match played to its end (the house's tag team wins it) is scored at the server
+        // as a lost battle; the post-match's PVP buttons lead back to the hub, which shows the count.
+        [Fact]
+        public void AMatchPlayedToItsEndIsScoredAndLeavesForTheHub()
+        {
+            using (var run = StartInHub())
+            {
+                run.Do("click " + Hub + "Attack");
+                run.RunUntil(CanFight, 1200);
+                run.Do("click " + Offense + "Fight");
+                new MatchRun(run).Start(1).PlayToTheEnd(200);
+                const string Back = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/PVPButtons/BackToPVP";
+                run.RunUntil(() => GameObject.Find(Back) != null, 3000);
+                Assert.Equal(1, Me.Battles);
+                Assert.Null(Me.MatchOpponent);
+
+                run.Do("click " + Back);
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == "frontEnd_pvp_hub" && Idle(), 3000);
+                run.RunUntil(() => Text(Hub + "Battles") == "1");
+            }
+        }
+
         // PVP1: new matches cost soft currency: a player short of it is told so and nothing is
         // asked; one who has it is asked to confirm, pays at the server and gets the list again.
         [Fact]
