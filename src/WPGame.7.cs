@@ -730,7 +730,7 @@ public partial class WPGame : Singleton<WPGame> {
 	
 	private WrestlerModel LoadWrestler(WrestlerItem currentWrestler, int teamIndex, int playerIndex) {
 		LoadWrestlerResult lwr = new LoadWrestlerResult();
-		IEnumerator coroutine = LoadWrestlerCoroutine(currentWrestler, teamIndex, playerIndex, lwr);
+		IEnumerator coroutine = LoadWrestlerCoroutine(currentWrestler, teamIndex, playerIndex, lwr, null, null, false);
 		// Note: this calls the coroutine as much as possible in a single frame synchronously
 		// So, we're loading everything at once, which could cause low framerate on some systems.
 		// Some optimization might be required.

@@ -10,8 +10,8 @@ using UnityEngine;
 /// </summary>
 /// <remarks>
 /// A sequence ends when a sequence-end state exits or a clip event allows the turn to go on
-/// (OnAnimSequenceCompleted). A sequence that no animation reports back on ends on the frame
-/// after its callback was set, since the stand-in animator finishes every state at once.
+/// (OnAnimSequenceCompleted). A sequence that no animation reports back on ends on the first frame
+/// after its callback was set on which no active wrestler is playing a clip to its end.
 /// </remarks>
 public class WrestlerFightController : Singleton<WrestlerFightController>
 {
@@ -128,7 +128,7 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
 
 	private void Update()
 	{
-		if (m_AnimSequenceFinishCallback != null && Time.frameCount > m_AnimSequenceFrame)
+		if (m_AnimSequenceFinishCallback != null && Time.frameCount > m_AnimSequenceFrame && !IsPlayingClip())
 		{
 			OnAnimSequenceCompleted();
 		}
@@ -721,6 +721,26 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
 		}
 		List<WrestlerModel> members = WrestlersByType[team];
 		return (index < members.Count) ? members[index] : null;
+	}
+
+	/// <summary>
+	/// True while an active wrestler's base layer plays a clip that has not yet ended (not a loop).
+	/// </summary>
+	private bool IsPlayingClip()
+	{
+		for (int i = 0; i < TEAM_COUNT; i++)
+		{
+			Animator animator = GetActiveAnimator(i);
+			if (animator != null && animator.isActiveAndEnabled)
+			{
+				AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
+				if (!state.loop && state.normalizedTime < 1f)
+				{
+					return true;
+				}
+			}
+		}
+		return false;
 	}
 
 	private void SetPlayerIndex(WrestlerModel wrestler, int team)

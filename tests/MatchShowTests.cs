@@ -44,5 +44,33 @@ namespace Game.Tests
                 Assert.Null(GameObject.Find("BattleWrestlerIntroLoader/WrestlerIntro(Clone)"));
             }
         }
+
+        // BAT18: a line's combo plays Attack on the player's wrestler and Hit on the opponent's; the
+        // Hit clip's impact event reaches the model's clip event receiver, which deals its share of
+        // the damage while the clip still plays; the sequence's end then hands the turn on.
+        [Fact]
+        public void ACombosImpactEventHurtsTheOpponentWhileItsHitPlays()
+        {
+            using (var run = new GameRun())
+            {
+                var match = new MatchRun(run).Start(4);
+                Animator player = Singleton<WrestlerFightController>.Instance.Wrestlers[0].animator;
+                Animator opponent = Singleton<WrestlerFightController>.Instance.Wrestlers[1].animator;
+                int before = MatchRun.Opponent.HP;
+                int[] swap = MatchRun.FindSwap(true);
+                match.Drag(swap[0], swap[1], swap[2], swap[3]);
+
+                run.RunUntil(() => opponent.GetCurrentAnimatorStateInfo(0).IsName("Hit"));
+                Assert.True(player.GetCurrentAnimatorStateInfo(0).IsName("Attack"));
+                Assert.Equal(before, MatchRun.Opponent.HP);
+                run.RunUntil(() => MatchRun.Opponent.HP < before, 60);
+                Assert.True(opponent.GetCurrentAnimatorStateInfo(0).IsName("Hit"));
+                Assert.NotNull(opponent.GetComponent<WrestlerClipEventReceiver>());
+
+                match.WaitForTurn();
+                Assert.Equal(GameState.P1Turn, MatchRun.State);
+                Assert.True(opponent.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+            }
+        }
     }
 }
