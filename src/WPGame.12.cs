@@ -215,6 +215,8 @@ public partial class WPGame : Singleton<WPGame>
 		player.HP = player.MaxHP;
 		BattleHudController hud = Singleton<BattleHudController>.Instance;
 		hud.UpdateHealthBar((int)PlayerType.User, -1, -1, true, true);
+		// Nor does the finisher that played it hold the user's turn.
+		hud.IsPlayingAnimation = false;
 		SetGameState(GameState.Idle);
 
 		if (player.pinned)

@@ -72,5 +72,33 @@ namespace Game.Tests
                 Assert.True(opponent.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
             }
         }
+
+        // DBG5: with the match's AI-vs-AI switches on (both sides the computer's, the settings asset
+        // and the log used, as a developer sets them on the match), a match plays itself to its
+        // result with no drag (no continue is offered to the computer), and its AI-vs-AI log takes
+        // the settings' match ID and the end time.
+        [Fact]
+        public void AnAIvsAIMatchPlaysItselfToItsResult()
+        {
+            using (var run = new GameRun())
+            {
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                MatchRun.Game.SetAIvsAI(true);
+                MatchRun.Game.useAIvsAISettings = true;
+                MatchRun.Game.enableAIvsAILogging = true;
+                var match = new MatchRun(run);
+
+                run.RunUntil(() =>
+                {
+                    match.PassGuide();
+                    return MatchRun.State == GameState.P1Victory || MatchRun.State == GameState.P2Victory;
+                }, 30000);
+
+                Assert.False(MatchRun.Game.IsHuman(0));
+                Assert.True(MatchRun.Player.HP == 0 || MatchRun.Opponent.HP == 0);
+                Assert.Equal("single_1", MatchRun.Game.aivsaiLogInfo.matchId);
+                Assert.True(MatchRun.Game.aivsaiLogInfo.gameEndTime_gametime > 0f);
+            }
+        }
     }
 }
