@@ -23,6 +23,10 @@ namespace Game.Tests
                 Assert.Equal("Q_FTUE_000", quest.ID);
                 Assert.Equal(Mathf.CeilToInt(MatchRun.Opponent.Wrestler.HP * quest.SetLoadouts[0].AIStatsFactors[0]), MatchRun.Opponent.MaxHP);
                 Assert.Contains("GridCell_6_6", GameHost.Host.Show());
+                // The HUD takes its effects from the container it loads for the device; the board's camera is up.
+                var vfx = Object.FindObjectOfType<BattleVFXContainerScript>();
+                Assert.Same(vfx.GemFly_HiRezPrefab, Singleton<BattleHudController>.Instance.FlyFxPrefab);
+                Assert.NotNull(PZGameCamera.Instance.theCamera);
 
                 match.PlayToTheEnd();
 
@@ -50,6 +54,9 @@ namespace Game.Tests
 
                 Assert.Equal(before - 3 * (int)MatchRun.Player.GetStatForGemType(colour), MatchRun.Opponent.HP);
                 Assert.Equal(49, PZGameBoard.Instance.GetBlockCount());
+                // Each gem of the line shows its hit on the board.
+                Assert.Contains(((int)MatchRun.Player.GetStatForGemType(colour)).ToString(),
+                    PZGameBoard.Instance.GetComponentsInChildren<GemDamageIndicator>().Select(i => i.label.text));
             }
         }
 

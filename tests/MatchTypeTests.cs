@@ -1,5 +1,6 @@
 // Match types (jobs BAT5, BAT7): the tag team match's tag button and the partner's save; the special
 // matches their quests start (the special league's map: submission, ladder, cage, hardcore, gauntlet).
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -124,6 +125,9 @@ namespace Game.Tests
                 WPGame game = MatchRun.Game;
                 Assert.Equal(SpecialMatchType.CageMatch, WPGame.GetSpecialMatchType());
                 Assert.Equal(1f, game.GetCageMatchDamageMultiplier(PlayerType.User));
+                // The black gems carry the cage's icon.
+                PZGameBlock black = PZGameBoard.Instance.GetComponentsInChildren<PZGameBlock>().First(b => b.gemType == GemType.Black);
+                Assert.Same(game.cageIconSprite, black.GetComponentInChildren<PZGameGemModifierIcon>().modifierIcon.sprite);
 
                 // The opponent falls, the board at rest as a move's end leaves it.
                 game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
