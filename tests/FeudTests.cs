@@ -127,6 +127,51 @@ namespace Game.Tests
             }
         }
 
+        // PM2, FAC13: a feud fight played to its end in the r16 post-match (DevR16_Active): a win
+        // runs the feud's victory flow, whose war score reveal lists what scored (a one-star
+        // opponent beaten: 50); a loss the feud's defeat flow, with both factions and the brawl's
+        // buttons. Either leaves for the front end.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void InTheR16PostMatchAFeudFightShowsItsWarScore(bool win)
+        {
+            using (var run = FactionTests.StartInFrontEnd())
+            {
+                FactionTests.CreateFaction(run, "Iron Fist");
+                OpenHub(run);
+                FactionTests.Open(run, Hub + "NoTeam/Join", FactionFeudController.prefabName);
+                run.RunUntil(() => GameObject.Find(Hub + "Team/FindOpponent") != null);
+                run.Do("click " + Hub + "Team/FindOpponent");
+                TapThroughWarAnims(run, "!!FF_OPP_FOUND");
+                FactionTests.Open(run, Hub + "Brawl/Opponents/MemberTile(Clone)", "frontEnd_factionfeud_fightcard");
+                run.Do("click " + Screens + "frontEnd_factionfeud_fightcard/Fight");
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                Singleton<UIManager>.Instance.DevR16_Active = true;
+                new MatchRun(run).Start(7);
+                PlayerState loser = win ? MatchRun.Opponent : MatchRun.Player;
+                MatchRun.Game.ApplyDamage(loser, loser.HP);
+                MatchRun.Game.SetGameState(win ? GameState.P2Defeated : GameState.P1Defeated);
+
+                const string R16 = "PostMatchPanelLoader/UI_Battle_PostMatch_r16/";
+                if (win)
+                {
+                    const string Metric = R16 + "Items/battle_postmatch_items(Clone)/SingleItem/Metrics/Metric(Clone)/";
+                    run.RunUntil(() => GameObject.Find(Metric) != null, 3000);
+                    Assert.Equal(new[] { "!!FF_BRAWL_INFO_SCORE_HEADER2:", "50" }, new[] { "scoringMetric", "val_scoringMetricScore" }.Select(t => FactionTests.Text(Metric + t)));
+                    run.RunUntil(() => GameHost.Host.Server.FeudScore(FactionTests.Faction.ID) == 50);
+                }
+                run.RunUntil(() => GameObject.Find(R16 + "Buttons/Big") != null, 3000);
+                if (!win)
+                {
+                    Assert.Equal("Iron Fist", FactionTests.Text(R16 + "Summary/battle_postmatch_summary(Clone)/Defeat/battle_postmatch_summary_defeat(Clone)/feudAllyNameDefeat"));
+                    Assert.Equal("!!PM_SUMMARY_VIEW_BRAWL", FactionTests.Text(R16 + "Buttons/Small/Label"));
+                }
+                run.Do("click " + R16 + "Buttons/Big");
+                run.RunUntil(() => GameRun.Scene == "FrontEnd", 1200);
+            }
+        }
+
         // FAC10, FAC11, FAC12, FAC13: a team mate's search finds the house faction, which the hub
         // shows at once ("opponent found"); the mate beats its only member, which ends the brawl: back on the hub the player is shown the brawl's end; the leaderboard lists the
         // faction first with the fight's score (by the scoring table), and its members' tab the

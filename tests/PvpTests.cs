@@ -229,6 +229,40 @@ namespace Game.Tests
             }
         }
 
+        // PVP2, PM2: a match in the r16 post-match (DevR16_Active): a loss runs the VS defeat flow, a
+        // win the VS victory flow, each naming the opponent picked in the hub; its back-to-VS
+        // leaves for the hub.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void InTheR16PostMatchAMatchNamesTheOpponentAndLeavesForTheHub(bool win)
+        {
+            using (var run = StartInHub())
+            {
+                run.Do("click " + Hub + "Attack");
+                run.RunUntil(CanFight, 1200);
+                run.Do("click " + Offense + "Fight");
+                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                Singleton<UIManager>.Instance.DevR16_Active = true;
+                var match = new MatchRun(run).Start(1);
+                if (win)
+                {
+                    MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
+                    MatchRun.Game.SetGameState(GameState.P2Defeated);
+                }
+                else
+                    match.PlayToTheEnd(200);
+                const string R16 = "PostMatchPanelLoader/UI_Battle_PostMatch_r16/";
+                run.RunUntil(() => GameObject.Find(R16 + "Buttons/Big") != null, 3000);
+                Assert.Equal("!!PM_SUMMARY_BACK_TO_VS", Text(R16 + "Buttons/Small/Label"));
+                string name = win ? "Victory/battle_postmatch_summary_victory(Clone)/vsVictorySSOppName" : "Defeat/battle_postmatch_summary_defeat(Clone)/vsDefeatOppName";
+                Assert.Equal(Singleton<PVPHubController>.Instance.SelectedOpponent.playerName, Text(R16 + "Summary/battle_postmatch_summary(Clone)/" + name));
+
+                run.Do("click " + R16 + "Buttons/Small");
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == "frontEnd_pvp_hub" && Idle(), 3000);
+            }
+        }
+
         // PVP1: new matches cost soft currency: a player short of it is told so and nothing is
         // asked; one who has it is asked to confirm, pays at the server and gets the list again.
         [Fact]
