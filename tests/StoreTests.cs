@@ -254,6 +254,10 @@ namespace Game.Tests
                 GameHost.Host.Server.GrantVideoReward(Player.PlayerId, "HardCurrency", 5);
                 run.RunUntil(() => earned && Resources.HardCurrency == 5, 600);
                 Assert.Equal(LORNETIALocalization.Get("!!STORE_ADS_VIDEO_VIEW_TITLE"), Popup.Title.text);
+                // Its popup closed, the reward flies to the Mailbox button and goes.
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => GameObject.Find("BottomMenu/MapExperienceRoot/MapExperience(Clone)") != null, 600);
+                run.RunUntil(() => GameObject.Find("BottomMenu/MapExperienceRoot/MapExperience(Clone)") == null, 600);
             }
         }
     }
