@@ -135,6 +135,11 @@ namespace Game.Tests
                 Assert.Equal(first, hub.CURRENT_WRESTLER.Form.ID);
                 Assert.Equal(LORNETIALocalization.Get("!!LV") + "1 / 20", GameObject.Find(Hub + "/LevelText").GetComponent<Text>().text);
                 Assert.True(GameObject.Find(Hub + "/Details").activeInHierarchy);
+
+                // The Moves row's info lists the wrestler's moves in a tooltip, one tile a move.
+                run.Do("click \"" + Hub + "/Details/statTileGroup/StatTile(Clone)#9/InfoButton\"");
+                Assert.Equal(hub.CURRENT_WRESTLER.InnateCards.Count(a => a != null),
+                    GameObject.FindObjectOfType<RosterSuperstarDetailsMovesTooltip>().GetComponentsInChildren<TrainerMoveTileController>().Length);
             }
         }
 
