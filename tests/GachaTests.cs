@@ -136,6 +136,28 @@ namespace Game.Tests
             }
         }
 
+        // GAC3: a superstar drawn from the daily gacha (its token's pull) flies its rarity's stars
+        // from the star box onto its card, where they sparkle once the card is shown.
+        [Fact]
+        public void ASuperstarsStarsLandOnItsCard()
+        {
+            using (var run = InventoryTests.StartInFrontEnd(new Dictionary<string, int> { { "DailyGachaToken", 1 } }, "Fire1", "Backstage3"))
+            {
+                run.Do("click BottomMenu/Gacha");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_gacha_main" && !Singleton<UIManager>.Instance.isScreenBusy);
+                // A seed whose first draw from the daily pool (weights 70, 25, 5, 5) is its superstar.
+                GameHost.Host.Server.GachaRandom = new System.Random(Enumerable.Range(0, 100).First(seed => new System.Random(seed).Next(105) >= 100));
+                run.Do("click " + Tile + "#2");
+                Engine.RunFrames(30);
+                run.Do("click " + Tile + "#2/TokenButton");
+                run.RunUntil(() => Pack != null && Pack.isRevealSuperStar && TopScrollBarController.Instance.isLoadDone, 600);
+                CardPackController pack = Pack;
+                run.Do("click GachaSequence/ClickArea");
+                run.RunUntil(() => pack.GetComponentsInChildren<CardPackage_StarItem>().Any(star => star.StarRevealEffect != null && star.StarRevealEffect.activeSelf), 600);
+                Assert.Single(pack.GetComponentsInChildren<CardPackage_StarItem>());
+            }
+        }
+
         static CardPackController Pack
         {
             get { return Singleton<OpenSingleGachaController>.Instance.CurrentCardPackageController; }
