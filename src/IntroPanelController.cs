@@ -445,7 +445,7 @@ public class IntroPanelController : MonoBehaviour
 
     /// <summary>
     /// A survival match uses the survival unit whatever the match type. A type not in the switch
-    /// returns a new, empty unit rather than null.
+    /// (the one-on-one special matches) plays the single match's unit.
     /// </summary>
     public IntroTweenUnit GetTweenUnit(SpecialMatchType matchType)
     {
