@@ -299,6 +299,7 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 					bottomMenu.OnClickButton(MenuType.FightCardHub);
 					break;
 				case SceneFlowManager.ReturnLocation.FactionFeud:
+				case SceneFlowManager.ReturnLocation.FactionFeudPrep:
 					Singleton<UIManager>.Instance.QueuePush(FactionFeudController.prefabName);
 					break;
 			}

@@ -130,7 +130,7 @@ namespace Game.Tests
         // PM2, FAC13: a feud fight played to its end in the r16 post-match (DevR16_Active): a win
         // runs the feud's victory flow, whose war score reveal lists what scored (a one-star
         // opponent beaten: 50); a loss the feud's defeat flow, with both factions and the brawl's
-        // buttons. Either leaves for the front end.
+        // buttons. Either leaves for the feud.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -167,8 +167,9 @@ namespace Game.Tests
                     Assert.Equal("Iron Fist", FactionTests.Text(R16 + "Summary/battle_postmatch_summary(Clone)/Defeat/battle_postmatch_summary_defeat(Clone)/feudAllyNameDefeat"));
                     Assert.Equal("!!PM_SUMMARY_VIEW_BRAWL", FactionTests.Text(R16 + "Buttons/Small/Label"));
                 }
+                // Back to the feud: a win's brawl end plays there; a loss's "try again" opens it.
                 run.Do("click " + R16 + "Buttons/Big");
-                run.RunUntil(() => GameRun.Scene == "FrontEnd", 1200);
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == (win ? FactionFeudWarAnimsScript.prefabName : FactionFeudController.prefabName), 1200);
             }
         }
 
