@@ -25,19 +25,6 @@ namespace GameServer
         /// The rows of one of the game's data tables (StreamingAssets/Blueprints/db_NAME.json under
         /// FilesFolder), read once; none when it is not there.
         /// </summary>
-        /// <summary>The row of a data table whose ID is given, or null.</summary>
-        private JsonObject Row(string table, string id)
-        {
-            return Table(table).FirstOrDefault(row => Json.Str(row, "ID") == id);
-        }
-
-        /// <summary>A value of the game's parameter table (db_MiscParams.json), or the fallback.</summary>
-        private long MiscParam(string name, long fallback)
-        {
-            JsonObject row = Table("MiscParams").FirstOrDefault(o => Json.Str(o, "Parameter") == name);
-            return row == null ? fallback : Json.Long(row, "Value");
-        }
-
         private List<JsonObject> Table(string name)
         {
             List<JsonObject> rows;
@@ -47,6 +34,29 @@ namespace GameServer
             JsonArray all = path != null && System.IO.File.Exists(path) ? JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonArray : null;
             tables[name] = rows = all == null ? new List<JsonObject>() : all.OfType<JsonObject>().ToList();
             return rows;
+        }
+
+        /// <summary>The row of a data table whose ID is given, or null.</summary>
+        private JsonObject Row(string table, string id)
+        {
+            return Table(table).FirstOrDefault(row => Json.Str(row, "ID") == id);
+        }
+
+        /// <summary>A number of the game's MiscParams table ("true" is 1); the default when it is not there.</summary>
+        private double Misc(string name, double fallback)
+        {
+            JsonObject row = Table("MiscParams").FirstOrDefault(p => Json.Str(p, "Parameter") == name);
+            string value = Json.Str(row, "Value");
+            double d;
+            if (value == "true" || value == "false")
+                return value == "true" ? 1 : 0;
+            return value != null && double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? d : fallback;
+        }
+
+        /// <summary>A whole number of the game's parameter table (db_MiscParams.json), or the fallback.</summary>
+        private long MiscParam(string name, long fallback)
+        {
+            return (long)Misc(name, fallback);
         }
 
         private void AddOpRoutes()

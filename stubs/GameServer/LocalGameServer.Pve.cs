@@ -290,16 +290,5 @@ namespace GameServer
             wrestler["hp"] = Math.Max(0, hp);
             wrestler["hp_time"] = Now();
         }
-
-        /// <summary>A number of the game's MiscParams table ("true" is 1); the default when it is not there.</summary>
-        private double Misc(string name, double fallback)
-        {
-            JsonObject row = Table("MiscParams").FirstOrDefault(p => Json.Str(p, "Parameter") == name);
-            string value = Json.Str(row, "Value");
-            double d;
-            if (value == "true" || value == "false")
-                return value == "true" ? 1 : 0;
-            return value != null && double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? d : fallback;
-        }
     }
 }
