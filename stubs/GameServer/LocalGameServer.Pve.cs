@@ -197,7 +197,7 @@ namespace GameServer
 
         private static void OpenLeague(JsonObject progress, string difficulty, string league)
         {
-            JsonObject leagues = Section(progress, "Leagues", true);
+            JsonObject leagues = Obj(progress, "Leagues");
             JsonArray open = leagues[difficulty] as JsonArray;
             if (open == null)
                 leagues[difficulty] = open = new JsonArray();
@@ -208,7 +208,7 @@ namespace GameServer
         /// <summary>Keeps the better of the quest's stars and these (0 opens it unplayed).</summary>
         private static void RecordStars(JsonObject progress, int difficulty, string questId, int stars)
         {
-            JsonObject quests = Section(Section(progress, "Quests"), difficulty.ToString(), true);
+            JsonObject quests = Obj(Obj(progress, "Quests"), difficulty.ToString());
             quests[questId] = Math.Max(stars, (int)Json.Long(quests, questId));
         }
 
@@ -228,17 +228,10 @@ namespace GameServer
             return saved;
         }
 
-        /// <summary>The object under the key, made and kept when make is set (else a detached empty one).</summary>
-        private static JsonObject Section(JsonObject o, string key, bool make = false)
+        /// <summary>The object under the key to read, a detached empty one when it has none (Obj makes and keeps one).</summary>
+        private static JsonObject Section(JsonObject o, string key)
         {
-            JsonObject section = o[key] as JsonObject;
-            if (section == null)
-            {
-                section = new JsonObject();
-                if (make)
-                    o[key] = section;
-            }
-            return section;
+            return o[key] as JsonObject ?? new JsonObject();
         }
 
         /// <summary>
