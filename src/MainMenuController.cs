@@ -104,10 +104,10 @@ public class MainMenuController : UIScreen
 			Singleton<GameNoticeManager>.Instance.ProcessDailyRewardNotices();
 		}
 
-		// The first-time tutorial's home-screen blocks start here, in turn, once the home is idle.
+		// The first-time tutorial's home-screen steps start here, in turn, once the home is idle.
 		if (IsHomeOnTop() && !IsTutorialActive() && !Singleton<TutorialController>.Instance.IsFTUEComplete())
 		{
-			Singleton<TutorialController>.Instance.StartNextFrontEndBlock();
+			Singleton<TutorialController>.Instance.StartNextFrontEndStep();
 		}
 	}
 

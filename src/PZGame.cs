@@ -182,6 +182,12 @@ public class PZGame : MonoBehaviour
 
 		PZGameBoard.Instance.FillBoard();
 		ChangeState(PuzzleState.Ready);
+
+		// The fourth tutorial fight's guide begins with its board laid out.
+		if (WPGame.IsInTutorialQuest(4))
+		{
+			Singleton<TutorialController>.Instance.StartTutorialIfPrevStateComplete("Fight4_SetupBoard");
+		}
 	}
 
 	/// <summary>

@@ -177,18 +177,24 @@ public class TutorialController : Singleton<TutorialController>
 	}
 
 	/// <summary>
-	/// Plays the first block, in table order, that is played on the front end (its first step's
-	/// scene) and comes after a block that is done, when it is not done itself.
+	/// Plays the first step, in table order, that is played on the front end (its Scene) and follows
+	/// a done step (or, first in its block, a done After block), when it is not done itself.
 	/// </summary>
-	public void StartNextFrontEndBlock()
+	public void StartNextFrontEndStep()
 	{
 		foreach (TutorialBlock block in TutorialDataManager.Instance.GetDatabase())
 		{
-			if (!block.Completed && block.States.Count > 0 && block.States[0].Scene == SceneFlowManager.Scene.FrontEnd
-				&& !string.IsNullOrEmpty(block.After) && IsBlockComplete(block.After))
+			if (block.Completed)
 			{
-				StartTutorialBlock(block.ID);
-				return;
+				continue;
+			}
+			foreach (TutorialState state in block.States)
+			{
+				if (state.Scene == SceneFlowManager.Scene.FrontEnd && !state.Completed && IsPrevStateComplete(state))
+				{
+					Begin(state);
+					return;
+				}
 			}
 		}
 	}

@@ -1,5 +1,6 @@
 // The first-time tutorial after its first fight: the home screen plays its backstage blocks in turn,
-// and the start routes a player to the block that follows the last one done.
+// the start routes a player to the block that follows the last one done, and the fourth fight and
+// the blocks after it complete the tutorial.
 using UnityEngine;
 using Xunit;
 
@@ -8,6 +9,30 @@ namespace Game.Tests
     public class TutorialTests
     {
         static string Step { get { TutorialState s = TutorialController.GetActiveState(); return s == null ? null : s.ID; } }
+
+        const string Advance = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/Advance";
+        const string LeagueTile = "PVELeague/Scroll/Tiles/LeagueTile(Clone)/Open";
+
+        /// <summary>A player whose save has these blocks done, started again.</summary>
+        static GameRun StartPast(params string[] blocks)
+        {
+            var run = new GameRun();
+            run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+            WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
+            foreach (string block in blocks)
+                player.SetExperience(TutorialBlock.SAVE_KEY_PREFIX + block);
+            Singleton<PlayerInfoScript>.Instance.SaveWP();
+            run.RunUntil(() => GameRun.SavedOnServer(TutorialBlock.SAVE_KEY_PREFIX + blocks[blocks.Length - 1]));
+            run.Restart();
+            return run;
+        }
+
+        /// <summary>Runs until the step's guide shows, and passes it.</summary>
+        static void Pass(GameRun run, string step)
+        {
+            run.RunUntil(() => Step == step && GameObject.Find("TutorialController/Guide") != null, 1200);
+            run.Do("click TutorialController/Guide/Next");
+        }
 
         // The first fight won, the post-match leaves for the home screen, which plays Backstage1 and
         // then Backstage1_2 (the blocks that follow in the table) through the guide; started again,
@@ -21,7 +46,6 @@ namespace Game.Tests
                 match.PlayToTheEnd();
                 run.RunUntil(() => { if (Step != "Loot1_TapAdvance") match.PassGuide(); return Step == "Loot1_TapAdvance" && match.GuideShown; }, 3000);
                 run.Do("click TutorialController/Guide/Next");
-                const string Advance = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/Advance";
                 run.RunUntil(() => GameObject.Find(Advance) != null, 1200);
                 run.Do("click " + Advance);
 
@@ -45,30 +69,60 @@ namespace Game.Tests
         [Fact]
         public void TheSecondFightLeadsToTheMapAndTheLeagueSelectPlaysBackstage2()
         {
-            using (var run = new GameRun())
+            using (var run = StartPast("Fight1", "Backstage1", "Backstage1_2"))
             {
-                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
-                WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
-                foreach (string block in new[] { "Fight1", "Backstage1", "Backstage1_2" })
-                    player.SetExperience(TutorialBlock.SAVE_KEY_PREFIX + block);
-                Singleton<PlayerInfoScript>.Instance.SaveWP();
-                run.RunUntil(() => GameRun.SavedOnServer(TutorialBlock.SAVE_KEY_PREFIX + "Backstage1_2"));
-                run.Restart();
-
                 var match = new MatchRun(run).Start(3);
                 match.PlayToTheEnd();
                 Assert.Equal(GameState.P2Defeated, MatchRun.State);
-                const string Advance = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/Advance";
                 run.RunUntil(() => { match.PassGuide(); return GameObject.Find(Advance) != null; }, 1200);
                 run.Do("click " + Advance);
                 run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == "frontEnd_pve_sidebar", 1200);
                 Assert.True(Singleton<TutorialController>.Instance.IsBlockComplete("Fight2"));
 
                 run.Do("click BottomMenu/Leagues");
-                run.Do("click PVELeague/Scroll/Tiles/LeagueTile(Clone)/Open");
-                run.RunUntil(() => Step == "Backstage2_intro" && match.GuideShown);
-                run.Do("click TutorialController/Guide/Next");
+                run.Do("click " + LeagueTile);
+                Pass(run, "Backstage2_intro");
                 Assert.True(Singleton<TutorialController>.Instance.IsBlockComplete("Backstage2"));
+            }
+        }
+
+        // The fourth fight's guide begins with its board; won, its continue leaves for the front
+        // end, where the league select plays Backstage3, the idle home the gacha steps, the league
+        // select Backstage4's first step and the home its last ones: the first-time tutorial is done
+        // in the save.
+        [Fact]
+        public void TheFourthFightAndTheBlocksAfterItCompleteTheFirstTimeTutorial()
+        {
+            using (var run = StartPast("Fight1", "Backstage1", "Backstage1_2", "Fight2", "Backstage2"))
+            {
+                var match = new MatchRun(run).Start(5);
+                Assert.Equal("Q_FTUE_003", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID);
+                Assert.True(Singleton<TutorialController>.Instance.IsTutorialComplete("Fight4_SetupBoard"));
+                match.PlayToTheEnd(150);
+                Assert.Equal(GameState.P2Defeated, MatchRun.State);
+                Pass(run, "Fight4_Done");
+                Assert.True(Singleton<TutorialController>.Instance.IsBlockComplete("Fight4"));
+                run.RunUntil(() => GameObject.Find(Advance) != null, 1200);
+                run.Do("click " + Advance);
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && !Singleton<UIManager>.Instance.isScreenBusy, 1200);
+
+                run.Do("click BottomMenu/Leagues");
+                run.Do("click " + LeagueTile);
+                Pass(run, "Backstage3_intro");
+                run.Do("click " + LeagueTile);
+                run.Do("click BottomMenu/Home");
+                Pass(run, "Backstage3_QuestGachaTapBox");
+                Pass(run, "Backstage3_QuestGachaRecruited");
+                Assert.False(Singleton<TutorialController>.Instance.IsFTUEComplete());
+
+                run.Do("click BottomMenu/Leagues");
+                run.Do("click " + LeagueTile);
+                Pass(run, "Backstage4_StartWait");
+                run.Do("click BottomMenu/Home");
+                Pass(run, "Backstage4_Statement2");
+                Pass(run, "Backstage4_MenuWait");
+                Assert.True(Singleton<TutorialController>.Instance.IsFTUEComplete());
+                run.RunUntil(() => GameRun.SavedOnServer(TutorialBlock.SAVE_KEY_PREFIX + "Backstage4"));
             }
         }
     }
