@@ -29,7 +29,8 @@ public class TutorialState
 
 	/// <summary>
 	/// The scene the step is played in ("Battle", "FrontEnd"), loaded when the step starts
-	/// elsewhere; None for a step played wherever it is started.
+	/// elsewhere; None for a step played wherever it is started. The idle home starts a FrontEnd
+	/// step once the step before it is done (TutorialController.StartNextFrontEndStep).
 	/// </summary>
 	public SceneFlowManager.Scene Scene { get; private set; }
 
