@@ -27,12 +27,9 @@ namespace GameServer
                 return Reply(Msg(MessageType.RESURRECT, INVALID_INPUT));
             string stars = Json.Str(wrestler, "a0") ?? "1";
             int cost = (int)(MiscParam("ResurrectCost_" + stars + "Star", 0) + Json.Long(r.BodyJson, "resurrect_count") * MiscParam("ResurrectCostIncrease_" + stars + "Star", 0));
-            int have;
-            r.Player.Currencies.TryGetValue(HARD_CURRENCY, out have);
-            if (have < cost)
+            if (!Pay(r.Player, HARD_CURRENCY, cost))
                 return Reply(Msg(MessageType.RESURRECT, NOT_ENOUGH_RESOURCES));
-            r.Player.Currencies[HARD_CURRENCY] = have - cost;
-            return Reply(Msg(MessageType.GET_CURRENCY, 0, new JsonArray(HARD_CURRENCY, have - cost)), Msg(MessageType.RESURRECT, 0));
+            return Reply(Msg(MessageType.GET_CURRENCY, 0, new JsonArray(HARD_CURRENCY, Held(r.Player, HARD_CURRENCY))), Msg(MessageType.RESURRECT, 0));
         }
     }
 }

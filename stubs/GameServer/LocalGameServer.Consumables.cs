@@ -21,12 +21,9 @@ namespace GameServer
             string id = r.Param("consumable_id");
             if (Row("Consumable", id) == null)
                 return Reply(Msg(MessageType.USE_CONSUMABLE, INVALID_INPUT));
-            int have;
-            r.Player.Currencies.TryGetValue(id, out have);
-            if (have < 1)
+            if (!Pay(r.Player, id, 1))
                 return Reply(Msg(MessageType.USE_CONSUMABLE, NOT_ENOUGH_RESOURCES));
-            r.Player.Currencies[id] = have - 1;
-            return Reply(Msg(MessageType.GET_CURRENCY, 0, new JsonArray(id, have - 1)), Msg(MessageType.USE_CONSUMABLE, 0));
+            return Reply(Msg(MessageType.GET_CURRENCY, 0, new JsonArray(id, Held(r.Player, id))), Msg(MessageType.USE_CONSUMABLE, 0));
         }
     }
 }
