@@ -7,15 +7,13 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class BattlePopupTests
     {
         const string Pause = "UI_Battle_HUD/BattlePause/PauseMenu";
         const string Prep = "UIManager/m_ScreenRoot/frontEnd_event/";
         const string Popup = "battle_superstar_info_popup(Clone)/";
-
-        static bool Shown(string path) { return GameObject.Find(path) != null; }
-
-        static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
 
         /// <summary>
         /// A returning player past the first-time tutorial (its blocks done, the last by the start)

@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class ConsumablesTests
     {
         const string Screens = "UIManager/m_ScreenRoot/";
@@ -15,11 +17,6 @@ namespace Game.Tests
         const string Picks = Screens + "frontEnd_consumables/";
         const string Use = Screens + "battle_consumable_use/";
         const string Heal = "Consumable_Heal";
-
-        static string Text(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
-        }
 
         static List<string> Picked
         {

@@ -9,6 +9,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class DebugTests
     {
         /// <summary>A copy of the shipped assets whose views table has the text replaced.</summary>
@@ -27,11 +29,6 @@ namespace Game.Tests
             Assert.Contains(from, text);
             File.WriteAllText(views, text.Replace(from, to));
             return copy;
-        }
-
-        static string Text(string path)
-        {
-            return GameObject.Find(path).GetComponent<UnityEngine.UI.Text>().text;
         }
 
         // DBG1: holding D (or four fingers) opens the platform's debug menu with the SDK's version

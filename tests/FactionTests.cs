@@ -12,6 +12,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     /// <summary>Another player of the same server's stand-in, on a device of its own, calling its routes.</summary>
     public sealed class OtherPlayer
     {
@@ -89,11 +91,6 @@ namespace Game.Tests
         {
             Assert.Equal("", run.Do("click \"" + click + "\""));
             Idle(run, screen);
-        }
-
-        public static string Text(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
         }
 
         /// <summary>Creates a faction through the client's own request, as the create form sends it.</summary>

@@ -75,7 +75,7 @@ namespace Game.Tests
         /// <summary>Taps through the war animation on top, back to the hub.</summary>
         static void TapThroughWarAnims(GameRun run, string title)
         {
-            run.RunUntil(() => GameRun.TopScreen == FactionFeudWarAnimsScript.prefabName && FactionTests.Text(Screens + "frontEnd_factionFeud_warAnims/val_Title") == title && !InputLock.IsLocked(false), 1200);
+            run.RunUntil(() => GameRun.TopScreen == FactionFeudWarAnimsScript.prefabName && GameRun.Text(Screens + "frontEnd_factionFeud_warAnims/val_Title") == title && !InputLock.IsLocked(false), 1200);
             run.Do("click " + Screens + "frontEnd_factionFeud_warAnims/Tap");
             FactionTests.Idle(run, FactionFeudController.prefabName);
         }
@@ -93,19 +93,19 @@ namespace Game.Tests
             {
                 FactionTests.CreateFaction(run, "Iron Fist");
                 OpenHub(run);
-                Assert.Equal("Faction Feud", FactionTests.Text(Hub + "val_FeudTitle"));
+                Assert.Equal("Faction Feud", GameRun.Text(Hub + "val_FeudTitle"));
                 Assert.Null(GameObject.Find(Hub + "Team"));
 
                 FactionTests.Open(run, Hub + "NoTeam/Join", FactionFeudController.prefabName);
                 run.RunUntil(() => GameObject.Find(Hub + "Team/FindOpponent") != null);
-                Assert.Equal(FactionTests.PlayerId, FactionTests.Text(Hub + "Allies/MemberTile(Clone)/Val_MemberName"));
+                Assert.Equal(FactionTests.PlayerId, GameRun.Text(Hub + "Allies/MemberTile(Clone)/Val_MemberName"));
                 JsonObject team = GameHost.Host.Server.FeudTeamOf(FactionTests.PlayerId);
                 Assert.Equal(Singleton<FactionFeudManager>.Instance.GetFeudRoster().Select(w => w.Form.ID), team["members"][0]["wrestlers"].AsArray().Select(w => (string)w["ID"]));
 
                 run.Do("click " + Hub + "Team/FindOpponent");
                 TapThroughWarAnims(run, "!!FF_OPP_FOUND");
-                Assert.Equal("!!LEAGUE_NXT_NAME", FactionTests.Text(Hub + "Brawl/OpponentFaction/val_FactionName"));
-                Assert.Equal("!!FF_BRAWL2", FactionTests.Text(Hub + "val_FeudTitle"));
+                Assert.Equal("!!LEAGUE_NXT_NAME", GameRun.Text(Hub + "Brawl/OpponentFaction/val_FactionName"));
+                Assert.Equal("!!FF_BRAWL2", GameRun.Text(Hub + "val_FeudTitle"));
 
                 FactionTests.Open(run, Hub + "Brawl/Opponents/MemberTile(Clone)", "frontEnd_factionfeud_fightcard");
                 run.Do("click " + Screens + "frontEnd_factionfeud_fightcard/Fight");
@@ -158,14 +158,14 @@ namespace Game.Tests
                 {
                     const string Metric = R16 + "Items/battle_postmatch_items(Clone)/SingleItem/Metrics/Metric(Clone)/";
                     run.RunUntil(() => GameObject.Find(Metric) != null, 3000);
-                    Assert.Equal(new[] { "!!FF_BRAWL_INFO_SCORE_HEADER2:", "50" }, new[] { "scoringMetric", "val_scoringMetricScore" }.Select(t => FactionTests.Text(Metric + t)));
+                    Assert.Equal(new[] { "!!FF_BRAWL_INFO_SCORE_HEADER2:", "50" }, new[] { "scoringMetric", "val_scoringMetricScore" }.Select(t => GameRun.Text(Metric + t)));
                     run.RunUntil(() => GameHost.Host.Server.FeudScore(FactionTests.Faction.ID) == 50);
                 }
                 run.RunUntil(() => GameObject.Find(R16 + "Buttons/Big") != null, 3000);
                 if (!win)
                 {
-                    Assert.Equal("Iron Fist", FactionTests.Text(R16 + "Summary/battle_postmatch_summary(Clone)/Defeat/battle_postmatch_summary_defeat(Clone)/feudAllyNameDefeat"));
-                    Assert.Equal("!!PM_SUMMARY_VIEW_BRAWL", FactionTests.Text(R16 + "Buttons/Small/Label"));
+                    Assert.Equal("Iron Fist", GameRun.Text(R16 + "Summary/battle_postmatch_summary(Clone)/Defeat/battle_postmatch_summary_defeat(Clone)/feudAllyNameDefeat"));
+                    Assert.Equal("!!PM_SUMMARY_VIEW_BRAWL", GameRun.Text(R16 + "Buttons/Small/Label"));
                 }
                 // Back to the feud: a win's brawl end plays there; a loss's "try again" opens it.
                 run.Do("click " + R16 + "Buttons/Big");
@@ -189,7 +189,7 @@ namespace Game.Tests
                 run.RunUntil(() => GameObject.Find(Hub + "Team/FindOpponent") != null);
                 Assert.Equal(0, mate.Error(Feud(mate, "join_faction_feud_matchmaker"), ICMPMessageType.JOIN_FEUD_MATCHMAKER));
                 TapThroughWarAnims(run, "!!FF_OPP_FOUND");
-                Assert.Equal("!!LEAGUE_NXT_NAME", FactionTests.Text(Hub + "Brawl/OpponentFaction/val_FactionName"));
+                Assert.Equal("!!LEAGUE_NXT_NAME", GameRun.Text(Hub + "Brawl/OpponentFaction/val_FactionName"));
                 Assert.Equal(0, mate.Error(Feud(mate, "claim_opponent", new JsonObject { ["opponent_id"] = (string)Opponent(mate)["user_id"] }), ICMPMessageType.FF_CLAIM_OPPONENT));
                 JsonArray result = EndFight(mate, true, 0, 2, 1);
                 Assert.Equal(70, (int)result[5]);
@@ -208,7 +208,7 @@ namespace Game.Tests
                 Assert.True(first.Find("MyFactionFlag").gameObject.activeSelf);
                 run.Do("click " + Screens + "frontEnd_factionfeud_leaderboard/Members");
                 run.RunUntil(() => GameObject.Find(Board + "MemberTile(Clone)") != null);
-                Assert.Equal(new[] { mate.Id, "70" }, new[] { "Val_MemberName", "Val_WarScore" }.Select(t => FactionTests.Text(Board + "MemberTile(Clone)/" + t)));
+                Assert.Equal(new[] { mate.Id, "70" }, new[] { "Val_MemberName", "Val_WarScore" }.Select(t => GameRun.Text(Board + "MemberTile(Clone)/" + t)));
                 FactionTests.Open(run, Screens + "frontEnd_factionfeud_leaderboard/Rules", "frontEnd_factionfeud_modals");
                 Assert.NotNull(GameObject.Find(Screens + "frontEnd_factionfeud_modals/Rules"));
 
@@ -217,7 +217,7 @@ namespace Game.Tests
                 FactionTests.Idle(run, FactionFeudController.prefabName);
                 FactionTests.Open(run, Hub + "BrawlHelp", FactionFeudController.BrawlHelpPrefabName);
                 Assert.Equal(new[] { "+ 10", "+ 50", "+ 100", "+ 150", "+ 5", "+ 10" },
-                    Enumerable.Range(1, 6).Select(i => FactionTests.Text(Screens + FactionFeudController.BrawlHelpPrefabName + "/ScoreAmt" + i + "Text")));
+                    Enumerable.Range(1, 6).Select(i => GameRun.Text(Screens + FactionFeudController.BrawlHelpPrefabName + "/ScoreAmt" + i + "Text")));
             }
         }
 
@@ -362,15 +362,15 @@ namespace Game.Tests
                 run.RunUntil(() => GameObject.Find(Screens + "frontEnd_faction_home/FeudTray") != null && Singleton<FactionFeudManager>.Instance.curState == FactionFeudManager.State.Available);
                 run.Do("click " + Screens + "frontEnd_faction_home/FeudTray");
                 const string anims = Screens + "frontEnd_factionFeud_warAnims/";
-                run.RunUntil(() => GameRun.TopScreen == FactionFeudWarAnimsScript.prefabName && FactionTests.Text(anims + "val_Title") == "!!FF_FEUD_OVER" && !InputLock.IsLocked(false), 1200);
-                Assert.Equal(new[] { "Iron Fist", "50" }, new[] { "val_FactionName", "val_WarScore" }.Select(t => FactionTests.Text(anims + "FactionTile/" + t)));
+                run.RunUntil(() => GameRun.TopScreen == FactionFeudWarAnimsScript.prefabName && GameRun.Text(anims + "val_Title") == "!!FF_FEUD_OVER" && !InputLock.IsLocked(false), 1200);
+                Assert.Equal(new[] { "Iron Fist", "50" }, new[] { "val_FactionName", "val_WarScore" }.Select(t => GameRun.Text(anims + "FactionTile/" + t)));
                 run.RunUntil(() => GameObject.Find(anims + "RewardScrollTile/PrizeGridRoot/frontEnd_prize_button_tile(Clone)") != null && !InputLock.IsLocked(false), 1200);
-                Assert.Equal("!!FF_FIRST_PLACE", FactionTests.Text(anims + "val_TrophyPlace"));
+                Assert.Equal("!!FF_FIRST_PLACE", GameRun.Text(anims + "val_TrophyPlace"));
                 Assert.Equal(new[] { "x500", "x20000" }, GameObject.Find(anims + "RewardScrollTile/PrizeGridRoot").transform.Cast<Transform>()
                     .Where(t => t.name == "frontEnd_prize_button_tile(Clone)").Select(t => t.Find("Label").GetComponent<Text>().text));
                 run.Do("click " + anims + "Tap");
                 FactionTests.Idle(run, FactionFeudLeaderboardController.prefabName);
-                Assert.Equal("!!ENDED", FactionTests.Text(Screens + "frontEnd_factionfeud_leaderboard/val_Timer"));
+                Assert.Equal("!!ENDED", GameRun.Text(Screens + "frontEnd_factionfeud_leaderboard/val_Timer"));
             }
         }
     }

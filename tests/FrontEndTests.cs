@@ -7,6 +7,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class FrontEndTests
     {
         internal static GameRun StartInFrontEnd()
@@ -15,11 +17,6 @@ namespace Game.Tests
             run.StartAsReturningPlayer();
             run.WaitForHome();
             return run;
-        }
-
-        static string Text(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
         }
 
         // FE2, FE3, FE4: the top bar shows the player's currencies; a bottom-menu button pushes its

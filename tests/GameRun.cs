@@ -41,6 +41,15 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The text the object at the path shows.</summary>
+        public static string Text(string path) { return GameObject.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+
+        /// <summary>Whether an active object stands at the path.</summary>
+        public static bool Shown(string path) { return GameObject.Find(path) != null; }
+
+        /// <summary>The ID of the tutorial step being played, or null.</summary>
+        public static string Step { get { TutorialState s = TutorialController.GetActiveState(); return s == null ? null : s.ID; } }
+
         /// <summary>Whether this device's save on the server holds the text.</summary>
         public static bool SavedOnServer(string text)
         {

@@ -10,6 +10,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class InventoryTests
     {
         const string Screens = "UIManager/m_ScreenRoot/";
@@ -59,11 +61,6 @@ namespace Game.Tests
             WaitFor(run, "frontEnd_inventory_menu");
             run.Do("click " + Screens + "frontEnd_inventory_menu/MenuGrid/CategoryTile(Clone)");
             WaitFor(run, "frontEnd_inventory_grid");
-        }
-
-        static string Text(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
         }
 
         static List<T> Shown<T>(string parent) where T : Component

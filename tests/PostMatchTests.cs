@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class PostMatchTests
     {
         const string Legacy = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/";
@@ -22,12 +24,6 @@ namespace Game.Tests
             run.RunUntil(() => GameRun.Scene == "Battle", 3000);
             Singleton<UIManager>.Instance.DevR16_Active = true;
         }
-
-        static string Step { get { TutorialState s = TutorialController.GetActiveState(); return s == null ? null : s.ID; } }
-
-        static bool Shown(string path) { return GameObject.Find(path) != null; }
-
-        static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
 
         /// <summary>Plays the first tutorial fight to its end, passing the guide's steps up to the given one.</summary>
         static MatchRun WinTheFirstFight(GameRun run, string untilStep)

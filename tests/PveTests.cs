@@ -11,6 +11,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class PveTests
     {
         const string Screens = "UIManager/m_ScreenRoot/";
@@ -36,11 +38,6 @@ namespace Game.Tests
         internal static void WaitFor(GameRun run, string screen)
         {
             run.RunUntil(() => GameRun.TopScreen == screen && !Singleton<UIManager>.Instance.isScreenBusy && Singleton<UIManager>.Instance.QueueCount == 0);
-        }
-
-        static string Text(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
         }
 
         /// <summary>From the home screen to the story league's cylinder map: the campaign button, its circuit, its tour.</summary>

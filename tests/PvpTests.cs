@@ -14,6 +14,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class PvpTests
     {
         const string Screens = "UIManager/m_ScreenRoot/";
@@ -63,11 +65,6 @@ namespace Game.Tests
         {
             GameObject fight = GameObject.Find(Offense + "Fight");
             return fight != null && fight.GetComponent<Button>().interactable && Idle();
-        }
-
-        static string Text(string path)
-        {
-            return GameObject.Find(path).GetComponent<Text>().text;
         }
 
         static PlayerRecord Me

@@ -10,6 +10,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class StoreTests
     {
         const string Store = "UIManager/m_ScreenRoot/frontEnd_store";
@@ -33,10 +35,6 @@ namespace Game.Tests
         static WPResourceData Resources { get { return Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData; } }
 
         static SimplePopupController Popup { get { return Singleton<SimplePopupController>.Instance; } }
-
-        static bool Shown(string path) { return GameObject.Find(path) != null; }
-
-        static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
 
         static void OpenStoreTab(GameRun run, string tab)
         {

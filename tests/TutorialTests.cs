@@ -6,10 +6,10 @@ using Xunit;
 
 namespace Game.Tests
 {
+    using static GameRun;
+
     public class TutorialTests
     {
-        static string Step { get { TutorialState s = TutorialController.GetActiveState(); return s == null ? null : s.ID; } }
-
         const string Advance = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/Advance";
         const string LeagueTile = "PVELeague/Scroll/Tiles/LeagueTile(Clone)/Open";
 
