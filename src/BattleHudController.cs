@@ -2432,7 +2432,7 @@ public class BattleHudController : Singleton<BattleHudController>
 		PlayerState attackerState = wpgame.Players[(int)attacker];
 		PlayerState defenderState =  (attackerState != wpgame.Players[0]) ? wpgame.Players[0] : wpgame.Players[1];
 		// Finish the defender with a finisher move when this match would take the last health
-		if( !isAbility && PinMeter.Instance.GetNotchesLeftToPin(defenderState.Type.IntValue) <= 0 )
+		if( !isAbility && PinMeter.Instance != null && PinMeter.Instance.GetNotchesLeftToPin(defenderState.Type.IntValue) <= 0 )
 		{
 			// The finisher is chosen only when this match's total gem damage is at least the
 			// defender's remaining HP, meaning the match ends the fight.

@@ -410,6 +410,11 @@ public partial class WPGame : Singleton<WPGame> {
 			case SpecialMatchType.Gauntlet: {
 				AllPlayers[0].Init(PlayerType.User, userWrestler);
 				AllPlayers[1].Init(PlayerType.Opponent, opponentWrestler);
+				// The later opponents are set up too, since the wrestler load and the intro use
+				// every player; each is set up again when its turn in the gauntlet comes.
+				for (int i = 1; i < OpponentPlayers.Length; i++) {
+					OpponentPlayers[i].Init(PlayerType.Opponent, new WrestlerItem(questData.SetLoadouts[i]));
+				}
 				userPortraitIndices = new int[] { 0 };
 				opponentPortraitIndices = new int[] { 1 };
 

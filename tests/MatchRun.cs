@@ -123,7 +123,13 @@ namespace Game.Tests
         /// <summary>Plays the first matching swap of each turn until the match is over.</summary>
         public void PlayToTheEnd(int turns = 60)
         {
-            for (int i = 0; i < turns && !IsOver && !Game.isMatchOver; i++)
+            PlayUntil(() => IsOver || Game.isMatchOver, turns);
+        }
+
+        /// <summary>Plays the first matching swap of each turn until the condition holds.</summary>
+        public void PlayUntil(System.Func<bool> done, int turns = 60)
+        {
+            for (int i = 0; i < turns && !done(); i++)
             {
                 int[] swap = FindSwap(true);
                 Drag(swap[0], swap[1], swap[2], swap[3]);

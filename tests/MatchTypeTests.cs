@@ -37,6 +37,16 @@ namespace Game.Tests
             return new MatchRun(run).Start(1);
         }
 
+        /// <summary>The opponent falls, the board at rest as a move's end leaves it; runs on to the next turn.</summary>
+        static void DefeatTheOpponent(MatchRun match)
+        {
+            MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
+            PZGame.Instance.SetPuzzleState(PZGame.PuzzleState.Ready);
+            MatchRun.Game.SetGameState(GameState.P2Defeated);
+            Engine.RunFrames(2);
+            match.WaitForTurn();
+        }
+
         /// <summary>From the PVP hub to a match against the house's tag team (the tournament quest's).</summary>
         static MatchRun StartTagMatch(GameRun run)
         {
@@ -129,16 +139,46 @@ namespace Game.Tests
                 PZGameBlock black = PZGameBoard.Instance.GetComponentsInChildren<PZGameBlock>().First(b => b.gemType == GemType.Black);
                 Assert.Same(game.cageIconSprite, black.GetComponentInChildren<PZGameGemModifierIcon>().modifierIcon.sprite);
 
-                // The opponent falls, the board at rest as a move's end leaves it.
-                game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
-                PZGame.Instance.SetPuzzleState(PZGame.PuzzleState.Ready);
-                game.SetGameState(GameState.P2Defeated);
-                Engine.RunFrames(2);
-                match.WaitForTurn();
+                DefeatTheOpponent(match);
                 Assert.False(MatchRun.IsOver);
                 Assert.Equal((int)MatchRun.Opponent.MaxHP, (int)MatchRun.Opponent.HP);
                 Assert.Equal(1.25f, game.GetCageMatchDamageMultiplier(PlayerType.User));
                 Assert.Equal(1f, game.GetCageMatchDamageMultiplier(PlayerType.Opponent));
+            }
+        }
+
+        // BAT7: in a ladder match the bars show the health each wrestler has lost; when one's
+        // health runs out the other climbs the ladder, and the climb finished wins the match.
+        [Fact]
+        public void ALadderMatchIsWonByClimbingOnceTheOpponentsHealthRunsOut()
+        {
+            using (var run = PostMatchTests.StartPastTheTutorial(0))
+            {
+                MatchRun match = StartSpecialMatch(run, 2);
+                Assert.Equal(SpecialMatchType.Ladder, WPGame.GetSpecialMatchType());
+                match.PlayUntil(() => MatchRun.Player.pinned);
+                Assert.Equal(0, (int)MatchRun.Opponent.HP);
+                Assert.Equal(1f, LadderUIController.Instance.scrollbarInfo[0].destPosition);
+                match.PlayToTheEnd();
+                Assert.Equal(GameState.P1SubmissionSuccess, MatchRun.State);
+            }
+        }
+
+        // BAT7: a gauntlet is fought against the quest's opponents in turn: beating one brings the
+        // next in at full health, and only the last one's defeat wins the match.
+        [Fact]
+        public void AGauntletBringsTheNextOpponentInUntilTheLastIsBeaten()
+        {
+            using (var run = PostMatchTests.StartPastTheTutorial(0))
+            {
+                MatchRun match = StartSpecialMatch(run, 5);
+                Assert.Equal("WR_HighFlyer_1Star_Bronze", MatchRun.Opponent.Wrestler.Form.ID);
+                DefeatTheOpponent(match);
+                Assert.False(MatchRun.IsOver);
+                Assert.Equal("WR_Brawler_1Star_Bronze", MatchRun.Opponent.Wrestler.Form.ID);
+                Assert.Equal((int)MatchRun.Opponent.MaxHP, (int)MatchRun.Opponent.HP);
+                DefeatTheOpponent(match);
+                Assert.Equal(GameState.P1Victory, MatchRun.State);
             }
         }
     }
