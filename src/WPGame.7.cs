@@ -146,8 +146,9 @@ public partial class WPGame : Singleton<WPGame> {
 			if (player.HP <= 0) {
 				Singleton<TutorialController>.Instance.StartTutorialIfPrevStateComplete("Fight4_OpponentZeroHP");
 			}
-			// Without the pin meter a pin (or the ladder) starts when the health runs out.
-			startPin = player.HP <= 0 && !player.pinned && !IsUsingPinMeter();
+			// Without the pin meter a pin (or the ladder's climb) starts when the health runs out,
+			// unless one is already running.
+			startPin = player.HP <= 0 && !player.pinned && !inLadderState && !IsUsingPinMeter();
 		}
 		// diff is the change that actually happened after clamping, not the raw damage. For
 		// example, 50 damage at 20 HP gives diff 20, and a 30 heal at 90/100 gives diff -10.
