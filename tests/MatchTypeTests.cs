@@ -164,6 +164,30 @@ namespace Game.Tests
             }
         }
 
+        // BAT7: a climb not finished before its turns run out fails: the climber comes off the
+        // ladder and the fallen wrestler is back with a quarter of their health.
+        [Fact]
+        public void AClimbNotFinishedInTimeBringsTheFallenWrestlerBackWithAQuarterOfTheirHealth()
+        {
+            using (var run = PostMatchTests.StartPastTheTutorial(0))
+            {
+                MatchRun match = StartSpecialMatch(run, 2);
+                MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
+                Assert.True(MatchRun.Player.pinned);
+                // More gems to match than a turn can bring, and one turn on the ladder left.
+                MatchRun.Player.pinnedGemCount = 99;
+                MatchRun.Player.pinnedCounter = 1;
+                for (int turn = 0; turn < 3 && MatchRun.Player.pinned; turn++)
+                {
+                    int[] swap = MatchRun.FindSwap(true);
+                    match.Drag(swap[0], swap[1], swap[2], swap[3]);
+                    run.RunUntil(() => !MatchRun.Player.pinned || (MatchRun.State == GameState.P1Turn && MatchRun.Game.CanAcceptUserInput(false, false, false)), 3000);
+                }
+                Assert.False(MatchRun.Player.pinned);
+                Assert.Equal((int)(MatchRun.Opponent.MaxHP * 0.25f), (int)MatchRun.Opponent.HP);
+            }
+        }
+
         // BAT7: a gauntlet is fought against the quest's opponents in turn: beating one brings the
         // next in at full health, and only the last one's defeat wins the match.
         [Fact]
