@@ -30,13 +30,16 @@ namespace Game.Tests
             return this;
         }
 
-        /// <summary>Runs, passing any guide step shown, until the player may swap or the match is over.</summary>
-        public void WaitForTurn(int limit = 3000)
+        /// <summary>
+        /// Runs, passing any guide step shown, until the player may swap, the match is over or the
+        /// condition given holds.
+        /// </summary>
+        public void WaitForTurn(int limit = 3000, Func<bool> until = null)
         {
             run.RunUntil(() =>
             {
                 PassGuide();
-                return (State == GameState.P1Turn && Game.CanAcceptUserInput(false, false, false)) || Game.isMatchOver || IsOver;
+                return (State == GameState.P1Turn && Game.CanAcceptUserInput(false, false, false)) || Game.isMatchOver || IsOver || (until != null && until());
             }, limit);
         }
 
@@ -126,14 +129,14 @@ namespace Game.Tests
             PlayUntil(() => IsOver || Game.isMatchOver, turns);
         }
 
-        /// <summary>Plays the first matching swap of each turn until the condition holds.</summary>
-        public void PlayUntil(System.Func<bool> done, int turns = 60)
+        /// <summary>Plays the first matching swap of each turn until the condition holds, mid-turn if it comes then.</summary>
+        public void PlayUntil(Func<bool> done, int turns = 60)
         {
             for (int i = 0; i < turns && !done(); i++)
             {
                 int[] swap = FindSwap(true);
                 Drag(swap[0], swap[1], swap[2], swap[3]);
-                WaitForTurn();
+                WaitForTurn(3000, done);
             }
         }
     }

@@ -157,6 +157,7 @@ namespace Game.Tests
                 MatchRun match = StartSpecialMatch(run, 2);
                 Assert.Equal(SpecialMatchType.Ladder, WPGame.GetSpecialMatchType());
                 match.PlayUntil(() => MatchRun.Player.pinned);
+                match.WaitForTurn();
                 Assert.Equal(0, (int)MatchRun.Opponent.HP);
                 Assert.Equal(1f, LadderUIController.Instance.scrollbarInfo[0].destPosition);
                 match.PlayToTheEnd();
@@ -177,12 +178,7 @@ namespace Game.Tests
                 // More gems to match than a turn can bring, and one turn on the ladder left.
                 MatchRun.Player.pinnedGemCount = 99;
                 MatchRun.Player.pinnedCounter = 1;
-                for (int turn = 0; turn < 3 && MatchRun.Player.pinned; turn++)
-                {
-                    int[] swap = MatchRun.FindSwap(true);
-                    match.Drag(swap[0], swap[1], swap[2], swap[3]);
-                    run.RunUntil(() => !MatchRun.Player.pinned || (MatchRun.State == GameState.P1Turn && MatchRun.Game.CanAcceptUserInput(false, false, false)), 3000);
-                }
+                match.PlayUntil(() => !MatchRun.Player.pinned, 3);
                 Assert.False(MatchRun.Player.pinned);
                 Assert.Equal((int)(MatchRun.Opponent.MaxHP * 0.25f), (int)MatchRun.Opponent.HP);
             }

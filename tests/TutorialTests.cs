@@ -30,7 +30,7 @@ namespace Game.Tests
         /// <summary>Runs until the step's guide shows, and passes it.</summary>
         static void Pass(GameRun run, string step)
         {
-            run.RunUntil(() => Step == step && GameObject.Find("TutorialController/Guide") != null, 1200);
+            run.RunUntil(() => Step == step && Shown("TutorialController/Guide"), 1200);
             run.Do("click TutorialController/Guide/Next");
         }
 
