@@ -122,14 +122,14 @@ public partial class WPGame : Singleton<WPGame>
 	#region Input
 
 	/// <summary>
-	/// Whether a human may act now: never while input is disabled, the match is over, a tutorial
-	/// holds the battle or a move is in use. Unless ignored, it must also be a human's turn
-	/// (P1Turn or P2Turn), the board in play, and no HUD animation, move or submission sequence
-	/// running.
+	/// Whether a human may act now: never while input is disabled, the match is over or a tutorial
+	/// holds the battle. Unless ignored, it must also be a human's turn (P1Turn or P2Turn), the
+	/// board in play, and no HUD animation, move or submission sequence running. usingAbility is
+	/// not read: a forced tag hands the turn on without ending the move's sequence, so it stays set.
 	/// </summary>
 	public bool CanAcceptUserInput(bool ignoreGameState, bool ignorePuzzleState, bool ignoreAnimations)
 	{
-		if (disableUserInput || isMatchOver || tutorialPause || usingAbility)
+		if (disableUserInput || isMatchOver || tutorialPause)
 		{
 			return false;
 		}

@@ -1,4 +1,4 @@
-// Match types (jobs BAT5, BAT7): the tag team match's tag button and the partner's save; the special
+// Match types (jobs BAT5, BAT7): the tag team match's tag button, the partner's save and a forced tag; the special
 // matches their quests start (the special league's map: submission, ladder, cage, hardcore, gauntlet).
 using System.Linq;
 using UnityEngine;
@@ -106,6 +106,37 @@ namespace Game.Tests
                 Assert.Same(first, MatchRun.Player);
                 Assert.False(first.pinned);
                 Assert.True(game.playerSwitchCounter > 0);
+            }
+        }
+
+        // BAT5: a move with the ForceTag script (the partner's Tag Out), used from the moves popup,
+        // makes the opponent's team tag: their partner comes in, and the turn stays with the player.
+        [Fact]
+        public void AForcedTagBringsTheOpponentsPartnerIn()
+        {
+            using (var run = PvpTests.StartInHub())
+            {
+                MatchRun match = StartTagMatch(run);
+                WPGame game = MatchRun.Game;
+                PlayerState partner = game.OpponentPlayers[1];
+                game.playerSwitchCounter = 0;
+                run.Do("click " + Hud + "PlayerTag");
+                match.WaitForTurn();
+                AbilityState move = MovesTests.ChargeMove(match, 1);
+                Assert.Equal("ForceTag", move.Item.Form.TriggerScript);
+                Assert.NotSame(partner, MatchRun.Opponent);
+
+                run.Do("click " + Hud + "PlayerAbilityTray");
+                run.RunUntil(() => GameRun.TopScreen == AbilityPopupController.prefabName);
+                Engine.RunFrames(2);
+                run.Do("click \"" + MovesTests.Popup + "Card1/AbilityTile(Clone)/button\"");
+                run.Do("click " + MovesTests.Popup + "UseButton");
+                run.RunUntil(() => MatchRun.State == GameState.P1ForceTag);
+                match.WaitForTurn();
+
+                Assert.Same(partner, MatchRun.Opponent);
+                Assert.Equal(1, game.currentOpponentIndex);
+                Assert.Equal(GameState.P1Turn, MatchRun.State);
             }
         }
 

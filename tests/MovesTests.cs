@@ -7,14 +7,15 @@ namespace Game.Tests
 {
     public class MovesTests
     {
-        const string Popup = "UIManager/m_ScreenRoot/battle_ability_popup/";
+        internal const string Popup = "UIManager/m_ScreenRoot/battle_ability_popup/";
 
-        /// <summary>Plays lines until the player's first move is charged.</summary>
-        static AbilityState ChargeFirstMove(MatchRun match)
+        /// <summary>Plays lines until the player's move in this slot is charged, the player's health kept up so the match lasts.</summary>
+        internal static AbilityState ChargeMove(MatchRun match, int slot = 0)
         {
-            AbilityState move = MatchRun.Player.AbilitySet[0];
+            AbilityState move = MatchRun.Player.AbilitySet[slot];
             for (int i = 0; i < 20 && !move.CanBeUsed(); i++)
             {
+                MatchRun.Player.HP = MatchRun.Player.MaxHP;
                 int[] swap = MatchRun.FindSwap(true);
                 match.Drag(swap[0], swap[1], swap[2], swap[3]);
                 match.WaitForTurn();
@@ -32,7 +33,7 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var match = new MatchRun(run).Start(3);
-                AbilityState move = ChargeFirstMove(match);
+                AbilityState move = ChargeMove(match);
                 Assert.Equal("DealDamage", move.Item.Form.TriggerScript);
                 int damage = (int)move.ScriptValues(ScriptTriggerType.Ability)["val1"];
                 Assert.Equal(move.Item.Form.TriggerMinVals[0], damage);
