@@ -14,7 +14,7 @@ namespace GameHost
     public static class Host
     {
         public const string Help =
-            "frames N | click PATH | drag FROM TO | type PATH TEXT | show [PATH] | quit   (a path is Root/Child/..., quote it if it has spaces; Name#N is the Nth of several alike)";
+            "frames N | click PATH | drag FROM TO | type PATH TEXT | key KEY [up] | pause | resume | show [PATH] | quit   (a path is Root/Child/..., quote it if it has spaces; Name#N is the Nth of several alike)";
 
         /// <summary>The game server's stand-in that this run's client talks to.</summary>
         public static LocalGameServer Server { get; private set; }
@@ -59,6 +59,15 @@ namespace GameHost
                     return Drag(Need(args, 1), Need(args, 2));
                 case "type":
                     return Type(Need(args, 1), string.Join(" ", args.Skip(2)));
+                case "key":
+                    KeyCode key;
+                    if (!Enum.TryParse(Need(args, 1), true, out key)) return "no key " + args[1];
+                    Input.SetKey(key, args.Count < 3 || args[2] != "up");
+                    return "";
+                case "pause":
+                case "resume":
+                    Engine.Pause(args[0] == "pause");
+                    return "";
                 case "show":
                     return args.Count > 1 ? Show(Find(args[1])) : Show();
                 case "quit":
@@ -133,14 +142,21 @@ namespace GameHost
             };
         }
 
-        /// <summary>Sends an event to the first object up from target that handles it, as Unity's event system does.</summary>
+        /// <summary>
+        /// Sends an event to the first object up from target that handles it, as Unity's event system
+        /// does; a handler's exception is logged and the others still run.
+        /// </summary>
         static bool Send<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
         {
             for (Transform t = target.transform; t != null; t = t.parent)
             {
                 T[] handlers = t.gameObject.GetComponents<T>().Where(h => !(h is Behaviour) || ((Behaviour)(object)h).isActiveAndEnabled).ToArray();
                 if (handlers.Length == 0) continue;
-                foreach (T h in handlers) call(h);
+                foreach (T h in handlers)
+                {
+                    try { call(h); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
                 return true;
             }
             return false;

@@ -40,9 +40,9 @@ namespace Game.Tests
             {
                 run.RunUntil(() => GameRun.Scene == "Connect");
                 Assert.Null(GameObject.Find("CymetecPlatform/Panel"));
-                Input.SetKey(KeyCode.D, true);
+                run.Do("key D");
                 run.RunUntil(() => GameObject.Find("CymetecPlatform/Panel") != null, 400);
-                Input.SetKey(KeyCode.D, false);
+                run.Do("key D up");
                 Assert.Equal("Version: 2.11.1", Text("CymetecPlatform/Panel/VersionText"));
                 Assert.Equal("Device token: " + Cymetec.CymetecPlatform.Instance.DeviceToken, Text("CymetecPlatform/Panel/DeviceTokenText"));
                 Assert.Equal("Schedule Local notif", Text("CymetecPlatform/Panel/LocalNotif/Text"));
@@ -54,9 +54,9 @@ namespace Game.Tests
                 Engine.RunFrames(400);
                 Assert.Null(GameObject.Find("CymetecPlatform/Panel"));
 
-                Input.SetKey(KeyCode.D, true);
+                run.Do("key D");
                 run.RunUntil(() => GameObject.Find("CymetecPlatform/Panel") != null, 400);
-                Input.SetKey(KeyCode.D, false);
+                run.Do("key D up");
                 Assert.Equal("Version: 2.11.1", Text("CymetecPlatform/Panel/VersionText"));
             }
         }

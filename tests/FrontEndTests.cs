@@ -20,7 +20,7 @@ namespace Game.Tests
         }
 
         // FE2, FE3, FE4: the top bar shows the player's currencies; a bottom-menu button pushes its
-        // menu's screen and the title bar shows its title; the back key goes home again.
+        // menu's screen and the title bar shows its title; its back button goes home again.
         [Fact]
         public void AMenuButtonOpensItsScreenWithItsTitleAndBackReturnsHome()
         {
@@ -33,7 +33,7 @@ namespace Game.Tests
                 run.RunUntil(() => GameRun.TopScreen == "frontEnd_gacha_main" && !Singleton<UIManager>.Instance.isScreenBusy);
                 Assert.Equal("LOOT", Text("TitleBar/TitleBar"));
 
-                Singleton<TopMenuTitleBarController>.Instance.OnClickBack();
+                run.Do("click TitleBar/BackButton");
                 run.RunUntil(() => GameRun.TopScreen == BottomMenuController.HomeScreenName && !Singleton<UIManager>.Instance.isScreenBusy);
                 Assert.Null(Singleton<UIManager>.Instance.TryGetScreen<BaseUIScreen>());
             }
@@ -61,7 +61,7 @@ namespace Game.Tests
                 run.RunUntil(() => Text("TopMenu/SoftCurrency") == UnityUtils.FormatTruncateLargeNum(1234567));
                 Assert.NotEqual("1,234,567", Text("TopMenu/SoftCurrency"));
 
-                Singleton<TopMenuController>.Instance.OnClickTotalSC();
+                run.Do("click TopMenu/TotalSCTipTarget");
                 Assert.Equal(LORNETIALocalization.Get("!!TOTAL_SC") + " 1,234,567", Text("UIToolTipController/body/text"));
             }
         }

@@ -128,15 +128,15 @@ namespace Game.Tests
         {
             using (var run = StartInFrontEnd(id => GameHost.Host.Server.SendMail(id, "Inbox", "A gift", "Some gold", "SoftCurrency:300")))
             {
-                Engine.Pause(true);
+                run.Do("pause");
                 Assert.Equal(new[] { LORNETIALocalization.Get("!!LOCAL_PUSH_UNREAD_REWARD_AND_MESSAGE") }, EtceteraAndroid.ScheduledNotifications);
-                Engine.Pause(false);
+                run.Do("resume");
                 Assert.Empty(EtceteraAndroid.ScheduledNotifications);
 
                 Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.LocalNotificationsEnabled = false;
-                Engine.Pause(true);
+                run.Do("pause");
                 Assert.Empty(EtceteraAndroid.ScheduledNotifications);
-                Engine.Pause(false);
+                run.Do("resume");
             }
         }
 

@@ -136,10 +136,13 @@ namespace Game.Tests
                 Assert.Equal(LORNETIALocalization.Get("!!LV") + "1 / 20", GameObject.Find(Hub + "/LevelText").GetComponent<Text>().text);
                 Assert.True(GameObject.Find(Hub + "/Details").activeInHierarchy);
 
-                // The Moves row's info lists the wrestler's moves in a tooltip, one tile a move.
+                // The Moves row's info lists the wrestler's moves in a tooltip, one tile a move; the
+                // next frame places its bubble on the side of its tail (Down), by the main camera.
                 run.Do("click \"" + Hub + "/Details/statTileGroup/StatTile(Clone)#9/InfoButton\"");
                 Assert.Equal(hub.CURRENT_WRESTLER.InnateCards.Count(a => a != null),
                     GameObject.FindObjectOfType<RosterSuperstarDetailsMovesTooltip>().GetComponentsInChildren<TrainerMoveTileController>().Length);
+                run.Do("frames 2");
+                Assert.Equal(new Vector2(0.5f, 0f), GameObject.Find("UIToolTipController/body").GetComponent<RectTransform>().pivot);
             }
         }
 
@@ -161,7 +164,7 @@ namespace Game.Tests
                 run.Do("click \"SortPopupController/PopupRoot/frontEnd_sort_type_tile(Clone)#4\"");
                 run.RunUntil(() => GridWrestlers().SequenceEqual(byName.Reverse()));
 
-                Singleton<TopMenuTitleBarController>.Instance.OnClickBack();
+                run.Do("click TitleBar/BackButton");
                 run.RunUntil(() => GameRun.TopScreen == BottomMenuController.HomeScreenName);
                 WaitIdle(run);
                 run.Do("click BottomMenu/Roster");
