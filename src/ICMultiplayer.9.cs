@@ -57,9 +57,10 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
 	/// <summary>
 	/// What an opened bag gave: a list of {"bag_id", "item_id", "amount", "balance",
-	/// "poster_usage", "converted_to", "converted_to_amount"}, then the analytics transaction.
+	/// "poster_usage", "converted_to", "converted_to_amount"}, then the analytics transaction; the
+	/// mission completion bag's claim answers the same.
 	/// </summary>
-	[CommMessageHandler(ICMPMessageType.GRABBAG_OPEN)]
+	[CommMessageHandler(ICMPMessageType.GRABBAG_OPEN, ICMPMessageType.CLAIM_MISSION_GRAB_BAG)]
 	protected void ProcessGrabBagOpen(ICMPMessageType message, List<object>.Enumerator dataEnumerator)
 	{
 		ICMessageResponse response = Singleton<ICMultiplayer>.Instance.GetMessageResponse(message);
@@ -87,9 +88,10 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 		{
 			transaction = new WPAnalyticsTransaction((Dictionary<string, object>)dataEnumerator.Current);
 		}
-		if (onProcessGrabBagOpen != null)
+		Action<List<GrabBagOpenData>, WPAnalyticsTransaction> opened = message == ICMPMessageType.CLAIM_MISSION_GRAB_BAG ? onProcessMissionRewardGrabBagOpen : onProcessGrabBagOpen;
+		if (opened != null)
 		{
-			onProcessGrabBagOpen(items, transaction);
+			opened(items, transaction);
 		}
 	}
 }

@@ -150,7 +150,7 @@ namespace Game.Tests
         }
 
         /// <summary>Gives the player this much cash at the server and on the device.</summary>
-        static GameServer.PlayerRecord HoldingCash(int cash)
+        internal static GameServer.PlayerRecord HoldingCash(int cash)
         {
             GameServer.PlayerRecord player = GameHost.Host.Server.Players.Single();
             player.Currencies["HardCurrency"] = cash;

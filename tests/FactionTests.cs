@@ -381,6 +381,42 @@ namespace Game.Tests
             }
         }
 
+        // FAC5, FAC14: a leader's mass message from the faction details (an empty one is asked for
+        // again) reaches each member's mailbox; a recruit's is refused.
+        [Fact]
+        public void ALeadersMassMessageReachesEachMembersMailbox()
+        {
+            using (var run = StartInFrontEnd())
+            {
+                CreateFaction(run, "Iron Fist");
+                var member = new OtherPlayer("second-device");
+                Assert.Equal(0, member.Join(GameHost.Host.Server.Factions.Single()));
+                OpenFactionHome(run);
+                Open(run, Screens + "frontEnd_faction_home/FactionTileRoot/FactionTile(Clone)/Button", FactionDetailsController.prefabName);
+
+                run.Do("click " + Screens + "frontEnd_allianceDetail/MassMessage");
+                run.RunUntil(() => Shown("SimplePopupController/InputField"));
+                run.Do("click SimplePopupController/Button1");
+                SimplePopupController popup = Singleton<SimplePopupController>.Instance;
+                run.RunUntil(() => popup.GetPopupPriority() == SimplePopupController.PopupPriority.Untouchable);
+                run.RunUntil(() => popup.GetPopupPriority() == SimplePopupController.PopupPriority.Normal && !popup.ShowTween.AnyTweenPlaying());
+                run.Do("type SimplePopupController/SecondaryInputField \"Feud tonight\"");
+                run.Do("type SimplePopupController/InputField \"In the ring at eight\"");
+                run.Do("click SimplePopupController/Button1");
+                run.RunUntil(() => GameHost.Host.Server.Requests.Any(q => q.EndsWith("ic_syndicate/send_mail")));
+                Idle(run);
+
+                foreach (PlayerRecord p in new[] { member.Record, GameHost.Host.Server.FindPlayer(PlayerId) })
+                {
+                    JsonObject mail = (JsonObject)((JsonArray)p.Mail["boxes"]["Inbox"]).Single();
+                    Assert.Equal("Feud tonight", (string)mail["subject"]);
+                    Assert.Equal("In the ring at eight", (string)mail["message"]);
+                }
+                JsonObject refused = member.Call("ic_syndicate/send_mail/", new JsonObject { ["subject"] = "Hi", ["message"] = "From a recruit" });
+                Assert.Equal(-20, member.Error(refused, ICMPMessageType.SYNDICATE_SEND_MESSAGE));
+            }
+        }
+
         // FAC5: the read-only details of another faction show its members and none of the buttons.
         [Fact]
         public void TheReadOnlyDetailsShowAFactionsMembersWithoutItsButtons()

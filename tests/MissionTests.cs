@@ -16,6 +16,41 @@ namespace Game.Tests
             return Singleton<UIManager>.Instance.GetScreen<MissionMainController>().GetComponentsInChildren<MissionTileController>().ToList();
         }
 
+        /// <summary>The missions screen, its tiles in place.</summary>
+        static void OpenMissions(GameRun run, int tiles = 4)
+        {
+            run.Do("click BottomMenu/Missions");
+            run.RunUntil(() => GameRun.TopScreen == "frontEnd_missions" && Tiles().Count == tiles && !Singleton<ICMultiplayer>.Instance.IsBlocked());
+        }
+
+        /// <summary>The path of the tile of a mission.</summary>
+        static string TileOf(string missionId)
+        {
+            return MissionTile + "#" + (Tiles().FindIndex(t => t.mission.ID == missionId) + 1);
+        }
+
+        /// <summary>The active child of a mission's tile, or null.</summary>
+        static GameObject TilePart(string missionId, string part)
+        {
+            MissionTileController tile = Tiles().FirstOrDefault(t => t.mission.ID == missionId);
+            Transform found = tile == null ? null : tile.transform.Find(part);
+            return found != null && found.gameObject.activeInHierarchy ? found.gameObject : null;
+        }
+
+        static string MissionIds()
+        {
+            return string.Join(" ", Tiles().Select(t => t.mission.ID));
+        }
+
+        /// <summary>Runs until the mission request sent is answered; whether it was done.</summary>
+        static bool Answer(GameRun run, System.Action<MessageCallback> send)
+        {
+            bool? result = null;
+            send((ok, d) => result = ok);
+            run.RunUntil(() => result.HasValue && !Singleton<ICMultiplayer>.Instance.IsBlocked());
+            return result.Value;
+        }
+
         // MIS1: the missions screen shows the table's missions with the player's progress; a
         // finished mission's claim gives its reward, leaves the list and counts toward the bag.
         [Fact]
@@ -23,8 +58,7 @@ namespace Game.Tests
         {
             using (var run = MailTests.StartInFrontEnd(id => GameHost.Host.Server.SetMissionProgress(id, "MSN_Base_WinPVE", 1)))
             {
-                run.Do("click BottomMenu/Missions");
-                run.RunUntil(() => GameRun.TopScreen == "frontEnd_missions" && Tiles().Count == 4 && !Singleton<ICMultiplayer>.Instance.IsBlocked());
+                OpenMissions(run);
                 Assert.Equal("1/1", GameObject.Find(MissionTile + "/progress").GetComponent<UnityEngine.UI.Text>().text);
 
                 int gold = MailTests.Gold;
@@ -32,6 +66,91 @@ namespace Game.Tests
                 run.RunUntil(() => MailTests.Gold == gold + 250 && Tiles().Count == 3);
                 Assert.DoesNotContain("MSN_Base_WinPVE", Tiles().Select(t => t.mission.ID));
                 Assert.Equal(1, Singleton<MissionManager>.Instance.currentMissionInfo.Progress);
+            }
+        }
+
+        // MIS1: a daily mission's trash takes it off the list; its place goes to the table's next
+        // daily mission, which waits, with its rush price, before it counts; so also after a restart.
+        [Fact]
+        public void ATrashedMissionIsReplacedAlsoAfterARestart()
+        {
+            using (var run = MailTests.StartInFrontEnd())
+            {
+                OpenMissions(run);
+                const string replaced = "MSN_Base_WinPVE MSN_Base_LevelBrawler MSN_Daily_WinPVP MSN_Daily_RedMoves";
+                run.Do("click " + TileOf("MSN_Daily_Loot") + "/Trash");
+                run.RunUntil(() => MissionIds() == replaced && !Tiles().Any(t => t.isWaitingForServerCallback));
+                Assert.Equal("50", TilePart("MSN_Daily_WinPVP", "rushRefreshCost").GetComponent<UnityEngine.UI.Text>().text);
+
+                run.Restart();
+                run.WaitForHome();
+                OpenMissions(run);
+                Assert.Equal(replaced, MissionIds());
+                Assert.True(Tiles()[2].mission.DumpTimer > TFUtils.ServerTimeUtc.UnixTimestamp());
+                Assert.NotNull(TilePart("MSN_Daily_WinPVP", "Rush"));
+            }
+        }
+
+        // MIS1: a rush starts a trashed mission's replacement at once for its price in cash; without
+        // the cash the server refuses it and it keeps waiting.
+        [Fact]
+        public void ARushPaysCashToStartATrashedMissionsReplacement()
+        {
+            using (var run = MailTests.StartInFrontEnd())
+            {
+                OpenMissions(run);
+                Assert.True(Answer(run, done => Singleton<MissionManager>.Instance.DumpMission("MSN_Daily_RedMoves", done)));
+                Assert.False(Answer(run, done => Singleton<MissionManager>.Instance.RushMission("MSN_Daily_WinPVP", done)));
+                run.RunUntil(() => Tiles().Any(t => t.mission.ID == "MSN_Daily_WinPVP" && t.mission.DumpTimer > 0));
+
+                GameServer.PlayerRecord player = BattleTests.HoldingCash(60);
+                run.RunUntil(() => Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.HardCurrency == 60);
+                run.Do("click " + TileOf("MSN_Daily_WinPVP") + "/Rush");
+                run.RunUntil(() => TilePart("MSN_Daily_WinPVP", "Trash") != null);
+                Assert.Equal(10, player.Currencies["HardCurrency"]);
+                Assert.Equal(10, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.HardCurrency);
+                Assert.Equal("Win a match against another player.", TilePart("MSN_Daily_WinPVP", "description").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
+
+        // MIS1: the completion bag, once three missions are claimed, is claimed from the missions
+        // screen: its items are shown one by one and kept, and the count starts again; a claim
+        // before, or a second one, is refused.
+        [Fact]
+        public void TheCompletionBagIsClaimedOnceThreeMissionsAre()
+        {
+            string[] done = { "MSN_Base_WinPVE", "MSN_Daily_Loot", "MSN_Daily_RedMoves" };
+            using (var run = MailTests.StartInFrontEnd(id => { foreach (string m in done) GameHost.Host.Server.SetMissionProgress(id, m, 10); }))
+            {
+                MissionManager missions = Singleton<MissionManager>.Instance;
+                foreach (string m in done)
+                {
+                    if (m == done[2])
+                        Assert.False(Answer(run, missions.ClaimMissionGrabBag));
+                    Assert.True(Answer(run, d => missions.ClaimMission(m, d)));
+                }
+                OpenMissions(run, 1);
+                Assert.Equal(3, missions.currentMissionInfo.Progress);
+
+                GameHost.Host.Server.GachaRandom = new System.Random(1);
+                var opened = new List<GrabBagOpenData>();
+                Singleton<ICMultiplayer>.Instance.onProcessMissionRewardGrabBagOpen += (items, transaction) => opened.AddRange(items);
+                run.Do("click UIManager/m_ScreenRoot/frontEnd_missions/RewardBag");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_grabBag");
+                run.Do("click UIManager/m_ScreenRoot/frontEnd_grabBag/MissionRewardClaim");
+                run.RunUntil(() => opened.Count == 2);
+                for (int tap = 0; tap < 3; tap++)
+                {
+                    Engine.RunFrames(10);
+                    run.Do("click UIManager/m_ScreenRoot/frontEnd_grabBag/Prize");
+                }
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_missions" && missions.currentMissionInfo.Progress == 0);
+                GameServer.PlayerRecord player = GameHost.Host.Server.FindPlayer(MailTests.PlayerId);
+                Assert.Equal(new[] { "SoftCurrency", "SoftCurrency" }, opened.Select(o => o.itemID));
+                Assert.Equal(opened[1].balance, player.Currencies["SoftCurrency"]);
+                Assert.Equal(opened[1].balance, MailTests.Gold);
+
+                Assert.False(Answer(run, missions.ClaimMissionGrabBag));
             }
         }
 

@@ -183,27 +183,38 @@ namespace GameServer
 
             r.Player.Currencies[pay] = have - cost;
             var update = new JsonObject { [pay] = have - cost };
+            JsonArray items = DrawBag(r.Player, bagId, count, update);
+            return Reply(Msg(MessageType.INVENTORY_UPDATE_PARTIAL, 0, update), Msg(MessageType.GRABBAG_OPEN, 0, items));
+        }
+
+        /// <summary>
+        /// Opens count bags of the grab bag table's row for the player (its items kept); adds the new
+        /// counts of the currencies, posters and tokens drawn to update and returns the items.
+        /// </summary>
+        private JsonArray DrawBag(PlayerRecord p, string bagId, int count, JsonObject update)
+        {
+            JsonObject bag = Row("GrabBag", bagId);
             var items = new JsonArray();
-            List<string[]> pools = (Json.Str(bag, "Pools") ?? "").Split(',').Select(p => p.Split(':')).Where(p => p[0].Trim().Length > 0).ToList();
+            List<string[]> pools = (Json.Str(bag, "Pools") ?? "").Split(',').Select(x => x.Split(':')).Where(x => x[0].Trim().Length > 0).ToList();
             int min = Math.Max(0, (int)Number(bag, "PullCountMin"));
             int max = Math.Max(min, (int)Number(bag, "PullCountMax"));
             for (int opened = 0; opened < count; opened++)
             {
                 for (int pull = GachaRandom.Next(min, max + 1); pull > 0; pull--)
                 {
-                    string[] pool = Pick(pools, p => p.Length > 1 ? int.Parse(p[1].Trim()) : 1);
+                    string[] pool = Pick(pools, x => x.Length > 1 ? int.Parse(x[1].Trim()) : 1);
                     JsonObject drawn = pool == null ? null : Draw(pool[0].Trim());
                     if (drawn == null)
                         continue;
                     string item = Json.Str(drawn, "Item");
                     int amount = Math.Max(1, (int)Number(drawn, "Amount"));
-                    int balance = Give(r.Player, item, amount);
-                    if (!r.Player.Items.ContainsKey(item))
+                    int balance = Give(p, item, amount);
+                    if (!p.Items.ContainsKey(item))
                         update[item] = balance;
                     items.Add(new JsonObject { ["bag_id"] = bagId, ["item_id"] = item, ["amount"] = amount, ["balance"] = balance });
                 }
             }
-            return Reply(Msg(MessageType.INVENTORY_UPDATE_PARTIAL, 0, update), Msg(MessageType.GRABBAG_OPEN, 0, items));
+            return items;
         }
 
         /// <summary>Adds amount of an item to the player's currencies, posters, tokens or other items; returns the new count.</summary>

@@ -13,7 +13,9 @@ namespace GameServer
     /// PlayerRecord.Mail holds: "boxes" {mailbox name: [mail...]} (a mail as MailData reads it:
     /// "id", "subject", "message", "is_read", "is_claimed", "rewards" ["item:amount"...],
     /// "custom_data"), "notifications" [{"id", "notify_id", "ts" (ms), "category"}...] not yet
-    /// acknowledged, "missions" {"progress": {id: n}, "claimed": [id...], "completed": n} and
+    /// acknowledged, "missions" {"progress": {id: n}, "listed": [id...] (the player's missions now),
+    /// "claimed": [id...], "trashed": [id...], "waits": {id: Unix seconds a trashed mission's
+    /// replacement waits until}, "completed": n (claims toward the completion bag)} and
     /// "daily" {"last": Unix seconds, "day": n}. Missions are the rows of the mission table, daily
     /// rewards the days of the daily reward table (StreamingAssets/Blueprints in FilesFolder). A
     /// reward "item:amount" is granted as the client reads it: a "TKN_" item is a token, a
@@ -25,6 +27,16 @@ namespace GameServer
         private const int NOT_FOUND = -13;
         private const int NOTHING_TO_CLAIM = -12;
         private const int NOT_FINISHED = -14;
+        private const int SPEEDUP_NOT_APPLICABLE = -41;
+
+        /// <summary>How many missions a player has at once (the mission table's first rows at first).</summary>
+        private const int MissionSlots = 4;
+        /// <summary>The claims the completion bag takes: the missions screen's three checkmarks.</summary>
+        private const int MissionsForBag = 3;
+        /// <summary>The completion bag: its row of the grab bag table.</summary>
+        private const string MissionBag = "MissionBag";
+        /// <summary>How long a trashed mission's replacement waits, in seconds, unless rushed.</summary>
+        private const long MissionDumpWait = 3600;
 
         private readonly List<JsonObject> broadcasts = new List<JsonObject>();
 
@@ -35,17 +47,9 @@ namespace GameServer
         {
             lock (gate)
             {
-                JsonObject mail = Need(playerId).Mail;
-                long id = Json.Long(mail, "next_id") + 1;
-                mail["next_id"] = id;
-                Box(mail, mailbox).Add(new JsonObject
-                {
-                    ["id"] = "mail" + id, ["subject"] = subject, ["message"] = message, ["is_read"] = false, ["is_claimed"] = false,
-                    ["rewards"] = new JsonArray(rewards.Select(x => (JsonNode)x).ToArray()), ["custom_data"] = new JsonObject(),
-                    ["sent"] = Now(),
-                });
+                string id = AddMail(Need(playerId), mailbox, subject, message, rewards);
                 SaveData();
-                return "mail" + id;
+                return id;
             }
         }
 
@@ -110,6 +114,7 @@ namespace GameServer
                 return Reply(Msg(MessageType.GET_MAIL_BODY, 0, new JsonObject { ["mail_id"] = Json.Str(mail, "id") }));
             });
             Route("ic_mail/claim_mail_rewards/", ClaimMail);
+            Route("ic_syndicate/send_mail/", FactionMail);
 
             Route("wp_tournament/r6/notify/get/", r =>
             {
@@ -133,11 +138,45 @@ namespace GameServer
 
             Route("mission/get_missions/", r => Reply(Msg(MessageType.GET_MISSIONS, 0, Missions(r.Player))));
             Route("mission/claim_mission/", ClaimMission);
-            NotServed(MessageType.DUMP_MISSION, "mission/dump_mission/");
-            NotServed(MessageType.RUSH_MISSION, "mission/rush_mission/");
-            NotServed(MessageType.CLAIM_MISSION_GRAB_BAG, "mission/claim_grab_bag/");
+            Route("mission/dump_mission/", DumpMission);
+            Route("mission/rush_mission/", RushMission);
+            Route("mission/claim_grab_bag/", ClaimMissionBag);
 
             Route("wp_userdata/get_daily_rewards/", DailyReward);
+        }
+
+        /// <summary>Puts a mail in one of the player's mailboxes; returns its id.</summary>
+        private static string AddMail(PlayerRecord p, string mailbox, string subject, string message, params string[] rewards)
+        {
+            long id = Json.Long(p.Mail, "next_id") + 1;
+            p.Mail["next_id"] = id;
+            Box(p.Mail, mailbox).Add(new JsonObject
+            {
+                ["id"] = "mail" + id, ["subject"] = subject, ["message"] = message, ["is_read"] = false, ["is_claimed"] = false,
+                ["rewards"] = new JsonArray(rewards.Select(x => (JsonNode)x).ToArray()), ["custom_data"] = new JsonObject(),
+                ["sent"] = Now(),
+            });
+            return "mail" + id;
+        }
+
+        /// <summary>
+        /// Body {"subject", "message"}: the faction's mass message, put in each member's Inbox; sent
+        /// by an Officer or a higher role (as the faction details offer it). A player with no
+        /// faction is ALLIANCE_NOT_FOUND, a lower role NO_PERMISSION, an empty message INVALID_INPUT.
+        /// </summary>
+        private ServerReply FactionMail(ServerRequest r)
+        {
+            FactionRecord f = FactionOf(r.Player);
+            if (f == null)
+                return Reply(Msg(MessageType.SYNDICATE_SEND_MESSAGE, ALLIANCE_NOT_FOUND));
+            if (RankOf(f.RoleOf(r.Player.PlayerId)) < RankOf("Officer"))
+                return Reply(Msg(MessageType.SYNDICATE_SEND_MESSAGE, NO_PERMISSION));
+            string message = r.Param("message");
+            if (string.IsNullOrEmpty(message))
+                return Reply(Msg(MessageType.SYNDICATE_SEND_MESSAGE, INVALID_INPUT));
+            foreach (KeyValuePair<string, string> member in f.Members)
+                AddMail(Need(member.Key), "Inbox", r.Param("subject") ?? "", message);
+            return Reply(Msg(MessageType.SYNDICATE_SEND_MESSAGE, 0));
         }
 
         /// <summary>
@@ -169,37 +208,119 @@ namespace GameServer
         {
             string id = r.Param("mission_id") ?? "";
             JsonObject missions = Obj(r.Player.Mail, "missions");
-            JsonArray claimed = List(missions, "claimed");
             JsonObject row = MissionRows().FirstOrDefault(m => Json.Str(m, "ID") == id);
-            if (row == null || Json.Strings(missions, "claimed").Contains(id))
+            if (row == null || !Listed(missions).Contains(id))
                 return Reply(Msg(MessageType.CLAIM_MISSION, NOT_FOUND));
             if (Json.Long(Obj(missions, "progress"), id) < Json.Long(row, "Target"))
                 return Reply(Msg(MessageType.CLAIM_MISSION, NOT_FINISHED));
-            claimed.Add(id);
+            List(missions, "claimed").Add(id);
+            List(missions, "listed").RemoveAt(Listed(missions).IndexOf(id));
             missions["completed"] = Json.Long(missions, "completed") + 1;
             var messages = new List<JsonArray> { Msg(MessageType.CLAIM_MISSION, 0, Missions(r.Player)) };
             Grant(r.Player, Json.Str(row, "Reward"), messages);
             return Reply(messages.ToArray());
         }
 
-        /// <summary>{"reward_id", "progress", "missions": [...]}: the table's missions not yet claimed.</summary>
+        /// <summary>
+        /// Body {"mission_id"}: trashes one of the player's missions; it leaves the list for good, and
+        /// its place goes to the table's next row of its category the player has not had, which
+        /// waits MissionDumpWait before it counts (dump_timer), unless rushed. One not in the list,
+        /// or waiting, is NOT_FOUND; a "base" one (never trashed, as its tile tells) INVALID_INPUT.
+        /// </summary>
+        private ServerReply DumpMission(ServerRequest r)
+        {
+            string id = r.Param("mission_id") ?? "";
+            JsonObject missions = Obj(r.Player.Mail, "missions");
+            JsonObject row = MissionRows().FirstOrDefault(m => Json.Str(m, "ID") == id);
+            if (row == null || !Listed(missions).Contains(id) || Waiting(missions, id))
+                return Reply(Msg(MessageType.DUMP_MISSION, NOT_FOUND));
+            if (Json.Str(row, "Category") == "base")
+                return Reply(Msg(MessageType.DUMP_MISSION, INVALID_INPUT));
+            List(missions, "trashed").Add(id);
+            List<string> had = Json.Strings(missions, "claimed").Concat(Json.Strings(missions, "trashed")).Concat(Listed(missions)).ToList();
+            string next = MissionRows().Where(m => Json.Str(m, "Category") == Json.Str(row, "Category")).Select(m => Json.Str(m, "ID")).FirstOrDefault(m => !had.Contains(m));
+            int slot = Listed(missions).IndexOf(id);
+            JsonArray listed = List(missions, "listed");
+            listed.RemoveAt(slot);
+            if (next != null)
+            {
+                listed.Insert(slot, next);
+                Obj(missions, "waits")[next] = Now() + MissionDumpWait;
+            }
+            return Reply(Msg(MessageType.DUMP_MISSION, 0, Missions(r.Player)));
+        }
+
+        /// <summary>
+        /// Body {"mission_id"}: ends a trashed mission's replacement's wait at once, for the game's
+        /// MissionRushCost (MiscParams) of hard currency. A mission not waiting is
+        /// SPEEDUP_NOT_APPLICABLE; a price the player can't pay NOT_ENOUGH_RESOURCES.
+        /// </summary>
+        private ServerReply RushMission(ServerRequest r)
+        {
+            string id = r.Param("mission_id") ?? "";
+            JsonObject missions = Obj(r.Player.Mail, "missions");
+            if (!Listed(missions).Contains(id) || !Waiting(missions, id))
+                return Reply(Msg(MessageType.RUSH_MISSION, SPEEDUP_NOT_APPLICABLE));
+            if (!Pay(r.Player, HARD_CURRENCY, (int)MiscParam("MissionRushCost", 50)))
+                return Reply(Msg(MessageType.RUSH_MISSION, NOT_ENOUGH_RESOURCES));
+            Obj(missions, "waits").Remove(id);
+            return Reply(Msg(MessageType.GET_CURRENCY, 0, new JsonArray(HARD_CURRENCY, Held(r.Player, HARD_CURRENCY))),
+                Msg(MessageType.RUSH_MISSION, 0, Missions(r.Player)));
+        }
+
+        /// <summary>
+        /// The completion bag (MissionBag of the grab bag table), once MissionsForBag missions are
+        /// claimed: opened as a grab bag (its items kept for the player), and the count starts
+        /// again. Fewer claims are NOTHING_TO_CLAIM. The reply lists the items as an opened bag's.
+        /// </summary>
+        private ServerReply ClaimMissionBag(ServerRequest r)
+        {
+            JsonObject missions = Obj(r.Player.Mail, "missions");
+            if (Json.Long(missions, "completed") < MissionsForBag)
+                return Reply(Msg(MessageType.CLAIM_MISSION_GRAB_BAG, NOTHING_TO_CLAIM));
+            missions["completed"] = Json.Long(missions, "completed") - MissionsForBag;
+            var update = new JsonObject();
+            JsonArray items = DrawBag(r.Player, MissionBag, 1, update);
+            return Reply(Msg(MessageType.INVENTORY_UPDATE_PARTIAL, 0, update), Msg(MessageType.CLAIM_MISSION_GRAB_BAG, 0, items));
+        }
+
+        /// <summary>{"reward_id", "progress", "missions": [...]}: the player's missions now.</summary>
         private JsonObject Missions(PlayerRecord p)
         {
             JsonObject state = Obj(p.Mail, "missions");
             JsonObject progress = Obj(state, "progress");
-            List<string> claimed = Json.Strings(state, "claimed");
             var list = new JsonArray();
-            foreach (JsonObject row in MissionRows().Where(m => !claimed.Contains(Json.Str(m, "ID"))))
+            foreach (string id in Listed(state))
             {
-                string id = Json.Str(row, "ID");
+                JsonObject row = MissionRows().FirstOrDefault(m => Json.Str(m, "ID") == id);
+                if (row == null)
+                    continue;
                 list.Add(new JsonObject
                 {
                     ["id"] = id, ["title"] = Json.Str(row, "Title"), ["description"] = Json.Str(row, "Description"),
                     ["type"] = Json.Str(row, "Condition"), ["progress"] = Json.Long(progress, id), ["target"] = Json.Long(row, "Target"),
-                    ["reward"] = Json.Str(row, "Reward"), ["time_limit"] = 0, ["dump_timer"] = 0, ["speedup_cost"] = 0,
+                    ["reward"] = Json.Str(row, "Reward"), ["time_limit"] = 0, ["dump_timer"] = Waiting(state, id) ? Json.Long(Obj(state, "waits"), id) : 0,
+                    ["speedup_cost"] = MiscParam("MissionRushCost", 50),
                 });
             }
-            return new JsonObject { ["reward_id"] = "", ["progress"] = Json.Long(state, "completed"), ["missions"] = list };
+            return new JsonObject { ["reward_id"] = MissionBag, ["progress"] = Json.Long(state, "completed"), ["missions"] = list };
+        }
+
+        /// <summary>The ids of the player's missions now ("listed"); at first the table's first MissionSlots rows not claimed.</summary>
+        private List<string> Listed(JsonObject state)
+        {
+            if (!(state["listed"] is JsonArray))
+            {
+                List<string> claimed = Json.Strings(state, "claimed");
+                state["listed"] = new JsonArray(MissionRows().Select(m => Json.Str(m, "ID")).Where(id => !claimed.Contains(id)).Take(MissionSlots).Select(id => (JsonNode)id).ToArray());
+            }
+            return Json.Strings(state, "listed");
+        }
+
+        /// <summary>Whether the mission is a trashed one's replacement still waiting.</summary>
+        private static bool Waiting(JsonObject state, string id)
+        {
+            return Json.Long(Obj(state, "waits"), id) > Now();
         }
 
         /// <summary>

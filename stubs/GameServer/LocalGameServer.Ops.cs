@@ -98,7 +98,6 @@ namespace GameServer
             // Routes the client calls whose game rules the stand-in does not model yet
             NotServed(MessageType.EXIT_FIGHT_CARD, "pve/exit_fight_card/");
             NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");
-            NotServed(MessageType.SYNDICATE_SEND_MESSAGE, "ic_syndicate/send_mail/");
         }
 
         private void NotServed(MessageType type, params string[] paths)
