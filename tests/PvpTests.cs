@@ -22,7 +22,7 @@ namespace Game.Tests
         const string Hub = Screens + "frontEnd_pvp_hub/";
         const string Offense = Screens + "frontEnd_pvp_offensive/";
         const string Picker = "WrestlerSelectBanner/PvPDefense/Scroller/Container/WrestlerTile(Clone)";
-        const string Rock = "SS_TheRock_Tattoo_1Star_Bronze", Cena = "SS_JohnCena_Tshirt_1Star_Bronze";
+        const string Rock = "SS_TheRock_Tattoo_1Star_Bronze", Cena = "SS_JohnCena_Tshirt_1Star_Bronze", HighFlyer = "WR_HighFlyer_1Star_Bronze";
 
         /// <summary>A returning player with this soft currency, in the PVP hub opened from the bottom menu.</summary>
         internal static GameRun StartInHub(int softCurrency = 0)
@@ -95,8 +95,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Another player on the server, its client's calls made straight to the server: it logs in
-        /// on its own device, posts a save holding its wrestlers (each also its offence and defence)
-        /// and sets its defence under its name.
+        /// on its own device, posts a save holding its wrestlers (each also its offence) and sets
+        /// its defence, the first two (the defence's slots), under its name.
         /// </summary>
         sealed class Rival
         {
@@ -119,7 +119,8 @@ namespace Game.Tests
                 var ids = new JsonArray(wrestlers.Select(w => (JsonNode)w).ToArray());
                 var save = new JsonObject { ["ResourcesData"] = new JsonObject { ["Wrestlers"] = entries.DeepClone() }, ["MultiplayerData"] = new JsonObject { ["Offensive"] = ids.DeepClone(), ["Defensive"] = ids } };
                 Call("ic_multiplayer/set_client_data/", new JsonObject { ["client_data"] = save.ToJsonString() });
-                Assert.Equal(0, Code(Call("wp_tournament/r6/set_pvp/", new JsonObject { ["player_name"] = name, ["defense"] = entries.ToJsonString() })));
+                var defense = new JsonArray(entries.Take(2).Select(w => w.DeepClone()).ToArray());
+                Assert.Equal(0, Code(Call("wp_tournament/r6/set_pvp/", new JsonObject { ["player_name"] = name, ["defense"] = defense.ToJsonString() })));
             }
 
             public PlayerRecord Record { get { return GameHost.Host.Server.FindPlayer(Id); } }
@@ -304,6 +305,36 @@ namespace Game.Tests
             }
         }
 
+        // PVP3, PVP8: the leaderboard's Factions tab lists the factions kept, most rank points (their
+        // members' added up) first, the player's own marked.
+        [Fact]
+        public void TheFactionsTabListsTheFactionsByTheirMembersRankPoints()
+        {
+            using (var run = StartInHub(20000))
+            {
+                FactionTests.CreateFaction(run, "Mine");
+                var high = new OtherPlayer("faction-high", 20000);
+                high.CreateFaction("High");
+                var low = new OtherPlayer("faction-low", 20000);
+                var member = new OtherPlayer("faction-member");
+                Assert.Equal(0, member.Join(low.CreateFaction("Low")));
+                high.Record.Elo = 900;
+                low.Record.Elo = 40;
+                member.Record.Elo = 100;
+                Me.Elo = 120;
+                run.Do("click " + Hub + "Leaderboard");
+                string board = Screens + "frontEnd_pvp_leaderboard/Board/Container";
+                run.RunUntil(() => GameObject.Find(board + "/Row(Clone)") != null && Idle());
+                run.Do("click " + Screens + "frontEnd_pvp_leaderboard/Factions");
+                Func<List<PVPLeaderboardTileScript>> shown = () => GameObject.Find(board).GetComponentsInChildren<PVPLeaderboardTileScript>().ToList();
+                run.RunUntil(() => Idle() && shown().Select(r => r.PlayerNameLabel.text).FirstOrDefault() == "High");
+                List<PVPLeaderboardTileScript> rows = shown();
+                Assert.Equal(new[] { "High", "Low", "Mine" }, rows.Select(r => r.PlayerNameLabel.text));
+                Assert.Equal(new[] { "900", "140", "120" }, rows.Select(r => r.RankPointLabel.text));
+                Assert.Equal(new[] { false, false, true }, rows.Select(r => r.YouObject.activeSelf));
+            }
+        }
+
         // PVP4: the league rewards list each league of the tournament with its rewards, the top
         // league first, the player's league marked.
         [Fact]
@@ -323,29 +354,36 @@ namespace Game.Tests
             }
         }
 
-        // PVP5, PVP8: a rival that beat the player's defence shows in the log's defence tab with a
-        // revenge; revenge opens the attack screen on that rival alone, and its fight starts the match.
+        // PVP5, PVP8: a rival that beat the player's defence shows in the log's defence tab with the
+        // team it fought (the first two of its offence of three) and a revenge; a defence the player
+        // won has none. Revenge opens the attack screen on that rival alone, and its fight starts the match.
         [Fact]
         public void RevengeFromTheBattleLogStartsAMatchAgainstTheAttacker()
         {
             using (var run = StartInHub())
             {
                 SetDefense(run);
-                var rival = new Rival("rival-device", "Rival", Rock, Cena);
+                var rival = new Rival("rival-device", "Rival", Rock, Cena, HighFlyer);
                 rival.Fight(Me.PlayerId, true);
+                rival.Fight(Me.PlayerId, false);
                 Assert.Equal(1, rival.Record.AttackWins);
                 OpenHub(run);
-                run.RunUntil(() => Singleton<PVPHubController>.Instance.BattleLog.Entries != null && Singleton<PVPHubController>.Instance.BattleLog.Entries.Count == 1);
+                run.RunUntil(() => Singleton<PVPHubController>.Instance.BattleLog.Entries != null && Singleton<PVPHubController>.Instance.BattleLog.Entries.Count == 2);
 
                 run.Do("click " + Hub + "BattleLog");
-                string row = Screens + "frontEnd_pvp_battlelog/Log/Container/Row(Clone)";
-                run.RunUntil(() => GameObject.Find(row) != null && Idle());
-                PVPBattleLogTileScript tile = GameObject.Find(row).GetComponent<PVPBattleLogTileScript>();
+                string rows = Screens + "frontEnd_pvp_battlelog/Log/Container";
+                run.RunUntil(() => GameObject.Find(rows + "/Row(Clone)") != null && Idle());
+                PVPBattleLogTileScript[] tiles = GameObject.Find(rows).GetComponentsInChildren<PVPBattleLogTileScript>();
+                Assert.True(tiles[0].WinGroup.activeSelf);
+                Assert.False(tiles[0].RevengeButton.activeSelf);
+                PVPBattleLogTileScript tile = tiles[1];
                 Assert.Equal("Rival", tile.PlayerName.text);
                 Assert.True(tile.LoseGroup.activeSelf);
                 Assert.Equal("-16", tile.FamePointDelta.text);
+                Assert.Equal(new[] { Rock, Cena }, tile.SpawnPoints.Select(p => p.GetComponentInChildren<WrestlerTileScript>().Wrestler.Form.ID));
+                Assert.All(tile.UserSpawnPoints, p => Assert.NotNull(p.GetComponentInChildren<WrestlerTileScript>().Wrestler));
 
-                run.Do("click " + row + "/Revenge");
+                run.Do("click \"" + rows + "/Row(Clone)#2/Revenge\"");
                 run.RunUntil(() => GameRun.TopScreen == "frontEnd_pvp_offensive" && CanFight(), 1200);
                 Assert.True(Singleton<UIManager>.Instance.TryGetScreen<PVPOffensiveSSController>().IsRevenge);
                 Assert.Equal("Rival", GameObject.Find(Offense + "Opponents/Grid/MatchTile(Clone)").GetComponent<PVPOpponentMatchTileScript>().PlayerNameLabel.text);

@@ -92,9 +92,6 @@ namespace GameServer
             // Daily things, notices, events, contracts
             Route("wp_cashcontract/get_player_contract_info/", r => Reply(Msg(MessageType.GET_PLAYER_CASH_CONTRACT_INFO, 0, new JsonObject())));
 
-            // The faction leaderboard: no factions on it
-            Route("wp_tournament/r6/syndicate_lb/", r => Reply(Msg(MessageType.FACTION_LEADERBOARD, 0, EmptyBoard())));
-
             // Routes the client calls whose game rules the stand-in does not model yet
             NotServed(MessageType.EXIT_FIGHT_CARD, "pve/exit_fight_card/");
             NotServed(MessageType.CLAIM_CASH_CONTRACT_REWARDS, "wp_cashcontract/claim_contract_rewards/");
@@ -132,11 +129,6 @@ namespace GameServer
         private static JsonObject Profile(PlayerRecord p)
         {
             return new JsonObject { ["user_id"] = p.PlayerId, ["player_name"] = p.PlayerName, ["xp"] = p.XP };
-        }
-
-        private static JsonObject EmptyBoard()
-        {
-            return new JsonObject { ["lb"] = new JsonArray(), ["my_rank"] = 0 };
         }
 
         /// <summary>[name, amount, name, amount...] for the names asked (all when none are).</summary>

@@ -40,6 +40,7 @@ namespace GameServer
                 new JsonObject { ["log"] = new JsonArray(r.Player.BattleLog.Select(e => e.DeepClone()).ToArray()) })));
             Route(tournament + "global_lb/", r => Reply(Msg(MessageType.GLOBAL_LEADERBOARD, 0, Board(r.Player, false))));
             Route(tournament + "user_lb/", r => Reply(Msg(MessageType.USER_LEADERBOARD, 0, Board(r.Player, true))));
+            Route(tournament + "syndicate_lb/", r => Reply(Msg(MessageType.FACTION_LEADERBOARD, 0, FactionBoard(r.Player))));
             Route("wp_rules_events/get_active_events/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS, 0,
                 new JsonArray(RunningEvents().Select(e => e.DeepClone()).ToArray()))));
             Route("wp_rules_events/get_progress/", r => Reply(Msg(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0,
@@ -84,11 +85,11 @@ namespace GameServer
             return string.IsNullOrEmpty(p.PlayerName) ? "Player " + p.PlayerId : p.PlayerName;
         }
 
-        /// <summary>The league whose rank point range holds the player's rank points (table order).</summary>
-        private string League(PlayerRecord p)
+        /// <summary>The league whose rank point range holds these rank points (table order).</summary>
+        private string League(int elo)
         {
-            JsonObject league = Table("PVPLeaderboard").FirstOrDefault(l => p.Elo >= Json.Long(l, "RankPointRangeStart")
-                && (Json.Long(l, "RankPointRangeEnd") == 0 || p.Elo <= Json.Long(l, "RankPointRangeEnd")));
+            JsonObject league = Table("PVPLeaderboard").FirstOrDefault(l => elo >= Json.Long(l, "RankPointRangeStart")
+                && (Json.Long(l, "RankPointRangeEnd") == 0 || elo <= Json.Long(l, "RankPointRangeEnd")));
             return league == null ? "" : Json.Str(league, "ID");
         }
 
@@ -102,25 +103,45 @@ namespace GameServer
         {
             return new JsonObject
             {
-                ["player_name"] = PvpName(p), ["league_id"] = League(p), ["battles"] = p.Battles, ["atk_wins"] = p.AttackWins,
+                ["player_name"] = PvpName(p), ["league_id"] = League(p.Elo), ["battles"] = p.Battles, ["atk_wins"] = p.AttackWins,
                 ["def_wins"] = p.DefenseWins, ["win_streak"] = p.WinStreak, ["fame"] = p.Fame, ["last_milestone_fame"] = p.LastMilestoneFame,
                 ["elo"] = p.Elo, ["current_rank"] = Ranking().IndexOf(p) + 1, ["win_streak_reset_time"] = 0,
             };
         }
 
         /// <summary>
-        /// A leaderboard, {"lb": [{"name", "rank", "elo", "league"}...], "my_rank"}: the top
-        /// BoardLength players; around the player (aroundPlayer), from the top down to a few below
-        /// the player. my_rank is the player's rank when it is listed, else 0.
+        /// The players' leaderboard: the top BoardLength players; around the player (aroundPlayer),
+        /// from the top down to a few below the player.
         /// </summary>
         private JsonObject Board(PlayerRecord me, bool aroundPlayer)
         {
             List<PlayerRecord> ranking = Ranking();
             int myRank = ranking.IndexOf(me) + 1;
             int count = aroundPlayer ? Math.Min(ranking.Count, myRank + BoardBelowPlayer) : Math.Min(ranking.Count, BoardLength);
+            return Board(ranking.Select(p => new KeyValuePair<string, int>(PvpName(p), p.Elo)).ToList(), count, myRank);
+        }
+
+        /// <summary>
+        /// The factions' leaderboard: the stored factions (the top BoardLength), best first by their
+        /// members' rank points added up (a faction's rank points), the player's faction its row.
+        /// </summary>
+        private JsonObject FactionBoard(PlayerRecord me)
+        {
+            Func<FactionRecord, int> points = f => f.Members.Sum(m => players.Where(p => p.PlayerId == m.Key).Sum(p => p.Elo));
+            List<FactionRecord> ranking = factions.OrderByDescending(points).ToList();
+            return Board(ranking.Select(f => new KeyValuePair<string, int>(f.Name, points(f))).ToList(), Math.Min(ranking.Count, BoardLength), ranking.IndexOf(FactionOf(me)) + 1);
+        }
+
+        /// <summary>
+        /// A leaderboard as the client reads it, {"lb": [{"name", "rank", "elo", "league"}...],
+        /// "my_rank"}: the first count of the ranking (names and rank points, best first), each in
+        /// the league of its rank points. my_rank is the player's rank when it is listed, else 0.
+        /// </summary>
+        private JsonObject Board(List<KeyValuePair<string, int>> ranking, int count, int myRank)
+        {
             var lb = new JsonArray();
             for (int i = 0; i < count; i++)
-                lb.Add(new JsonObject { ["name"] = PvpName(ranking[i]), ["rank"] = i + 1, ["elo"] = ranking[i].Elo, ["league"] = League(ranking[i]) });
+                lb.Add(new JsonObject { ["name"] = ranking[i].Key, ["rank"] = i + 1, ["elo"] = ranking[i].Value, ["league"] = League(ranking[i].Value) });
             return new JsonObject { ["lb"] = lb, ["my_rank"] = myRank <= count ? myRank : 0 };
         }
 
@@ -180,7 +201,7 @@ namespace GameServer
 
         private JsonObject Opponent(PlayerRecord me, PlayerRecord other, IEnumerable<JsonObject> wrestlers)
         {
-            return Opponent(me, other.PlayerId, PvpName(other), other.Elo, League(other), wrestlers);
+            return Opponent(me, other.PlayerId, PvpName(other), other.Elo, League(other.Elo), wrestlers);
         }
 
         /// <summary>
@@ -212,14 +233,17 @@ namespace GameServer
             return season == null ? null : Row("Quest", Json.Str(season, "QuestID"));
         }
 
-        /// <summary>
-        /// Whether the player's defence can be fought in the tournament's matches: it holds as many
-        /// wrestlers as the tournament quest's set loadouts (one at least).
-        /// </summary>
-        private bool CanDefend(PlayerRecord p)
+        /// <summary>The wrestlers a side fights the tournament's matches with: as many as the tournament quest's set loadouts (one at least).</summary>
+        private int TeamSize()
         {
             JsonArray loadouts = TournamentQuest()?["SetLoadouts"] as JsonArray;
-            return p.Defense.Count >= Math.Max(1, loadouts == null ? 0 : loadouts.Count);
+            return Math.Max(1, loadouts == null ? 0 : loadouts.Count);
+        }
+
+        /// <summary>Whether the player's defence can be fought in the tournament's matches: it holds a team (TeamSize).</summary>
+        private bool CanDefend(PlayerRecord p)
+        {
+            return p.Defense.Count >= TeamSize();
         }
 
         /// <summary>
@@ -233,7 +257,7 @@ namespace GameServer
             if (loadouts == null || loadouts.Count == 0)
                 return null;
             JsonObject nameRow = Table("PVPConfig").FirstOrDefault(c => Json.Str(c, "Parameter") == "HouseOpponentName");
-            return Opponent(me, "house_" + Json.Str(quest, "ID"), Json.Str(nameRow, "Value") ?? Json.Str(quest, "ID"), me.Elo, League(me),
+            return Opponent(me, "house_" + Json.Str(quest, "ID"), Json.Str(nameRow, "Value") ?? Json.Str(quest, "ID"), me.Elo, League(me.Elo),
                 loadouts.OfType<JsonObject>().Select(l => new JsonObject { ["ID"] = Json.Str(l, "WrestlerID"), ["xp"] = 0 }));
         }
 
@@ -365,11 +389,16 @@ namespace GameServer
             };
         }
 
-        /// <summary>The row IDs of the offensive line-up of the player's last save.</summary>
-        private static List<string> SavedOffense(PlayerRecord p)
+        /// <summary>
+        /// The row IDs of the team that fought the player's match: the first TeamSize of its
+        /// offensive line-up as the client fills it (WPMultiplayerData.RefreshWrestlers): its last
+        /// save's wrestlers still on its roster, then the roster's others.
+        /// </summary>
+        private List<string> SavedOffense(PlayerRecord p)
         {
             JsonObject save = Json.TryParseObject(p.Save);
-            return Json.Strings(save == null ? null : save["MultiplayerData"] as JsonObject, "Offensive").Where(id => id != "").ToList();
+            List<string> roster = p.Wrestlers.Select(w => Json.Str(w, "ID")).ToList();
+            return Json.Strings(save == null ? null : save["MultiplayerData"] as JsonObject, "Offensive").Where(roster.Contains).Concat(roster).Distinct().Take(TeamSize()).ToList();
         }
 
         /// <summary>
@@ -382,7 +411,7 @@ namespace GameServer
             p.BattleLog.Insert(0, new JsonObject
             {
                 ["defender"] = defender, ["time"] = Now(), ["win"] = win, ["opponent"] = opponent, ["opponent_elo"] = opponentElo,
-                ["elo_snapshot"] = eloBefore, ["total_player_talent"] = 0, ["league_id"] = League(p),
+                ["elo_snapshot"] = eloBefore, ["total_player_talent"] = 0, ["league_id"] = League(p.Elo),
                 ["wrestlers"] = new JsonArray(lineup.Select(id => (JsonNode)id).ToArray()), ["elo_delta"] = delta, ["revenge_id"] = revengeId,
             });
             while (p.BattleLog.Count > BattleLogLength)
