@@ -34,4 +34,36 @@ public class FactionFeudLeaderboardData : ILoadableData
     {
         _tiers.Add(new FactionFeudLeaderboardTierData(dict));
     }
+
+    /// <summary>
+    /// The placing a tier stands for: first, second and third place for the first three tiers.
+    /// Titles for tiers past the top three show a rank range up to one below the next tier's
+    /// minimum. With minimums 4 and 11 this gives "4 - 10". The last tier shows "4+".
+    /// </summary>
+    public string PlaceTitle(int i)
+    {
+        if (i == 0)
+        {
+            return LORNETIALocalization.Get("!!FF_FIRST_PLACE");
+        }
+        if (i == 1)
+        {
+            return LORNETIALocalization.Get("!!FF_SECOND_PLACE");
+        }
+        if (i == 2)
+        {
+            return LORNETIALocalization.Get("!!FF_THIRD_PLACE");
+        }
+
+        string title = _tiers[i].minimumRank.ToString();
+        if (i < _tiers.Count - 1)
+        {
+            title += " - " + (_tiers[i + 1].minimumRank - 1).ToString();
+        }
+        else
+        {
+            title += "+";
+        }
+        return title + " " + LORNETIALocalization.Get("!!FF_NTH_PLACE");
+    }
 }

@@ -628,11 +628,10 @@ public class FactionFeudWarAnimsScript : UIScreen
 					continue;
 
 				Dictionary<string, string> thisTrophy = new Dictionary<string, string>();
+				thisTrophy.Add("title", leaderBoardData[tierIndex].PlaceTitle(i));
 
 				if (i == 0)
 				{
-					thisTrophy.Add("title", LORNETIALocalization.Get("!!FF_FIRST_PLACE"));
-
 					var trophyData = FactionFeudTrophyDataManager.Instance.GetDatabase();
 					var archiveData = FactionFeudTrophyDataManager.Instance.GetData(tiers[i].trophyReward, true);
 
@@ -640,8 +639,6 @@ public class FactionFeudWarAnimsScript : UIScreen
 				}
 				else if (i == 1)
 				{
-					thisTrophy.Add("title", LORNETIALocalization.Get("!!FF_SECOND_PLACE"));
-
 					var trophyData = FactionFeudTrophyDataManager.Instance.GetDatabase();
 					var archiveData = FactionFeudTrophyDataManager.Instance.GetData(tiers[i].trophyReward, true);
 
@@ -649,36 +646,10 @@ public class FactionFeudWarAnimsScript : UIScreen
 				}
 				else if (i == 2)
 				{
-					thisTrophy.Add("title", LORNETIALocalization.Get("!!FF_THIRD_PLACE"));
-
 					var trophyData = FactionFeudTrophyDataManager.Instance.GetDatabase();
 					var archiveData = FactionFeudTrophyDataManager.Instance.GetData(tiers[i].trophyReward, true);
 
 					trophy3Art = archiveData.trophyArt;
-				}
-				else if (i > 2)
-				{
-					string title = "";
-
-					int thisRank = tiers[i].minimumRank;
-
-					title = thisRank.ToString();
-
-					// Titles for tiers past the top three show a rank range up to one below the
-					// next tier's minimum. With minimums 4 and 11 this gives "4 - 10". The last
-					// tier shows "4+".
-					if (i < tiers.Count - 1)
-					{
-						title += " - " + (tiers[i + 1].minimumRank - 1).ToString();
-					}
-					else
-					{
-						title += "+";
-					}
-
-					title += " " + LORNETIALocalization.Get("!!FF_NTH_PLACE");
-
-					thisTrophy.Add("title", title);
 				}
 
 				if (i < 3)

@@ -80,6 +80,28 @@ namespace Game.Tests
             FactionTests.Idle(run, FactionFeudController.prefabName);
         }
 
+        /// <summary>A new faction's team finds the house faction; its first opponent's fight card starts the fight, up to the battle's load.</summary>
+        static void StartFight(GameRun run)
+        {
+            FactionTests.CreateFaction(run, "Iron Fist");
+            OpenHub(run);
+            FactionTests.Open(run, Hub + "NoTeam/Join", FactionFeudController.prefabName);
+            run.RunUntil(() => GameObject.Find(Hub + "Team/FindOpponent") != null);
+            run.Do("click " + Hub + "Team/FindOpponent");
+            TapThroughWarAnims(run, "!!FF_OPP_FOUND");
+            FactionTests.Open(run, Hub + "Brawl/Opponents/MemberTile(Clone)", "frontEnd_factionfeud_fightcard");
+            run.Do("click " + Screens + "frontEnd_factionfeud_fightcard/Fight");
+            run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+        }
+
+        /// <summary>Ends the match started: the loser's health gone, the match over.</summary>
+        static void EndMatch(bool win)
+        {
+            PlayerState loser = win ? MatchRun.Opponent : MatchRun.Player;
+            MatchRun.Game.ApplyDamage(loser, loser.HP);
+            MatchRun.Game.SetGameState(win ? GameState.P2Defeated : GameState.P1Defeated);
+        }
+
         // FAC15, FAC13, FAC11: the faction home's tray opens the running feud; the player joins the
         // faction's team with their roster and sends it to find an opponent, which pairs it with the
         // house faction of the tables ("opponent found" is played); an opponent's tile opens their
@@ -138,20 +160,10 @@ namespace Game.Tests
         {
             using (var run = FactionTests.StartInFrontEnd())
             {
-                FactionTests.CreateFaction(run, "Iron Fist");
-                OpenHub(run);
-                FactionTests.Open(run, Hub + "NoTeam/Join", FactionFeudController.prefabName);
-                run.RunUntil(() => GameObject.Find(Hub + "Team/FindOpponent") != null);
-                run.Do("click " + Hub + "Team/FindOpponent");
-                TapThroughWarAnims(run, "!!FF_OPP_FOUND");
-                FactionTests.Open(run, Hub + "Brawl/Opponents/MemberTile(Clone)", "frontEnd_factionfeud_fightcard");
-                run.Do("click " + Screens + "frontEnd_factionfeud_fightcard/Fight");
-                run.RunUntil(() => GameRun.Scene == "Battle", 3000);
+                StartFight(run);
                 Singleton<UIManager>.Instance.DevR16_Active = true;
                 new MatchRun(run).Start(7);
-                PlayerState loser = win ? MatchRun.Opponent : MatchRun.Player;
-                MatchRun.Game.ApplyDamage(loser, loser.HP);
-                MatchRun.Game.SetGameState(win ? GameState.P2Defeated : GameState.P1Defeated);
+                EndMatch(win);
 
                 const string R16 = "PostMatchPanelLoader/UI_Battle_PostMatch_r16/";
                 if (win)
@@ -170,6 +182,54 @@ namespace Game.Tests
                 // Back to the feud: a win's brawl end plays there; a loss's "try again" opens it.
                 run.Do("click " + R16 + "Buttons/Big");
                 run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == (win ? FactionFeudWarAnimsScript.prefabName : FactionFeudController.prefabName), 1200);
+            }
+        }
+
+        // FAC13: a feud fight played to its end in the release's legacy post-match: a win's Continue,
+        // or a loss at once, opens the feud's post-match with the result and the war score the
+        // server gave (a one-star opponent beaten: 50; a loss that dealt no damage: 0), whose
+        // Continue goes back to the feud (a win's brawl end plays there).
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void InTheLegacyPostMatchAFeudFightShowsItsResultAndWarScore(bool win)
+        {
+            using (var run = FactionTests.StartInFrontEnd())
+            {
+                StartFight(run);
+                new MatchRun(run).Start(7);
+                EndMatch(win);
+                const string Advance = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/Advance";
+                const string PostMatch = Screens + FactionFeudPostMatchScript.prefabName + "/";
+                if (win)
+                {
+                    run.RunUntil(() => GameRun.Shown(Advance), 3000);
+                    run.Do("click " + Advance);
+                }
+                run.RunUntil(() => GameRun.TopScreen == FactionFeudPostMatchScript.prefabName, 3000);
+                Assert.Equal(new[] { win, !win }, new[] { "Victory", "Defeat" }.Select(r => GameRun.Shown(PostMatch + r)));
+                Assert.Equal(win ? "50" : "0", GameRun.Text(PostMatch + "val_WarScore"));
+                run.Do("click " + PostMatch + "Continue");
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == (win ? FactionFeudWarAnimsScript.prefabName : FactionFeudController.prefabName), 1200);
+            }
+        }
+
+        // FAC10: the leaderboard's Prizes lists each placing of the feud's leaderboard table with its
+        // end-of-feud prizes (an amount shows above one); Close goes back to the leaderboard.
+        [Fact]
+        public void TheLeaderboardsPrizesListEachPlacingsPrizes()
+        {
+            using (var run = FactionTests.StartInFrontEnd())
+            {
+                FactionTests.CreateFaction(run, "Iron Fist");
+                OpenHub(run);
+                FactionTests.Open(run, Hub + "Leaderboard", FactionFeudLeaderboardController.prefabName);
+                const string Popup = Screens + FactionFeudPrizePopupScript.prefabName + "/";
+                FactionTests.Open(run, Screens + "frontEnd_factionfeud_leaderboard/Prizes", FactionFeudPrizePopupScript.prefabName);
+                Assert.Equal(new[] { "!!FF_FIRST_PLACE: x500 x20000", "!!FF_SECOND_PLACE: x300 x10000", "!!FF_THIRD_PLACE: x100 x5000" },
+                    GameObject.Find(Popup + "Places").transform.Cast<Transform>().Select(place => place.GetComponent<Text>().text + ":"
+                        + string.Concat(place.Cast<Transform>().Select(tile => " " + tile.GetComponent<FactionFeudLeaderboardPrizeTileScript>().val_prizeAmt.text))));
+                FactionTests.Open(run, Popup + "Close", FactionFeudLeaderboardController.prefabName);
             }
         }
 
