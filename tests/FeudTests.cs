@@ -293,6 +293,7 @@ namespace Game.Tests
                 FactionRecord faction = GameHost.Host.Server.Factions.Single();
                 OtherPlayer mate = TeamMate(faction, "second-device");
                 FactionTests.OpenFactionHome(run);
+                run.RunUntil(() => GameObject.Find(Screens + "frontEnd_faction_home/FeudTray") != null);
                 FactionTests.Open(run, Screens + "frontEnd_faction_home/FactionTileRoot/FactionTile(Clone)/Button", FactionDetailsController.prefabName);
                 FactionTests.Open(run, Screens + "frontEnd_allianceDetail/Feud", FactionFeudController.prefabName);
                 FactionTests.Open(run, Hub + "NoTeam/Join", FactionFeudController.prefabName);
