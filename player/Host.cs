@@ -183,6 +183,7 @@ namespace GameHost
         {
             InputField field = Find(path).GetComponent<InputField>();
             if (field == null) return "no input field at " + path;
+            if (!field.IsInteractable()) return "";
             string typed = "";
             foreach (char c in text)
             {

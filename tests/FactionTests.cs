@@ -123,19 +123,40 @@ namespace Game.Tests
         static void OpenCreateForm(GameRun run)
         {
             Open(run, "BottomMenu/Alliance", AllianceMainController.prefabName);
-            Open(run, Screens + "frontEnd_allianceMain/TopMenu/NoAlliance/Create", AllianceCreateController.prefabName);
+            Open(run, Screens + "frontEnd_allianceMain/TopMenu/NoAlliance/Create", FactionEditController.PREFAB_NAME);
         }
+
+        const string Form = Screens + "frontEnd_allianceCreate/";
 
         /// <summary>Types the name into the create form and presses Create.</summary>
         static void TryCreate(GameRun run, string name)
         {
-            run.Do("type " + Screens + "frontEnd_allianceCreate/Name \"" + name + "\"");
-            run.Do("click " + Screens + "frontEnd_allianceCreate/Create");
+            run.Do("type " + Form + "Name \"" + name + "\"");
+            run.Do("click " + Form + "Create");
+        }
+
+        static bool Interactable(string path)
+        {
+            return GameObject.Find(path).GetComponent<Selectable>().interactable;
+        }
+
+        static string Field(string path)
+        {
+            return GameObject.Find(path).GetComponent<InputField>().text;
         }
 
         static void ClickChild(string parent, int index)
         {
             GameObject.Find(parent).transform.GetChild(index).GetComponent<Button>().onClick.Invoke();
+        }
+
+        /// <summary>From the form's logo to the picker, picks the logo at this index and takes it back to the form.</summary>
+        static void PickLogo(GameRun run, int index)
+        {
+            Open(run, Form + "Logo", AllianceChooseLogoController.prefabName);
+            ClickChild(Screens + "frontEnd_allianceChooseLogo/Logos", index);
+            run.Do("frames 2");
+            Open(run, Screens + "frontEnd_allianceChooseLogo/Choose", FactionEditController.PREFAB_NAME);
         }
 
         static void AssertPopup(GameRun run, string title)
@@ -145,9 +166,10 @@ namespace Game.Tests
             run.RunUntil(() => Singleton<SimplePopupController>.Instance.GetPopupPriority() == SimplePopupController.PopupPriority.NONE);
         }
 
-        // FAC2, FAC4, FAC7: without a faction the alliance menu offers search and create; the form
-        // refuses a blank name with the game's message, takes a name and a logo from the picker,
-        // and the faction made (for its cost) shows in the alliance menu with its roster.
+        // FAC2, FAC3, FAC4, FAC7: without a faction the alliance menu offers search and create; the
+        // release's form (the faction rework's) lights its name rules as the name is typed and keeps
+        // Create off for a blank name, takes a status and a logo from the picker, and the faction
+        // made (for its cost) shows in the alliance menu with its roster.
         [Fact]
         public void APlayerCreatesAFactionWithANameAndALogoFromTheAllianceMenu()
         {
@@ -156,24 +178,23 @@ namespace Game.Tests
                 Open(run, "BottomMenu/Alliance", AllianceMainController.prefabName);
                 Assert.Equal("!!ALLIANCES", Text(Screens + "frontEnd_allianceMain/TopMenu/noAllianceHeaderText"));
                 Assert.Equal("!!ALLIANCE_JOINTHISFACTION", Text("TitleBar/TitleBar"));
-                Open(run, Screens + "frontEnd_allianceMain/TopMenu/NoAlliance/Create", AllianceCreateController.prefabName);
+                Open(run, Screens + "frontEnd_allianceMain/TopMenu/NoAlliance/Create", FactionEditController.PREFAB_NAME);
+                Assert.Equal("!!ALLIANCE_CREATEFACTION", Text(Form + "screenTitle"));
 
                 TryCreate(run, "   ");
-                Assert.Equal("!!CREATE_ALLIANCE_FAILED_BLANKNAME", Singleton<SimplePopupController>.Instance.Body.text);
-                AssertPopup(run, "!!CREATE_ALLIANCE_FAILED_TITLE");
+                Assert.False(Interactable(Form + "Create"));
+                Assert.StartsWith("<color=gray>!!FACTION_NAME_VALIDATE_LENGTH", Text(Form + "factionNameValidation"));
+                run.Do("type " + Form + "Name Iron Fist");
+                Assert.True(Interactable(Form + "Create"));
+                run.Do("click " + Form + "NextStatus");
+                Assert.Equal("!!FACTION_RECRUITMENT_CLOSED", Text(Form + "recruitmentStatusTitle"));
+                PickLogo(run, 2);
 
-                run.Do("type " + Screens + "frontEnd_allianceCreate/Name Iron Fist");
-                Open(run, Screens + "frontEnd_allianceCreate/ChooseLogo", AllianceChooseLogoController.prefabName);
-                ClickChild(Screens + "frontEnd_allianceChooseLogo/Logos", 2);
-                run.RunUntil(() => Text(Screens + "frontEnd_allianceChooseLogo/chosenLogoText") == "FactionLogo_Skull");
-                Open(run, Screens + "frontEnd_allianceChooseLogo/Choose", AllianceCreateController.prefabName);
-                Assert.Equal("FactionLogo_Skull", Text(Screens + "frontEnd_allianceCreate/logoNameText"));
-
-                run.Do("click " + Screens + "frontEnd_allianceCreate/Create");
+                run.Do("click " + Form + "Create");
                 run.RunUntil(() => Faction.Name == "Iron Fist");
                 Idle(run, AllianceMainController.prefabName);
                 FactionRecord made = GameHost.Host.Server.Factions.Single();
-                Assert.Equal(new[] { "Iron Fist", "FactionLogo_Skull", PlayerId }, new[] { made.Name, made.Symbol, made.Owner });
+                Assert.Equal(new[] { "Iron Fist", "FactionLogo_Skull", "closed", PlayerId }, new[] { made.Name, made.Symbol, made.RecruitmentStatus, made.Owner });
                 Assert.Equal(20000 - MiscParams.AllianceCreateCost, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.SoftCurrency);
                 Assert.Equal(20000 - MiscParams.AllianceCreateCost, GameHost.Host.Server.FindPlayer(PlayerId).Currencies["SoftCurrency"]);
                 Assert.Equal("Iron Fist", Text(Screens + "frontEnd_allianceMain/TopMenu/allianceNameText"));
@@ -182,8 +203,8 @@ namespace Game.Tests
             }
         }
 
-        // FAC2, FAC14: a profane name, a name in use (another's faction) and too little currency are
-        // refused, each with its message, and nothing is made or spent.
+        // FAC2, FAC3, FAC14: a profane name keeps Create off; a name in use (another's faction) and
+        // too little currency are refused, each with its message, and nothing is made or spent.
         [Fact]
         public void TheCreateFormRefusesAProfaneNameANameInUseAndTooLittleCurrency()
         {
@@ -193,12 +214,15 @@ namespace Game.Tests
                 OpenCreateForm(run);
 
                 TryCreate(run, "damn wolves");
-                Assert.Equal("!!CREATE_ALLIANCE_FAILED_PROFANITY_NAME", Singleton<SimplePopupController>.Instance.Body.text);
-                AssertPopup(run, "!!CREATE_ALLIANCE_FAILED_TITLE");
+                Assert.False(Interactable(Form + "Create"));
+                Assert.Contains("<color=gray>!!FACTION_NAME_VALIDATE_PROFANITY", Text(Form + "factionNameValidation"));
 
                 TryCreate(run, "wolves");
                 AssertPopup(run, "!!CREATE_ALLIANCE_ALREADY_EXISTS_TITLE");
                 Assert.False(Faction.hasRealAllianceName());
+                // The create's answer, refused or not, goes back to the alliance menu.
+                Idle(run, AllianceMainController.prefabName);
+                Open(run, Screens + "frontEnd_allianceMain/TopMenu/NoAlliance/Create", FactionEditController.PREFAB_NAME);
 
                 Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.SoftCurrency = MiscParams.AllianceCreateCost - 1;
                 TryCreate(run, "Hounds");
@@ -208,46 +232,47 @@ namespace Game.Tests
             }
         }
 
-        // FAC3, FAC4: with the faction rework on, the same form is the faction edit screen: its name
-        // rules light up as the name is typed, it takes a status and a logo from the picker, and in
-        // a faction it edits the message of the day.
+        // FAC3, FAC5: a leader's Details -> Edit opens the form on their faction, its name locked and
+        // its texts, logo and status filled in; a changed recruiting message, logo and status,
+        // confirmed, are kept at the server, shown on the details and still there after a restart.
         [Fact]
-        public void WithTheFactionReworkTheFormCreatesAndThenEditsAFaction()
+        public void ALeaderEditsTheirFactionFromItsDetails()
         {
             using (var run = StartInFrontEnd())
             {
-                Singleton<UIManager>.Instance.DevFactionV2_Active = true;
-                OpenCreateForm(run);
-                Assert.IsType<FactionEditController>(Singleton<UIManager>.Instance.TopScreen());
-                string form = Screens + "frontEnd_allianceCreate/";
-
-                run.Do("type " + form + "Name ab");
-                Assert.False(GameObject.Find(form + "Create").GetComponent<Button>().interactable);
-                Assert.StartsWith("<color=gray>!!FACTION_NAME_VALIDATE_LENGTH", Text(form + "factionNameValidation"));
-                run.Do("type " + form + "Name Night Owls");
-                Assert.True(GameObject.Find(form + "Create").GetComponent<Button>().interactable);
-                run.Do("click " + form + "NextStatus");
-                Assert.Equal("!!FACTION_RECRUITMENT_CLOSED", Text(form + "recruitmentStatusTitle"));
-
-                Open(run, form + "Logo", AllianceChooseLogoController.prefabName);
-                ClickChild(Screens + "frontEnd_allianceChooseLogo/Logos", 3);
-                run.Do("frames 2");
-                Open(run, Screens + "frontEnd_allianceChooseLogo/Choose", FactionEditController.PREFAB_NAME);
-
-                run.Do("click " + form + "Create");
-                run.RunUntil(() => Faction.Name == "Night Owls");
-                Idle(run, AllianceMainController.prefabName);
-                FactionRecord made = GameHost.Host.Server.Factions.Single();
-                Assert.Equal(new[] { "closed", "FactionLogo_Belt" }, new[] { made.RecruitmentStatus, made.Symbol });
-
-                Open(run, Screens + "frontEnd_allianceMain/TopMenu/InAlliance/Home", AllianceMainController.FactionHomeScreenName);
+                CreateFaction(run, "Iron Fist");
+                string details = Screens + "frontEnd_allianceDetail/";
+                OpenFactionHome(run);
                 Open(run, Screens + "frontEnd_faction_home/FactionTileRoot/FactionTile(Clone)/Button", FactionDetailsController.prefabName);
-                Open(run, Screens + "frontEnd_allianceDetail/Edit", FactionEditController.PREFAB_NAME);
-                Assert.Equal("!!FACTION_EDIT_TITLE", Text(form + "screenTitle"));
-                run.Do("type " + form + "MessageOfTheDay Meet at nine");
-                Open(run, form + "Confirm", FactionDetailsController.prefabName);
-                Assert.Equal("Meet at nine", GameHost.Host.Server.Factions.Single().Headline);
-                Assert.Equal("Meet at nine", Faction.Headline);
+                Open(run, details + "Edit", FactionEditController.PREFAB_NAME);
+                Assert.Equal("!!FACTION_EDIT_TITLE", Text(Form + "screenTitle"));
+                Assert.Equal("EDIT FACTION", Text("TitleBar/TitleBar"));
+                Assert.Equal(new[] { "Iron Fist", "Our news", "" }, new[] { Field(Form + "Name"), Field(Form + "MessageOfTheDay"), Field(Form + "RecruitingMessage") });
+                Assert.Equal("!!FACTION_RECRUITMENT_OPEN", Text(Form + "recruitmentStatusTitle"));
+                Assert.False(Shown(Form + "Create"));
+                run.Do("type " + Form + "Name \"  \"");
+                Assert.Equal("Iron Fist", Field(Form + "Name"));
+
+                Open(run, Form + "Logo", AllianceChooseLogoController.prefabName);
+                Assert.Equal("FactionLogo_Crown", Text(Screens + "frontEnd_allianceChooseLogo/chosenLogoText"));
+                Singleton<UIManager>.Instance.QueuePop();
+                Idle(run, FactionEditController.PREFAB_NAME);
+                PickLogo(run, 2);
+                run.Do("type " + Form + "RecruitingMessage Fighters wanted");
+                run.Do("click " + Form + "NextStatus");
+                Open(run, Form + "Confirm", FactionDetailsController.prefabName);
+                FactionRecord kept = GameHost.Host.Server.Factions.Single();
+                Assert.Equal(new[] { "Fighters wanted", "FactionLogo_Skull", "closed", "Our news" }, new[] { kept.Description, kept.Symbol, kept.RecruitmentStatus, kept.Headline });
+                Assert.Equal("Fighters wanted", Text(details + "recruitingMessage"));
+                Assert.Equal("!!FACTION_RECRUITMENT_CLOSED", Text(details + "factionType"));
+
+                run.Restart();
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
+                Idle(run);
+                OpenFactionHome(run);
+                Open(run, Screens + "frontEnd_faction_home/FactionTileRoot/FactionTile(Clone)/Button", FactionDetailsController.prefabName);
+                Assert.Equal("Fighters wanted", Text(details + "recruitingMessage"));
+                Assert.Equal("FactionLogo_Skull", Faction.Symbol);
             }
         }
 
