@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// The notice that today's daily login reward is waiting: shown as the daily reward screen
@@ -9,12 +10,15 @@ public class DailyRewardNoticeNode : GameNoticeNode
 	public const string ScreenName = "frontEnd_daily_reward";
 
 	/// <summary>
-	/// Saves a notice for the daily reward logged at logTime (the server's seconds since 1970),
-	/// unless one is already waiting.
+	/// A new day's reward was given: the player reaches the next day of the daily reward table
+	/// (after its last, the first again, as the server counts), and a notice for the reward logged at
+	/// logTime (the server's seconds since 1970) is saved, unless one is already waiting.
 	/// </summary>
 	public static void CreateDailyRewardNotice(int logTime)
 	{
-		List<GameNoticeNode> notices = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices;
+		WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
+		player.DailyRewardNotificationProgress = Mathf.Max(player.DailyRewardNotificationProgress, 0) % DailyRewardDataManager.Instance.GetDataCount() + 1;
+		List<GameNoticeNode> notices = player.Notices;
 		if (notices.Exists(n => n != null && n.MyType == typeof(DailyRewardNoticeNode)))
 		{
 			return;
@@ -32,7 +36,7 @@ public class DailyRewardNoticeNode : GameNoticeNode
 
 	/// <summary>
 	/// True while the daily reward screen is on its way or on top; once it is gone the notice
-	/// leaves the saved list.
+	/// leaves the saved list, and the save is sent.
 	/// </summary>
 	public override bool IsActive()
 	{
@@ -52,6 +56,7 @@ public class DailyRewardNoticeNode : GameNoticeNode
 		}
 		mIsActive = false;
 		Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.RemoveNotice(this);
+		Singleton<PlayerInfoScript>.Instance.SaveWP(null);
 		return false;
 	}
 }

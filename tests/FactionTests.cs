@@ -69,8 +69,7 @@ namespace Game.Tests
         {
             var run = new GameRun();
             run.StartAsReturningPlayer();
-            run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
-            Idle(run);
+            run.WaitForHome();
             Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.SoftCurrency = softCurrency;
             GameHost.Host.Server.FindPlayer(PlayerId).Currencies["SoftCurrency"] = softCurrency;
             return run;

@@ -74,14 +74,31 @@ namespace Game.Tests
 
         /// <summary>
         /// Runs until the front end's home screen is up and idle, with the game notices' requests on
-        /// entering it done (the day's reward among them).
+        /// entering it done (the day's reward among them: its screen, when it shows, is closed).
         /// </summary>
         public void WaitForHome()
         {
             RunUntil(() => Scene == "FrontEnd" && TopScreen == BottomMenuController.HomeScreenName, 3000);
-            RunUntil(() => Singleton<GameNoticeManager>.Instance.IsGameNoticeReceiveDone() && !Singleton<UIManager>.Instance.isScreenBusy
+            Func<bool> idle = () => Singleton<GameNoticeManager>.Instance.IsGameNoticeReceiveDone() && !Singleton<UIManager>.Instance.isScreenBusy
                 && Singleton<UIManager>.Instance.QueueCount == 0 && !Singleton<ICMultiplayer>.Instance.IsBlocked() && !Singleton<BottomMenuController>.Instance.IsMenuChanging
-                && !Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Exists(n => n is DailyRewardNoticeNode), 1200);
+                && !Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Exists(n => n is DailyRewardNoticeNode);
+            RunUntil(() => idle() || TopScreen == DailyRewardNoticeNode.ScreenName, 1200);
+            if (TopScreen == DailyRewardNoticeNode.ScreenName)
+            {
+                CloseDailyReward();
+                RunUntil(idle);
+            }
+        }
+
+        /// <summary>
+        /// Closes the daily reward screen its notice showed, once the server holds the save with the
+        /// notice, and runs until it holds the save without it (which sets the currencies it holds).
+        /// </summary>
+        public void CloseDailyReward()
+        {
+            RunUntil(() => SavedOnServer("\"DailyReward_"));
+            Do("click UIManager/m_ScreenRoot/" + DailyRewardNoticeNode.ScreenName + "/Close");
+            RunUntil(() => !SavedOnServer("\"DailyReward_"));
         }
 
         /// <summary>Marks the day's reward taken at the server, so a test's currencies stay as it sets them.</summary>

@@ -2,6 +2,7 @@
 // through the front end a returning player reaches.
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -54,23 +55,62 @@ namespace Game.Tests
             }
         }
 
-        // MIS2, FE6: on entering the front end the day's reward is given once (the table's first
-        // day), its notice is shown on the home screen (the login counts for the achievements) and
-        // leaves; a second start the same day gives no reward.
-        [Fact]
-        public void TheDailyRewardIsGivenOnceADay()
+        const string DailyReward = "UIManager/m_ScreenRoot/" + DailyRewardNoticeNode.ScreenName;
+
+        /// <summary>The daily reward screen's days: each day's number, its rewards' amounts and its marks.</summary>
+        static List<string> Days()
         {
-            using (var run = MailTests.StartInFrontEnd())
+            Transform days = GameObject.Find(DailyReward + "/Days").transform;
+            return Enumerable.Range(0, days.childCount).Select(i => days.GetChild(i)).Select(day => string.Join(" ",
+                new[] { day.Find("Day").GetComponent<UnityEngine.UI.Text>().text }
+                .Concat(day.GetComponentsInChildren<CurrencyTileScript>().Select(t => t.AmountText.text))
+                .Concat(new[] { "Featured", "Reached" }.Where(mark => day.Find(mark).gameObject.activeSelf)))).ToList();
+        }
+
+        static void WaitForDailyReward(GameRun run)
+        {
+            run.RunUntil(() => GameRun.TopScreen == DailyRewardNoticeNode.ScreenName && !Singleton<UIManager>.Instance.isScreenBusy, 3000);
+        }
+
+        // MIS2, FE6: on entering the front end the day's reward is given once (the table's first
+        // day) and its notice shows the daily reward screen: the table's days, the first reached
+        // (the login counts for the achievements). Closed, it leaves the home screen and the notice
+        // leaves the save: a second start the same day gives no reward and shows it no more. The
+        // settings menu's Daily Reward opens it too; the next day's start reaches the second day.
+        [Fact]
+        public void TheDailyRewardScreenShowsTheDayReachedOnceADay()
+        {
+            using (var run = new GameRun())
             {
-                GameServer.PlayerRecord player = GameHost.Host.Server.FindPlayer(MailTests.PlayerId);
-                int gold = player.Currencies["SoftCurrency"];
-                Assert.Equal(500, gold);
-                run.RunUntil(() => PlayerPrefs.GetInt("GameAchievement_ACH_Login7") == 1
-                    && !Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Notices.Any(n => n is DailyRewardNoticeNode));
+                run.StartAsReturningPlayer();
+                WaitForDailyReward(run);
+                Assert.Equal(new[] { "Day 1 x500 Reached", "Day 2 x1000", "Day 3 x10 x500 Featured" }, Days());
+                Assert.Equal(500, GameHost.Host.Server.FindPlayer(MailTests.PlayerId).Currencies["SoftCurrency"]);
+                run.CloseDailyReward();
+                Assert.Equal(BottomMenuController.HomeScreenName, GameRun.TopScreen);
+                Assert.Equal(1, PlayerPrefs.GetInt("GameAchievement_ACH_Login7"));
 
                 run.Restart();
-                run.WaitForHome();
-                Assert.Equal(gold, GameHost.Host.Server.FindPlayer(MailTests.PlayerId).Currencies["SoftCurrency"]);
+                run.RunUntil(() => GameRun.TopScreen == BottomMenuController.HomeScreenName && Singleton<GameNoticeManager>.Instance.IsGameNoticeReceiveDone(), 3000);
+                Engine.RunFrames(120);
+                Assert.Equal(BottomMenuController.HomeScreenName, GameRun.TopScreen);
+                Assert.Equal(500, GameHost.Host.Server.FindPlayer(MailTests.PlayerId).Currencies["SoftCurrency"]);
+                run.Do("click BottomMenu/More");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_more_menu" && !Singleton<UIManager>.Instance.isScreenBusy);
+                run.Do("click UIManager/m_ScreenRoot/frontEnd_more_menu/More/DailyReward");
+                WaitForDailyReward(run);
+                Assert.Equal("Day 1 x500 Reached", Days()[0]);
+
+                // A day later at the server, the next start gives and shows the second day.
+                GameHost.Host.Stop();
+                string file = System.IO.Path.Combine(run.DataPath, "server-players.json");
+                JsonObject data = (JsonObject)JsonNode.Parse(System.IO.File.ReadAllText(file));
+                data["players"][0]["mail"]["daily"]["last"] = (long)data["players"][0]["mail"]["daily"]["last"] - 24 * 3600;
+                System.IO.File.WriteAllText(file, data.ToJsonString());
+                run.Restart();
+                WaitForDailyReward(run);
+                Assert.Equal(new[] { "Day 1 x500", "Day 2 x1000 Reached", "Day 3 x10 x500 Featured" }, Days());
+                Assert.Equal(1500, GameHost.Host.Server.FindPlayer(MailTests.PlayerId).Currencies["SoftCurrency"]);
             }
         }
 
