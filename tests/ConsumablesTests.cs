@@ -143,6 +143,24 @@ namespace Game.Tests
             }
         }
 
+        // BAT13: the steel chair's use deals its move's damage (Consumable_Strike's DealDamage) to
+        // the opponent, once the use's animation has played.
+        [Fact]
+        public void ASteelChairUsedInTheMatchHurtsTheOpponent()
+        {
+            using (var run = StartHolding(0, 1))
+            {
+                int hp;
+                FightHurt(run, out hp);
+                int opponentHp = MatchRun.Opponent.HP;
+                OpenUse(run);
+                Assert.Equal(LORNETIALocalization.Get("!!CONSUMABLE_STRIKE"), Text(Use + "Name"));
+                run.Do("click " + Use + "UseButton");
+                run.RunUntil(() => MatchRun.Opponent.HP == opponentHp - 150, 1200);
+                Assert.Equal(hp, MatchRun.Player.HP);
+            }
+        }
+
         // BAT13: a use the server refuses (the player holds none there) changes nothing; with no
         // use left, the can't-use button says so and asks the server nothing.
         [Fact]

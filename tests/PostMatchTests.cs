@@ -81,6 +81,31 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// From a quest's prep screen to its battle, won: the gems of the colour the first matching
+        /// swap lines up become loot gems (as loot falls on the board) and the swap is played, so
+        /// the player destroys loot gems; then the opponent's health is taken, the match goes to
+        /// the opponent's defeat and the post-match runs to its advance button.
+        /// </summary>
+        static void WinDestroyingLootGems(GameRun run)
+        {
+            run.Do("click UIManager/m_ScreenRoot/frontEnd_event/Fight");
+            var match = new MatchRun(run).Start(3);
+            int[] swap = MatchRun.FindSwap(true);
+            GemType colour = MatchRun.LineColour(swap);
+            PZGameBoard board = PZGameBoard.Instance;
+            for (int c = 0; c < board.gridWidth; c++)
+                for (int r = 0; r < board.gridHeight; r++)
+                    if (MatchRun.Gem(c, r) == colour)
+                        board.GetGridCell(c, r).block.ChangeGemType(GemType.Loot);
+            match.Drag(swap[0], swap[1], swap[2], swap[3]);
+            match.WaitForTurn();
+            Assert.True(MatchRun.Game.Teams[0].lootGemCount > 0);
+            MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
+            MatchRun.Game.SetGameState(GameState.P2Defeated);
+            run.RunUntil(() => Shown(Legacy + "Advance"), 1200);
+        }
+
+        /// <summary>
         /// From the home screen to the story's first quest's battle, lost: the player's health is
         /// taken, the match goes to the player's defeat and the offer to continue is refused.
         /// </summary>
@@ -234,9 +259,12 @@ namespace Game.Tests
         }
     
         // ST8: the story win's advance goes back to the front end, to the map of the quest's
-        // league, where the quest is now done and the next one open.
+        // league, where the quest is now done and the next one open. PM1, PVE5: the quest played
+        // again: its prep screen's title bar shows its three stars; won with loot gems destroyed,
+        // the post-match counts the XP and its advance goes back to the map, the stars kept at
+        // the server.
         [Fact]
-        public void AStoryWinReturnsToTheQuestsMap()
+        public void AStoryWinAndItsReplayReturnToTheQuestsMap()
         {
             using (var run = StartPastTheTutorial(0))
             {
@@ -248,6 +276,47 @@ namespace Game.Tests
                 Assert.NotNull(Singleton<UIManager>.Instance.TryGetScreen<MapCylinderStackController>());
                 Assert.Equal("League_NXT", Singleton<MapCylinderController>.Instance.CurrentLeague.ID);
                 Assert.Equal(MapProgression.Unlocked, Singleton<MapCylinderController>.Instance.MapNodeScripts.First(n => n.MapNodeData.NodeIndex == "Q2").MapNodeData.ProgressionStatus);
+
+                PveTests.PickQuest(run, "Q1");
+                PveTests.WaitFor(run, "frontEnd_event");
+                Assert.Equal(3, Singleton<TopMenuTitleBarController>.Instance.MapStars.Count(s => s.color == Color.white));
+                WinDestroyingLootGems(run);
+                Assert.Equal("10", Text(Legacy + "Rewards/PostMatchRewardTile(Clone)/Amount"));
+                run.Do("click " + Legacy + "Advance");
+                PveTests.WaitFor(run, "frontEnd_pve_sidebar");
+                Assert.Equal(3, (int)GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier).PveProgress["Quests"]["0"]["Q_NXT_001"]);
+            }
+        }
+
+        // PM1, PM3, ST8: a quest's first win that grants its guaranteed poster shows the poster
+        // under the first victory; the advance refreshes the wrestlers and their colour TP from
+        // the server and goes back to the map, the poster and the stars kept at the server.
+        [Fact]
+        public void AFirstWinWithAGuaranteedPosterShowsItAndReturnsToTheMap()
+        {
+            using (var run = StartPastTheTutorial(0))
+            {
+                // The quests before Q_NXT_004 (the map's third node) are won.
+                WPPVEProgressionData progress = Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData;
+                progress.AddQuestToCompList(0, "Q_NXT_001", 3);
+                progress.AddQuestToCompList(0, "Q_NXT_003", 3);
+                progress.AddQuestToCompList(0, "Q_NXT_004", 0);
+                Singleton<PlayerInfoScript>.Instance.SaveWP();
+                run.RunUntil(() => GameRun.SavedOnServer("Q_NXT_004"));
+                PveTests.OpenMap(run);
+                PveTests.PickQuest(run, "Q3");
+                // Its special rules show first.
+                PveTests.WaitFor(run, "frontEnd_popup_stipulation_rules");
+                run.Do("click UIManager/m_ScreenRoot/frontEnd_popup_stipulation_rules/Close");
+                PveTests.WaitFor(run, "frontEnd_event");
+                WinDestroyingLootGems(run);
+                Assert.Equal("!!POSTER_HIGHFLYER", Text(Legacy + "Guaranteed/Slot/frontEnd_poster_tile(Clone)/NameLabel"));
+                run.Do("click " + Legacy + "Advance");
+                PveTests.WaitFor(run, "frontEnd_pve_sidebar");
+                GameServer.PlayerRecord server = GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier);
+                Assert.Equal(1, server.Posters["Poster_HighFlyer_1Star_Bronze"]);
+                Assert.Equal(3, (int)server.PveProgress["Quests"]["0"]["Q_NXT_004"]);
+                Assert.Contains(GameHost.Host.Server.Requests, r => r.Contains("get_all_user_color_tp"));
             }
         }
 

@@ -107,18 +107,7 @@ namespace GameServer
                 JsonObject drawn = Draw(Json.Str(gacha, "WeightTable"));
                 if (drawn == null)
                     continue;
-                string item = Json.Str(drawn, "Item");
-                int amount = Math.Max(1, (int)Number(drawn, "Amount"));
-                results.Add(new JsonObject
-                {
-                    ["item_id"] = item,
-                    ["amount"] = amount,
-                    ["drop_level"] = -1,
-                    ["balance"] = Give(r.Player, item, amount),
-                    ["is_bonus_item"] = false,
-                    ["converted_to"] = "",
-                    ["converted_to_amount"] = 0,
-                }.ToJsonString());
+                results.Add(GiveDrawn(r.Player, Json.Str(drawn, "Item"), Math.Max(1, (int)Number(drawn, "Amount"))));
             }
             return Reply(Msg(MessageType.OPEN_GACHA, 0, results));
         }
@@ -204,6 +193,25 @@ namespace GameServer
                 }
             }
             return Reply(Msg(MessageType.INVENTORY_UPDATE_PARTIAL, 0, update), Msg(MessageType.GRABBAG_OPEN, 0, items));
+        }
+
+        /// <summary>
+        /// Gives the player an item drawn or won (Give), as the JSON text the client reads such an
+        /// item from: {"item_id", "amount", "drop_level", "balance", "is_bonus_item",
+        /// "converted_to", "converted_to_amount"}.
+        /// </summary>
+        private string GiveDrawn(PlayerRecord p, string item, int amount)
+        {
+            return new JsonObject
+            {
+                ["item_id"] = item,
+                ["amount"] = amount,
+                ["drop_level"] = -1,
+                ["balance"] = Give(p, item, amount),
+                ["is_bonus_item"] = false,
+                ["converted_to"] = "",
+                ["converted_to_amount"] = 0,
+            }.ToJsonString();
         }
 
         /// <summary>Adds amount of an item to the player's currencies, posters, tokens or other items; returns the new count.</summary>

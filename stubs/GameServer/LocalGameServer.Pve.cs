@@ -27,7 +27,8 @@ namespace GameServer
         /// that difficulty (else INVALID_INPUT, and nothing changes). Its wrestlers lose the damage
         /// they took; a win keeps the best stars (1 to 3) on the quest, opens the quests its map
         /// node leads to and the league it unlocks, and gives the quest's XP and guaranteed drop.
-        /// The reply is ["pve", win, the wrestlers changed, [xp, "drop:1" or ""], {}, faction XP 0],
+        /// The reply is ["pve", win, the wrestlers changed, [xp, the drop as a drawn item's JSON text
+        /// (GiveDrawn) or ""], {}, faction XP 0],
         /// after the XP's new total (GET_XP) when XP was given.
         /// A feud fight ("ff") is FeudMatchEnd's; a PVP match's ("pvp") is scored as its match result
         /// is, the reply ["pvp", win, [], the result]; other battle types are not modelled.
@@ -69,12 +70,9 @@ namespace GameServer
                 r.Player.XP += xp;
                 if (xp > 0)
                     messages.Add(Msg(MessageType.GET_XP, 0, r.Player.XP));
-                drop = Json.Str(quest, "GuaranteedDrop") ?? "";
-                if (drop.Length > 0)
-                {
-                    Give(r.Player, drop, 1);
-                    drop += ":1";
-                }
+                string guaranteed = Json.Str(quest, "GuaranteedDrop");
+                if (!string.IsNullOrEmpty(guaranteed))
+                    drop = GiveDrawn(r.Player, guaranteed, 1);
             }
             progress["LastActiveQuest"] = Json.Str(quest, "ID");
             // The XP's new total comes before the end: the post-match counts the XP up to it and
