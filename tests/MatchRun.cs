@@ -2,6 +2,7 @@
 // one gem's cell onto a neighbour's gem.
 using System;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -103,6 +104,26 @@ namespace Game.Tests
             for (int y = r - 1; gem(c, y) == g; y--) down++;
             for (int y = r + 1; gem(c, y) == g; y++) down++;
             return g != GemType.None && (across >= 3 || down >= 3);
+        }
+
+        /// <summary>
+        /// Turns every gem of a matching swap's colour into loot, plays the swap, and beats the
+        /// opponent with loot gems destroyed.
+        /// </summary>
+        public void WinDestroyingLootGems()
+        {
+            int[] swap = FindSwap(true);
+            GemType colour = LineColour(swap);
+            PZGameBoard board = PZGameBoard.Instance;
+            for (int c = 0; c < board.gridWidth; c++)
+                for (int r = 0; r < board.gridHeight; r++)
+                    if (Gem(c, r) == colour)
+                        board.GetGridCell(c, r).block.ChangeGemType(GemType.Loot);
+            Drag(swap[0], swap[1], swap[2], swap[3]);
+            WaitForTurn();
+            Assert.True(Game.Teams[0].lootGemCount > 0);
+            Game.ApplyDamage(Opponent, Opponent.HP);
+            Game.SetGameState(GameState.P2Defeated);
         }
 
         /// <summary>

@@ -89,19 +89,7 @@ namespace Game.Tests
         static void WinDestroyingLootGems(GameRun run)
         {
             run.Do("click UIManager/m_ScreenRoot/frontEnd_event/Fight");
-            var match = new MatchRun(run).Start(3);
-            int[] swap = MatchRun.FindSwap(true);
-            GemType colour = MatchRun.LineColour(swap);
-            PZGameBoard board = PZGameBoard.Instance;
-            for (int c = 0; c < board.gridWidth; c++)
-                for (int r = 0; r < board.gridHeight; r++)
-                    if (MatchRun.Gem(c, r) == colour)
-                        board.GetGridCell(c, r).block.ChangeGemType(GemType.Loot);
-            match.Drag(swap[0], swap[1], swap[2], swap[3]);
-            match.WaitForTurn();
-            Assert.True(MatchRun.Game.Teams[0].lootGemCount > 0);
-            MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP);
-            MatchRun.Game.SetGameState(GameState.P2Defeated);
+            new MatchRun(run).Start(3).WinDestroyingLootGems();
             run.RunUntil(() => Shown(Legacy + "Advance"), 1200);
         }
 

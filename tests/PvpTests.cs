@@ -227,6 +227,24 @@ namespace Game.Tests
             }
         }
 
+        // PVP2, PM1: a won match whose player destroyed loot gems counts its loot up to the
+        // PVP fame drops' requirements (PVPFameDropReq) and leads back to the hub.
+        [Fact]
+        public void AWonMatchWithLootGemsLeavesForTheHub()
+        {
+            using (var run = StartInHub())
+            {
+                run.Do("click " + Hub + "Attack");
+                run.RunUntil(CanFight, 1200);
+                run.Do("click " + Offense + "Fight");
+                new MatchRun(run).Start(3).WinDestroyingLootGems();
+                const string Back = "PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/PVPButtons/BackToPVP";
+                run.RunUntil(() => GameObject.Find(Back) != null, 3000);
+                run.Do("click " + Back);
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == "frontEnd_pvp_hub", 3000);
+            }
+        }
+
         // PVP2, PM2: a match in the r16 post-match (DevR16_Active): a loss runs the VS defeat flow, a
         // win the VS victory flow, each naming the opponent picked in the hub; its back-to-VS
         // leaves for the hub.
