@@ -52,6 +52,8 @@ public class PlayerState
 	public int MaxHP;
 
 	private List<float> m_StatsFactors;
+	// True for an opponent of a quest whose table row sets DumbAI.
+	private bool m_DumbAI;
 	public float MatchStartHP;
 	public int TurnCount;
 	public int totalDamageDealt;
@@ -150,6 +152,8 @@ public class PlayerState
 			}
 		}
 		m_StatsFactors = FindQuestStatsFactors(type, wrestler);
+		QuestData quest = OpponentQuest(type);
+		m_DumbAI = quest != null && quest.ContainsDumbAI();
 		Reset();
 		UpdateStats();
 		HP = MaxHP;
@@ -164,9 +168,8 @@ public class PlayerState
 	/// </summary>
 	private static List<float> FindQuestStatsFactors(PlayerType type, WrestlerItem wrestler)
 	{
-		GameStateData state = Singleton<PlayerInfoScript>.Instance.StateData;
-		QuestData quest = state.CurrentActiveQuest;
-		if (type == PlayerType.User || wrestler == null || wrestler.Form == null || quest == null || state.IsPVP || state.IsFactionFeud)
+		QuestData quest = OpponentQuest(type);
+		if (wrestler == null || wrestler.Form == null || quest == null)
 		{
 			return null;
 		}
@@ -179,6 +182,16 @@ public class PlayerState
 			}
 		}
 		return found;
+	}
+
+	/// <summary>
+	/// The active quest, when this side plays its opponents in a PVE match; null for the player's
+	/// side, PVP and faction feud opponents.
+	/// </summary>
+	private static QuestData OpponentQuest(PlayerType type)
+	{
+		GameStateData state = Singleton<PlayerInfoScript>.Instance.StateData;
+		return type == PlayerType.User || state.IsPVP || state.IsFactionFeud ? null : state.CurrentActiveQuest;
 	}
 
 	private static int StatsFactorIndex(GemType type)
@@ -548,10 +561,15 @@ public class PlayerState
 
 	#region AI
 	/// <summary>
-	/// The AI skill of this side's wrestler (WrestlerItem.AILevel).
+	/// The AI skill of this side's wrestler (WrestlerItem.AILevel); -1, the weakest (the
+	/// lowest-rated move, no ability, tag or partner save), for an opponent of a dumb-AI quest.
 	/// </summary>
 	public int GetAILevel()
 	{
+		if (m_DumbAI)
+		{
+			return -1;
+		}
 		return Wrestler != null ? Wrestler.AILevel : 0;
 	}
 

@@ -1753,7 +1753,7 @@ public class PostMatchController : MonoBehaviour
         if (!Singleton<TutorialController>.Instance.IsBlockComplete("Fight1"))
         {
             //6.4.8 moved before guaranteed drop tut && force trigger
-            Singleton<TutorialController>.Instance.StartTutorialIfPrevStateComplete("Loot1_TapAdvance");
+            Singleton<TutorialController>.Instance.AdvanceToState("Loot1_TapAdvance");
         }
 
     }
@@ -1930,6 +1930,14 @@ public class PostMatchController : MonoBehaviour
             switch(questID)
             {
                 case "Q_FTUE_000":
+                if (!isVictory)
+                {
+                    // The first fight lost is played again from its first step, as a start
+                    // before its block is done plays it (ConnectScreenController).
+                    Singleton<TutorialController>.Instance.StartTutorialBlock("Fight1");
+                    LORNETIASingleton<SceneFlowManager>.Instance.LoadBattleScene(false);
+                    return;
+                }
                 StartCoroutine(StartFrontendSequenceInFTUE("Fight1"));
                 return;
                 case "Q_FTUE_001":

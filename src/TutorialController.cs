@@ -348,7 +348,9 @@ public class TutorialController : Singleton<TutorialController>
 
 	/// <summary>
 	/// Marks the step done (nothing when its block is done); the last step of a block completes the
-	/// block, whose step marks are then dropped from the save, and the save is sent.
+	/// block, whose step marks are then dropped from the save, and the save is sent. The first-time
+	/// tutorial's last step is its end message: once it is done the save records it
+	/// ("TutorialEndMessage"), and a start goes to the front end (ConnectScreenController).
 	/// </summary>
 	private void Complete(TutorialState state)
 	{
@@ -368,6 +370,10 @@ public class TutorialController : Singleton<TutorialController>
 			blockState.Completed = false;
 		}
 		block.Completed = true;
+		if (block.ID == FTUE_LAST_BLOCK)
+		{
+			Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.SetExperience("TutorialEndMessage");
+		}
 		Debug.Log("TutorialController: block " + block.ID + " complete");
 		Singleton<PlayerInfoScript>.Instance.SaveWP();
 	}

@@ -83,7 +83,8 @@ namespace Game.Tests
         }
 
         // BAT4: after the player's line the computer takes its turn with a swap that makes a line
-        // (never an invalid one), which hurts the player, and the turn comes back.
+        // (never an invalid one), which hurts the player, and the turn comes back. The tutorial
+        // quest's opponent has dumb AI (the table's DumbAI): it plays the lowest-rated of its lines.
         [Fact]
         public void TheComputersTurnMakesALegalMatch()
         {
@@ -93,18 +94,27 @@ namespace Game.Tests
                 int[] swap = MatchRun.FindSwap(true);
                 int playerHP = MatchRun.Player.HP;
                 var states = new HashSet<GameState>();
+                GemMatch lowest = null;
+                PZGameGridCell[] played = null;
 
                 match.Drag(swap[0], swap[1], swap[2], swap[3]);
                 run.RunUntil(() =>
                 {
                     match.PassGuide();
                     states.Add(MatchRun.State);
+                    if (MatchRun.State == GameState.P2PlayingMove && played == null)
+                    {
+                        List<List<GemMatch>> lines = PZGameBoard.Instance.GetPossibleMatchList();
+                        lowest = lines.Last().Last();
+                        played = (PZGameGridCell[])PZGame.Instance.SwappedGridCells.Clone();
+                    }
                     return MatchRun.State == GameState.P1Turn && MatchRun.Game.CanAcceptUserInput(false, false, false);
                 }, 3000);
 
                 Assert.Contains(GameState.P2PlayingMove, states);
                 Assert.DoesNotContain(GameState.P2InvalidMove, states);
                 Assert.True(MatchRun.Player.HP < playerHP);
+                Assert.Equal(lowest.SwappedGridCells, played);
             }
         }
 
@@ -115,7 +125,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                var match = new MatchRun(run).Start(1);
+                var match = new MatchRun(run).Start(6);
                 bool pinned = false;
                 for (int i = 0; i < 10 && !pinned; i++)
                 {

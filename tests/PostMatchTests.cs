@@ -155,7 +155,8 @@ namespace Game.Tests
         }
     
         // PM1: a lost match in the legacy flow shows the defeat's parts in turn, then the advance
-        // button; no reward is shown.
+        // button; no reward is shown. The first tutorial fight lost, the advance plays it again
+        // from its first step.
         [Fact]
         public void TheLegacyPostMatchShowsTheDefeat()
         {
@@ -166,6 +167,13 @@ namespace Game.Tests
                 Assert.Equal(GameState.P2Victory, MatchRun.State);
                 Assert.False(Shown(Legacy + "Guaranteed"));
                 Assert.Empty(GameObject.Find(Legacy + "Rewards").GetComponentsInChildren<RewardTileScript>());
+
+                WPGame lost = MatchRun.Game;
+                run.Do("click " + Legacy + "Advance");
+                run.RunUntil(() => Singleton<WPGame>.HasInstance && MatchRun.Game != lost && Step == "Fight1_StartTurn" && Shown("TutorialController/Guide"), 3000);
+                new MatchRun(run).WaitForTurn();
+                Assert.Equal("Q_FTUE_000", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID);
+                Assert.Equal(MatchRun.Player.MaxHP, MatchRun.Player.HP);
             }
         }
 

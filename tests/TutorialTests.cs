@@ -1,6 +1,7 @@
-// The first-time tutorial after its first fight: the home screen plays its backstage blocks in turn,
-// the start routes a player to the block that follows the last one done, and the fourth fight and
-// the blocks after it complete the tutorial.
+// The first-time tutorial from its first fight's end: the post-match's guide step, the home screen
+// playing its backstage blocks in turn, the start routing a player to the block that follows the last
+// one done, and the fourth fight and the blocks after it completing the tutorial, whose end a start
+// then keeps.
 using UnityEngine;
 using Xunit;
 
@@ -64,6 +65,25 @@ namespace Game.Tests
             }
         }
 
+        // The first fight won, its end message (Fight1_Done) left up until the post-match shows the
+        // first-time reward: the guide goes on to Loot1_TapAdvance, whose pass ends the block, and
+        // the advance leaves for the front end.
+        [Fact]
+        public void TheFirstFightsEndPassedLateGoesOnToLoot1AndTheFrontEnd()
+        {
+            using (var run = new GameRun())
+            {
+                new MatchRun(run).Start(3).PlayToTheEnd();
+                run.RunUntil(() => Shown("PostMatchPanelLoader/UI_Battle_PostMatch(Clone)/Guaranteed") && Shown("TutorialController/Guide"), 1200);
+                Assert.Equal("Loot1_TapAdvance", Step);
+                run.Do("click TutorialController/Guide/Next");
+                Assert.True(Singleton<TutorialController>.Instance.IsBlockComplete("Fight1"));
+                run.RunUntil(() => GameObject.Find(Advance) != null, 1200);
+                run.Do("click " + Advance);
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && Step == "Backstage1_intro", 1200);
+            }
+        }
+
         // The second fight won, its continue leaves for the tutorial league's map; the league
         // select's tile of that league plays Backstage2, the block that follows.
         [Fact]
@@ -89,7 +109,7 @@ namespace Game.Tests
         // The fourth fight's guide begins with its board; won, its continue leaves for the front
         // end, where the league select plays Backstage3, the idle home the gacha steps, the league
         // select Backstage4's first step and the home its last ones: the first-time tutorial is done
-        // in the save.
+        // in the save, and a start goes home.
         [Fact]
         public void TheFourthFightAndTheBlocksAfterItCompleteTheFirstTimeTutorial()
         {
@@ -123,6 +143,21 @@ namespace Game.Tests
                 Pass(run, "Backstage4_MenuWait");
                 Assert.True(Singleton<TutorialController>.Instance.IsFTUEComplete());
                 run.RunUntil(() => GameRun.SavedOnServer(TutorialBlock.SAVE_KEY_PREFIX + "Backstage4"));
+
+                // Its last step is the tutorial's end message: the save records it, so a start goes
+                // to the home screen with the currencies the server holds, and no guide.
+                run.RunUntil(() => GameRun.SavedOnServer("TutorialEndMessage"));
+                GameServer.PlayerRecord player = GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier);
+                GameRun.TakeTodaysReward(player);
+                GameHost.Host.Server.GrantVideoReward(player.PlayerId, "SoftCurrency", 500);
+                int soft = player.Currencies["SoftCurrency"], hard = player.Currencies["HardCurrency"];
+                run.Restart();
+                run.WaitForHome();
+                Assert.Null(Step);
+                Assert.False(Shown("TutorialController/Guide"));
+                WPResourceData resources = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData;
+                Assert.Equal(soft, resources.GetCurrencyAmount("SoftCurrency"));
+                Assert.Equal(hard, resources.GetCurrencyAmount("HardCurrency"));
             }
         }
     }
