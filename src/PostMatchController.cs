@@ -1930,21 +1930,13 @@ public class PostMatchController : MonoBehaviour
             switch(questID)
             {
                 case "Q_FTUE_000":
-                if (!isVictory)
-                {
-                    // The first fight lost is played again from its first step, as a start
-                    // before its block is done plays it (ConnectScreenController).
-                    Singleton<TutorialController>.Instance.StartTutorialBlock("Fight1");
-                    LORNETIASingleton<SceneFlowManager>.Instance.LoadBattleScene(false);
-                    return;
-                }
-                StartCoroutine(StartFrontendSequenceInFTUE("Fight1"));
+                ExitTutorialFight("Fight1");
                 return;
                 case "Q_FTUE_001":
-                StartCoroutine(StartFrontendSequenceInFTUE("Fight2"));                
+                ExitTutorialFight("Fight2");                
                 return;
                 case "Q_FTUE_003":
-                StartCoroutine(StartFrontendSequenceInFTUE("Fight4"));
+                ExitTutorialFight("Fight4");
                 return;
             }
         }
@@ -2168,6 +2160,21 @@ public class PostMatchController : MonoBehaviour
            LORNETIASingleton<SceneFlowManager>.Instance.SetReturnLocation(SceneFlowManager.ReturnLocation.NotSet); //reset to avoid a deep link return issue after loading front end
         }
         LORNETIASingleton<SceneFlowManager>.Instance.LoadFrontEndScene();
+    }
+
+    /// <summary>
+    /// A tutorial fight won waits for its block to end the exit; one lost is played again from its
+    /// first step, as a start before its block is done plays it (ConnectScreenController).
+    /// </summary>
+    private void ExitTutorialFight(string block)
+    {
+        if (isVictory)
+        {
+            StartCoroutine(StartFrontendSequenceInFTUE(block));
+            return;
+        }
+        Singleton<TutorialController>.Instance.StartTutorialBlock(block);
+        LORNETIASingleton<SceneFlowManager>.Instance.LoadBattleScene(false);
     }
 
     private IEnumerator StartFrontendSequenceInFTUE(string _ftue_block_id)
