@@ -262,21 +262,38 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
 			switch (m_Target)
 			{
 				case Target.PvELeague:
+					UIManager ui = Singleton<UIManager>.Instance;
+					WaitUntil screensUp = new WaitUntil(() => !ui.isScreenBusy && ui.QueueCount == 0);
 					if (m_TargetLeague != null)
 					{
-						UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
-						info.Add("League", m_TargetLeague);
-						bottomMenu.OnClickButtonScreenInfo(MenuType.PVECylinderMap, info, null);
+						// A circuit's league: its map over the circuit select and its tours, as the
+						// player's own way (its menu, the circuit's tile, the tour's tile) leaves it.
+						MenuType circuits = PVECircuitSelectController.GetMode(m_TargetLeague);
+						PVECircuitSelectController circuitSelect = null;
+						if (circuits != MenuType.None)
+						{
+							bottomMenu.OnClickButton(circuits);
+							yield return screensUp;
+							circuitSelect = ui.TryGetScreen<PVECircuitSelectController>();
+						}
+						if (circuitSelect != null && circuitSelect.OpenCircuitOf(m_TargetLeague))
+						{
+							yield return screensUp;
+							ui.TryGetScreen<TourSelectController>().SetTourSelected(m_TargetLeague.ID);
+							TourSelectController.ProceedToCylinderMap(m_TargetLeague, MenuType.PVETourSelect);
+						}
+						else
+						{
+							UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
+							info.Add("League", m_TargetLeague);
+							bottomMenu.OnClickButtonScreenInfo(MenuType.PVECylinderMap, info, null);
+						}
 					}
 					if (m_TargetQuest != null)
 					{
 						// The quest's prep screen, as its map node opens it once the map (and the
 						// sidebar it shows) is up.
-						UIManager ui = Singleton<UIManager>.Instance;
-						while (ui.isScreenBusy || ui.QueueCount > 0)
-						{
-							yield return null;
-						}
+						yield return screensUp;
 						Singleton<PlayerInfoScript>.Instance.StateData.SetActiveQuest(m_TargetQuest, m_TargetLeague);
 						UIScreen.ScreenInfo prep = new UIScreen.ScreenInfo();
 						prep.Add("isPVE", true);

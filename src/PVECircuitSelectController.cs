@@ -78,6 +78,29 @@ public class PVECircuitSelectController : StackBaseController
 	}
 
 	/// <summary>
+	/// Opens the tour list of the circuit that holds the league, as its tile does; false when no
+	/// open circuit of the list holds it.
+	/// </summary>
+	public bool OpenCircuitOf(LeagueData league)
+	{
+		CircuitTileCell cell = mCells.Find(c => c.Unlocked && (c.League == league || (c.Book && c.League.BookID == league.BookID)));
+		OpenCircuit(cell);
+		return cell != null;
+	}
+
+	/// <summary>
+	/// The battle mode whose circuit list holds the league; None for a league in neither.
+	/// </summary>
+	public static MenuType GetMode(LeagueData league)
+	{
+		if (IsInMode(league, MenuType.PVECircuitSelect))
+		{
+			return MenuType.PVECircuitSelect;
+		}
+		return IsInMode(league, MenuType.PVECircuitSelect_Missions) ? MenuType.PVECircuitSelect_Missions : MenuType.None;
+	}
+
+	/// <summary>
 	/// Builds the circuit tiles of the mode, in league table order.
 	/// </summary>
 	private void Populate()
@@ -86,7 +109,7 @@ public class PVECircuitSelectController : StackBaseController
 		HashSet<string> books = new HashSet<string>();
 		foreach (LeagueData league in LeagueDataManager.Instance.GetDatabase())
 		{
-			if (!IsInMode(league))
+			if (!IsInMode(league, type))
 			{
 				continue;
 			}
@@ -123,7 +146,7 @@ public class PVECircuitSelectController : StackBaseController
 		}
 	}
 
-	private bool IsInMode(LeagueData league)
+	private static bool IsInMode(LeagueData league, MenuType type)
 	{
 		if (league.IsFightCard)
 		{

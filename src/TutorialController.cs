@@ -351,6 +351,7 @@ public class TutorialController : Singleton<TutorialController>
 	/// block, whose step marks are then dropped from the save, and the save is sent. The first-time
 	/// tutorial's last step is its end message: once it is done the save records it
 	/// ("TutorialEndMessage"), and a start goes to the front end (ConnectScreenController).
+	/// Backstage1_2 done reloads the game, whose start leads on to Fight2.
 	/// </summary>
 	private void Complete(TutorialState state)
 	{
@@ -375,6 +376,13 @@ public class TutorialController : Singleton<TutorialController>
 			Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.SetExperience("TutorialEndMessage");
 		}
 		Debug.Log("TutorialController: block " + block.ID + " complete");
+		if (block.ID == "Backstage1_2")
+		{
+			// Fight2 is set up by the start's own resume after Backstage1_2 (ConnectScreenController):
+			// once the save holds the block, the game reloads into it.
+			Singleton<PlayerInfoScript>.Instance.SaveWP(SessionManager.Instance.theSession.ReloadGame);
+			return;
+		}
 		Singleton<PlayerInfoScript>.Instance.SaveWP();
 	}
 

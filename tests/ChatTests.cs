@@ -113,17 +113,28 @@ namespace Game.Tests
 
                 FactionTests.OpenFactionHome(run);
                 run.RunUntil(() => HelpTile() != null);
-                Assert.Equal("0/2", HelpTile().transform.Find("helpProgressText").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("0/2", HelpText(HelpTile(), "Progress"));
+                Assert.NotEqual("", HelpText(HelpTile(), "Expires"));
+                // The other rows show no help part.
+                var others = UnityEngine.Object.FindObjectsOfType<FactionMessageTileController>().Where(tile => tile.gameObject.activeInHierarchy && tile.data != null && !(tile.data.chatInfo is AllianceHelpChat)).ToArray();
+                Assert.NotEmpty(others);
+                Assert.All(others, tile => Assert.False(tile.transform.Find("Help").gameObject.activeSelf));
 
                 var update = new JsonObject { ["UserId"] = injured.Id, ["wrestlerId"] = "SS_1", ["timeSubmission"] = (long)GameHost.Host.Server.Factions.Single().HelpRequests.Single()["timeSubmission"],
                     ["progressCurrent"] = 1, ["progressMax"] = 2, ["helperPlayerId"] = "p999999" };
                 string channel = "Chat" + FactionTests.Faction.ID;
                 injured.Call("chat/publish", new JsonObject { ["channel"] = channel, ["message"] = LocalGameServer.Msg(ICMPMessageType.GET_ACCEPT_HEAL, 0, update).ToJsonString() });
-                run.RunUntil(() => HelpTile().transform.Find("helpProgressText").GetComponent<UnityEngine.UI.Text>().text == "1/2");
+                run.RunUntil(() => HelpText(HelpTile(), "Progress") == "1/2");
 
                 injured.Call("chat/publish", new JsonObject { ["channel"] = channel, ["message"] = LocalGameServer.Msg(ICMPMessageType.REMOVE_HEAL_REQUEST, 0, update.DeepClone()).ToJsonString() });
                 run.RunUntil(() => HelpTile() == null);
             }
+        }
+
+        /// <summary>A text of the help part of a row.</summary>
+        static string HelpText(FactionMessageTileController tile, string text)
+        {
+            return tile.transform.Find("Help/" + text).GetComponent<UnityEngine.UI.Text>().text;
         }
 
         /// <summary>The faction home's row of a help request shown, or null.</summary>

@@ -255,7 +255,9 @@ namespace Game.Tests
         }
     
         // ST8: the story win's advance goes back to the front end, to the map of the quest's
-        // league, where the quest is now done and the next one open. PM1, PVE5: the quest played
+        // league, where the quest is now done and the next one open; the map stands over the circuit
+        // select and the tour select, as the campaign's way leaves it: the title bar names its book
+        // and league and counts the new stars, and Back goes to the tour select. PM1, PVE5: the quest played
         // again: its prep screen's title bar shows its three stars; won with loot gems destroyed,
         // the post-match counts the XP and its advance goes back to the map, the stars kept at
         // the server.
@@ -272,6 +274,13 @@ namespace Game.Tests
                 Assert.NotNull(Singleton<UIManager>.Instance.TryGetScreen<MapCylinderStackController>());
                 Assert.Equal("League_NXT", Singleton<MapCylinderController>.Instance.CurrentLeague.ID);
                 Assert.Equal(MapProgression.Unlocked, Singleton<MapCylinderController>.Instance.MapNodeScripts.First(n => n.MapNodeData.NodeIndex == "Q2").MapNodeData.ProgressionStatus);
+                TopMenuTitleBarController titleBar = Singleton<TopMenuTitleBarController>.Instance;
+                run.RunUntil(() => titleBar.StarTallyText.text != "0/0");
+                Assert.Equal("!!BOOK_1_NAME - !!LEAGUE_NXT_NAME", titleBar.TitleBar.text);
+                int stars;
+                Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.GetQuestStarCount(0, QuestDataManager.Instance.GetData("Q_NXT_001", true), out stars);
+                Assert.True(stars > 0);
+                Assert.Equal(stars + "/12", titleBar.StarTallyText.text);
 
                 PveTests.PickQuest(run, "Q1");
                 PveTests.WaitFor(run, "frontEnd_event");
@@ -281,6 +290,8 @@ namespace Game.Tests
                 run.Do("click " + Legacy + "Advance");
                 PveTests.WaitFor(run, "frontEnd_pve_sidebar");
                 Assert.Equal(3, (int)GameHost.Host.Server.FindPlayerByDevice(SystemInfo.deviceUniqueIdentifier).PveProgress["Quests"]["0"]["Q_NXT_001"]);
+                run.Do("click TitleBar/BackButton");
+                PveTests.WaitFor(run, "frontEnd_tour_select");
             }
         }
 

@@ -36,8 +36,8 @@ namespace Game.Tests
         }
 
         // The first fight won, the post-match leaves for the home screen, which plays Backstage1 and
-        // then Backstage1_2 (the blocks that follow in the table) through the guide; started again,
-        // the game takes the player to the second tutorial fight, where its first step plays.
+        // then Backstage1_2 (the blocks that follow in the table) through the guide; the game then
+        // reloads and its start takes the player to the second tutorial fight, where its first step plays.
         [Fact]
         public void TheHomePlaysTheBackstageBlocksAndTheStartLeadsOnToTheSecondFight()
         {
@@ -55,10 +55,8 @@ namespace Game.Tests
                 run.RunUntil(() => Step == "Backstage1_2_intro" && match.GuideShown);
                 run.Do("click TutorialController/Guide/Next");
                 Assert.True(Singleton<TutorialController>.Instance.IsBlockComplete("Backstage1_2"));
-                Assert.Null(Step);
-                run.RunUntil(() => GameRun.SavedOnServer(TutorialBlock.SAVE_KEY_PREFIX + "Backstage1_2"));
-
-                run.Restart();
+                run.RunUntil(() => GameRun.Scene == "AppReloadScene");
+                Assert.True(GameRun.SavedOnServer(TutorialBlock.SAVE_KEY_PREFIX + "Backstage1_2"));
                 run.RunUntil(() => GameRun.Scene == "Battle", 3000);
                 Assert.Equal("Q_FTUE_001", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID);
                 run.RunUntil(() => Step == "Fight2_Begin", 3000);
