@@ -118,13 +118,14 @@ public class ChatScrollerController : MultiViewScrollerController
 		float elapsed = 0f;
 		while (elapsed < scrollToDuration)
 		{
-			elapsed += Time.deltaTime;
-			myScroller.ScrollPosition = Mathf.Lerp(start, target, Mathf.Clamp01(elapsed / scrollToDuration));
+			myScroller.ScrollPosition = Mathf.Lerp(start, target, elapsed / scrollToDuration);
 			yield return null;
+			elapsed += Time.deltaTime;
 		}
-		myScroller.ScrollPosition = target;
+		// The last step is taken once the glide is over, so its scroll event finds autoScrolling off.
 		autoScrolling = false;
 		m_ScrollCoroutine = null;
+		myScroller.ScrollPosition = target;
 	}
 
 	/// <summary>

@@ -72,6 +72,61 @@ namespace Game.Tests
             }
         }
 
+        // FAC9: after a restart the chat shows its newest page; dragging it to its top loads the
+        // older messages page by page down to the first, and the jump buttons follow the position,
+        // also once a jump's glide is over.
+        [Fact]
+        public void AfterARestartDraggingTheChatToItsTopReachesTheOlderMessages()
+        {
+            using (var run = FactionTests.StartInFrontEnd())
+            {
+                FactionTests.CreateFaction(run, "Iron Fist");
+                OtherPlayer other = JoinPlayersFaction("second-device");
+                for (int i = 1; i <= 20; i++)
+                {
+                    Say(other, "Chat" + FactionTests.Faction.ID, new ChatEntryInfo { Message = "Line " + i });
+                }
+                run.Restart();
+                run.RunUntil(() => GameRun.Scene == "FrontEnd" && GameRun.TopScreen == BottomMenuController.HomeScreenName, 3000);
+                FactionTests.Idle(run);
+                FactionTests.OpenFactionHome(run);
+                run.RunUntil(() => Rows().Length == 9);
+                Assert.Equal("Line 12", Rows()[0]);
+                Assert.True(Shown("JumpBack"));
+
+                DragChat(run, false);
+                Assert.False(Shown("JumpBack"));
+                Assert.True(Shown("JumpUp"));
+                DragChat(run, true);
+                run.RunUntil(() => Rows().Length == 18);
+                Assert.Equal("Line 3", Rows()[0]);
+                Assert.True(Shown("JumpBack"));
+                DragChat(run, false);
+                DragChat(run, true);
+                run.RunUntil(() => Rows().First() == "!!FACTION_SYS_MES_CREATED");
+
+                run.Do("click " + Home + "JumpBack");
+                run.RunUntil(() => Shown("JumpUp"));
+                Assert.False(Shown("JumpBack"));
+                Assert.Equal("Line 20", Rows().Last());
+            }
+        }
+
+        /// <summary>Drags the faction chat from its first row shown onto its last (up to older messages), or back.</summary>
+        static void DragChat(GameRun run, bool toOlder)
+        {
+            Transform[] rows = GameObject.Find(Home + "Chat/Container").transform.Cast<Transform>().ToArray();
+            Func<int, string> path = k => "\"" + Home + "Chat/Container/" + rows[k].name + "#" + rows.Take(k + 1).Count(row => row.name == rows[k].name) + "\"";
+            int first = 0, last = rows.Length - 1;
+            Assert.Equal("", run.Do("drag " + (toOlder ? path(first) + " " + path(last) : path(last) + " " + path(first))));
+            run.Do("frames 120");
+        }
+
+        static bool Shown(string button)
+        {
+            return GameObject.Find(Home + button) != null;
+        }
+
         // FAC9: a player who joins sees the faction chat from their joining on, not what was said
         // before it.
         [Fact]

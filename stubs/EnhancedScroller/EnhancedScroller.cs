@@ -1,6 +1,7 @@
 // Stand-in for EnhancedScroller: on a ScrollRect's object, it asks its delegate for the number of cells
 // and their sizes, lays them out along the scroll axis in its own container, and keeps only the cells in
 // view (the viewport is the object's RectTransform size) as cell views, recycled by cellIdentifier.
+// scrollerScrolled is raised when the position or the content's size changes, as a ScrollRect's value event.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +33,7 @@ namespace EnhancedUI.EnhancedScroller
         [NonSerialized] bool mReloadData;
         [NonSerialized] bool mLocked;
         [NonSerialized] float mScrollPosition;
+        [NonSerialized] float mScrolledContentSize;
         [NonSerialized] ScrollRect mScrollRect;
         [NonSerialized] RectTransform mContainer;
         [NonSerialized] RectTransform mRecycled;
@@ -68,7 +70,7 @@ namespace EnhancedUI.EnhancedScroller
             {
                 Setup();
                 float v = Mathf.Clamp(value, 0f, Mathf.Max(0f, ScrollSize));
-                bool changed = v != mScrollPosition;
+                bool changed = v != mScrollPosition || ContentSize != mScrolledContentSize;
                 mScrollPosition = v;
                 PlaceContainer();
                 RefreshActive();
@@ -163,7 +165,11 @@ namespace EnhancedUI.EnhancedScroller
             bool vertical = scrollDirection == ScrollDirectionEnum.Vertical;
             mContainer.anchorMin = mContainer.anchorMax = vertical ? new Vector2(0.5f, 1f) : new Vector2(0f, 0.5f);
             mContainer.pivot = mContainer.anchorMin;
-            if (mScrollRect != null) mScrollRect.content = mContainer;
+            if (mScrollRect != null)
+            {
+                mScrollRect.content = mContainer;
+                mScrollRect.viewport = (RectTransform)transform;
+            }
             var rec = new GameObject("Recycled Cells", typeof(RectTransform));
             rec.transform.SetParent(transform, false);
             rec.SetActive(false);
@@ -274,6 +280,7 @@ namespace EnhancedUI.EnhancedScroller
 
         void Scrolled()
         {
+            mScrolledContentSize = ContentSize;
             if (scrollerScrolled == null) return;
             float size = ScrollSize;
             float n = size > 0f ? mScrollPosition / size : 0f;

@@ -142,7 +142,24 @@ namespace UnityEngine
         public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
 
-        public Vector2 anchoredPosition { get { return new Vector2(localPosition.x, localPosition.y); } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
+        public Vector2 anchoredPosition
+        {
+            get { Vector2 at = AnchorPoint; return new Vector2(localPosition.x - at.x, localPosition.y - at.y); }
+            set { Vector2 at = AnchorPoint; localPosition = new Vector3(at.x + value.x, at.y + value.y, localPosition.z); }
+        }
+
+        // The point of the parent's rect that the anchored position is measured from: between the
+        // anchors, weighted by the pivot.
+        Vector2 AnchorPoint
+        {
+            get
+            {
+                var p = parent as RectTransform;
+                if (p == null) return Vector2.zero;
+                Rect r = p.rect;
+                return new Vector2(r.x + r.width * Mathf.Lerp(anchorMin.x, anchorMax.x, pivot.x), r.y + r.height * Mathf.Lerp(anchorMin.y, anchorMax.y, pivot.y));
+            }
+        }
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
