@@ -92,22 +92,22 @@ namespace Game.Tests
                 FactionTests.OpenFactionHome(run);
                 run.RunUntil(() => Rows().Length == 9);
                 Assert.Equal("Line 12", Rows()[0]);
-                Assert.True(Shown("JumpBack"));
+                Assert.True(GameRun.Shown(Home + "JumpBack"));
 
                 DragChat(run, false);
-                Assert.False(Shown("JumpBack"));
-                Assert.True(Shown("JumpUp"));
+                Assert.False(GameRun.Shown(Home + "JumpBack"));
+                Assert.True(GameRun.Shown(Home + "JumpUp"));
                 DragChat(run, true);
                 run.RunUntil(() => Rows().Length == 18);
                 Assert.Equal("Line 3", Rows()[0]);
-                Assert.True(Shown("JumpBack"));
+                Assert.True(GameRun.Shown(Home + "JumpBack"));
                 DragChat(run, false);
                 DragChat(run, true);
                 run.RunUntil(() => Rows().First() == "!!FACTION_SYS_MES_CREATED");
 
                 run.Do("click " + Home + "JumpBack");
-                run.RunUntil(() => Shown("JumpUp"));
-                Assert.False(Shown("JumpBack"));
+                run.RunUntil(() => GameRun.Shown(Home + "JumpUp"));
+                Assert.False(GameRun.Shown(Home + "JumpBack"));
                 Assert.Equal("Line 20", Rows().Last());
             }
         }
@@ -117,14 +117,9 @@ namespace Game.Tests
         {
             Transform[] rows = GameObject.Find(Home + "Chat/Container").transform.Cast<Transform>().ToArray();
             Func<int, string> path = k => "\"" + Home + "Chat/Container/" + rows[k].name + "#" + rows.Take(k + 1).Count(row => row.name == rows[k].name) + "\"";
-            int first = 0, last = rows.Length - 1;
-            Assert.Equal("", run.Do("drag " + (toOlder ? path(first) + " " + path(last) : path(last) + " " + path(first))));
+            string top = path(0), bottom = path(rows.Length - 1);
+            Assert.Equal("", run.Do("drag " + (toOlder ? top + " " + bottom : bottom + " " + top)));
             run.Do("frames 120");
-        }
-
-        static bool Shown(string button)
-        {
-            return GameObject.Find(Home + button) != null;
         }
 
         // FAC9: a player who joins sees the faction chat from their joining on, not what was said
