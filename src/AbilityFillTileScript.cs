@@ -225,7 +225,7 @@ public class AbilityFillTileScript : MonoBehaviour
 
     /// <summary>
     /// Staggers the tile's tweens by slot so the tiles animate in sequence: slot 0 adds 0s, slot 2
-    /// adds 0.4s. The delay is added, not set, so each call adds it again.
+    /// adds 0.4s. Only the change from the previously applied offset is added, so repeated calls do not stack.
     /// </summary>
     void DisplaceDisplayAnimations()
     {
@@ -236,10 +236,13 @@ public class AbilityFillTileScript : MonoBehaviour
 
             foreach (UITweener t in tweens)
             {
-                t.delay += offset;
+                t.delay += offset - appliedDisplaceOffset;
             }
         }
+        appliedDisplaceOffset = offset;
     }
+
+    private float appliedDisplaceOffset = 0f;
 
     public void ShowMoveLevel()
     {
@@ -479,11 +482,13 @@ public class AbilityFillTileScript : MonoBehaviour
 
     /// <summary>
     /// Readiness is judged on the displayed value, not the target, so the tile turns usable only
-    /// once the animation reaches full. Ability must be non-null, and playerIndex is bounded to the
+    /// once the animation reaches full. A null Ability is never usable, and playerIndex is bounded to the
     /// two players.
     /// </summary>
     public bool CanBeUsed()
     {
+        if (Ability == null)
+            return false;
         bool moveState = Ability.CanBeUsed();
         bool canUseAbility = (playerIndex >= 0) && (playerIndex < 2) && Singleton<WPGame>.Instance.Players[playerIndex].IsAbilityEligible(Ability);
         float percentFillAmnt = FillThreshold != 0 ? mDisplayedValue / FillThreshold : 0;
