@@ -78,9 +78,9 @@ public class AbilityTrayScript : MonoBehaviour
 	public void ShowNonDefensiveAbilities(bool show)
 	{
 		List<AbilityState> abilitySet = Singleton<WPGame>.Instance.Players[(int)this.player].AbilitySet;
-		// Indexes TileScripts by ability index, which assumes Populate filled a tile for every
-		// entry.
-		for (int i = 0; i < abilitySet.Count; i++)
+		// Indexes TileScripts by ability index, covering only the entries Populate filled a tile
+		// for.
+		for (int i = 0; i < abilitySet.Count && i < this.TileScripts.Count; i++)
 		{
 			AbilityState abilityState = abilitySet[i];
 			if (abilityState != null && abilityState.Item != null && abilityState.Item.Form != null && abilityState.Item.Form.Defensive)
