@@ -3296,7 +3296,7 @@ public class AbilityTriggerScript
         // colour lets any colour through.
         if (gc == null ||
             (gc.block != null && gc.block.HasOwnership() && gc.block.ownerPlayerIndex != ownerPlayerIndex &&
-             ((gemModifier != GemModifier.None && gc.block.gemModifier == gemModifier) || (gemType == GemType.None || gc.block.gemType == gemType)) &&
+             ((gemModifier != GemModifier.None && gc.block.gemModifier == gemModifier) || (gemModifier == GemModifier.None && (gemType == GemType.None || gc.block.gemType == gemType))) &&
              gc.block.isBeingDestroyed == false))
         {
             GridCellSelected(gc, StealGems_SelectGridCellCallback, StealGems_ConfirmedCallback);
@@ -3338,7 +3338,7 @@ public class AbilityTriggerScript
             if (gc != null && gc.block != null && gc.block.HasOwnership() && gc.block.ownerPlayerIndex != ownerPlayerIndex)
             {
                 if ((gemModifier != GemModifier.None && gc.block.gemModifier == gemModifier) ||
-                    (gemType == GemType.None || gc.block.gemType == gemType))
+                    (gemModifier == GemModifier.None && (gemType == GemType.None || gc.block.gemType == gemType)))
                 {
                     if (gc.block.isBeingDestroyed == false)
                     {
