@@ -563,10 +563,8 @@ public class AbilityTriggerScriptPriorities
 			}
 		}
 		GemMatch match = new GemMatch (false);
-		// All grid cells are appended after the filtered list, so the random selection can include
-		// cells of any colour, and filtered cells are weighted twice. A negative gemCount takes
+		// The random selection draws only from the filtered list. A negative gemCount takes
 		// every cell in the list.
-		cells.AddRange (board.GetGridCells ());
 		// A negative gemCount means no limit, and the loop ends when the list runs out. The pick
 		// order comes from LORNETIARandom, so repeated calls on the same board can score
 		// differently.
@@ -1031,10 +1029,8 @@ public class AbilityTriggerScriptPriorities
 				}
 			}
 		}
-		// Adds all board cells on top of the filtered ones, so the random draw can land on cells
-		// that fail the colour or modifier filters. Filtered cells get drawn twice as often. A
-		// gemCount below zero keeps drawing until the list is empty.
-		cells.AddRange (board.GetGridCells ());
+		// The random draw uses only the filtered cells. A gemCount below zero keeps drawing until
+		// the list is empty.
 
 		for (int i=0; (cells.Count>0) && ((gemCount<0) || (i<gemCount)); ++i) {
 			int index=LORNETIARandom.GetRandomIndex(cells.Count);
@@ -1095,10 +1091,7 @@ public class AbilityTriggerScriptPriorities
 				}
 			}
 		}
-		// Every board cell is added after the filtered list, so the random draw below can pick
-		// cells that failed the filters. Cells that passed appear twice, which doubles their
-		// chance of being drawn. Null blocks are skipped below.
-		cells.AddRange (board.GetGridCells ());
+		// The random draw below picks only from the filtered list. Null blocks are skipped below.
 		int val2 = 0;
 		// Samples at most five cells whatever gemCount says, so val2 tops out at 5. The total is
 		// then divided by val2, so the result is a per-cell average, not a sum. With gemCount 3
@@ -1206,7 +1199,7 @@ public class AbilityTriggerScriptPriorities
 			bool secondly=(bool)values["Secondly"];
 			val1=BoostController.Instance.ApplyModGemCount(WPGame.Instance.CurrentPlayer.Type,val1,secondly,sourceAbilityState.Item.Form.CType,gemModifier);
 		}
-		return CalcPriorityForModifyGems (val1, gemModifier, param1, param2, sourceAbilityState, GemType.None,toGemModifier);
+		return CalcPriorityForModifyGems (val1, toGemModifier, param1, param2, sourceAbilityState, GemType.None,gemModifier);
 	}
 
     public static int CalcPriorityForModifyAllGemsByModifier(Dictionary<string, object> values)		// values: "TriggerMinVal1"-GemModifier, "TriggerMinVal2"-GemModifier, "param1" and "param2"
@@ -1256,7 +1249,7 @@ public class AbilityTriggerScriptPriorities
 				countTarget+=addedMP;
 				// Filling any other same-colour ability to its max adds a full BASE_PRIORITY. The
 				// casting ability itself is excluded.
-				if(addedMP >= availableMP && ab!=sabilityState)
+				if(addedMP > 0 && addedMP >= availableMP && ab!=sabilityState)
 				{
 					countTarget+=BASE_PRIORITY;
 				}
@@ -1533,10 +1526,8 @@ public class AbilityTriggerScriptPriorities
 		}
 		sortedIndices.Sort (CompareSortItems);
 		
-		// Reads index 0 before any count check, so an area larger than the board (no candidate
-		// positions) throws here. When one exists, the loop below adds the same top entry again,
-		// so the best area counts twice.
-		int val = sortedIndices[0].priority;
+		// Only the best area is counted. With no candidate positions the total stays 0.
+		int val = 0;
 		for (int i=0; i< 1; i++) {
 			if(i>=sortedIndices.Count) break;
 			val+=sortedIndices[i].priority;
@@ -1819,7 +1810,7 @@ public class AbilityTriggerScriptPriorities
 			bool secondly=(bool)values["Secondly"];
 			val1=BoostController.Instance.ApplyModGemCount(WPGame.Instance.CurrentPlayer.Type,val1,secondly,ab.Item.Form.CType,GemModifier.None);
 		}
-		return _CalcPriorityForChooseGemsAndSwapColor (val1, (GemType)values["TriggerMinVal2"], true, destinationGemType);
+		return _CalcPriorityForChooseGemsAndSwapColor (val1, destinationGemType, true, (GemType)values["TriggerMinVal2"]);
 	}
 	
 	public static int CalcPriorityForSkipNumberOfTurns(Dictionary<string, object> values)		// values: "TriggerMinVal1"-target player, "val2"-turn count

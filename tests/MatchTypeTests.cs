@@ -187,6 +187,8 @@ namespace Game.Tests
             {
                 MatchRun match = StartSpecialMatch(run, 2);
                 Assert.Equal(SpecialMatchType.Ladder, WPGame.GetSpecialMatchType());
+                // One point of health left, so a black gem's hit takes the last before the computer's moves decide the race.
+                MatchRun.Game.ApplyDamage(MatchRun.Opponent, MatchRun.Opponent.HP - 1);
                 match.PlayUntil(() => MatchRun.Player.pinned);
                 match.WaitForTurn();
                 Assert.Equal(0, (int)MatchRun.Opponent.HP);
