@@ -97,8 +97,8 @@ public class AllianceChooseLogoController : UIScreen
 
 		RectTransform rt = (RectTransform)LogoScrollContent.transform;
 		// Only the height follows the rows; the width is kept. The height is whatever yoffset
-		// reached in the loop.
-		rt.sizeDelta = new Vector2(rt.sizeDelta.x, yoffset);
+		// reached in the loop, plus one row when the last row is only partly filled.
+		rt.sizeDelta = new Vector2(rt.sizeDelta.x, count > 0 ? yoffset + yincrement : yoffset);
 
         // A player with a real alliance name starts on that alliance's symbol. If no logo name
         // matches, the index keeps its previous value.
