@@ -175,7 +175,10 @@ public class AllianceCreateController : UIScreen
 
     void OnCreateAllianceCallBack(bool success, Dictionary<string, object> dict)
     {
-        WPAnalyticsManager.Instance.TrackAllianceData("Create", 4, null);
+        if (success)
+        {
+            WPAnalyticsManager.Instance.TrackAllianceData("Create", 4, null);
+        }
         BottomMenuController.Instance.OnClickButton(MenuType.Alliance);
     }
 

@@ -544,11 +544,11 @@ public class FactionEditController : UIScreen
     }
 
     /// <summary>
-    /// Runs whatever the success flag says: it records analytics and switches to the alliance tab.
+    /// Records the creation in analytics only when it succeeded; either way it switches to the alliance tab.
     /// </summary>
     void OnCreateAllianceCallBack(bool success, Dictionary<string, object> dict) {
         // Update Alliance Analytics info for Create
-        Singleton<WPAnalyticsManager>.Instance.TrackAllianceDataV2("Create");
+        if (success) { Singleton<WPAnalyticsManager>.Instance.TrackAllianceDataV2("Create"); }
         // Go back to in-game screen. (show newly created Alliance).
         Singleton<BottomMenuController>.Instance.OnClickButton (MenuType.Alliance);
     }
