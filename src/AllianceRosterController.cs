@@ -323,6 +323,8 @@ public class AllianceRosterController : MonoBehaviour
 					lastSeen = LORNETIALocalization.Get ("!!LAST_ONLINE") + ": " + GetTimeAgo (actualDate);
 				}
 				PrepareMemberCell (playerName, lastSeen, data);
+			} else { // player is invited
+				PrepareMemberCell (playerName, string.Empty, data, true);
 			}
 		}
 	}
