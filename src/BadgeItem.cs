@@ -41,6 +41,7 @@ public class BadgeItem
     public BadgeItem(string BadgeID)
     {
         _Form = BadgeDataManager.Instance.GetData(BadgeID, true);
+        BadgeLevel = 1;
     }
 
     public BadgeItem(Dictionary<string, object> dict)
