@@ -67,26 +67,28 @@ public class BattlePauseController : LORNETIALite.Singleton<BattlePauseControlle
 		mSliderMusic.maxValue = 1f;
 		mSliderSFX.maxValue = 1f;
 
-		// These branches are exclusive: a missing SFX key resets only SFX and a missing music key
-		// resets only music, leaving the other at its slider default.
+		// Each key is handled on its own: a missing SFX key resets only SFX and a missing music key
+		// resets only music, while the other is loaded from its saved value.
+		// Saved values are used as stored, with no clamp to the slider's 0..1 range.
 		if (!PlayerPrefs.HasKey("SFX_Volume"))
 		{
 			SetSfxVolume(1f);
 			mSliderSFX.value = 1f;
 		}
-		else if (!PlayerPrefs.HasKey("Music_Volume"))
+		else
+		{
+			float sfxValue = PlayerPrefs.GetFloat("SFX_Volume");
+			SetSfxVolume(sfxValue);
+		}
+		if (!PlayerPrefs.HasKey("Music_Volume"))
 		{
 			SetMusicVolume(1f);
 			mSliderMusic.value = 1f;
 		}
-		
 		else
 		{
-			// Saved values are used as stored, with no clamp to the slider's 0..1 range.
-			float sfxValue = PlayerPrefs.GetFloat("SFX_Volume");
-			SetSfxVolume(sfxValue);
-			sfxValue = PlayerPrefs.GetFloat("Music_Volume");
-			SetMusicVolume(sfxValue);
+			float musicValue = PlayerPrefs.GetFloat("Music_Volume");
+			SetMusicVolume(musicValue);
 		}
 	}
 

@@ -53,23 +53,24 @@ public class ConnectScreenController : MonoBehaviour
             masterMixer = LORNETIASingleton<WPAssetBundleDownloader>.Instance.masterMixer;
         }
 
-        // Only one missing key is handled per enable. If SFX is missing, music is not set on this
-        // pass even when its key is missing too.
+        // Each key is handled on its own: a missing one is reset to full, a saved one is loaded.
         if (!PlayerPrefs.HasKey("SFX_Volume"))
         {
             SetSfxVolume(1f);
         }
-        else if (!PlayerPrefs.HasKey("Music_Volume"))
+        else
+        {
+            float savedSFXSetting = PlayerPrefs.GetFloat("SFX_Volume");
+            SetSfxVolume(savedSFXSetting);
+        }
+        if (!PlayerPrefs.HasKey("Music_Volume"))
         {
             SetMusicVolume(1f);
         }
         else 
         {
-            float savedSFXSetting = PlayerPrefs.GetFloat("SFX_Volume");
-            SetSfxVolume(savedSFXSetting);
-
-            savedSFXSetting = PlayerPrefs.GetFloat("Music_Volume");
-            SetMusicVolume(savedSFXSetting);
+            float savedMusicSetting = PlayerPrefs.GetFloat("Music_Volume");
+            SetMusicVolume(savedMusicSetting);
         }
         if (SessionManager.Instance != null)
         {

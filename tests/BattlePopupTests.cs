@@ -66,6 +66,8 @@ namespace Game.Tests
                 run.RunUntil(() => Shown(Pause + "/Resume"));
                 run.Do("click " + Pause + "/Resume");
                 run.RunUntil(() => !Shown(Pause));
+                // A device with no volumes saved keeps the music at full, as the pause menu shows it.
+                Assert.Equal(1f, PlayerPrefs.GetFloat("Music_Volume", -1f));
                 int hp = MatchRun.Opponent.HP;
                 int[] swap = MatchRun.FindSwap(true);
                 match.Drag(swap[0], swap[1], swap[2], swap[3]);
