@@ -171,6 +171,9 @@ public class CameraAnimSmb : StateMachineBehaviour
         }
 
         // Disable camera size scale (this is for punch cam)
-        Use_Size_Scale = false;
+        if (Use_Size_Scale)
+        {
+            Singleton<WrestlerFightCamera>.Instance.Camera_Use_Scale = false;
+        }
 	}
 }
