@@ -181,6 +181,11 @@ public class ChatChannel : ChatChannelLoadMoreMessages
 				}
 				linkedListNode = linkedListNode.Previous;
 			}
+			if (linkedListNode == null)
+			{
+				this.chatEntries.AddFirst(entry);
+			}
+			num = this.loadMoreDirection;
 		}
 		bool flag = false;
 		if (Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.IsUserBlocked(entry.UDID))
@@ -283,7 +288,7 @@ public class ChatChannel : ChatChannelLoadMoreMessages
 				}
 				else
 				{
-					while (enumerator.MoveNext())
+					do
 					{
 						object current2 = enumerator.Current;
 						if (current2 is Dictionary<string, object>)
@@ -292,6 +297,7 @@ public class ChatChannel : ChatChannelLoadMoreMessages
 							break;
 						}
 					}
+					while (enumerator.MoveNext());
 				}
 			}
 		}
