@@ -247,7 +247,7 @@ public class ConsumablesUseController : UIScreen
 		Transform spawnPoint = ParticleCanvasController.Instance.VFXSpawnPointAbility;
 		// The copy is handed to the effects controller so it can outlive this screen, which closes
 		// a few lines later.
-		GameObject dupTileObj = spawnPoint.InstantiateAsChild(ConsumableTileScript.SelectedTile.gameObject);
+		dupTileObj = spawnPoint.InstantiateAsChild(ConsumableTileScript.SelectedTile.gameObject);
 		BattleHudAbilityEffectsController.Instance.ConsumableDupTile = dupTileObj;
 		ConsumableTileScript.SelectedTile.gameObject.SetActive(false);
 		Vector3 startPos = ConsumableTileScript.SelectedTile.transform.position;
@@ -291,8 +291,7 @@ public class ConsumablesUseController : UIScreen
 	//The cleanup call for the "disappearance":
 	public void DestroyDupTile()
 	{
-		// This checks the field, which PlayUseAnimation never sets; it assigns its own local copy
-		// instead.
+		// This checks the field, which PlayUseAnimation sets to its copied tile.
 		if (dupTileObj != null)
 		{
 			Destroy(dupTileObj);
