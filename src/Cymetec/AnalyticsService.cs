@@ -62,6 +62,7 @@ public class AnalyticsService : MonoBehaviour
 	private bool isPosting = false;
 	private bool isFlushing = false;
 	private bool isWarmStart = false;
+	private readonly HashSet<string> postingBatchIds = new HashSet<string>();
 	
 	internal const int MaxEventsInBatch = 30;
 	
@@ -1018,6 +1019,12 @@ public class AnalyticsService : MonoBehaviour
 		return id;
 	}
 	
+	private void ReleasePostingBatch(string id) {
+		lock(postingBatchIds) {
+			postingBatchIds.Remove(id);
+		}
+	}
+	
 	private void DeletePersistedBatch(string id) {
 		batchRepository.Delete(id);
 
@@ -1047,6 +1054,11 @@ public class AnalyticsService : MonoBehaviour
 					CymetecPlatform.Instance.BackgroundWork.LogWarning("Batch id [" + id + "] was corrupt - removing");
 					batchRepository.Delete(id);
 					continue;
+				}
+				lock(postingBatchIds) {
+					if(!postingBatchIds.Add(id)) {
+						continue;
+					}
 				}
 
                 // pass in the buffer id and delete the buffer after we make a successful post to a service
@@ -1105,7 +1117,11 @@ public class AnalyticsService : MonoBehaviour
 
 				// The batch is persisted before it is posted, so it survives a failed post or a
 				// quit. PostEventBuffer deletes it by this id.
-				var id = PersistPendingBatch(batchToSend);
+				string id;
+				lock(postingBatchIds) {
+					id = PersistPendingBatch(batchToSend);
+					postingBatchIds.Add(id);
+				}
 				var serializedBatch = batchToSend.Serialize();
 
                 // pass in the buffer id and delete the buffer after we make a successful post to a service
@@ -1154,6 +1170,7 @@ public class AnalyticsService : MonoBehaviour
             {
                 DeletePersistedBatch(bufferId);
             }
+			ReleasePostingBatch(bufferId);
 			isPosting = false;
 			yield break;
 		}
@@ -1174,6 +1191,7 @@ public class AnalyticsService : MonoBehaviour
                         DeletePersistedBatch(bufferId);
                     }
 				
+					ReleasePostingBatch(bufferId);
 					isPosting = false;
 					yield break;
 				}
@@ -1243,6 +1261,7 @@ public class AnalyticsService : MonoBehaviour
 			}
         }
 
+          ReleasePostingBatch(bufferId);
           isPosting = false;
     }
 	
