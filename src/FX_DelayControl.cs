@@ -42,6 +42,7 @@ public class FX_DelayControl : MonoBehaviour {
       fx2.SetActive(false);
       fx3.SetActive(true);
       yield return new WaitForSeconds(delayTime2);
+      loopTimes--;
     }
   }
 }
