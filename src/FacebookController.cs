@@ -722,6 +722,11 @@ public class FacebookController : MonoBehaviour
 
 	void AuthFacebookSettingsOverrideHandler(Dictionary<string, object> dict, HttpStatusCode code)
 	{
+		if ((int)code < 200 || (int)code >= 300)
+		{
+			return;
+		}
+
 		doLinkAndRefresh = true;
 		
 		string successtitle = LORNETIALocalization.Get("!!FB_OVERRIDE_SUCCESS");
