@@ -91,6 +91,8 @@ public class FacebookLoginPanel : MonoBehaviour
 				buttonCancel.gameObject.SetActive(false);
 			if (buttonLogout != null)
 				buttonLogout.gameObject.SetActive(loginSuccess);
+			if (buttonAltLogin != null)
+				buttonAltLogin.gameObject.SetActive(true);
             if(buttonSkipLogin != null)
                 buttonSkipLogin.gameObject.SetActive(autologin && !loginSuccess);
 		} else {
