@@ -53,6 +53,7 @@ public class FactionDetailsController : UIScreen
 	private bool leaderQuittingAlliance = false;
 	private List<FactionMemberTileData> members = new List<FactionMemberTileData>();
 	private bool bMenuActive = true;
+	private Coroutine playerFactionRefreshRoutine = null;
 
 	//------------------------------------------------------------------------------------------------------------
 	// IMPLEMENTATION
@@ -235,10 +236,12 @@ public class FactionDetailsController : UIScreen
 				UpdateButtonsByPlayerPermission ();
 			}
 	
-			// This is only started for the player's own faction. It is not stopped here, and each
-			// Populate call for that faction (including the one from OnProcessUpdateAllianceData)
-			// starts another loop.
-			StartCoroutine (PlayerFactionDataRefreshCoRoutine (wait));
+			// This is only started for the player's own faction. Each Populate call for that
+			// faction (including the one from OnProcessUpdateAllianceData) stops the previous loop
+			// before starting a new one.
+			if (playerFactionRefreshRoutine != null)
+				StopCoroutine (playerFactionRefreshRoutine);
+			playerFactionRefreshRoutine = StartCoroutine (PlayerFactionDataRefreshCoRoutine (wait));
 			
 		} else {
 			RefreshMemberList ();
