@@ -28,17 +28,21 @@ public class FactionFeudLeaderboardTierData
 
     /// <summary>
     /// Splits the text on ';' into entries of the form "ItemId:Quantity". Example: "gem:5; coin"
-    /// gives gem x5 and coin x1. The array always has one slot per ';'-separated piece.
+    /// gives gem x5 and coin x1. Empty ';'-separated pieces are skipped.
     /// </summary>
     RewardEntry[] GenerateRewards(string s)
     {
         string[] entries = s.Split(';');
-        RewardEntry[] entry = new RewardEntry[entries.Length];
+        List<RewardEntry> entry = new List<RewardEntry>();
 
         for (int i = 0; i < entries.Length; i++)
         {
             //Format: ItemId:Quantity
             string str = entries[i].Trim();
+            if (str.Length == 0)
+            {
+                continue;
+            }
             string[] parts = str.Split(':');
             // The quantity defaults to 1 when there is no ':'. If the quantity text does not
             // parse, TryParse sets it to 0.
@@ -49,9 +53,9 @@ public class FactionFeudLeaderboardTierData
                 int.TryParse(parts[1], out amount);
             }
 
-            entry[i] = new RewardEntry(parts[0], amount, 0, -1, null);
+            entry.Add(new RewardEntry(parts[0], amount, 0, -1, null));
         }
 
-        return entry;
+        return entry.ToArray();
     }
 }
