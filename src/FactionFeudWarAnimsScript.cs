@@ -235,9 +235,9 @@ public class FactionFeudWarAnimsScript : UIScreen
 				isLocked = false;
 			}
 
-			// CloseScreen does not end this coroutine, so execution falls through to the mode
-			// checks below.
+			// CloseScreen does not end this coroutine, so it stops here.
 			CloseScreen();
+			yield break;
 		}
 
 		if (animMode == WarAnimModes.OPPONENT_FOUND)
@@ -597,9 +597,9 @@ public class FactionFeudWarAnimsScript : UIScreen
 
 
 			// Tiers are taken as sorted by ascending minimumRank. A rank falls in tier i when
-			// thisMin <= rank < next tier's min. The last tier covers only its own minimumRank
-			// (next is thisMin + 1). With minimums 1, 2, 3, 4, 11, rank 7 matches tier 3, and rank
-			// 12 matches none.
+			// thisMin <= rank < next tier's min. The last tier covers its minimumRank and every
+			// higher rank. With minimums 1, 2, 3, 4, 11, rank 7 matches tier 3, and rank
+			// 12 matches tier 4.
 			for (int i = 0; i < tiers.Count; i++)
 			{
 				int thisMinRank = tiers[i].minimumRank;
@@ -611,7 +611,7 @@ public class FactionFeudWarAnimsScript : UIScreen
 				}
 				else
 				{
-					nextMinRank = thisMinRank + 1;
+					nextMinRank = int.MaxValue;
 				}
 
 				// When no tier matches, myRankPrizeIndex stays -1. Then no trophy, title or

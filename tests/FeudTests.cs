@@ -434,5 +434,36 @@ namespace Game.Tests
                 Assert.Equal("!!ENDED", GameRun.Text(Screens + "frontEnd_factionfeud_leaderboard/val_Timer"));
             }
         }
+
+        // FAC11: a faction placed past the last tier's lowest rank (fifth, its rivals scoring more) gets
+        // that tier's prizes.
+        [Fact]
+        public void AFactionPlacedPastTheLastTiersRankGetsItsPrizes()
+        {
+            using (var run = FactionTests.StartInFrontEnd())
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    OtherPlayer rival = TeamMate(new OtherPlayer("rival-" + i, 20000).CreateFaction("Rivals " + i), "rival-mate-" + i);
+                    Feud(rival, "join_faction_feud_matchmaker");
+                    Feud(rival, "claim_opponent", new JsonObject { ["opponent_id"] = (string)Opponent(rival)["user_id"] });
+                    EndFight(rival, true, 0, 2);
+                }
+                FactionTests.CreateFaction(run, "Iron Fist");
+                OtherPlayer mate = TeamMate(GameHost.Host.Server.Factions.Single(f => f.Name == "Iron Fist"), "second-device");
+                Feud(mate, "join_faction_feud_matchmaker");
+                Feud(mate, "claim_opponent", new JsonObject { ["opponent_id"] = (string)Opponent(mate)["user_id"] });
+                EndFight(mate, true, 0);
+                GameHost.Host.Server.EndFeud();
+
+                FactionTests.OpenFactionHome(run);
+                run.RunUntil(() => GameObject.Find(Screens + "frontEnd_faction_home/FeudTray") != null && Singleton<FactionFeudManager>.Instance.curState == FactionFeudManager.State.Available);
+                run.Do("click " + Screens + "frontEnd_faction_home/FeudTray");
+                const string anims = Screens + "frontEnd_factionFeud_warAnims/";
+                run.RunUntil(() => GameObject.Find(anims + "RewardScrollTile/PrizeGridRoot/frontEnd_prize_button_tile(Clone)") != null && !InputLock.IsLocked(false), 1200);
+                Assert.Equal(new[] { "x100", "x5000" }, GameObject.Find(anims + "RewardScrollTile/PrizeGridRoot").transform.Cast<Transform>()
+                    .Where(t => t.name == "frontEnd_prize_button_tile(Clone)").Select(t => t.Find("Label").GetComponent<Text>().text));
+            }
+        }
     }
 }
