@@ -170,7 +170,7 @@ public class FightClubRewardsTileScript : MonoBehaviour
 		{
 			// Currency prizes take their picture directly; everything else is resolved through a
 			// RewardEntry built from the string ID.
-			if (data.reward.ItemRewarded.Currency != null) 
+			if (data.reward != null && data.reward.ItemRewarded.Currency != null) 
 			{
 				data.reward.ItemRewarded.Currency.LoadTextureToImage(prizeImage);
 				rewardCurrency = data.reward.ItemRewarded.Currency;
@@ -249,7 +249,7 @@ public class FightClubRewardsTileScript : MonoBehaviour
 		}
 		else
 		{
-			if (oppPortraits[0] != null && oppSSPortrait != null)
+			if (oppPortraits != null && oppPortraits[0] != null && oppSSPortrait != null)
 				oppSSPortrait.sprite = oppPortraits[0];
 		}
 		
@@ -297,7 +297,7 @@ public class FightClubRewardsTileScript : MonoBehaviour
 		if (prizeAmountText)
 		{
 			// An amount of 1 or less shows no count.
-			if (data.reward.Amount > 1)
+			if (data.reward != null && data.reward.Amount > 1)
 				prizeAmountText.text = "x" + data.reward.Amount.ToString();
 			else
 				prizeAmountText.text = string.Empty;
