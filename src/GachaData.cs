@@ -40,7 +40,7 @@ public partial class GachaData : DuckableData
 		data.Name = reader["Name"];
 		data._tints = reader["tint"];
 		data.logoIconTexture = reader["logo_icon"];
-		data.tints = data._tints.Split(',');
+		data.tints = data._tints != null ? data._tints.Split(',') : new string[0];
 		data.rewardType = reader.FromAttribute("type", GachaRewardType.Wrestler);
 		#if DEBUG
 		data.EmitKeyValueLogs(data.GetType().ToString());
