@@ -77,6 +77,7 @@ public class GachaRewardTileScript : MonoBehaviour
         // Both star rows start hidden, so any type other than Wrestler shows no stars.
         SingleStarListObj.SetActive(false);
         MultiStarListObj.SetActive(false);
+        range.gameObject.SetActive(true);
         switch (type)
         {
             case GachaRewardType.Wrestler:
@@ -140,8 +141,11 @@ public class GachaRewardTileScript : MonoBehaviour
             data.itemRewarded.LoadItemTextureToImage(image);
         }
 
-        // Unlike the other overload, this one does not hide the star rows first, so their earlier
-        // state remains for types other than Wrestler.
+        // As in the other overload, both star rows start hidden, so any type other than Wrestler
+        // shows no stars.
+        SingleStarListObj.SetActive(false);
+        MultiStarListObj.SetActive(false);
+        range.gameObject.SetActive(true);
         switch (data.type)
         {
             case GachaRewardType.Wrestler:
