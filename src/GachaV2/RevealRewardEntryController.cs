@@ -278,6 +278,12 @@ namespace GachaV2
 				StartCoroutine(currentCompletedIEnumerator);
 			};
 
+			if (mMainRewardEntry == null)
+			{
+				onCompletedWithDelegate();
+				return;
+			}
+
 			switch (revealMode)
 			{
 				case RevealRewardEntryMode.NEW_SINGLE_ONLY:
