@@ -135,11 +135,18 @@ public class GameNoticeManager : Singleton<GameNoticeManager>
     {
         TFServerOp op = null;
 
-        // Rebuilding drops any pending requests and clears the failure back-off, so a refresh
-        // during a retry wait starts the queue from scratch.
-        que.Clear();
+        // Rebuilding drops any pending requests except one still running, and clears the failure
+        // back-off, so a refresh during a retry wait starts the queue from scratch.
+        if (active && que.Count > 0)
+        {
+            que.RemoveRange(1, que.Count - 1);
+        }
+        else
+        {
+            que.Clear();
 
-        active = false;
+            active = false;
+        }
         commandFailedDontSpamRequest = false;
 
         // Nothing is queued while in the Battle scene, so the queue stays empty and Update marks
