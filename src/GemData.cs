@@ -45,10 +45,16 @@ public class GemData : ILoadableData
         this.ID = TFUtils.LoadString(dict, "GemID", string.Empty);
         this.DisplayName = TFUtils.LoadLocalizedString(dict, "DisplayName", string.Empty);
         this.Description = TFUtils.LoadLocalizedString(dict, "Description", string.Empty);
-        this.TexturePath_Blank = "UI/" + TFUtils.LoadString(dict, "Texture", string.Empty);
+        this.TexturePath_Blank = TFUtils.LoadString(dict, "Texture", string.Empty);
+        if (!string.IsNullOrEmpty(this.TexturePath_Blank))
+            this.TexturePath_Blank = "UI/" + this.TexturePath_Blank;
         this.TexturePath_Icon = "UI/" + TFUtils.LoadString(dict, "Texture_Icon", string.Empty);
-        this.TexturePath_Hardcore = "UI/" + TFUtils.LoadString(dict, "Texture_Hardcore", string.Empty);
-        this.TexturePath_FXMask = "UI/" + TFUtils.LoadString(dict, "Texture_FXMask", string.Empty);
+        this.TexturePath_Hardcore = TFUtils.LoadString(dict, "Texture_Hardcore", string.Empty);
+        if (!string.IsNullOrEmpty(this.TexturePath_Hardcore))
+            this.TexturePath_Hardcore = "UI/" + this.TexturePath_Hardcore;
+        this.TexturePath_FXMask = TFUtils.LoadString(dict, "Texture_FXMask", string.Empty);
+        if (!string.IsNullOrEmpty(this.TexturePath_FXMask))
+            this.TexturePath_FXMask = "UI/" + this.TexturePath_FXMask;
         this.NormalWeight = TFUtils.LoadInt(dict, "NormalWeight", 0);
         // The file's weight is also kept here, because NormalWeight reads return the value with
         // the bonus added.
