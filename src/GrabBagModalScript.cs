@@ -427,7 +427,7 @@ public class GrabBagModalScript : UIScreen
         LORNETIAText TitleText = OpenButtonRoot.transform.GetChild(0).GetComponent<LORNETIAText>();
         int currentToken = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("FreeBagR21Token");
         int nextTime = PlayerInfoScript.Instance.SaveData.PlayerData.GetDailyBagTokenAvailableTime();
-        int HaveNumber = 0;
+        int HaveNumber = currentToken;
 
         if (nextTime == 0)
         {
@@ -646,7 +646,7 @@ public class GrabBagModalScript : UIScreen
                             return;
                         }
 
-				    if (mIsAltCurrency)
+				    if (mIsAltCurrency || mGrabBag.useToken)
 					{
 						String descKey = LORNETIALocalization.Get("!!GACHA_NOT_ENOUGH_CURRENCY");
 						descKey = descKey.Replace("<currency>", mGrabBag.data.Curency.CurrencyName);
@@ -658,7 +658,7 @@ public class GrabBagModalScript : UIScreen
 						hideOnFocusLost = true;
 						// The offer covers only the shortfall, e.g. cost 100 with 30 held asks for
 						// 70; on purchase it retries this same open.
-						StorePackOfferPopup.ShowCashPackOffer(mGrabBag.data.Cost - currencyOnHand, LORNETIALocalization.Get("!!CURRENCY_CASH_ACCESS_LOOT"),
+						StorePackOfferPopup.ShowCashPackOffer(checkCost - currencyOnHand, LORNETIALocalization.Get("!!CURRENCY_CASH_ACCESS_LOOT"),
 							delegate() { this.GetAndOpenFunction(isBuy); },
 							new WPAnalyticsManager.ProposalContext(WPAnalyticsManager.ProposalLocationType.store, "store"), null);
 					}
@@ -1019,7 +1019,7 @@ public class GrabBagModalScript : UIScreen
 			NumAvailable.gameObject.SetActive(false);
 		}
 
-        if (mGrabBag.data.ID == "FreeBagR21")
+        if (mGrabBag.data != null && mGrabBag.data.ID == "FreeBagR21")
         {
             StartCoroutine(IE_UpdateDailyFreeBagUI());
         }
