@@ -141,13 +141,13 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             string role = string.Empty;
             int rank = -1;
 
-            // Nothing below runs when the rank arrives as a non-string or the player has no
-            // alliance user entry, so an integer rank alone updates no role or lists.
-            if (allianceUserData != null && factionRank is string)
+            // Nothing below runs when the player has no alliance user entry; an integer rank
+            // skips the role change notice but still updates the rank and lists.
+            if (allianceUserData != null)
             {
                 // the new thing string Role
-                role = (string)factionRank;
-                if (allianceUserData.Role != role)
+                role = factionRank as string ?? string.Empty;
+                if (!string.IsNullOrEmpty(role) && allianceUserData.Role != role)
                 {
                     var oldData = FactionPermissionsDataManager.Instance.GetData(allianceUserData.Role);
                     var newData = FactionPermissionsDataManager.Instance.GetData(role);
@@ -182,24 +182,24 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
                     }
                 }
                 var UpdateVarsMessage = new Dictionary<string, object>();
-                // Inside this branch role is always non-empty because factionRank was a string, so
-                // the integer cast below is reached only for an empty role string.
+                // A non-empty string is a role; a non-string is the legacy integer rank; an empty
+                // role string sets neither.
                 if (!string.IsNullOrEmpty(role))
                 {
                     UpdateVarsMessage["role"] = role;
                 }
-                else
+                else if (!(factionRank is string))
                 {
                     // the old int
-                    rank = (int)factionRank;
+                    rank = Convert.ToInt32(factionRank);
                     UpdateVarsMessage["rank"] = rank;
                 }
 
-                // "[]" is matched literally to produce a typed empty list; any other text is cast
-                // straight to List<string> from the JSON parser's result.
-                UpdateVarsMessage["blocked_syndicate_ids"] = blocked_syndicate_ids == "[]" ? new List<string>() : (List<string>)Json.Deserialize(blocked_syndicate_ids);
-                UpdateVarsMessage["pending_apply_syndicate_ids"] = pending_apply_syndicate_ids == "[]" ? new List<string>() : (List<string>)Json.Deserialize(pending_apply_syndicate_ids);
-                UpdateVarsMessage["pending_invite_syndicate_ids"] = pending_invite_syndicate_ids == "[]" ? new List<string>() : (List<string>)Json.Deserialize(pending_invite_syndicate_ids);
+                // "[]" is matched literally to produce a typed empty list; any other text is passed
+                // on as the JSON parser's list, which the alliance manager reads id by id.
+                UpdateVarsMessage["blocked_syndicate_ids"] = blocked_syndicate_ids == "[]" ? new List<string>() : Json.Deserialize(blocked_syndicate_ids);
+                UpdateVarsMessage["pending_apply_syndicate_ids"] = pending_apply_syndicate_ids == "[]" ? new List<string>() : Json.Deserialize(pending_apply_syndicate_ids);
+                UpdateVarsMessage["pending_invite_syndicate_ids"] = pending_invite_syndicate_ids == "[]" ? new List<string>() : Json.Deserialize(pending_invite_syndicate_ids);
 
                 Singleton<AllianceManager>.Instance.LoadPlayerDataFromDict(UpdateVarsMessage);
 
