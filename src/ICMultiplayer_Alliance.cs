@@ -280,9 +280,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
         int _power = Convert.ToInt32(dataEnumerator.Current);
         dataEnumerator.MoveNext();
 
-        // The power update is applied before the alliance-id check, so it happens even when the
-        // removal is for another alliance, as long as the player's alliance has a real name.
-        if (Singleton<AllianceManager>.Instance.PlayerAlliance.hasRealAllianceName())
+        // The power update is applied only when the removal is for the player's alliance and that
+        // alliance has a real name.
+        if (Singleton<AllianceManager>.Instance.PlayerAlliance.ID == _varAllianceId && Singleton<AllianceManager>.Instance.PlayerAlliance.hasRealAllianceName())
         {
             Singleton<AllianceManager>.Instance.PlayerAlliance.Power = _power;
         }
