@@ -85,6 +85,7 @@ public class IntroPanelController : MonoBehaviour
             yield return 0;
 
         SetupNamePlates();
+        mVSTweenDone = true;
         if (mLoadDoneCallback != null)
         {
             mLoadDoneCallback.Invoke();
@@ -142,7 +143,7 @@ public class IntroPanelController : MonoBehaviour
             }
 
             // After the last set no VS tween is started, so this wait relies on mVSTweenDone still
-            // being true from the set before.
+            // being true from the set before, or from its start value.
             while (!mVSTweenDone)
                 yield return null;
         }
@@ -355,6 +356,7 @@ public class IntroPanelController : MonoBehaviour
             yield return 0;
 
         SetupNamePlates();
+        mVSTweenDone = true;
 
         if (mLoadDoneCallback != null)
         {
