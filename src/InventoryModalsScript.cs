@@ -256,7 +256,7 @@ public class InventoryModalsScript : UIScreen
 			SkinVisualData skinVisualData = _entry.ItemRewarded.Skin.SkinVisual;
 			// Skins have no sprite here. The icon is loaded on demand from SkinIcon through the
 			// generic path.
-			ShowGeneric(null, skinVisualData.SkinName, "!!SKINS_INFO", false, null, skinVisualData.SkinIcon, 0);
+			ShowGeneric(null, skinVisualData.SkinName, LORNETIALocalization.Get("!!SKINS_INFO"), false, null, skinVisualData.SkinIcon, 0);
 		}
 	}
 
@@ -765,9 +765,9 @@ public class InventoryModalsScript : UIScreen
 			HealthpackTimerObject.SetActive(true);
 			header = HealthpackTimerObject.GetComponent<LORNETIAText>();
 		}
-		// All modes read the faction token's data here. If it is missing, the loop never runs and
-		// the timer keeps the state set above.
-		CurrencyData crr = CurrencyDataManager.Instance.GetData("FactionToken", true);
+		// The fight ticket mode reads the shown currency's data; the other modes read the faction
+		// token's data. If it is missing, the loop never runs and the timer keeps the state set above.
+		CurrencyData crr = (_mode == TimerMode.FightTicket) ? (mData as CurrencyData) : CurrencyDataManager.Instance.GetData("FactionToken", true);
 		WPResourceData res = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData;
 		int time = 0;
 		bool done = false;
@@ -845,6 +845,10 @@ public class InventoryModalsScript : UIScreen
 	private void SetMode(Mode mode)
 	{
 		ClearAllButtons();
+		if ((bool)ButtonConvertHealthPack)
+		{
+			ButtonConvertHealthPack.SetActive(false);
+		}
 		switch (mode)
 		{
 		case Mode.Poster:
@@ -917,6 +921,10 @@ public class InventoryModalsScript : UIScreen
 		if ((bool)ButtonGetMore)
 		{
 			ButtonGetMore.SetActive(false);
+		}
+		if ((bool)ButtonOpen)
+		{
+			ButtonOpen.SetActive(false);
 		}
 	}
 

@@ -136,6 +136,7 @@ namespace Game.Tests
                 WaitFor(run, "frontEnd_inventory_modal");
                 Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/UnavailableGO"));
                 Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/ButtonConfirm"));
+                Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/ButtonOpen"));
             }
         }
 
