@@ -21,7 +21,7 @@ public class InventoryOpenController : LORNETIASingleton<InventoryOpenController
 
 		// Waits until the queued pop has run so the grab bag screen is pushed on top of the screen
 		// below the inventory, not onto the inventory modal itself.
-		while (Singleton<UIManager>.Instance.isScreenBusy && Singleton<UIManager>.Instance.QueueCount > 0)
+		while (Singleton<UIManager>.Instance.isScreenBusy || Singleton<UIManager>.Instance.QueueCount > 0)
 		{
 			yield return null;
 		}
