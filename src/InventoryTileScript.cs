@@ -117,7 +117,7 @@ public class InventoryTileScript : MonoBehaviour
 				PulseTween.Play();
 				HighlightRoot.SetActive(true);
 			}
-			else if(wasActive)
+			else if(!aActive && wasActive)
 			{
 				PulseTween.ForceEnd();
 				HighlightRoot.SetActive(false);
