@@ -89,6 +89,7 @@ public class KFFWWWManager : LORNETIASingleton<KFFWWWManager>
 					if (info.progress != info.www.progress)
 					{
 						info.lastActivityTimeSinceResumeApp = Time.realtimeSinceStartup;
+						info.progress = info.www.progress;
 					}
 					else
 					{
