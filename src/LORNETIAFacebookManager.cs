@@ -211,10 +211,10 @@ public class LORNETIAFacebookManager : LORNETIASingleton<LORNETIAFacebookManager
         if (!initialized && !initializing)
         {
             Init();
-            while (initializing)
-            {
-                yield return null;
-            }
+        }
+        while (initializing)
+        {
+            yield return null;
         }
         // If initialized is not set by this point, the coroutine ends without ever invoking the
         // callback.
@@ -427,6 +427,10 @@ public class LORNETIAFacebookManager : LORNETIASingleton<LORNETIAFacebookManager
             {
                 obj = LORNETIALocalization.Get("!!FB_GET_INVALID_RESPONSE");
             }
+        }
+        else
+        {
+            obj = result.Error;
         }
         // Only an error-free response marks the player logged in. A failed fetch leaves isLoggedIn
         // unchanged.
