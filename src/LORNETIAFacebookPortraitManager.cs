@@ -41,7 +41,7 @@ public class LORNETIAFacebookPortraitManager : LORNETIASingleton<LORNETIAFaceboo
                 callback(null, null);
             }
         }
-        else if (portraitCache.Count >= 100 && !unloadOldestPortraitIfNecessary)
+        else if (portraitCache.Count >= 100 && !unloadOldestPortraitIfNecessary && GetCachedPortrait(facebookUserID) == null)
         {
             if (callback != null)
             {
@@ -99,13 +99,14 @@ public class LORNETIAFacebookPortraitManager : LORNETIASingleton<LORNETIAFaceboo
         }
         else
         {
-            if (www.texture != null)
+            Texture2D texture = www.texture;
+            if (texture != null)
             {
-                CachePortrait(info.facebookUserID, www.texture);
+                CachePortrait(info.facebookUserID, texture);
             }
             if (info.callback != null)
             {
-                info.callback(www.texture, null);
+                info.callback(texture, null);
             }
         }
         // Reached only when the coroutine runs to its end. CancelLoad resets the count because
