@@ -525,6 +525,10 @@ public class LORNETIASmartBundle : MonoBehaviour
 		string sError		= null;
 		int nExceptionErrorCode = 0;
 		uint nCurrFileSize	= (uint)(File.Exists(sLocalPath) ? new FileInfo(sLocalPath).Length : 0);
+		if (nCurrFileSize > nSizeBytes)
+		{
+			nCurrFileSize = 0u;
+		}
 		if (nCurrFileSize != nSizeBytes)
 		{
 			byte[] oBuffer = new byte[8 * 1024];
