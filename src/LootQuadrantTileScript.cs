@@ -150,6 +150,11 @@ public class LootQuadrantTileScript : MonoBehaviour
             ClassNameText.text = string.Empty;
         }
 
+        if (ClassEraIcon != null)
+        {
+            ClassEraIcon.gameObject.SetActive(true);
+        }
+
         if (SubClassNameText != null)
         {
             SubClassNameText.text = string.Empty;
