@@ -34,7 +34,7 @@ public class MainThread : Singleton<MainThread>
 	}
 	
 	/// <summary>
-	/// Blocks until the Update that runs this action finishes. Calling it on the main thread would
+	/// Blocks until this action has run in Update. Calling it on the main thread would
 	/// wait forever.
 	/// </summary>
 	public void CallAndBlock(Action action)
@@ -42,12 +42,14 @@ public class MainThread : Singleton<MainThread>
 		if(action == null)
 			throw new ArgumentNullException("action");
 		
+		ManualResetEvent done = new ManualResetEvent(false);
 		lock(invokeLock)
 		{
-			actions += action;
+			actions += delegate { try { action(); } finally { done.Set(); } };
 		}
 		
-		wait.WaitOne();
+		done.WaitOne();
+		done.Close();
 	}
 	
 	void Update()
