@@ -741,6 +741,7 @@ public class MapCylinderNodeScript : MonoBehaviour {
 	public IEnumerator UnlockWalkLine()
     {
         mWalkLines.Clear();
+        mEndNodes.Clear();
         
         // Get All line that needs to be unlocked
         var unlockNodes = new List<MapCylinderNodeScript>();
@@ -807,6 +808,11 @@ public class MapCylinderNodeScript : MonoBehaviour {
                 mWalkLines[i].SetColors(color, color);
 				#endregion
             }
+            else
+            {
+                mWalkLines.Add(null);
+                mEndNodes.Add(null);
+            }
         }
         
         float travelDuration = MapCylinderController.Instance.TravelSpeed;
@@ -814,7 +820,8 @@ public class MapCylinderNodeScript : MonoBehaviour {
         // Each walk line animates in its own coroutine; this routine waits one TravelSpeed and
         // then refreshes every node, independent of when the lines finish.
         for( int i = 0; i < mWalkLines.Count; ++i )
-            StartCoroutine(TriggerWalkLine(i));
+            if (mWalkLines[i] != null)
+                StartCoroutine(TriggerWalkLine(i));
 
         yield return new WaitForSeconds(travelDuration);
 
