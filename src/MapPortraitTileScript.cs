@@ -50,14 +50,15 @@ public class MapPortraitTileScript : MonoBehaviour {
 		{
 			mMapNodeToAlign = nodeToAlign;
 		}
-        if (FightCardManager.Instance != null)
+        if (FightCardManager.Instance != null && mMapNodeToAlign.MapNodeData.Quest != null)
         {
             isFightCard = FightCardManager.Instance.GetFightCardOfLeagueID(mMapNodeToAlign.MapNodeData.Quest.League.ID) == null ? false : true;
         }
         int gameDiff = PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty();
         WPPVEProgressionData pveData = PlayerInfoScript.Instance.SaveData.PVEProgressionData;
 
-        pveData.GetQuestStarCount(gameDiff, mMapNodeToAlign.MapNodeData.Quest, out StarCount);
+        if (mMapNodeToAlign.MapNodeData.Quest != null)
+            pveData.GetQuestStarCount(gameDiff, mMapNodeToAlign.MapNodeData.Quest, out StarCount);
 
         mCleared = (mMapNodeToAlign.MapNodeData.ProgressionStatus == MapProgression.Completed);
 
@@ -95,6 +96,11 @@ public class MapPortraitTileScript : MonoBehaviour {
                 }
             }
         }
+
+		foreach(Transform oldTile in PortraitSpawnPoint.transform)
+		{
+			Destroy(oldTile.gameObject);
+		}
 
 		foreach(WrestlerItem wi in wrestlers)
 		{
