@@ -145,7 +145,7 @@ public class MapCylinderNodeScript : MonoBehaviour {
         }
 
         // fight card
-        if (FightCardManager.Instance != null && MapNodeData != null)
+        if (FightCardManager.Instance != null && MapNodeData != null && MapNodeData.Quest != null)
         {
 			currentFightCard = FightCardManager.Instance.GetFightCardOfLeagueID(MapNodeData.Quest.League.ID);
             isFightCard = currentFightCard != null;

@@ -29,7 +29,10 @@ public class MapStarTileScript : MonoBehaviour {
 		{
 			mMapNodeToAlign = nodeToAlign;
 		}
-        if (FightCardManager.Instance != null)
+        bool hasQuest = mMapNodeToAlign != null
+                && mMapNodeToAlign.MapNodeData != null
+                && mMapNodeToAlign.MapNodeData.Quest != null;
+        if (FightCardManager.Instance != null && hasQuest)
         {
             currentFightCard = FightCardManager.Instance.GetFightCardOfLeagueID(mMapNodeToAlign.MapNodeData.Quest.League.ID);
             isFightCard = currentFightCard == null ? false : true;
@@ -37,7 +40,9 @@ public class MapStarTileScript : MonoBehaviour {
         int gameDiff = PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty();
         WPPVEProgressionData pveData = PlayerInfoScript.Instance.SaveData.PVEProgressionData;
 
-        pveData.GetQuestStarCount(gameDiff, mMapNodeToAlign.MapNodeData.Quest, out StarCount);
+        StarCount = 0;
+        if (hasQuest)
+            pveData.GetQuestStarCount(gameDiff, mMapNodeToAlign.MapNodeData.Quest, out StarCount);
         int i = 0;
 
         // The first StarCount images are lit and the rest greyed; 2 stars of 3 gives white, white,
@@ -63,7 +68,7 @@ public class MapStarTileScript : MonoBehaviour {
         }
 
         // For fight cards, this hides the stars and overwrites the quest name just set.
-        if (isFightCard)
+        if (isFightCard && hasQuest)
         {
             UpdateFightClubVisibility();
         }
