@@ -532,9 +532,9 @@ public class MiscParams : DataManager<DummyData>
 
     public static int SpecialQuestPreviewDays
     {
-        // This returns SpecialQuestPreviewHours multiplied by 24, not the _SpecialQuestPreviewDays
-        // field, which ParseRows never assigns. With 48 preview hours it returns 1152.
-        get { return Instance._SpecialQuestPreviewHours*24; }
+        // This returns SpecialQuestPreviewHours divided by 24, not the _SpecialQuestPreviewDays
+        // field, which ParseRows never assigns. With 48 preview hours it returns 2.
+        get { return Instance._SpecialQuestPreviewHours/24; }
     }
     
     public static int TalentStatsAbilityAddition
@@ -960,12 +960,12 @@ public class MiscParams : DataManager<DummyData>
         {
             return int.MaxValue;
         }
-        int cost = _ResurrectCost[index];
+        long cost = _ResurrectCost[index];
         // Cost grows linearly with prior resurrections. Base 100, increase 50 and count 2 give 100
         // + 2*50 = 200. When either table value is the int.MaxValue default and the count is
-        // nonzero, the addition overflows and wraps, because no checked context is used.
-        cost += (_ResurrectCount * _ResurrectCostIncrease[index]);
-        return cost;
+        // nonzero, the sum is capped at int.MaxValue.
+        cost += ((long)_ResurrectCount * _ResurrectCostIncrease[index]);
+        return (int)Math.Min(cost, (long)int.MaxValue);
     }
     public int GetRecoveryFromInjuryCost(int _rarity)
     {
