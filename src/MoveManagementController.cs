@@ -101,6 +101,8 @@ public class MoveManagementController : Singleton<MoveManagementController>
 
 	public void SetWrestler(WrestlerItem _w)
 	{
+		if (_w != mWrestler)
+			mEquipedTiles = null;
 		mWrestler = _w;
 	}
 
@@ -144,6 +146,7 @@ public class MoveManagementController : Singleton<MoveManagementController>
 				currWFrom = new WrestlerItem(currentId);
 
 			bool isCurrentForm = currRarity == mWrestler.Form.Rarity;
+			int countBefore = mAbilities.Count;
 			
 			// Starts scanning from the index reached by the previous rarity, then skips
 			// duplicates, so a move shared between forms gets one tile, shown under the lowest
@@ -207,7 +210,8 @@ public class MoveManagementController : Singleton<MoveManagementController>
 				mMoveTileList.Add(spawnedTile);
 			}	
 
-			abilityIdx += 1;
+			if (mAbilities.Count > countBefore)
+				abilityIdx += 1;
 		}
 
 		{
