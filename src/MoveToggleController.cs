@@ -96,7 +96,11 @@ public class MoveToggleController : MonoBehaviour {
 				continue;
 
 			if (allAbilities[i] == null)
+			{
+				if (mInnateCardsObjects[i] != null)
+					mInnateCardsObjects[i].SetActive(false);
 				continue;
+			}
 
 			Transform thisSpawnNode = mInnateCardSpawnNodes[i];
 
@@ -104,6 +108,8 @@ public class MoveToggleController : MonoBehaviour {
 			{
 				mInnateCardsObjects[i] = thisSpawnNode.InstantiateAsChild( Singleton<RosterCustomizeController>.Instance.MoveTilePrefab );
 			}
+
+			mInnateCardsObjects[i].SetActive(true);
 
 			MoveTileScript tile = mInnateCardsObjects[i].GetComponent<MoveTileScript>();
 
