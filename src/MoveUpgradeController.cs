@@ -674,7 +674,7 @@ public class MoveUpgradeController : Singleton<MoveUpgradeController>
     }
 
     /// <summary>
-    /// The cap check uses the current wrestler's saved level, not the preview.
+    /// The cap check uses the shown wrestler's saved level, not the preview.
     /// </summary>
     public void OnClickConsume()
     {
@@ -684,7 +684,7 @@ public class MoveUpgradeController : Singleton<MoveUpgradeController>
         if (ad != null)
         {
             mAbilityID = Ability.Form.ID;
-            mCurrentLevel = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrentWrestler().GetAbilityLevel(mAbilityID);
+            mCurrentLevel = mWrestler.GetAbilityLevel(mAbilityID);
             if (mCurrentLevel >= ability_maxlevel_cap)
             {
                 ShowAlreadyMaxPopup();
