@@ -119,10 +119,10 @@ public class OutlineDynamic : Outline
 	{
 		if (AutoSetBlackOrWhite == true)
 		{
-			// Reads the starting colour, not the current one, so a later colour change does not
-			// flip the outline. Example: (0.9, 0.8, 0.2) averages to about 0.63, which gives
+			// Reads the current text colour, so a later colour change can flip the outline.
+			// Example: (0.9, 0.8, 0.2) averages to about 0.63, which gives
 			// black.
-			float avg = (initialTextColor.r + initialTextColor.g + initialTextColor.b) / 3.0f;
+			float avg = (text.color.r + text.color.g + text.color.b) / 3.0f;
 			if (avg > 0.5f)
 			{
 				effectColor = Color.black;
@@ -135,7 +135,7 @@ public class OutlineDynamic : Outline
 		
 		if (AutoSetInvertedColor == true)
 		{
-			Color newColor = new Color(1.0f - initialTextColor.r, 1.0f - initialTextColor.g, 1.0f - initialTextColor.b, initialTextColor.a);
+			Color newColor = new Color(1.0f - text.color.r, 1.0f - text.color.g, 1.0f - text.color.b, text.color.a);
 			effectColor = newColor;
 		}
 	}
