@@ -78,6 +78,7 @@ public class PVEBackgroundScript : MonoBehaviour {
             if(!string.IsNullOrEmpty(currentFightCard.Data.BattleHubImageOTA))
             {
                 LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(currentFightCard.Data.BattleHubImageOTA, OTALogoImage);
+                OTALogoImage.gameObject.SetActive(true);
             }
             else
             {
@@ -123,7 +124,8 @@ public class PVEBackgroundScript : MonoBehaviour {
 
         FactionFeudData feudData = Singleton<FactionFeudManager>.Instance.curFactionFeud;
 
-        fightCardColorize(feudData.primaryColor1, feudData.primaryColor2, feudData.secondaryColor1, feudData.secondaryColor2);
+        if (feudData != null)
+            fightCardColorize(feudData.primaryColor1, feudData.primaryColor2, feudData.secondaryColor1, feudData.secondaryColor2);
 
         if (OTALogoImage != null && feudData != null && !string.IsNullOrEmpty(feudData.battleHubOTAArt))
         {
@@ -136,7 +138,7 @@ public class PVEBackgroundScript : MonoBehaviour {
             }
         }
 
-        if (OTAEdge1 != null && !string.IsNullOrEmpty(feudData.backgroundOTAArt))
+        if (OTAEdge1 != null && feudData != null && !string.IsNullOrEmpty(feudData.backgroundOTAArt))
         {
             if (CheckIfTextureNamesDifferent(feudData.backgroundOTAArt, OTAEdge1.sprite.texture.name))
             {
@@ -145,7 +147,7 @@ public class PVEBackgroundScript : MonoBehaviour {
             }
         }
 
-        if (OTAEdge2 != null && !string.IsNullOrEmpty(feudData.backgroundOTAArt))
+        if (OTAEdge2 != null && feudData != null && !string.IsNullOrEmpty(feudData.backgroundOTAArt))
         {
             if (CheckIfTextureNamesDifferent(feudData.backgroundOTAArt, OTAEdge2.sprite.texture.name))
             {
