@@ -145,7 +145,7 @@ public class PVEPrepScreenWrestlerSlot : MonoBehaviour
 			if (wrestler.InnateCards[0] != null)
 				WrestlerTitle.color = wrestler.InnateCards[0].Form.GetGemColorForText();
 		}
-		if (ColoredNameBG != null) ColoredNameBG.color = wrestler.InnateCards[0].Form.GetGemColorForText();
+		if (ColoredNameBG != null && wrestler.InnateCards[0] != null) ColoredNameBG.color = wrestler.InnateCards[0].Form.GetGemColorForText();
 		if (healthInfoGroup) healthInfoGroup.Populate(Wrestler, this);
 
 		int[] focusList = wrestler.GetGemFocusList();

@@ -488,9 +488,9 @@ public class PosterManagementController : UIScreen
 
             mSSName.text = currWrestler.Form.Name;
             mSSSubName.text = currWrestler.Form.Title;
-            mSSSubName.color = currWrestler.InnateCards[0].Form.GetGemColorForText(); // HACK
+            if (currWrestler.InnateCards[0] != null) mSSSubName.color = currWrestler.InnateCards[0].Form.GetGemColorForText(); // HACK
             mTextClass.text = currWrestler.GetClassName();
-            mTextClass.color = currWrestler.InnateCards[0].Form.GetGemColorForText(); // HACK
+            if (currWrestler.InnateCards[0] != null) mTextClass.color = currWrestler.InnateCards[0].Form.GetGemColorForText(); // HACK
             mTextSubClass.text = currWrestler.GetSubclassName();
             mTextEra.text = LORNETIALocalization.Get(era);
 
