@@ -84,7 +84,7 @@ public class PVESidebarController : UIScreen
 					newSidebarLinkButton = this.SidebarLinkParent.gameObject.InstantiateAsChild(this.sidebarLinkButtonPrefab).GetComponent<SidebarLinkButtonScript>().SidebarLinkBtn;
 					if (newSidebarLinkButton != null)
 					{
-						newSidebarLinkButton.Populate(sidebarLinks[i], SidebarLinkLocation.Superstar);
+						newSidebarLinkButton.Populate(sidebarLinks[i], SidebarLinkLocation.Map);
 						
 						if(sidebarLinks[i].Type == SidebarLinkType.Offer && !string.IsNullOrEmpty(sidebarLinks[i].OfferId))
 						{
