@@ -65,7 +65,7 @@ public class PVPLeaderboardRewardPanelLoader: Singleton<PVPLeaderboardRewardPane
     {
         yield return new WaitForEndOfFrame();
 
-        while(mHideTween.AnyTweenPlaying() == true)
+        while(mHideTween != null && mHideTween.AnyTweenPlaying() == true)
         {
             // Checks ten times a second until the hide animation ends.
             yield return new WaitForSeconds(0.1f);
