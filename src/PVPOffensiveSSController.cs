@@ -285,6 +285,7 @@ public class PVPOffensiveSSController : UIScreen {
         mOpponents[0].onClickTalent = OnClickOpponentTalentButton;
 
         mCurOpponentIndexCarousel = 0;
+        mCurOpponentIndex = 0;
 
         if(mDotList != null) {
             for(int i = 0; i < mDotList.Count; i++) {
@@ -326,7 +327,7 @@ public class PVPOffensiveSSController : UIScreen {
 
         string x = string.Empty;
         int aw = 0;
-        foreach(WPOpponentData inst in opponents) {
+        foreach(WPOpponentData inst in opponents ?? new List<WPOpponentData>()) {
             aw++;
             x = x + aw + ":" + inst.playerName + "\n";
         }
@@ -573,7 +574,7 @@ public class PVPOffensiveSSController : UIScreen {
         List<WrestlerItem> wrestlers = GetWrestlers(mIsDefensive ? WrestlerSlotMode.DefensiveSS : WrestlerSlotMode.OffensiveSS);
 
         WrestlerItem[] oppWrestlers = new WrestlerItem[2]{ null, null };
-        if(mOpponents != null) {
+        if(mOpponents != null && mCurOpponentIndex < mOpponents.Length) {
             if(mOpponents[mCurOpponentIndex].OpponentSlot1.Wrestler != null) { oppWrestlers[0] = mOpponents[mCurOpponentIndex].OpponentSlot1.Wrestler; }
             if(mOpponents[mCurOpponentIndex].OpponentSlot2.Wrestler != null) { oppWrestlers[1] = mOpponents[mCurOpponentIndex].OpponentSlot2.Wrestler; }
         }
@@ -583,7 +584,7 @@ public class PVPOffensiveSSController : UIScreen {
         {
             Singleton<BoostController>.Instance.UpdatePreviewBoosts(wrestlers.ToArray(), oppWrestlers);
             PVEPrepScreenController.UpdateLinkAndTrainerIcons(slotScripts, false, wrestlers.ToArray());
-            if(mOpponents != null) {
+            if(mOpponents != null && mCurOpponentIndex < mOpponents.Length) {
                 PVEPrepScreenController.UpdateLinkAndTrainerIcons(mOpponents[mCurOpponentIndex].slotScripts, true, oppWrestlers);
             }
         }
@@ -619,14 +620,14 @@ public class PVPOffensiveSSController : UIScreen {
     }
 
     public void OnBookButtonPressed(int slot) {
-        // A non-null mDefensiveWrestlers is taken to mean defense editing is in progress, in both
-        // the mode string and the list choice. Once it is set, the offensive view also reads it.
-        List<WrestlerItem> wrestlers = mDefensiveWrestlers == null ? Singleton<PlayerInfoScript>.Instance.SaveData.MultiplayerData.OffensiveSS : mDefensiveWrestlers;
+        // The defensive flag decides both the mode string and the list choice, so the offensive
+        // view never reads the defensive working copy.
+        List<WrestlerItem> wrestlers = GetWrestlers();
         SelectedSlot = slot;
         WrestlerItem wrestlerExclude = GetWrestlerGroupToExclude(wrestlers, slot);
 
         var screenInfo = new UIScreen.ScreenInfo();
-        screenInfo.Add("Mode", (mDefensiveWrestlers == null ? RosterInventoryController.MenuMode.PVP_Offensive : RosterInventoryController.MenuMode.PVP_Defensive).ToString());
+        screenInfo.Add("Mode", (!mIsDefensive ? RosterInventoryController.MenuMode.PVP_Offensive : RosterInventoryController.MenuMode.PVP_Defensive).ToString());
         screenInfo.Add("ExcludeSS", wrestlerExclude);
         // Slots are numbered from 1 in the UI, while list indices start at 0.
         int tmpSlot = slot - 1;
@@ -757,6 +758,8 @@ public class PVPOffensiveSSController : UIScreen {
             Singleton<SimplePopupController>.Instance.ShowMessage(LORNETIALocalization.Get("!!PVP_INJURED_WRESTLER"), LORNETIALocalization.Get("!!PVP_INJURED_WRESTLER_DESC"));
             return;
         }
+
+        if (this.selectedOpponent == null) { return; }
 
         // setup data
         Singleton<PVPHubController>.Instance.SelectedOpponent = this.selectedOpponent;
@@ -1126,6 +1129,7 @@ public class PVPOffensiveSSController : UIScreen {
         // Input stays locked for the whole animated step, so arrow presses cannot stack two steps
         // from a stale start position. The unlock below must always be reached for the screen to
         // stay usable.
+        if(mOpponentCount <= 0) { yield break; }
         InputLock.Lock();
 
         int direction = isForward ? -1 : 1;
@@ -1161,6 +1165,7 @@ public class PVPOffensiveSSController : UIScreen {
     }
 
     void UpdateCurrentOpponentTile() {
+        if(mOpponentCount <= 0) { return; }
         Transform gridTrans = OpponentMatchParent.transform;
         float gridX = -gridTrans.localPosition.x;
         // Maps the grid's scroll offset to a tile slot. The offset is negated because the grid
@@ -1169,9 +1174,8 @@ public class PVPOffensiveSSController : UIScreen {
         // mOpponentCount or below zero.
         int curOpponentIndex = Mathf.RoundToInt(gridX / mScrollCellSize.x);
         // Wraps the unbounded carousel slot into a real opponent index. C# % keeps the sign of the
-        // left operand, so -1 % 3 is -1, and the next line adds the count to give 2. With
-        // mOpponentCount at zero this divides by zero, so the scroll coroutines must only run when
-        // opponents exist.
+        // left operand, so -1 % 3 is -1, and the next line adds the count to give 2. With no
+        // opponents the method has already returned, so the count is never zero here.
         int tempOpponentIndex = curOpponentIndex % mOpponentCount;
         if(tempOpponentIndex < 0) { tempOpponentIndex += mOpponentCount; }
 
@@ -1276,7 +1280,7 @@ public class PVPOffensiveSSController : UIScreen {
 
     private void PVPPrep() {
         PVPTournamentEntry entry = ICMultiplayer.lastActiveTournamentEntry;
-        Singleton<PlayerInfoScript>.Instance.StateData.SetActiveQuest(entry.Quest, entry.Quest.League);
+        if (entry.Quest != null) { Singleton<PlayerInfoScript>.Instance.StateData.SetActiveQuest(entry.Quest, entry.Quest.League); }
 
         Singleton<PlayerInfoScript>.Instance.StateData.IsPVP = true;
         Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud = false;
@@ -1333,6 +1337,12 @@ public class PVPOffensiveSSController : UIScreen {
     }
 
     public void SetSelectedDefensiveSS(WrestlerItem wrestler) {
+        // An attack pick fills the saved offensive slot; the defensive working copy is left alone.
+        if(!mIsDefensive) {
+            Singleton<PlayerInfoScript>.Instance.SaveData.MultiplayerData.SetOffensiveSS(wrestler, SelectedSlot - 1);
+            Populate(WrestlerSlotMode.OffensiveSS);
+            return;
+        }
         if(mDefensiveWrestlers == null) { mDefensiveWrestlers = new List<WrestlerItem>(Singleton<PlayerInfoScript>.Instance.SaveData.MultiplayerData.DefensiveSS); }
 
         // A slot past the end of the list is filled by appending, but only while the list holds
@@ -1460,7 +1470,7 @@ public class PVPOffensiveSSController : UIScreen {
                 this.LinkArt.gameObject.SetActive(false);
             }
         }
-        if (mOpponents != null && mOpponents[mCurOpponentIndex] != null) {
+        if (mOpponents != null && mCurOpponentIndex < mOpponents.Length && mOpponents[mCurOpponentIndex] != null) {
             mOpponents[mCurOpponentIndex].UpdateLinkBadge();
         }
     }

@@ -205,6 +205,30 @@ namespace Game.Tests
             }
         }
 
+        // PVP1: a pick in the attack screen's slot takes the offence's slot; the defence stays as it was.
+        [Fact]
+        public void AnAttackSlotsPickFillsTheOffenceAndLeavesTheDefence()
+        {
+            using (var run = StartInHub())
+            {
+                SetDefense(run);
+                const string Reigns = "SS_RReigns_Current_1Star_Silver";
+                Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.Wrestlers.Add(new WrestlerItem(Reigns) { IsPlayerOwned = true });
+                WPMultiplayerData data = Singleton<PlayerInfoScript>.Instance.SaveData.MultiplayerData;
+                List<string> defence = data.DefensiveSS.Select(w => w.Form.ID).ToList();
+                run.Do("click " + Hub + "Attack");
+                run.RunUntil(CanFight, 1200);
+                run.Do("click " + Offense + "PlayerSS/Slot1");
+                run.RunUntil(() => GameRun.TopScreen == "frontEnd_roster_default" && Idle());
+                // The picker's first tile is the wrestler in no line-up.
+                run.Do("click \"WrestlerSelectBanner/PvPOffense/Scroller/Container/WrestlerTile(Clone)#1\"");
+                WaitFor(run, "frontEnd_pvp_offensive");
+                Assert.Equal(Reigns, data.OffensiveSS[0].Form.ID);
+                Assert.Equal(Reigns, GameObject.Find(Offense + "PlayerSS/Slot1").GetComponent<PVEPrepScreenWrestlerSlot>().Wrestler.Form.ID);
+                Assert.Equal(defence, data.DefensiveSS.Select(w => w.Form.ID).ToList());
+            }
+        }
+
         // PVP2, ST8: the match played to its end (the house's tag team wins it) is scored at the server
         // as a lost battle; the post-match's PVP buttons lead back to the hub, which shows the count.
         [Fact]
