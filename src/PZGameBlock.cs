@@ -1777,7 +1777,15 @@ public class PZGameBlock : MonoBehaviour
                                 // amounts come from the interpolated params, which must be boxed
                                 // ints with a non-null ability item. Otherwise the amount is the
                                 // player's stat for the colour.
-                                healAmount = GetInterpolatedParamsValue((int)modifierParam1, (int)modifierParam2, modifierAbilityState.Item.LevelGrowth);
+                                if (modifierParam1 is int && modifierParam2 is int
+                                    && modifierAbilityState != null && modifierAbilityState.Item != null)
+                                {
+                                    healAmount = GetInterpolatedParamsValue((int)modifierParam1, (int)modifierParam2, modifierAbilityState.Item.LevelGrowth);
+                                }
+                                else
+                                {
+                                    healAmount = player.GetStatForGemType(gt);
+                                }
                             }
                         }
                         else
@@ -1970,6 +1978,7 @@ public class PZGameBlock : MonoBehaviour
         // On low-end devices the turn colour is swapped at once, with no movement or rotation.
         if (KFFLODManager.IsLowEndDevice())
         {
+            origPosBeforeFlipGem = transform.localPosition;
             playerTurnColorScale = board.GetPlayerTurnColorScale(playerIndex);
             UpdateSpriteColor();
         }
