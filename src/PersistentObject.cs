@@ -3,10 +3,16 @@ using UnityEngine;
 public class PersistentObject : MonoBehaviour {
 	void Awake(){
 		DontDestroyOnLoad(this.gameObject);
-		// The new object counts itself only if it is tagged "Persistent". Any copy beyond the
+		// Only objects tagged "Persistent" are considered. Any copy beyond the
 		// first is destroyed, including this one.
 		GameObject[] allPersistent = GameObject.FindGameObjectsWithTag ("Persistent");
-		if (allPersistent.Length > 1) {
+		bool keptBefore = false;
+		foreach (GameObject other in allPersistent) {
+			if (other != this.gameObject && other.scene.name == "DontDestroyOnLoad") {
+				keptBefore = true;
+			}
+		}
+		if (allPersistent.Length > 1 && keptBefore) {
 			
 			Destroy(this.gameObject);
 		}

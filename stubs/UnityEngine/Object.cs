@@ -61,7 +61,10 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go) go.transform.root.gameObject.persistent = true;
+            if (!go) return;
+            // As in Unity, the kept object moves to the scene named "DontDestroyOnLoad".
+            go.transform.root.gameObject.persistent = true;
+            go.transform.root.gameObject.sceneOf = new SceneManagement.Scene { handle = -1, sceneName = "DontDestroyOnLoad", index = -1 };
         }
 
         public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, null, null); }
