@@ -27,6 +27,7 @@ public class PostMatchFlowCommand : GenericSerialCommand<PostMatchRevealCommand>
 	/// </summary>
 	public  void        InsertCommand     (int index, PostMatchRevealCommand command) {
 		commands.Insert(index, command);
+		command.onComplete += onCommandComplete;
 		if (completeCount >= index) {
 			completeCount++;
 		}
