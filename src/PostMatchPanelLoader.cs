@@ -16,7 +16,7 @@ public class PostMatchPanelLoader : Singleton<PostMatchPanelLoader> {
 		if (theController == null) {
 			// Reuses a controller already placed in children, so GetController will not load a
 			// second one.
-			if (Singleton<UIManager>.Instance.DevR16_Active) {
+			if (Singleton<UIManager>.HasInstance && Singleton<UIManager>.Instance.DevR16_Active) {
 				theController = GetComponentInChildren<PostMatchController_r16>();
 			} else {
 				theController = GetComponentInChildren<PostMatchController>();
@@ -55,7 +55,7 @@ public class PostMatchPanelLoader : Singleton<PostMatchPanelLoader> {
 		if (theController != null) {
 			Canvas tempCanvas = theController.GetComponent<Canvas>();
 			// The canvas is re-enabled on every fetch, since a hidden panel may have been reused.
-			if(tempCanvas.enabled == false) {
+			if(tempCanvas != null && tempCanvas.enabled == false) {
 				tempCanvas.enabled = true;
 			}	
 		}
