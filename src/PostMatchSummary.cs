@@ -170,7 +170,7 @@ public class PostMatchSummary : PostMatchReveal
 					}
 				}
 			}
-			else if ( currentMapNode.PathType != MapNodeClass.MapPathType.ADVENTURE )   // final quests or quests not on a path 
+			else if ( currentMapNode != null && currentMapNode.PathType != MapNodeClass.MapPathType.ADVENTURE )   // final quests or quests not on a path 
 			{
 				
 				// Walks parent links upward from the current node until it reaches an ADVENTURE
@@ -706,7 +706,7 @@ public class PostMatchSummary : PostMatchReveal
 	{
 		CreateSummaryDefeat();
 		WPOpponentData selectedOpponent = Singleton<PVPHubController>.Instance.SelectedOpponent;
-		defeatScript.vsDefeatOppName.text = selectedOpponent.playerName;
+		defeatScript.vsDefeatOppName.text = (selectedOpponent != null) ? selectedOpponent.playerName : string.Empty;
 		
 		defeatScript.vsDefeatNotorietyLoss.text = ICMultiplayer.lastPVPBattleReward.rankpointdelta.ToString();
 		// Shows the pre-match notoriety, current minus delta, as the start of the count animation
@@ -1208,9 +1208,8 @@ public class PostMatchSummary : PostMatchReveal
 	private void PopulateDefeatWarScore(PostMatchController_r16 controller)
 	{
 		CreateSummaryDefeat();
-		// The skip path writes the match gain alone, not the post-match total the animation ends
-		// on.
-		defeatScript.feudDefeatWarScore.text = (controller.matchWarScore == null  ? 0 : (int)controller.matchWarScore).ToString();
+		// The skip path writes the post-match total the animation ends on.
+		defeatScript.feudDefeatWarScore.text = postMatchWarScore.ToString();
 	}
 	
 	private void PopulateDefeatFactionWarScore()
