@@ -167,9 +167,8 @@ public class MoveManagementController : Singleton<MoveManagementController>
 				spawnedTile.Populate(currWFrom.InnateCards[i]);
 				spawnedTile.SetEquipStatus(Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.IsCardEquiped(currWFrom.InnateCards[i], mWrestler));
 
-				// Compares the InnateCards index with mSelectedMove, a tile-list index; the two
-				// match only while no card has been skipped before this one.
-				if (mSelectedMove == i)
+				// mSelectedMove is a tile-list index: the tile just added is the last of mAbilities.
+				if (mSelectedMove == mAbilities.Count - 1)
 				{
 					spawnedTile.SetSelectStatus(true);
 				}

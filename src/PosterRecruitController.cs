@@ -154,13 +154,13 @@ public class PosterRecruitController : Singleton<PosterRecruitController>
 
             mLogoImage.sprite = logoSprite;
 
-            mAbilities = mTempWrestler.InnateCards;
+            mAbilities = Array.FindAll(mTempWrestler.InnateCards, a => a != null);
 
             mMovesGrid.DestroyAllChildren();
             mMoveTileList.Clear();
 
-            // Null move slots get no tile, so mMoveTileList indices only match mAbilities when
-            // there are no gaps before a slot.
+            // Null move slots are left out of mAbilities and get no tile, so mMoveTileList indices
+            // match mAbilities.
             for (int i = 0; i < mAbilities.Length; i++)
             {
                 if (mAbilities[i] == null)
