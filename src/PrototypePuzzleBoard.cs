@@ -84,8 +84,11 @@ public class PrototypePuzzleBoard : Singleton<PrototypePuzzleBoard>
                     forceList.Add(comp);
                 }
             }
-            var randIndex = UnityEngine.Random.Range(0, forceList.Count);
-            return GetNeighborGems(forceList[randIndex].row, forceList[randIndex].col);
+            if (forceList.Count > 0)
+            {
+                var randIndex = UnityEngine.Random.Range(0, forceList.Count);
+                return GetNeighborGems(forceList[randIndex].row, forceList[randIndex].col);
+            }
         }
 
         // Rerolls until the cell is not a corner. Edge cells are fine because GetNeighborGems
