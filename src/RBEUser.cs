@@ -209,7 +209,7 @@ public class RBEUser : RBEEntry
 			}
 			else if (entry.MethodType == RBEPointMethodType.Bonus)
 			{
-				BonusProgression.TryGetValue(entry.PointMethodID, out value);
+				CompletedBonusList.TryGetValue(entry.PointMethodID, out value);
 				if (!entry.Completed)
 				{
 					value = 0;
