@@ -151,7 +151,8 @@ public class ResurrectionPopup : UIScreen
         // The ratio is clamped to the range 0.2 to 2. For example, 120 against 40 gives 3, which
         // clamps to 2, so a 500 XP reward becomes 1000.
         talentRatio = Mathf.Min(2.0f, Mathf.Max(0.2f, talentRatio));
-        int xp = (int)(Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.XPReward * talentRatio);
+        var activeQuest = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
+        int xp = activeQuest != null ? (int)(activeQuest.XPReward * talentRatio) : 0;
         return xp;
     }
 
