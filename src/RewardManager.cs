@@ -250,9 +250,9 @@ public class RewardManager {
 
         if (Singleton<PlayerInfoScript>.Instance.StateData.IsPVP && win)
         {
-            // A PVP win adds one fame entry for each loot-drop tier. AddPVPBattleReward removes
+            // A PVP win adds one fame entry for each earned loot-drop tier. AddPVPBattleReward removes
             // these same bonuses from the server's total.
-            for (int i = 0; i < MiscParams.PVPFameDropReq.Length; i++)
+            for (int i = 0; i < MiscParams.PVPFameDropReq.Length && i < GetLootCount(); i++)
             {
                 newReward = new RewardEntry("PVPFamePoint", MiscParams.PVPFameDropBonuses[i], 0, -1, (GachaWrestlerPoster)null);
                 mQuestRewards.ItemLooted.Add(newReward);
