@@ -84,12 +84,12 @@ public class RewardTileScript : MonoBehaviour
 			// Set positions
 			float xPos0 = MilestoneAnchors[0].localPosition.x;		// left most marker, 0 position
 			float xPos1 = MilestoneAnchors[1].localPosition.x;		// right most marker
-			// t = 0 puts the tick at the right anchor and t = 1 at the left, eased rather than
-			// linear. With MaxLootGemCount 10: req 5 gives the midpoint, req 2 gives about 10% of
-			// the way from right to left. Ratios above 1 clamp to the left anchor.
-			float ticksXPos1 = Mathf.SmoothStep(xPos1, xPos0, (float)req1/(float)MaxLootGemCount);
-			float ticksXPos2 = Mathf.SmoothStep(xPos1, xPos0, (float)req2/(float)MaxLootGemCount);
-			float ticksXPos3 = Mathf.SmoothStep(xPos1, xPos0, (float)req3/(float)MaxLootGemCount);
+			// t = 0 puts the tick at the left anchor and t = 1 at the right, linearly.
+			// With MaxLootGemCount 10: req 5 gives the midpoint, req 2 gives 20% of
+			// the way from left to right. Ratios above 1 clamp to the right anchor.
+			float ticksXPos1 = Mathf.Lerp(xPos0, xPos1, (float)req1/(float)MaxLootGemCount);
+			float ticksXPos2 = Mathf.Lerp(xPos0, xPos1, (float)req2/(float)MaxLootGemCount);
+			float ticksXPos3 = Mathf.Lerp(xPos0, xPos1, (float)req3/(float)MaxLootGemCount);
 			MilestoneTicks[0].localPosition = new Vector3(ticksXPos1, MilestoneTicks[0].localPosition.y, MilestoneTicks[0].localPosition.z);
 			MilestoneTicks[1].localPosition = new Vector3(ticksXPos2, MilestoneTicks[1].localPosition.y, MilestoneTicks[1].localPosition.z);
 			MilestoneTicks[2].localPosition = new Vector3(ticksXPos3, MilestoneTicks[2].localPosition.y, MilestoneTicks[2].localPosition.z);
@@ -246,7 +246,7 @@ public class RewardTileScript : MonoBehaviour
 	{
 		if (TileMode == RewardTileMode.BattleComplete)
 		{
-			if(Reward.ItemRewarded.Currency != null && Reward.ItemRewarded.Currency.ID == "PlayerRankXP")
+			if(Reward.ItemRewarded != null && Reward.ItemRewarded.Currency != null && Reward.ItemRewarded.Currency.ID == "PlayerRankXP")
 			{
 				// An assigned mLevelData takes precedence over the saved rank data.
 				XPLevelData xpLevelData = mLevelData ?? Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.RankXpLevelData;
