@@ -65,6 +65,7 @@ public class RosterMainController : Singleton<RosterMainController>
         {
             yield return new WaitForSeconds(0.05f);
         }
+        PlayerInfoScript.Instance.StateData.PlayerWrestlers[_slot] = mWrestlerToLoading;
         StartCoroutine(FrontEndWrestlerController.Instance.SpawnWrestlerModel(mWrestlerToLoading, _slot, false, false));
         mWrestlerToLoading = null;
         mWrestlerToLoadCoRoutine = null;
