@@ -120,7 +120,7 @@ public class RosterMoveToggleController : MonoBehaviour
 		}
 		
 		// The equipped tiles are built only on the first Populate. Later calls reuse them, and
-		// their Wrestler and drop-slot IDs are set only here.
+		// their drop-slot IDs are set only here.
 		if (mEquipedTiles == null)
 		{
 			mEquipedTiles = new MoveTileScript[mEquipTileRoots.Length];
@@ -154,6 +154,14 @@ public class RosterMoveToggleController : MonoBehaviour
 						_slot.OnDroppedToTargetCallback = OnDraggedToEquip;
 					}
 				}
+			}
+		}
+		else
+		{
+			for(int i=0; i<mEquipedTiles.Length; ++i)
+			{
+				mEquipedTiles[i].Wrestler = _wIns;
+				mEquipedTiles[i].Populate(_wIns.AbilitySet[i], 0);
 			}
 		}
 
@@ -337,7 +345,7 @@ public class RosterMoveToggleController : MonoBehaviour
 		{
 			if (mMoveTileList[i].mAbility != null)
 			{
-				bool isEquip = PlayerInfoScript.Instance.SaveData.ResourcesData.IsCardEquiped(mAbilities[i], mWrestler);
+				bool isEquip = PlayerInfoScript.Instance.SaveData.ResourcesData.IsCardEquiped(mMoveTileList[i].mAbility, mWrestler);
 				mMoveTileList[i].SetEquipStatus(isEquip);
 			}
 		}
@@ -474,30 +482,30 @@ public class RosterMoveToggleController : MonoBehaviour
 	{
 		int _move = mSelectedMove;
 
-		int _slot = PlayerInfoScript.Instance.SaveData.ResourcesData.GetEquipedSlotForCard(mAbilities[_move], mWrestler);
+		int _slot = PlayerInfoScript.Instance.SaveData.ResourcesData.GetEquipedSlotForCard(mMoveTileList[_move].mAbility, mWrestler);
 
 		if(mMoveTileList[mSelectedMove].EquipStatus)
 		{
-			PlayerInfoScript.Instance.SaveData.ResourcesData.UnequipCard(mAbilities[_move], _slot, mWrestler);
+			PlayerInfoScript.Instance.SaveData.ResourcesData.UnequipCard(mMoveTileList[_move].mAbility, _slot, mWrestler);
 		}
 		else
 		{
 			// With no free slot, slot 0 is emptied and the move goes there.
-			_slot = PlayerInfoScript.Instance.SaveData.ResourcesData.GetAvailableSlot(null);
+			_slot = PlayerInfoScript.Instance.SaveData.ResourcesData.GetAvailableSlot(mWrestler);
 			
 			if (_slot < 0)
 			{
 				_slot = 0;
-				PlayerInfoScript.Instance.SaveData.ResourcesData.UnequipCardOnSlot( _slot, null);
+				PlayerInfoScript.Instance.SaveData.ResourcesData.UnequipCardOnSlot( _slot, mWrestler);
 			}
 
-			PlayerInfoScript.Instance.SaveData.ResourcesData.EquipCard( mAbilities[_move], _slot, mWrestler);
+			PlayerInfoScript.Instance.SaveData.ResourcesData.EquipCard( mMoveTileList[_move].mAbility, _slot, mWrestler);
 		}
 		
-		mMoveTileList[mSelectedMove].SetEquipStatus(PlayerInfoScript.Instance.SaveData.ResourcesData.IsCardEquiped(mAbilities[_move], mWrestler));
+		mMoveTileList[mSelectedMove].SetEquipStatus(PlayerInfoScript.Instance.SaveData.ResourcesData.IsCardEquiped(mMoveTileList[_move].mAbility, mWrestler));
 
 		// Rebuilds the whole view so tiles, cursor and overlay match the new equipment.
-		Populate();
+		Populate(mWrestler);
 	}
 
 	public void OnClickBack()
@@ -508,7 +516,7 @@ public class RosterMoveToggleController : MonoBehaviour
 	public void OnClickTrain()
 	{
 		// A move at max level for this tier shows a message instead of opening the upgrade screen.
-		if (mAbilities[mSelectedMove].IsAtMaxLevel(mTier))
+		if (mMoveTileList[mSelectedMove].mAbility.IsAtMaxLevel(mTier))
 		{
 			string _title = LORNETIALocalization.Get("!!Err_Ability_Max_Level_Title");
 			string _desc = LORNETIALocalization.Get("!!Err_Ability_Max_Level");
@@ -516,7 +524,7 @@ public class RosterMoveToggleController : MonoBehaviour
 		}
 		else
 		{
-			MoveUpgradeController.Instance.SetUpgradeInformation(mAbilities[mSelectedMove], mWrestler);
+			MoveUpgradeController.Instance.SetUpgradeInformation(mMoveTileList[mSelectedMove].mAbility, mWrestler);
 			
 			MenuType _currentMenu = BottomMenuController.Instance.GetCurrentMenu();
 			// The upgrade menu depends on which screen hosts this view. For any other current
