@@ -214,6 +214,7 @@ public class SidebarLinkButton : SidebarButton
             expirationTime = null;
             data = null;
             isDataSet = false;
+            return;
         }
         else if (data.ShowTimer)
         {
