@@ -147,6 +147,6 @@ public class SkinTileScript : MonoBehaviour
     // frame.
     skinImage.rectTransform.SetSize(new Vector2(430, 512));
     skinImage.rectTransform.localPosition = new Vector3(0, 10, 0);
-    frameParent.rectTransform.localScale = new Vector3(0.475f, 0, 0);
+    frameParent.rectTransform.localScale = new Vector3(0.475f, 0.475f, 0.475f);
   }
 }
