@@ -54,6 +54,12 @@ public class SkinUnlockPresentationController : UIScreen
       // Start sequence
       commands.Add(new UITweenCommand(startUnlockTween));
 
+      // Pause
+      commands.Add(new CoroutineCommand(() => WaitForPause()));
+
+      // End sequence
+      commands.Add(new UITweenCommand(endUnlockTween));
+
       commands.Add(new ActionCommand(() =>
         {
           // Marking the unlock happens only after that costume's tween, so skipping with Continue
@@ -96,6 +102,11 @@ public class SkinUnlockPresentationController : UIScreen
       // away.
       Singleton<UIManager>.Instance.GetScreen<SkinModalController>().PlayShrinkFrameTween();
     }
+  }
+
+  private IEnumerator WaitForPause()
+  {
+    yield return new WaitForSeconds(pauseDuration);
   }
 
   private IEnumerator LoadSkinIcon(string skinID)
