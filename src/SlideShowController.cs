@@ -19,6 +19,7 @@ public class SlideShowController : Singleton<SlideShowController>
 
     Coroutine mPlayingRout;
     Camera targetCam;
+    int mTargetLayer;
 
     public float SlideShowInterval = 10f;
     public bool SlideShowTriggered = false;
@@ -86,6 +87,7 @@ public class SlideShowController : Singleton<SlideShowController>
         if (loadingCam != null)
         {
             targetCam = loadingCam;
+            mTargetLayer = layerId;
         }
         //check for other camera only when the camera is not found yet 
         if (targetCam == null)
@@ -93,7 +95,10 @@ public class SlideShowController : Singleton<SlideShowController>
             layerId = LayerMask.NameToLayer("UI Particle");
             Camera particleCam = LORNETIAUtils.FindCameraForLayer(layerId);
             if (particleCam != null)
+            {
                 targetCam = particleCam;
+                mTargetLayer = layerId;
+            }
         }
         //check for other camera only when the camera is not found yet 
         if (targetCam == null)
@@ -101,12 +106,15 @@ public class SlideShowController : Singleton<SlideShowController>
             layerId = LayerMask.NameToLayer("UI");
             Camera frontendCam = LORNETIAUtils.FindCameraForLayer(layerId);
             if (frontendCam != null)
+            {
                 targetCam = frontendCam;
+                mTargetLayer = layerId;
+            }
         }
         can.worldCamera = targetCam;
-        // Moves the panel to the layer last searched, which may differ from the layer of a camera
-        // kept from earlier.
-        transform.gameObject.ChangeLayer(layerId);
+        // Moves the panel to the layer of the chosen camera, or to the layer last searched when no
+        // camera is found.
+        transform.gameObject.ChangeLayer(targetCam != null ? mTargetLayer : layerId);
     }
 
     public void Show()
