@@ -68,6 +68,7 @@ public class StoreGoldTile : StoreTile
 	{
 		base.Setup(process, itemindex);
 		packageID = packageid;
+		currencyCount = currencycount;
 		packageImageFilename = packageimage;
 		CurrencyData _datafrom = CurrencyDataManager.Instance.GetData(_currency_id_from, true);
 		CurrencyData _datato = CurrencyDataManager.Instance.GetData(_currency_id_to, true);
