@@ -421,9 +421,8 @@ public class TopMenuTitleBarController : Singleton<TopMenuTitleBarController>
                     if(questscreen != null)
                     {
                         QuestData quest = questscreen.GetLastSelectedQuest();
-                        // The last selected quest is used without a null check.
-                        // GetLastSelectedQuest, by contrast, guards it.
-                        title = quest.LevelNo +" - "+ LORNETIALocalization.Get(quest.LevelName);
+                        // With no quest selected yet, the league name is used instead.
+                        title = quest != null ? quest.LevelNo +" - "+ LORNETIALocalization.Get(quest.LevelName) : currentFightCard.League.Name;
                     }
                     else
                     {
@@ -733,6 +732,7 @@ public class TopMenuTitleBarController : Singleton<TopMenuTitleBarController>
         if (currentFightCard == null)
         {
             // With no card, the panel is reset to its hidden pose, offset and transparent.
+            IsShowingFightCard = false;
             FightCardDisplay.transform.localPosition = new Vector3(0, 70, 0);
             FightCardDisplay.GetComponent<CanvasGroup>().alpha = 0;
         }
@@ -786,6 +786,7 @@ public class TopMenuTitleBarController : Singleton<TopMenuTitleBarController>
             }
             else
             {
+                IsShowingFightCard = false;
                 FightCardDisplay.transform.localPosition = new Vector3(0, 70, 0);
                 FightCardDisplay.GetComponent<CanvasGroup>().alpha = 0;
             }
