@@ -21,6 +21,7 @@ public class TopScrollBarController : Singleton<TopScrollBarController>, ICardPa
 	private int mCurrentStarAmount = 0;
 	private bool isStop = false;
 	private bool isPause = false;
+	private Coroutine mScrollRoutine;
 	public int count;
 	public List<TopScrollBarItem> listCard = new List<TopScrollBarItem>();
 	public Dictionary<int,TopScrollBarItem> dictCard = new Dictionary<int, TopScrollBarItem>();
@@ -246,7 +247,8 @@ public class TopScrollBarController : Singleton<TopScrollBarController>, ICardPa
 		}
 		
 
-		StartCoroutine(RunScrollbar());
+		if(mScrollRoutine != null) StopCoroutine(mScrollRoutine);
+		mScrollRoutine = StartCoroutine(RunScrollbar());
 	}
 	
 	/// <summary>
@@ -333,11 +335,12 @@ public class TopScrollBarController : Singleton<TopScrollBarController>, ICardPa
 	private void ResetAllScrollBarData()
 	{
 		UnityExtensions.DestroyAllChildren(ItemContainerRectTransform.gameObject.transform);
+		foreach (var card in listCard) starAmountObservers.Remove(card);
 		listCard = new List<TopScrollBarItem>();
 		dictCard = new Dictionary<int, TopScrollBarItem>();
 		
 		// Drops observers of destroyed cards so notifications do not reach them.
-		var tempList = starAmountObservers.Where(item => item == null).ToList();
+		var tempList = starAmountObservers.Where(item => item == null || (item is UnityEngine.Object && (UnityEngine.Object)item == null)).ToList();
 		foreach (var item in tempList) {
 			starAmountObservers.Remove(item);
 		}
@@ -428,7 +431,7 @@ public class TopScrollBarController : Singleton<TopScrollBarController>, ICardPa
 			var rewardItem = mAllPossibleRewardItems[i];
 			// Copies the poster from the matching possible reward onto the main reward so the
 			// rarity text can read it.
-			if(rewardItem != null && rewardItem.ItemRewarded.GetItemID() == CurrentRewardItem.MainRewardEntry.ItemRewarded.GetItemID()) {
+			if(rewardItem != null && rewardItem.ItemRewarded != null && CurrentRewardItem.MainRewardEntry != null && rewardItem.ItemRewarded.GetItemID() == CurrentRewardItem.MainRewardEntry.ItemRewarded.GetItemID()) {
 				CurrentRewardItem.MainRewardEntry.ItemRewarded.WrestlerPoster = rewardItem.ItemRewarded.WrestlerPoster;
 			}
 		}
