@@ -97,6 +97,10 @@ public class TourSelectController : UIScreen
         {
             StartLeagueUnlockSequence();
         }
+        if (mDifficultyUnlockSequence)
+        {
+            StartDifficultyUnlockSequence();
+        }
         base.OnFocus();
     }
 
@@ -190,7 +194,7 @@ public class TourSelectController : UIScreen
     }
 
     /// <summary>
-    /// Nothing shown calls this, and its flag is reset by Populate.
+    /// Called from OnFocus, and its flag is reset by Populate.
     /// </summary>
     private void StartDifficultyUnlockSequence()
     {
@@ -559,9 +563,9 @@ public class TourSelectController : UIScreen
             return;
         }
 
-        // "Unlocked" here means within range of ProgressInfo.Count. The per-entry Unlocked flags
-        // are not checked.
-        if (_difficulty < DifficultyUnlocked.Length)
+        // "Unlocked" here means within range of ProgressInfo.Count and flagged Unlocked in its
+        // progress entry.
+        if (_difficulty < DifficultyUnlocked.Length && DifficultyUnlocked[_difficulty])
         {
             bool bNeedRepopulate = false;
             if (CurrentDifficulty != _difficulty)
