@@ -130,6 +130,11 @@ public class UIToolTipController : Singleton<UIToolTipController>
         body.GetComponent<LayoutElement>().preferredWidth = -1f;
         setPrefWidth = true;
         SetTargetAndConfig(targetPosition, config);
+        // A prefab left by an earlier Show would stay in the body beside the text.
+        if (this.screen != null)
+        {
+            Destroy(this.screen);
+        }
 
         // Reattaches the text, since the prefab overload detaches it from the body.
         this.text.transform.SetParent(body.transform);
@@ -177,8 +182,11 @@ public class UIToolTipController : Singleton<UIToolTipController>
 
         // Detaches the text so the body layout holds only the instantiated prefab.
         text.transform.SetParent(null);
-        // The previous prefab instance is destroyed only in Cleanup; calling this again before
-        // closing overwrites the only reference to it.
+        // Any previous prefab instance is destroyed before the new one replaces the reference.
+        if (this.screen != null)
+        {
+            Destroy(this.screen);
+        }
         this.screen = body.InstantiateAsChild(prefab);
         var toolTipScreen = this.screen.GetComponent<UIToolTipScreen>();
         if (toolTipScreen != null)
@@ -196,6 +204,7 @@ public class UIToolTipController : Singleton<UIToolTipController>
     private void SetTargetAndConfig(Vector3 target, Config config)
     {
         this.root.position = target;
+        var requestedDirection = config.tailDirection;
 
         // AutoLeftRight and AutoUpDown compare the world position with zero, so they assume the
         // canvas origin sits at screen centre.
@@ -250,6 +259,7 @@ public class UIToolTipController : Singleton<UIToolTipController>
         // Applying the config writes the tail rotation, so it must follow the Auto resolution
         // above.
         ApplyConfig(config);
+        config.tailDirection = requestedDirection;
     }
 
     private void ApplyConfig(Config config)

@@ -143,6 +143,10 @@ namespace Game.Tests
                     GameObject.FindObjectOfType<RosterSuperstarDetailsMovesTooltip>().GetComponentsInChildren<TrainerMoveTileController>().Length);
                 run.Do("frames 2");
                 Assert.Equal(new Vector2(0.5f, 0f), GameObject.Find("UIToolTipController/body").GetComponent<RectTransform>().pivot);
+                // Tapped again, the info's tooltip holds one list of moves, the earlier one gone.
+                run.Do("click \"" + Hub + "/Details/statTileGroup/StatTile(Clone)#9/InfoButton\"");
+                run.Do("frames 2");
+                Assert.Single(GameObject.FindObjectsOfType<RosterSuperstarDetailsMovesTooltip>());
             }
         }
 
