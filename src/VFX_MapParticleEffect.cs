@@ -8,6 +8,7 @@ public class VFX_MapParticleEffect : MonoBehaviour {
 	public bool TwinkleSwitch;
     bool TwinkleSwitchOn;
     bool TwinkleSwitchOff;
+    bool twinkleRunning;
 	
 	private SpriteRenderer[] rend;
 	private SpriteRenderer spriteRend;
@@ -53,9 +54,19 @@ public class VFX_MapParticleEffect : MonoBehaviour {
 
         if(TwinkleSwitch)
         {  
-            StartCoroutine(TwinkleCoroutine());
+            if (!twinkleRunning)
+            {
+                twinkleRunning = true;
+                StartCoroutine(TwinkleCoroutine());
+            }
         }
     }
+
+	void OnDisable()
+	{
+		StopAllCoroutines();
+		twinkleRunning = false;
+	}
 
 	void ColorChange()
 	{
@@ -105,6 +116,8 @@ public class VFX_MapParticleEffect : MonoBehaviour {
             TwinkleSwitchOn = true;
             TwinkleSwitchOff = false;
 		}
+
+		twinkleRunning = false;
 
 	}
 
