@@ -25,13 +25,13 @@ public partial class WPGame : Singleton<WPGame> {
 		// Survival, alternate gem rate and gem mod data are looked up from the quest active at
 		// entry, before the AI-vs-AI or Faction Feud overrides below replace questData, so they
 		// follow the original quest, not the replacement.
-		CurrentMatchSurvivalMatchData = SurvivalMatchDataManager.Instance.GetDataWithDifficulty(questData.ID,Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty());
-		CurrentMatchAlternateGemRateData = AlternateGemWeightDataManager.Instance.GetDataWithDifficulty(questData.ID,Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty());
-		CurrentMatchGemModSpawnData = GemModSpawnDataManager.Instance.GetDataWithDifficulty(questData.ID,Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty());
+		CurrentMatchSurvivalMatchData = questData != null ? SurvivalMatchDataManager.Instance.GetDataWithDifficulty(questData.ID,Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty()) : null;
+		CurrentMatchAlternateGemRateData = questData != null ? AlternateGemWeightDataManager.Instance.GetDataWithDifficulty(questData.ID,Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty()) : null;
+		CurrentMatchGemModSpawnData = questData != null ? GemModSpawnDataManager.Instance.GetDataWithDifficulty(questData.ID,Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty()) : null;
 
 		// A quest with no sub match type list turns off all three special modes rather than
 		// keeping values from the previous match.
-		if (Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ListSubMatchType != null) {
+		if (Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest != null && Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ListSubMatchType != null) {
 			hasAlterGemWeightMode = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ListSubMatchType.Contains(SpecialSubMatchType.AlternateGemRate);
 			hasGenModSpawnMode = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ListSubMatchType.Contains(SpecialSubMatchType.GemModSpawn);
 			isSurvivalMatch = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ListSubMatchType.Contains(SpecialSubMatchType.Survival);
