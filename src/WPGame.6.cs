@@ -1126,11 +1126,11 @@ public partial class WPGame : Singleton<WPGame>
                 }
                 else if (this.IsUsingLadderUI())
                 {
-                    hudController.GenericFlyFX(target, hudController.HeroPortraits[attacker.Type].particleTarget.transform.position, LadderUIController.Instance.scrollbarInfo[target.Type.IntValue].scrollbar.handleRect, GemType.None, this.FlyFXDoneCallback, -healingDelta, hudController.AttackFlyFXPrefab);
+                    hudController.GenericFlyFX(attacker, hudController.HeroPortraits[attacker.Type].particleTarget.transform.position, LadderUIController.Instance.scrollbarInfo[target.Type.IntValue].scrollbar.handleRect, GemType.None, this.FlyFXDoneCallback, -healingDelta, hudController.AttackFlyFXPrefab);
                 }
                 else
                 {
-                    hudController.GenericFlyFX(target, hudController.HeroPortraits[attacker.Type].particleTarget.transform.position, Singleton<BattleHudController>.Instance.GetHeroPortrait(target.allPlayersIndex).particleTarget, GemType.None, this.FlyFXDoneCallback, -healingDelta, hudController.AttackFlyFXPrefab);
+                    hudController.GenericFlyFX(attacker, hudController.HeroPortraits[attacker.Type].particleTarget.transform.position, Singleton<BattleHudController>.Instance.GetHeroPortrait(target.allPlayersIndex).particleTarget, GemType.None, this.FlyFXDoneCallback, -healingDelta, hudController.AttackFlyFXPrefab);
                 }
 		    }
 
