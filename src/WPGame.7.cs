@@ -46,7 +46,7 @@ public partial class WPGame : Singleton<WPGame> {
 					if (currPZGameBlock != null) {
 						iStrikeTotal = currPZGameBlock.Counter;
 						if (Singleton<UIManager>.Instance.DevTrainer_Active) {
-							iStrikeTotal = Singleton<BoostController>.Instance.ApplyGemModifierEffectBoost((PlayerType)playerGemType, iStrikeTotal, false, GemModifier.Strike);
+							iStrikeTotal = Singleton<BoostController>.Instance.ApplyGemModifierEffectBoost((PlayerType)attackerGemType, iStrikeTotal, false, GemModifier.Strike);
 						}
 						counterStrikeTotal += iStrikeTotal;
 						currPZGameBlock.Bounce();
@@ -497,7 +497,7 @@ public partial class WPGame : Singleton<WPGame> {
 			int pinBarMovementWithBoost = Singleton<BoostController>.Instance.GetPinMovementModifier(pinBarMoveAmount, wrestlerForBoost, isOpponent);
 			// The pin meter is frozen during the loot cascade at the end of a match.
 			if (pinBarMovementWithBoost != 0 && mGameState != GameState.HealthCountdown_LootCascade) {
-				MovePinMeter(pinBarMovementWithBoost);
+				PinMeter.Instance.IncrementNotchIndex(pinBarMovementWithBoost, true, false);
 			}
 		}
 
@@ -563,8 +563,8 @@ public partial class WPGame : Singleton<WPGame> {
 	}
 
 	void MovePinMeter(int _multiplier) {
-		// This multiplies twice: the value passed in from OnDestroyMatch has already been through
-		// CalcPinMeterMovementAmount, so the sign and any no-HP multiplier are applied again.
+		// The raw multiplier passed in is turned into a signed movement, including any no-HP
+		// multiplier, by CalcPinMeterMovementAmount.
 		int pinBarMoveAmount = CalcPinMeterMovementAmount(_multiplier);
 		PinMeter.Instance.IncrementNotchIndex(pinBarMoveAmount, true, false);
 	}
