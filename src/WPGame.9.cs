@@ -85,6 +85,7 @@ public partial class WPGame : Singleton<WPGame>
             yield return StartCoroutine(board.AreThereAnyPotentialMatchesCoroutine(true, true, true, null, player.GetAILookaheadLevel(), player.pinned, player.inSubmission, 3, otherPlayer, destroyedBlocks));
 
             // Appends to ret rather than replacing it, so the caller controls clearing.
+            int prevCount = ret.Count;
             ret.AddRange(board.GetPossibleMatchList());
             board.SetPossibleMatchList(matches);
 
@@ -95,8 +96,8 @@ public partial class WPGame : Singleton<WPGame>
                 PZGameBoard.SwapGridCells(m, largestMatch.SwappedGridCells[0].gridColumn, largestMatch.SwappedGridCells[0].gridRow, largestMatch.SwappedGridCells[1].gridColumn, largestMatch.SwappedGridCells[1].gridRow);
             // Results were found on the swapped board, so their cells get the same reverse mapping
             // as the original lists.
-            foreach(List<GemMatch> m in ret)
-                PZGameBoard.SwapGridCells(m, largestMatch.SwappedGridCells[0].gridColumn, largestMatch.SwappedGridCells[0].gridRow, largestMatch.SwappedGridCells[1].gridColumn, largestMatch.SwappedGridCells[1].gridRow);
+            for(int i = prevCount; i < ret.Count; i++)
+                PZGameBoard.SwapGridCells(ret[i], largestMatch.SwappedGridCells[0].gridColumn, largestMatch.SwappedGridCells[0].gridRow, largestMatch.SwappedGridCells[1].gridColumn, largestMatch.SwappedGridCells[1].gridRow);
         }
 	}
     
