@@ -494,8 +494,8 @@ public class WPPlayerData
 
 			// The saved type name is turned back into a type and created through its parameterless
 			// constructor; any type that is not a GameNoticeNode is skipped.
-			Type type = Type.GetType( typeString );
-			object newNode = Activator.CreateInstance( type );
+			Type type = string.IsNullOrEmpty( typeString ) ? null : Type.GetType( typeString );
+			object newNode = ( type != null ) ? Activator.CreateInstance( type ) : null;
 
 			GameNoticeNode newNotice = newNode as GameNoticeNode;
 			
