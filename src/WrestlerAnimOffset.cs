@@ -60,12 +60,20 @@ public class WrestlerAnimOffset : MonoBehaviour {
         children = temp.GetComponentsInChildren<Transform>();
         for (int i = 0; i < FacialBones[0].Count; i++)
         {
-            // A reference bone with no same-named bone here stays null, and the offset loop below
-            // throws on it.
+            // A reference bone with no same-named bone here stays null, and the pair is dropped
+            // from both lists below.
             Transform result = children.Find(x => x.name == FacialBones[0][i].name);
             if (result != null)
             {
                 FacialBones[1][i] = result;
+            }
+        }
+        for (int i = FacialBones[1].Count - 1; i >= 0; i--)
+        {
+            if (FacialBones[1][i] == null)
+            {
+                FacialBones[0].RemoveAt(i);
+                FacialBones[1].RemoveAt(i);
             }
         }
 
@@ -82,7 +90,7 @@ public class WrestlerAnimOffset : MonoBehaviour {
             Quaternion iRot = FacialBones[1][i].localRotation;
             // This is the rotation that takes the reference bone to this bone. It is later
             // multiplied on the right of the animated rotation.
-            Quaternion rDif = iRot * Quaternion.Inverse(tRot);
+            Quaternion rDif = Quaternion.Inverse(tRot) * iRot;
             mRotDifList.Add(rDif);
         }
         mInitDone = true;
