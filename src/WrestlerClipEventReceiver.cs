@@ -193,9 +193,9 @@ public class WrestlerClipEventReceiver : MonoBehaviour {
                 if(!result) {
                         if(obj_name == "Null") {
                                 GameObject obj = Singleton<VFXManager>.Instance.PlayVFX(vfx_name, transform.position, Quaternion.identity);
+                                if(obj == null) return null;
                                 // Children are moved to this object's layer so the effect renders
-                                // with the wrestler's camera. This runs before the null check, so
-                                // a null effect throws here.
+                                // with the wrestler's camera. This runs after the null check above.
                                 Transform[] children = obj.GetComponentsInChildren<Transform>();
                                 foreach(Transform child in children) {
                                         child.gameObject.layer = gameObject.layer;
@@ -211,6 +211,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour {
 
                                 if(parent) {
                                         GameObject obj = Singleton<VFXManager>.Instance.PlayVFX(vfx_name, parent.position, parent.rotation);
+                                        if(obj == null) return null;
                                         Transform[] children = obj.GetComponentsInChildren<Transform>();
                                         foreach(Transform child in children) {
                                                 child.gameObject.layer = gameObject.layer;
@@ -332,11 +333,12 @@ public class WrestlerClipEventReceiver : MonoBehaviour {
         /// half the canvas height for the vertical axis.
         /// </summary>
         void SpawnDamageLabel(GameObject obj, int damage_value) {
-                Vector2 spawn_pos = obj.transform.position;
+                Vector3 spawn_pos = obj.transform.position;
                 var rect = Singleton<ParticleCanvasController>.Instance.rectTransform;
                 // RectTransform is a reference type, so this is the same object and the next line
-                // halves the live canvas height each time it runs.
+                // halves the live canvas height until it is restored below.
                 var local_rect = rect;
+                Vector2 canvas_size = rect.sizeDelta;
 
                 local_rect.sizeDelta = new Vector2(rect.sizeDelta.x, rect.sizeDelta.y * 0.5f);
 
@@ -347,6 +349,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour {
 
                 // Lifts the label by 40% of the canvas height, read after the halving above.
                 worldObject_ScreenPosition.y += rect.sizeDelta.y * 0.4f;
+                rect.sizeDelta = canvas_size;
 
                 Transform spawn_parent = Singleton<ParticleCanvasController>.Instance.VFXSpawnPoint;
                 GameObject damage_label = Singleton<VFXManager>.Instance.vfx_damage_label;
