@@ -157,7 +157,8 @@ public class WrestlerFightCamera : Singleton<WrestlerFightCamera> {
         /// </summary>
         public void DoCameraPinEffect(int count) {
                 mPinModifier = 1.0f - PinZoomStep;
-                mScaleSpeed = Camera_Scale_Speed;
+                if(!mPinEffectActive) mScaleSpeed = Camera_Scale_Speed;
+                mPinEffectActive = true;
                 Camera_Scale_Speed = PinScaleSpeed;
         }
 
@@ -166,7 +167,10 @@ public class WrestlerFightCamera : Singleton<WrestlerFightCamera> {
         /// </summary>
         public void ResetCameraPinEffect(bool reset_speed = true) {
                 this.mPinModifier = 1.0f;
-                if(reset_speed) Camera_Scale_Speed = mScaleSpeed;
+                if(reset_speed) {
+                        Camera_Scale_Speed = mScaleSpeed;
+                        mPinEffectActive = false;
+                }
         }
 
         public void StartVictoryAnimation() {
