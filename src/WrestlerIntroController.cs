@@ -248,8 +248,8 @@ public class WrestlerIntroController : MonoBehaviour
 		{
 			wrestlerOrigin = unit.WrestlerSpawnPoint.InstantiateAsChild(wrestlerObj);
 			LowEndManager.FixShadersInWrestler(wrestlerOrigin, false);
+			wrestlerOrigin.ChangeLayer(unit.WrestlerSpawnPoint.gameObject.layer);
 		}
-		wrestlerOrigin.ChangeLayer(unit.WrestlerSpawnPoint.gameObject.layer);
 		unit.WrestlerObj = wrestlerOrigin;
 		
 		
@@ -351,7 +351,7 @@ public class WrestlerIntroController : MonoBehaviour
 					lightObj = unit.WrestlerSpawnPoint.InstantiateAsChild(lightOrigin);
 				}
 				
-				if(lightObj.GetComponent<IntroLightController>())
+				if(lightObj != null && lightObj.GetComponent<IntroLightController>())
 				{
 					IntroLightController il_controller = lightObj.GetComponent<IntroLightController>();
 					il_controller.WrestlerIntroLightControl(unit);
@@ -638,16 +638,23 @@ public class WrestlerIntroController : MonoBehaviour
 			prefabObj1 = gameObject.InstantiateAsChild(prefabOrigin1);
 			TagIntroAnimationPackage prefabPackage1 = prefabObj1.GetComponent<TagIntroAnimationPackage>();
 
-			prefabObj2 = gameObject.InstantiateAsChild(prefabOrigin2);
-			TagIntroAnimationPackage prefabPackage2 = prefabObj2.GetComponent<TagIntroAnimationPackage>();
+			TagIntroAnimationPackage prefabPackage2 = null;
+			if (prefabOrigin2 != null)
+			{
+				prefabObj2 = gameObject.InstantiateAsChild(prefabOrigin2);
+				prefabPackage2 = prefabObj2.GetComponent<TagIntroAnimationPackage>();
+			}
 			
-			if (prefabPackage1 != null && prefabPackage2 != null)
+			if (prefabPackage1 != null && (prefabObj2 == null || prefabPackage2 != null))
 			{
 				LoadTagIntroPackage(prefabPackage1, prefabPackage2, unit, index_only);
 			}
 			
 			DestroyObject(prefabObj1);
-			DestroyObject(prefabObj2);
+			if (prefabObj2 != null)
+			{
+				DestroyObject(prefabObj2);
+			}
 		}
 	}
 
@@ -774,7 +781,7 @@ public class WrestlerIntroController : MonoBehaviour
 			}
 			if(using_SSOD_assets)
 			{
-				wrestlerObj = LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadResource(variant.characterAssetBundle, "Characters/" + wrestler.EntrancePrefab, AssetBundleType.OnDemandBundle, false) as GameObject;
+				wrestlerObj = LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadResource(variant != null ? variant.characterAssetBundle : wrestler.Form.characterAssetBundle, "Characters/" + wrestler.EntrancePrefab, AssetBundleType.OnDemandBundle, false) as GameObject;
 			}
 			else
 			{
