@@ -63,10 +63,11 @@ public class WrestlerLinksData : ILoadableData
 		_SS2						= TFUtils.LoadString(dict, "SS2", string.Empty);
 		_LinkID						= TFUtils.LoadString(dict, "Link", string.Empty);
 		// The category is the text before the first '_' of the link id; Enum.Parse throws if it is
-		// not an SSLinkCategory name, and an empty link id throws too.
+		// not an SSLinkCategory name, and an empty link id is not parsed.
 		string[] splittedData		= _LinkID.Split('_');
 		string linkCategory			= splittedData [0];
-		_Category					= (SSLinkCategory)Enum.Parse(typeof(SSLinkCategory), linkCategory);
+		if (!string.IsNullOrEmpty (linkCategory))
+			_Category				= (SSLinkCategory)Enum.Parse(typeof(SSLinkCategory), linkCategory);
 		// Registration happens during parsing, so the link tables fill as rows load rather than
 		// after.
 		WrestlerLinksDataManager.Instance.SetWrestlerLinkData (this); 
