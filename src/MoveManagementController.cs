@@ -101,6 +101,8 @@ public class MoveManagementController : Singleton<MoveManagementController>
 
 	public void SetWrestler(WrestlerItem _w)
 	{
+		if (_w != mWrestler)
+			mEquipedTiles = null;
 		mWrestler = _w;
 	}
 
@@ -144,6 +146,7 @@ public class MoveManagementController : Singleton<MoveManagementController>
 				currWFrom = new WrestlerItem(currentId);
 
 			bool isCurrentForm = currRarity == mWrestler.Form.Rarity;
+			int countBefore = mAbilities.Count;
 			
 			// Starts scanning from the index reached by the previous rarity, then skips
 			// duplicates, so a move shared between forms gets one tile, shown under the lowest
@@ -164,9 +167,8 @@ public class MoveManagementController : Singleton<MoveManagementController>
 				spawnedTile.Populate(currWFrom.InnateCards[i]);
 				spawnedTile.SetEquipStatus(Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.IsCardEquiped(currWFrom.InnateCards[i], mWrestler));
 
-				// Compares the InnateCards index with mSelectedMove, a tile-list index; the two
-				// match only while no card has been skipped before this one.
-				if (mSelectedMove == i)
+				// mSelectedMove is a tile-list index: the tile just added is the last of mAbilities.
+				if (mSelectedMove == mAbilities.Count - 1)
 				{
 					spawnedTile.SetSelectStatus(true);
 				}
@@ -207,7 +209,8 @@ public class MoveManagementController : Singleton<MoveManagementController>
 				mMoveTileList.Add(spawnedTile);
 			}	
 
-			abilityIdx += 1;
+			if (mAbilities.Count > countBefore)
+				abilityIdx += 1;
 		}
 
 		{
