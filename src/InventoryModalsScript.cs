@@ -317,13 +317,13 @@ public class InventoryModalsScript : UIScreen
 			SetMode(Mode.Square);
 			// RenderImage must be assigned before the load starts, because LoadTextureCallback
 			// resizes whatever RenderImage holds.
-			if ((bool)SquareImage && info.KeyExists("inventorySpriteODLPath"))
+			if (SquareImage && info.KeyExists("inventorySpriteODLPath"))
 			{
 				string path = info.Get<string>("inventorySpriteODLPath");
 				RenderImage = SquareImage;
 				LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(path, SquareImage, null, new System.Action<string, UnityEngine.Texture, object>(LoadTextureCallback), false, true, null, false);
 			}
-			else if ((bool)SquareImage && info.KeyExists("inventorySprite") && info.Get<Sprite>("inventorySprite") != null)
+			else if (SquareImage && info.KeyExists("inventorySprite") && info.Get<Sprite>("inventorySprite") != null)
 			{
 				// The rect size is captured before the sprite is swapped, so FitImageSize scales
 				// from the layout's original box.
@@ -335,37 +335,37 @@ public class InventoryModalsScript : UIScreen
 					FitImageSize(iconOrigSize);
 				}
 			}
-			if ((bool)ItemTitle && info.KeyExists("inventoryTitle"))
+			if (ItemTitle && info.KeyExists("inventoryTitle"))
 			{
 				ItemTitle.text = LORNETIALocalization.Get(info.Get<string>("inventoryTitle"));
 			}
-			if ((bool)ItemDescription && info.KeyExists("inventoryDesc"))
+			if (ItemDescription && info.KeyExists("inventoryDesc"))
 			{
 				string text2 = info.Get<string>("inventoryDesc");
 				// Only this one description key is expanded with health pack numbers. Any other
 				// text is shown exactly as passed, without localization.
 				ItemDescription.text = ((!(text2 == "!!CURRENCY_HEALTHPACK_DESC")) ? text2 : PopulateHealthPackDescription(text2));
 			}
-			if ((bool)ItemDescription && info.KeyExists("inventoryAmount"))
+			if (ItemDescription && info.KeyExists("inventoryAmount"))
 			{
 				// A single item (amount 1 or 0) hides the counter badge.
 				if (info.Get<int>("inventoryAmount") > 1)
 				{
-					if ((bool)SquareItemAmount)
+					if (SquareItemAmount)
 					{
 						SquareItemAmount.text = info.Get<int>("inventoryAmount").ToString();
 					}
-					if ((bool)SquareItemAmountRoot)
+					if (SquareItemAmountRoot)
 					{
 						SquareItemAmountRoot.SetActive(true);
 					}
 				}
-				else if ((bool)SquareItemAmountRoot)
+				else if (SquareItemAmountRoot)
 				{
 					SquareItemAmountRoot.SetActive(false);
 				}
 			}
-			if ((bool)tpRoot)
+			if (tpRoot)
 			{
 				tpRoot.SetActive(false);
 			}
@@ -384,23 +384,23 @@ public class InventoryModalsScript : UIScreen
 				if (flag)
 				{
 					mGrabBag = (mData as GrabBag);
-					if ((bool)SquareImage)
+					if (SquareImage)
 					{
 						mGrabBag.Data.Curency.LoadTextureToImage(SquareImage);
 					}
-					if ((bool)ItemTitle && !string.IsNullOrEmpty(mGrabBag.Data.DisplayName))
+					if (ItemTitle && !string.IsNullOrEmpty(mGrabBag.Data.DisplayName))
 					{
 						ItemTitle.text = LORNETIALocalization.Get(mGrabBag.Data.DisplayName);
 					}
-					if ((bool)ItemDescription && mGrabBag.Data.Description != null)
+					if (ItemDescription && mGrabBag.Data.Description != null)
 					{
 						ItemDescription.text = LORNETIALocalization.Get(mGrabBag.Data.Description);
 					}
-					if ((bool)SquareItemAmountRoot)
+					if (SquareItemAmountRoot)
 					{
 						SquareItemAmountRoot.SetActive(false);
 					}
-					if ((bool)ButtonOpen)
+					if (ButtonOpen)
 					{
 						ButtonOpen.SetActive(true);
 					}
@@ -408,25 +408,25 @@ public class InventoryModalsScript : UIScreen
 				else
 				{
 					CurrencyData currencyData = mData as CurrencyData;
-					if ((bool)SquareImage)
+					if (SquareImage)
 					{
 						currencyData.LoadTextureToImage(SquareImage);
 					}
-					if ((bool)ItemTitle)
+					if (ItemTitle)
 					{
 						ItemTitle.text = LORNETIALocalization.Get(currencyData.CurrencyName);
 					}
-					if ((bool)ItemDescription)
+					if (ItemDescription)
 					{
 						ItemDescription.text = LORNETIALocalization.Get(currencyData.Description);
 					}
 					if (currencyData.CurrencyCategory == CurrencyCategoryEnum.HealthPack)
 					{
-						if ((bool)ButtonConvertHealthPack)
+						if (ButtonConvertHealthPack)
 						{
 							ButtonConvertHealthPack.SetActive(true);
 						}
-						if ((bool)ItemDescription)
+						if (ItemDescription)
 						{
 							ItemDescription.text = PopulateHealthPackDescription(currencyData.Description);
 						}
@@ -445,18 +445,18 @@ public class InventoryModalsScript : UIScreen
 					}
 					else if (currencyData.CurrencyCategory == CurrencyCategoryEnum.SkinShardToken)
 					{
-						if ((bool)ButtonGoRoster)
+						if (ButtonGoRoster)
 						{
 							ButtonGoRoster.SetActive(true);
 						}
 					}
 					else if (currencyData.ID == "FactionToken")
 					{
-						if ((bool)ButtonConvertHealthPack)
+						if (ButtonConvertHealthPack)
 						{
 							ButtonConvertHealthPack.SetActive(true);
 						}
-						if ((bool)ItemDescription)
+						if (ItemDescription)
 						{
 							ItemDescription.text = PopulateHealthPackDescription(currencyData.Description);
 						}
@@ -464,12 +464,12 @@ public class InventoryModalsScript : UIScreen
 					}
 					else if (isRedeemableForLoot(currencyData.ID))
 					{
-						if ((bool)ButtonGoLoot)
+						if (ButtonGoLoot)
 						{
 							ButtonGoLoot.SetActive(true);
 						}
 					}
-					else if ((bool)UnavailableGO)
+					else if (UnavailableGO)
 					{
 						UnavailableGO.SetActive(true);
 					}
@@ -477,16 +477,16 @@ public class InventoryModalsScript : UIScreen
 				// A zero or negative amount hides the count badge instead of showing "0".
 				if (amount > 0)
 				{
-					if ((bool)SquareItemAmount)
+					if (SquareItemAmount)
 					{
 						SquareItemAmount.text = amount.ToString();
 					}
-					if ((bool)SquareItemAmountRoot)
+					if (SquareItemAmountRoot)
 					{
 						SquareItemAmountRoot.SetActive(true);
 					}
 				}
-				else if ((bool)SquareItemAmountRoot)
+				else if (SquareItemAmountRoot)
 				{
 					SquareItemAmountRoot.SetActive(false);
 				}
@@ -500,11 +500,11 @@ public class InventoryModalsScript : UIScreen
 				if (currencyData2.CurrencyCategory == CurrencyCategoryEnum.Consumable)
 				{
 					SetMode(Mode.Consumable);
-					if ((bool)ConsumableImage)
+					if (ConsumableImage)
 					{
 						currencyData2.LoadTextureToImage(ConsumableImage);
 					}
-					if ((bool)ConsumableAmount)
+					if (ConsumableAmount)
 					{
 						ConsumableAmount.text = "x" + amount;
 					}
@@ -513,15 +513,15 @@ public class InventoryModalsScript : UIScreen
 					{
 						ConsumableAmount.text = string.Empty;
 					}
-					if ((bool)ButtonGetMore)
+					if (ButtonGetMore)
 					{
 						ButtonGetMore.SetActive(true);
 					}
-					if ((bool)ItemTitle)
+					if (ItemTitle)
 					{
 						ItemTitle.text = LORNETIALocalization.Get(currencyData2.CurrencyName);
 					}
-					if ((bool)ItemDescription)
+					if (ItemDescription)
 					{
 						// With no matching consumable entry, the description is blanked rather
 						// than keeping the previous item's text.
@@ -542,7 +542,7 @@ public class InventoryModalsScript : UIScreen
 			{
 				SetMode(Mode.Poster);
 				InventoryPosterData inventoryPosterData = mData as InventoryPosterData;
-				if ((bool)ItemTitle)
+				if (ItemTitle)
 				{
 					if (inventoryPosterData.poster != null)
 					{
@@ -564,18 +564,18 @@ public class InventoryModalsScript : UIScreen
 				}
 				if (amount > 0)
 				{
-					if ((bool)PosterTPAmount)
+					if (PosterTPAmount)
 					{
 						PosterTPAmount.gameObject.SetActive(true);
 						PosterTPAmount.text = amount.ToString();
 					}
 				}
-				else if ((bool)PosterTPAmount)
+				else if (PosterTPAmount)
 				{
 					PosterTPAmount.gameObject.SetActive(false);
 				}
 				PosterData poster = inventoryPosterData.poster;
-				if (poster != null && (bool)PosterImage)
+				if (poster != null && PosterImage)
 				{
 					RenderImage = PosterImage;
 					LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(poster.PosterTexture, PosterImage, null, new System.Action<string, UnityEngine.Texture, object>(LoadTextureCallback), false, true, null, false);
@@ -585,16 +585,16 @@ public class InventoryModalsScript : UIScreen
 				WrestlerItem wrestler = inventoryPosterData.wrestler;
 				if (wrestler != null)
 				{
-					if ((bool)ButtonGoRoster)
+					if (ButtonGoRoster)
 					{
 						ButtonGoRoster.SetActive(true);
 					}
 				}
-				else if ((bool)ButtonGoRoster)
+				else if (ButtonGoRoster)
 				{
 					ButtonGoRoster.SetActive(true);
 				}
-				if ((bool)ItemDescription)
+				if (ItemDescription)
 				{
 					string text3 = info.TryGet<string>("inventoryDesc");
 					if (!string.IsNullOrEmpty(text3))
@@ -607,11 +607,11 @@ public class InventoryModalsScript : UIScreen
 						ItemDescription.gameObject.SetActive(false);
 					}
 				}
-				if ((bool)PosterFuseGO)
+				if (PosterFuseGO)
 				{
 					PosterFuseGO.SetActive(inventoryPosterData.isFuse);
 				}
-				if ((bool)tpRoot)
+				if (tpRoot)
 				{
 					// The TP row is shown only for non-fuse posters with a positive amount.
 					tpRoot.SetActive(!inventoryPosterData.isFuse && amount > 0);
@@ -623,7 +623,7 @@ public class InventoryModalsScript : UIScreen
 					int num = (!inventoryPosterData.isFuse) ? 0 : Mathf.Min(inventoryPosterData.rarity, rarityStars.Length);
 					for (int i = 0; i < num; i++)
 					{
-						if ((bool)rarityStars[i])
+						if (rarityStars[i])
 						{
 							Image componentInChildren = rarityStars[i].GetComponentInChildren<Image>();
 							if (componentInChildren != null && inventoryPosterData.poster != null && inventoryPosterData.poster.WrestlerToRecruit != null)
@@ -637,7 +637,7 @@ public class InventoryModalsScript : UIScreen
 					// linger.
 					for (int j = num; j < rarityStars.Length; j++)
 					{
-						if ((bool)rarityStars[j])
+						if (rarityStars[j])
 						{
 							rarityStars[j].SetActive(false);
 						}
@@ -649,35 +649,35 @@ public class InventoryModalsScript : UIScreen
 			{
 				SetMode(Mode.Square);
 				TokenData token = mData as TokenData;
-				if ((bool)SquareImage)
+				if (SquareImage)
 				{
 					RenderImage = SquareImage;
 				}
 				LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(token.TokenTexture, SquareImage, null, new System.Action<string, UnityEngine.Texture, object>(LoadTextureCallback), false, true, null, false);
-				if ((bool)ItemTitle)
+				if (ItemTitle)
 				{
 					ItemTitle.text = LORNETIALocalization.Get(token.Name);
 				}
-				if ((bool)ItemDescription)
+				if (ItemDescription)
 				{
 					ItemDescription.text = LORNETIALocalization.Get(token.Desc);
 				}
 				if (amount > 0)
 				{
-					if ((bool)SquareItemAmount)
+					if (SquareItemAmount)
 					{
 						SquareItemAmount.text = amount.ToString();
 					}
-					if ((bool)SquareItemAmountRoot)
+					if (SquareItemAmountRoot)
 					{
 						SquareItemAmountRoot.SetActive(true);
 					}
 				}
-				else if ((bool)SquareItemAmountRoot)
+				else if (SquareItemAmountRoot)
 				{
 					SquareItemAmountRoot.SetActive(false);
 				}
-				if ((bool)ButtonGoRoster)
+				if (ButtonGoRoster)
 				{
 					ButtonGoRoster.SetActive(true);
 				}
@@ -753,7 +753,7 @@ public class InventoryModalsScript : UIScreen
 			{
 				HealthpackTimerObject.SetActive(false);
 			}
-			if ((bool)SquareItemAmountRoot)
+			if (SquareItemAmountRoot)
 			{
 				SquareItemAmountRoot.SetActive(false);
 			}
@@ -845,50 +845,50 @@ public class InventoryModalsScript : UIScreen
 	private void SetMode(Mode mode)
 	{
 		ClearAllButtons();
-		if ((bool)ButtonConvertHealthPack)
+		if (ButtonConvertHealthPack)
 		{
 			ButtonConvertHealthPack.SetActive(false);
 		}
 		switch (mode)
 		{
 		case Mode.Poster:
-			if ((bool)PosterGroup)
+			if (PosterGroup)
 			{
 				PosterGroup.SetActive(true);
 			}
-			if ((bool)SquareImageGroup)
+			if (SquareImageGroup)
 			{
 				SquareImageGroup.SetActive(false);
 			}
-			if ((bool)ConsumableGroup)
+			if (ConsumableGroup)
 			{
 				ConsumableGroup.SetActive(false);
 			}
 			break;
 		case Mode.Square:
-			if ((bool)PosterGroup)
+			if (PosterGroup)
 			{
 				PosterGroup.SetActive(false);
 			}
-			if ((bool)SquareImageGroup)
+			if (SquareImageGroup)
 			{
 				SquareImageGroup.SetActive(true);
 			}
-			if ((bool)ConsumableGroup)
+			if (ConsumableGroup)
 			{
 				ConsumableGroup.SetActive(false);
 			}
 			break;
 		case Mode.Consumable:
-			if ((bool)PosterGroup)
+			if (PosterGroup)
 			{
 				PosterGroup.SetActive(false);
 			}
-			if ((bool)SquareImageGroup)
+			if (SquareImageGroup)
 			{
 				SquareImageGroup.SetActive(false);
 			}
-			if ((bool)ConsumableGroup)
+			if (ConsumableGroup)
 			{
 				ConsumableGroup.SetActive(true);
 			}
@@ -898,31 +898,31 @@ public class InventoryModalsScript : UIScreen
 
 	public void ClearAllButtons()
 	{
-		if ((bool)ButtonGoSuperstar)
+		if (ButtonGoSuperstar)
 		{
 			ButtonGoSuperstar.SetActive(false);
 		}
-		if ((bool)ButtonGoRoster)
+		if (ButtonGoRoster)
 		{
 			ButtonGoRoster.SetActive(false);
 		}
-		if ((bool)ButtonGoLoot)
+		if (ButtonGoLoot)
 		{
 			ButtonGoLoot.SetActive(false);
 		}
-		if ((bool)ButtonConfirm)
+		if (ButtonConfirm)
 		{
 			ButtonConfirm.SetActive(false);
 		}
-		if ((bool)UnavailableGO)
+		if (UnavailableGO)
 		{
 			UnavailableGO.SetActive(false);
 		}
-		if ((bool)ButtonGetMore)
+		if (ButtonGetMore)
 		{
 			ButtonGetMore.SetActive(false);
 		}
-		if ((bool)ButtonOpen)
+		if (ButtonOpen)
 		{
 			ButtonOpen.SetActive(false);
 		}

@@ -62,7 +62,7 @@ public class PVPLeaderboardController : UIScreen {
 	{
 		// A drag started by the user cancels any automatic scroll still running (see OnBeginDrag).
 		AuxBeginDrag beginDrag	= Scrollers.myScroller.GetComponent<AuxBeginDrag>();
-		if ((bool)beginDrag)
+		if (beginDrag)
 		{
 			beginDrag.onBeginDrag	+= OnBeginDrag;
 		}
@@ -72,12 +72,12 @@ public class PVPLeaderboardController : UIScreen {
 	{
 		// Start hidden. TopShow, BottomShow and the show tweens bring these back once the first
 		// leaderboard arrives.
-		if((bool)LeagueTitleObject) LeagueTitleObject.SetActive(false);
-		if((bool)BottomMenuObject)                 BottomMenuObject.SetActive(false);
+		if(LeagueTitleObject) LeagueTitleObject.SetActive(false);
+		if(BottomMenuObject)                 BottomMenuObject.SetActive(false);
 		
-		if((bool)topShowTween) 						topShowTween.ResetToBeginning();
-		if((bool)bottomShowTween) 					bottomShowTween.ResetToBeginning();
-		if((bool)boardShowTween)					boardShowTween.ResetToBeginning();
+		if(topShowTween) 						topShowTween.ResetToBeginning();
+		if(bottomShowTween) 					bottomShowTween.ResetToBeginning();
+		if(boardShowTween)					boardShowTween.ResetToBeginning();
 		
 		if(info != null)
 		{
@@ -198,10 +198,10 @@ public class PVPLeaderboardController : UIScreen {
 		if(!mIsTopShown)
 		{
 			mIsTopShown = true;
-			if((bool)LeagueTitleObject) LeagueTitleObject.SetActive(true);
+			if(LeagueTitleObject) LeagueTitleObject.SetActive(true);
 			if(topShowTween) 			topShowTween.Play();
 		}
-		if((bool)mLeagueTileInst)
+		if(mLeagueTileInst)
 		{
 			mLeagueTileInst.Show(true);
 		}
@@ -214,10 +214,10 @@ public class PVPLeaderboardController : UIScreen {
 			// visible while animating out.
 			if(topHideTween) 					topHideTween.PlayWithCallback(
 				delegate()								{
-					if((bool)LeagueTitleObject)	LeagueTitleObject.SetActive(false);
+					if(LeagueTitleObject)	LeagueTitleObject.SetActive(false);
 				}, true);
 		}
-		if((bool)mLeagueTileInst)
+		if(mLeagueTileInst)
 		{
 			mLeagueTileInst.Hide(true);
 		}
@@ -228,7 +228,7 @@ public class PVPLeaderboardController : UIScreen {
 		if(!mIsBottomShown) 
 		{
 			mIsBottomShown = true;
-			if((bool)BottomMenuObject) 	BottomMenuObject.SetActive(true);
+			if(BottomMenuObject) 	BottomMenuObject.SetActive(true);
 			if(bottomShowTween) 		bottomShowTween.Play();
 		}
 	}
@@ -238,7 +238,7 @@ public class PVPLeaderboardController : UIScreen {
 			mIsBottomShown = false;
 			if(bottomHideTween) 					bottomHideTween.PlayWithCallback(
 				delegate()								{
-					if((bool)BottomMenuObject)                 BottomMenuObject.SetActive(false);
+					if(BottomMenuObject)                 BottomMenuObject.SetActive(false);
 				}, true);
 		}
 	}
@@ -298,16 +298,16 @@ public class PVPLeaderboardController : UIScreen {
 			//preps the UI for leaderboards and builds the full list based on the leaderboard returned
 			TopHide();
 			BottomShow();
-			if((bool)findMeButtonRoot) findMeButtonRoot.SetActive(true);
-			if((bool)topButtonRoot) topButtonRoot.SetActive(false);
+			if(findMeButtonRoot) findMeButtonRoot.SetActive(true);
+			if(topButtonRoot) topButtonRoot.SetActive(false);
 			break;
 			
 		case ICMultiplayer.LeaderboardType.User:
 			// prepare for showing updated rank
 			TopShow();
 			BottomShow();
-			if((bool)findMeButtonRoot) findMeButtonRoot.SetActive(false);
-			if((bool)topButtonRoot) topButtonRoot.SetActive(true);
+			if(findMeButtonRoot) findMeButtonRoot.SetActive(false);
+			if(topButtonRoot) topButtonRoot.SetActive(true);
 			doBottomShowTween = true;
 			break;
 			
@@ -319,8 +319,8 @@ public class PVPLeaderboardController : UIScreen {
 		case ICMultiplayer.LeaderboardType.FeudFaction:
 			TopShow();
 			BottomShow();
-			if((bool)findMeButtonRoot) findMeButtonRoot.SetActive(false);
-			if((bool)topButtonRoot) topButtonRoot.SetActive(true);
+			if(findMeButtonRoot) findMeButtonRoot.SetActive(false);
+			if(topButtonRoot) topButtonRoot.SetActive(true);
 			doBottomShowTween = true;
 			break;
 
@@ -354,7 +354,7 @@ public class PVPLeaderboardController : UIScreen {
 		// it.
 		if(mLeagueTileInst == null)
 		{
-			if((bool)LeagueTitlePrefab && LeagueTitleObject)
+			if(LeagueTitlePrefab && LeagueTitleObject)
 			{
 				GameObject goInst		= LeagueTitleObject.InstantiateAsChild( LeagueTitlePrefab );
 				mLeagueTileInst = goInst.GetComponent<PVPLeagueTileScript>();
@@ -369,29 +369,29 @@ public class PVPLeaderboardController : UIScreen {
 			mLeagueTileInst.Populate(leagueData);
 		}
 		
-		if((bool)LeagueName)
+		if(LeagueName)
 		{
 			LeagueName.text = LORNETIALocalization.Get(leagueData.LeagueName);
 		}
 		
-		if((bool)LeagueIcon)
+		if(LeagueIcon)
 		{
 			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(leagueData.IconTexture, LeagueIcon, null, null, false, true, null, false);
 		}
 		
-		if((bool)LeagueNameBG)
+		if(LeagueNameBG)
 		{
 			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(leagueData.GemTexture, LeagueNameBG, null, null, false, true, null, false);
 		}
 		
-		if((bool)RankPointRange)
+		if(RankPointRange)
 		{
 			RankPointRange.text = leagueData.RankPointRangeStart + " - " + leagueData.RankPointRangeEnd;
 		}
 		var activeSeasonData = PVPScheduleDataManager.Instance.GetActiveSeasonData();
 		string activeSeasonName = (activeSeasonData == null) ? string.Empty : activeSeasonData.SeasonName;
 		
-		if((bool)SeasonTimeLeft)
+		if(SeasonTimeLeft)
 		{
 			mSeasonTimerOn = true;
 			StartCoroutine("UpdateSeasonEndTimer");

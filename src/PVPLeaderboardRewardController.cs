@@ -64,17 +64,17 @@ public class PVPLeaderboardRewardController : UIScreen {
 		
 		var leagueData = PVPLeaderboardDataManager.Instance.GetData(leagueID, useThreeStars: true);
 		
-		if((bool)LeagueName)
+		if(LeagueName)
 		{
 			LeagueName.text = LORNETIALocalization.Get(leagueData.LeagueName);
 		}
 		
-		if((bool)LeagueIcon)
+		if(LeagueIcon)
 		{
 			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(leagueData.IconTexture, LeagueIcon, null, null, false, true, null, false);
 		}
 		
-		if((bool)RankPointRange)
+		if(RankPointRange)
 		{
 			int rankpoint = (ICMultiplayer.lastTournamentPlayerData != null ? ICMultiplayer.lastTournamentPlayerData.rankpoint : 0);
 			
@@ -83,7 +83,7 @@ public class PVPLeaderboardRewardController : UIScreen {
 		var activeSeasonData = PVPScheduleDataManager.Instance.GetActiveSeasonData();
 		string activeSeasonName = (activeSeasonData == null) ? string.Empty : activeSeasonData.SeasonName;
 		
-		if((bool)SeasonTimeLeft)
+		if(SeasonTimeLeft)
 		{
 			mSeasonTimerOn = true;
 			StartCoroutine("UpdateSeasonEndTimer");
