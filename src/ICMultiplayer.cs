@@ -207,9 +207,10 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 			return false;
 		}
 
-		// As shown, this result depends only on the policy errors; the pinned entry and the chain
-		// are not consulted.
-		return sslPolicyErrors == SslPolicyErrors.None;
+		// The certificate must carry the pinned key and chain up to the pinned authority's key.
+		return sslPolicyErrors == SslPolicyErrors.None
+			&& certificate.GetPublicKeyString() == pinnedCertInfo.PublicKey
+			&& FindValidCertCA(chain, pinnedCertInfo.CAPublicKey) != null;
 	}
 
 	// searches the chain until it finds the valid and known CA certificate
