@@ -89,8 +89,8 @@ public class BadgeTileDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandl
 
         IsDragging = false;
 
-        // A non-draggable tile never set ItemBeingDragged, so it is left alone here.
-        if (IsDraggable == false) return;
+        // A non-draggable tile never set ItemBeingDragged, so it only ends a scroll it started.
+        if (IsDraggable == false && !IsScrolling) return;
 
         if (IsScrolling)
         {

@@ -102,9 +102,8 @@ public class TileDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
         GetComponent<CanvasGroup>().blocksRaycasts = true;
         IsDragging = false;
 
-        // A non-draggable tile that started a scroll returns here and never ends the scroll on its
-        // ScrollRect.
-        if (!IsDraggable)
+        // A non-draggable tile only ends a scroll it started.
+        if (!IsDraggable && !IsScrolling)
         { return; }
 
         //stop scrolling and bubble up to parent scrollrect
