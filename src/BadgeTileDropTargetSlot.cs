@@ -89,6 +89,9 @@ public class BadgeTileDropTargetSlot : MonoBehaviour, IDropHandler
         BadgeTileScript currenlyEquippedTile = item.GetComponent<BadgeTileScript>();
 
         currenlyEquippedTile.UnequipBadge();
+        // The swapped-out tile goes back to the list, so the slot is left to the dropped one.
+        disequipHandler.IsEquiped = false;
+        currenlyEquippedTile.transform.SetParent(RosterTrainTabController.Instance.TileGrid.transform);
 
     }
 

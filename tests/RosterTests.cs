@@ -233,13 +233,14 @@ namespace Game.Tests
         }
 
         // ROS7: a badge dragged onto a slot of its shape is worn there and kept after a restart;
-        // one of another shape is refused and stays in the list.
+        // one of another shape is refused and stays in the list, and one dropped on a worn badge
+        // takes its place, the other going back to the list.
         [Fact]
         public void ABadgeDraggedOntoASlotOfItsShapeIsWornAndKeptAfterARestart()
         {
             using (var run = StartInRoster())
             {
-                foreach (string id in new[] { "badge_blue_weight", "badge_green_flat" })
+                foreach (string id in new[] { "badge_blue_weight", "badge_green_flat", "badge_blue_weight" })
                 {
                     var badge = new BadgeItem(id);
                     badge.AssignUniqueId();
@@ -255,6 +256,11 @@ namespace Game.Tests
                 Assert.Null(wrestler.BadgeSet[0]);
                 run.Do("drag \"" + Hub + "/Badges/TileGrid/BadgeTile(Clone)\" " + Hub + "/Badges/Slot0");
                 Assert.Equal("badge_blue_weight", wrestler.BadgeSet[0].Form.ID);
+                BadgeItem first = wrestler.BadgeSet[0];
+                run.Do("drag \"" + Hub + "/Badges/TileGrid/BadgeTile(Clone)#2\" " + Hub + "/Badges/Slot0");
+                Assert.NotSame(first, wrestler.BadgeSet[0]);
+                Assert.Equal(1, GameObject.Find(Hub + "/Badges/Slot0").transform.childCount);
+                Assert.Contains(GameObject.Find(Hub + "/Badges/TileGrid").GetComponentsInChildren<BadgeTileScript>(), t => t.Badge == first);
                 int worn = wrestler.BadgeSet[0].UniqueId;
                 run.RunUntil(() => ServerWrestler(Rock)["Badges"].ToJsonString() == "[" + worn + ",0,0,0,0]");
 
