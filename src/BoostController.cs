@@ -1852,7 +1852,9 @@ public class BoostController : Singleton<BoostController> {
 		if (!isOpponent) {
 			if (LinkBonusController.Instance.p1_active_link != null) {
 				target = LinkBonusController.Instance.p1_active_link;
-			} else if (LinkBonusController.Instance.p2_active_link != null) {
+			}
+		} else {
+			if (LinkBonusController.Instance.p2_active_link != null) {
 				target = LinkBonusController.Instance.p2_active_link;
 			}
 		}
