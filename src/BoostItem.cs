@@ -106,8 +106,8 @@ public class BoostItem
     {
         dict.Add("ID", ID);
         // Start and End are written in this month-first form and read back with DateTime.Parse, so
-        // both sides depend on the same culture order.
-        string format = "MM\\/dd\\/yyyy HH:mm:ss tt";
+        // both sides depend on the same culture order. The hour is 12-hour, to go with the AM/PM mark.
+        string format = "MM\\/dd\\/yyyy hh:mm:ss tt";
         dict.Add("Start", start.ToString(format));
         dict.Add("End", end.ToString(format));
     }
