@@ -110,12 +110,11 @@ public class ChatEntryInfo
     public virtual ChatEntryInfo Deserialize(Dictionary<string, object> _dict)
     {
         Dictionary<string, object> dict = _dict;
-        // The cast below only works if the parser boxed the value as a long. A boxed int or a
-        // string makes it throw.
+        // The token may come boxed as a long, an int or a string of digits.
         object timeTokenObject = 0;
         if (dict.TryGetValue("timetoken", out timeTokenObject))
         {
-            this.timeToken = (long)timeTokenObject;
+            this.timeToken = System.Convert.ToInt64(timeTokenObject);
         }
         this.UDID = TFUtils.LoadString(dict, "UDID", string.Empty);
         // Compares against the current session's player, so a session must exist before any entry
