@@ -216,9 +216,8 @@ public class FightClubResultsScript : UIScreen
                 totalTalentText.text = starTeamTalent.ToString();
             }
 
-            // Assumes a reward tier was found; mTierRewardsData is dereferenced here without a
-            // check even though tile population above guards it.
-            int talentTillNextTier = mTierRewardsData.MaxTalent - starTeamTalent;
+            // With no reward tier there is no next tier to call out.
+            int talentTillNextTier = mTierRewardsData != null ? mTierRewardsData.MaxTalent - starTeamTalent : 0;
 
             if (talentTillNextTier > 0)
             {
@@ -281,9 +280,9 @@ public class FightClubResultsScript : UIScreen
                     // and 80% HP give 3000 + 250 + 800 = 4050.
                     int eventPoints = (mRewardCurrentUnlockedIndex * 1000) + (starTeamTalent/10) + Mathf.FloorToInt(percHpLeft/100.0f * 1000);
                     pointsEarnedText.text = eventPoints.ToString();
-                    // mBossSS is set only while tiles are populated, so this needs reward tier
-                    // data to have been present.
-                    GameAchievementDataDataManager.Instance.CheckFC_FactionMS(currentFightCard.League, eventPoints, mBossSS.Form.ID);
+                    // mBossSS is set only while tiles are populated, so it stays null without reward
+                    // tier data or opponents.
+                    GameAchievementDataDataManager.Instance.CheckFC_FactionMS(currentFightCard.League, eventPoints, mBossSS != null ? mBossSS.Form.ID : null);
                 }
             }
 
@@ -373,6 +372,9 @@ public class FightClubResultsScript : UIScreen
         {
             mActiveTiles = new List<FightClubRewardsTileScript>();
         }
+        // Each populate classifies the tiles and finds the boss anew from the card's progress.
+        mActiveTiles.Clear();
+        mBossSS = null;
 
         int questCount = 0;
         if (data != null)
@@ -387,6 +389,7 @@ public class FightClubResultsScript : UIScreen
                     if (tile)
                     {
                         tile.gameObject.SetActive(true);
+                        tile.state = FightClubRewardsTileScript.State.Unset;
                     }
                     else
                     {
@@ -441,9 +444,8 @@ public class FightClubResultsScript : UIScreen
                             }
                         }
 
-                        // opponents starts as an empty list, so indexing [0] needs the Opponents
-                        // map to contain this quest's ID.
-                        if (opponents[0] != null && mBossSS == null)
+                        // opponents stays an empty list when the Opponents map lacks this quest's ID.
+                        if (opponents.Count > 0 && opponents[0] != null && mBossSS == null)
                         {
                             // Only the first match found is kept, which is the quest on the first
                             // tile filled.
@@ -457,8 +459,7 @@ public class FightClubResultsScript : UIScreen
                     // The last argument flag is true only for the highest quest index, which sits
                     // on the first tile in the list.
                     tile.Populate(questIndex, data.Items[questIndex], currentFightCard.Data.PrimaryColor_1, currentFightCard.Data.PrimaryColor_2, currentFightCard.Data.SecondaryColor_2, (questIndex == questCount - 1), opponentSprites, victorySprites, opponents, null, true);
-                    // A tile that already has a state from an earlier populate keeps it; only
-                    // fresh tiles are classified here.
+                    // Every tile, fresh or reused, is classified here.
                     if (tile.state == FightClubRewardsTileScript.State.Unset)
                     {
                         if (mRewardCurrentUnlockedIndex != -1)
