@@ -218,7 +218,7 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
       // Falls back to the locker room when the group has no backdrop or it fails to load.
       if((SS_Group.RosterBG != null) && LoadRosterEnvironment(SS_Group.RosterBG))
       {
-          LockerRoomObj.transform.rotation = new Quaternion(0f,0f,0f,0f);
+          LockerRoomObj.transform.rotation = Quaternion.identity;
       }
       else
       {
