@@ -594,9 +594,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
 		ToastController.ShowSimpleText(LORNETIALocalization.Get("!!FF_MSG_TEAM_FULL"), null);
 		
-		// The coroutine compares this id with the current matchup's teamID, so the refresh happens
-		// only when the two are equal.
-		StartCoroutine(QueueJoinedMatchmaker(opponentID));
+		// The coroutine compares the team's id with the current matchup's teamID, so the refresh
+		// happens only for the player's own team.
+		StartCoroutine(QueueJoinedMatchmaker(team_id));
 	}
 	[CommMessageHandler((ICMPMessageType.UPDATE_TRAINERS))]
 	protected void ProcessUpdateTrainers(ICMPMessageType message, System.Collections.Generic.List<object>.Enumerator dataEnumerator)
