@@ -585,9 +585,10 @@ public class InventoryModalsScript : UIScreen
 				WrestlerItem wrestler = inventoryPosterData.wrestler;
 				if (wrestler != null)
 				{
-					if (ButtonGoRoster)
+					mWrestler = wrestler;
+					if (ButtonGoSuperstar)
 					{
-						ButtonGoRoster.SetActive(true);
+						ButtonGoSuperstar.SetActive(true);
 					}
 				}
 				else if (ButtonGoRoster)

@@ -137,6 +137,17 @@ namespace Game.Tests
                 Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/UnavailableGO"));
                 Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/ButtonConfirm"));
                 Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/ButtonOpen"));
+
+                // A wrestler's poster offers its superstar, whose button opens the wrestler's page.
+                run.Do("click " + Screens + "frontEnd_inventory_modal/ButtonClose");
+                run.RunUntil(() => GameRun.TopScreen == BottomMenuController.HomeScreenName && !Singleton<UIManager>.Instance.isScreenBusy);
+                WrestlerItem wrestler = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.Wrestlers[1];
+                InventoryModalsScript.ShowPoster(new InventoryPosterData { wrestler = wrestler, tp = 5 });
+                WaitFor(run, "frontEnd_inventory_modal");
+                Assert.Null(GameObject.Find(Screens + "frontEnd_inventory_modal/ButtonGoRoster"));
+                run.Do("click " + Screens + "frontEnd_inventory_modal/ButtonGoSuperstar");
+                WaitFor(run, "frontEnd_roster_ss");
+                Assert.Same(wrestler, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrentWrestler());
             }
         }
 
