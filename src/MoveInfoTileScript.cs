@@ -134,17 +134,16 @@ public class MoveInfoTileScript : MonoBehaviour
         {
             // Cleared first so a redraw runs once for each assignment of the cell.
             cellChanged = false;
+            // Stops a pending max-level append so it can't add text to the name rewritten below.
+            if (cellUpdateCoroutine != null)
+            {
+                StopCoroutine(cellUpdateCoroutine);
+                cellUpdateCoroutine = null;
+            }
             if (cell.unlocked)
             {
                 MoveName.text = (cell.ability.Form.Name + " " + LORNETIALocalization.Get("!!LV") + cell.ability.AbilityLevel.ToString());
                 MoveDesc.text = cell.ability.GetParsedDescription();
-                // Stops a pending max-level append so it can't add text to the name that was just
-                // rewritten.
-                if (cellUpdateCoroutine != null)
-                {
-                    StopCoroutine(cellUpdateCoroutine);
-                    cellUpdateCoroutine = null;
-                }
                 if (cell.showMaxLevel)
                 {
                     cellUpdateCoroutine = StartCoroutine(AppendMaxLevel());
