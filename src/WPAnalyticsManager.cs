@@ -700,7 +700,7 @@ public class WPAnalyticsManager : Singleton<WPAnalyticsManager>
 		}
 		else
 		{
-			if (    Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ListSubMatchType != null 
+			if (    transCurrZ != null && Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ListSubMatchType != null 
                  && Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ListSubMatchType.Contains(SpecialSubMatchType.Survival))
 			{
 				mBattleTrackInfo["battle_subtype"] = SpecialSubMatchType.Survival.ToString().ToLower();
