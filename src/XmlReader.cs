@@ -61,9 +61,10 @@ public class XmlReader
     {
         try
         {
-            // On success the cursor stays on the child node. If nothing matches, reading the null
-            // node throws, and default(T) comes back.
+            // On success the cursor stays on the child node. If nothing matches, default(T) comes
+            // back and the cursor stays where it was.
             var node = reader.SelectSingleNode(nodeName);
+			if (node == null) return default(T);
 			this.reader = node;
 			return process(this);
         }
@@ -180,9 +181,8 @@ public class XmlReader
 	{
         try
         {
-            // float.Parse follows the current culture, so "1.5" can fail where the decimal mark is
-            // a comma.
-            f = float.Parse(reader.Attributes[key].Value);
+            // The tables write a dot as the decimal mark, whatever the device's culture.
+            f = float.Parse(reader.Attributes[key].Value, System.Globalization.CultureInfo.InvariantCulture);
 			return true;
         }
         catch
@@ -196,7 +196,7 @@ public class XmlReader
 	{
         try
         {
-			return float.Parse(reader.Attributes[key].Value);
+			return float.Parse(reader.Attributes[key].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch
         {

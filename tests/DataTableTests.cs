@@ -1,6 +1,7 @@
 // Job DATA1: the data tables load from their files in Assets through LoadingManager, and the
 // managers' lookup rules give the right rows.
 using System.Collections.Generic;
+using System.Globalization;
 using Xunit;
 
 namespace Game.Tests
@@ -37,6 +38,27 @@ namespace Game.Tests
                 Assert.Equal("iap_gold_large", InAppPurchaseDB.allDatas[1].id);
                 Assert.Equal("gold_pack_large", InAppPurchaseDB.allDatas[1].iapPackageName);
                 Assert.Equal("2", InAppPurchaseDB.allDatas[1].sortOrder);
+            }
+        }
+
+        // DATA2: the XML reader reads a dot decimal whatever the device's culture, and a child the
+        // row lacks as the default, its cursor left on the row.
+        [Fact]
+        public void TheXmlReaderReadsDotDecimalsOnAnyCultureAndAMissingChildAsTheDefault()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var xml = new XmlReader("<XmlAsset><row price=\"1.5\" id=\"gold\"/></XmlAsset>");
+                xml.reader = xml.rootNode[0].FirstChild;
+                Assert.Equal(1.5f, xml.TryGetFloat("price", 0f));
+                Assert.Null(xml.TryRead("bonus", r => r["id"]));
+                Assert.Equal("gold", xml["id"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
