@@ -299,10 +299,6 @@ public class MissionTileController : MonoBehaviour
 
 		limitedTimerObject.SetActive(mission.IsLimitedTime);
 
-		// Fills the timer text straight away. currState is only set further down, so this pass
-		// still uses the previous state, which is PROGRESS on a new tile.
-		Update();
-
 		//Display reward item
 		rewardSpawnPoint.transform.DestroyAllChildren();
 
@@ -342,6 +338,9 @@ public class MissionTileController : MonoBehaviour
 				currState = MissionTileState.PROGRESS;
 			}
 		}
+
+		// Fills the timer text straight away, for the state just set.
+		Update();
 	}
 
 	public void PlayInsertTween()
