@@ -13,6 +13,8 @@ public class TourTileCell : ScrollerDataBase
     public WrestlerData BossWrestler;
     public int RecommendedTalentScore;
     public string BGTheme;
+    public Color BossGemColor;
+    public bool BossDefeated;
 
     public TourTileCell()
     {

@@ -84,6 +84,9 @@ public class TourTileScript : MonoBehaviour
         {
             CheckMapLayoutData();
         }
+        // The boss's colour and defeat are kept in the cell, so a recycled tile shows its own cell's.
+        BossGemColor = Cell.BossGemColor;
+        defeatedBoss = Cell.BossDefeated;
 
         // The tile is reset to unlocked before the real state is worked out, because recycled
         // views keep the previous cell's state.
@@ -117,8 +120,6 @@ public class TourTileScript : MonoBehaviour
             LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(Cell.BossWrestler.PortraitTextureBig, PortraitImage, null, null, false, true, null, false);
         }
 
-        // BossGemColor is a field that is only set by GetBossInfo. A recycled tile whose cell is
-        // already cached shows the previous tile's gem colour.
         foreach (Image img in BossColorImages)
         {
             img.color = BossGemColor;
@@ -353,11 +354,11 @@ public class TourTileScript : MonoBehaviour
                 Cell.BossWrestler = WrestlerDataManager.Instance.GetData(qdata.SetLoadout.WrestlerID, true);
                 WrestlerItem boss = new WrestlerItem(qdata.SetLoadout);
                 GemType type = boss.GetMainGemType();
-                BossGemColor = GetColorFromGem(type);
+                Cell.BossGemColor = GetColorFromGem(type);
                 int starCount = 0;
                 Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.GetQuestStarCount(Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty(), qdata, out starCount);
                 // Any star on the boss quest counts as defeated, and the tile then offers Replay.
-                defeatedBoss = starCount > 0 ? true : false;
+                Cell.BossDefeated = starCount > 0 ? true : false;
                 return true;
             }
         }
