@@ -3062,7 +3062,7 @@ public class BattleHudController : Singleton<BattleHudController>
 					for (int i = 0; i < Singleton<WPGame>.Instance.OpponentPlayers.Length; i++)
 					{
 						PlayerState defendingPlayerState = null;
-						defendingPlayerState = Singleton<WPGame>.Instance.Players[i];
+						defendingPlayerState = Singleton<WPGame>.Instance.OpponentPlayers[i];
 						if (defendingPlayerState != null)
 							wrestlerList.Add(defendingPlayerState.Wrestler);
 					}
