@@ -179,10 +179,13 @@ public class PosterRecruitController : Singleton<PosterRecruitController>
                 mMoveTileList.Add(moveMiniTileScript);
             }
 
-            // This selects the first tile and starts the banner tween. It requires at least one
-            // move tile.
-            OnMiniTileClick(mMoveTileList[mSelectedMove]);
-            RefreshSelectedMoveInfo();
+            // This selects the first tile and starts the banner tween; a wrestler with no moves has
+            // none to select.
+            if (mMoveTileList.Count > 0)
+            {
+                OnMiniTileClick(mMoveTileList[mSelectedMove]);
+                RefreshSelectedMoveInfo();
+            }
         }
     }
 
