@@ -157,15 +157,15 @@ public class BadgePowerUpController : Singleton<BadgePowerUpController>{
     /// </summary>
     public void OnClickPowerUp()
     {
-        if (PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency < mBadgePowerUpParam.CurrencyCost)
-        {
-            ShowNoMoneyPopup();
-            return;
-        }
-
         if (BadgeBefore.IsAtMaxLevel())
         {
             ShowAlreadyMaxPopup();
+            return;
+        }
+
+        if (PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency < mBadgePowerUpParam.CurrencyCost)
+        {
+            ShowNoMoneyPopup();
             return;
         }
 
